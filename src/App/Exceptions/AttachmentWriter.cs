@@ -1,0 +1,328 @@
+using System;
+using System.IO;
+
+namespace App.Exceptions
+{
+internal sealed class AttachmentWriter : MessageStreamAdapter
+{
+  private const int MAX_UNIQUE = 1000;
+
+  private FileOpener captureStream = null;
+  private MessageStreamAdapter output = null;
+  private int count = 0;
+  private byte[] buffer = new byte[65536];
+  private String contentType = "";
+  private String savedFileName = "";
+  private String dispositionFileName = "";
+  private Base64Encoder base64Decoder = null;
+  private QuotedPrintableDecoder quotedPrintableDecoder = null;
+  private byte[] data = new byte[0];
+
+  public AttachmentWriter(string strSaveDir, string headers, bool bBin,
+          string strCaptureFile, MessageStreamAdapter s, ISmimeComponent cb)
+  {
+    ObjectList hdrList = new ObjectList();
+
+    HeaderBlock.ParseHeaders(hdrList, headers);
+    string strCTE = SecureMailer.ExtractText(hdrList, "Content-Transfer-Encoding").ToLower();
+    if (strCTE.Equals("base64"))
+    {
+      base64Decoder = new Base64Encoder();
+    }
+    else
+    {
+      if (bBin && strCTE.Equals("quoted-printable"))
+      {
+        quotedPrintableDecoder = new QuotedPrintableDecoder();
+      }
+    }
+
+    contentType = SecureMailer.ExtractText(hdrList, "Content-Type").ToLower();
+
+    bool bNullDispo = false;
+    bool bDispoDiff = false;
+    bool bDupFile = false;
+    string strRawDispoFilename, strDispoFilename;
+    strRawDispoFilename = GetDispositionFileName(SecureMailer.ExtractText(hdrList, "Content-Disposition"));
+    bNullDispo = ByteSegments.Jr(strRawDispoFilename);
+    strDispoFilename = strRawDispoFilename;
+    strRawDispoFilename = SanitizeFileName(strRawDispoFilename);
+    if (!bNullDispo)
+    {
+      bDispoDiff = !strDispoFilename.Equals(strRawDispoFilename);
+    }
+
+    if (strSaveDir.Length > 0)
+    {
+      FileReference file = new FileReference(strSaveDir);
+
+      file.CreateDirectories();
+    }
+
+    string baseFile, extension;
+    baseFile = extension = "";
+    if (contentType.IndexOf("x12") > -1)
+    {
+      extension = ".x12";
+    }
+    else if (contentType.IndexOf("edifact") > -1)
+    {
+      extension = ".edifact";
+    }
+    else if (contentType.IndexOf("xml") > -1)
+    {
+      extension = ".xml";
+    }
+    else
+    {
+      extension = ".edi";
+    }
+
+    if ((object)strRawDispoFilename != null && !strRawDispoFilename.Equals(""))
+    {
+      int index = 0;
+      if ((index = strRawDispoFilename.IndexOf(".")) != -1)
+      {
+        baseFile = Path.Combine(strSaveDir, ByteSegments.B(strRawDispoFilename, 0, index));
+        extension = ByteSegments.O(strRawDispoFilename, index);
+      }
+      else
+      {
+        baseFile = Path.Combine(strSaveDir, strRawDispoFilename);
+        extension = "";
+      }
+    }
+    else
+    {
+      baseFile = Path.Combine(strSaveDir, MailboxNameEncoder.g(""));
+    }
+
+    dispositionFileName = strRawDispoFilename;
+    if (contentType.ToLower().IndexOf("application/ediint-cert-exchange+xml") > -1)
+    {
+      dispositionFileName = "";
+      strSaveDir = "";
+
+      // Slip through the filter for certificates,
+      // they just happen to be embedded.
+      cb = null;
+      s = null;
+    }
+
+    if (s != null)
+    {
+      output = s;
+    }
+    else if (!strSaveDir.Equals(""))
+    {
+      // Save content to file
+      try
+      {
+        savedFileName = GetUniqueFileName(baseFile, extension);
+        output = new FileOpener(savedFileName);
+        bDupFile = !savedFileName.Equals(baseFile + extension);
+      }
+      catch (Exception e)
+      {
+        throw new EngineException(304, EngineException.Q(e));
+      }
+    }
+    else
+    {
+      output = new MemoryOutputStream();
+    }
+
+    // Save raw bytes to file
+    try
+    {
+      if (strCaptureFile.Length > 0)
+      {
+        try
+        {
+          captureStream = new FileOpener(strCaptureFile, false);
+        }
+        catch (Exception e)
+        {
+          throw new EngineException(304, EngineException.Q(e));
+        }
+      }
+
+      if (cb != null && cb is SmimeCallback)
+      {
+        ((SmimeCallback)cb).a(dispositionFileName, contentType, bNullDispo, bDispoDiff, bDupFile);
+      }
+    }
+    catch (EngineException e)
+    {
+      try
+      {
+        output.Close();
+      }
+      catch (IOException ex) { }
+      try
+      {
+        if (captureStream != null)
+          captureStream.Close();
+      }
+      catch (IOException e2) { }
+
+      try
+      {
+        if (!ByteSegments.Jr(savedFileName))
+        {
+          FileReference file = new FileReference(savedFileName);
+          if (file.Exists())
+            file.Delete();
+        }
+      }
+      catch (Exception e1) { }
+      throw e;
+    }
+  }
+
+  public override void WriteByte(int d)
+  {
+    if (count >= buffer.Length)
+    {
+      FlushBuffer();
+    }
+
+    buffer[count++] = (byte)d;
+  }
+
+  public override void WriteBuffer(byte[] d)
+  {
+    Write(d, 0, d.Length);
+  }
+
+  public override void Write(byte[] b, int o, int l)
+  {
+    int i = 0;
+    while (i < l)
+    {
+      if (count >= buffer.Length)
+      {
+        this.FlushBuffer();
+      }
+
+      int c = System.Math.Min(buffer.Length - count, l - i);
+      ArrayCopier.F(b, o, buffer, count, c);
+      count += c;
+      o += c;
+      i += c;
+    }
+
+  }
+
+  private void FlushBuffer()
+  {
+    if (captureStream != null)
+    {
+      captureStream.Write(buffer, 0, count);
+    }
+
+    if (base64Decoder != null)
+    {
+      output.WriteBuffer(base64Decoder.k(buffer, 0, count));
+    }
+    else if (quotedPrintableDecoder != null)
+    {
+      output.WriteBuffer(quotedPrintableDecoder.DecodeBlock(buffer, 0, count));
+    }
+    else
+    {
+      output.Write(buffer, 0, count);
+    }
+
+    count = 0;
+  }
+
+  public override void Flush()
+  {
+    FlushBuffer();
+    if (captureStream != null)
+    {
+      captureStream.Flush();
+    }
+
+    output.Flush();
+  }
+
+  public override void Close()
+  {
+    try
+    {
+      Flush();
+    }
+    catch (Exception e)
+    {
+    }
+
+    if (output is MemoryOutputStream)
+    {
+      data = ((MemoryOutputStream)output).y();
+    }
+
+    if (captureStream != null)
+    {
+      captureStream.Close();
+    }
+
+    output.Close();
+  }
+
+  private string GetDispositionFileName(string s)
+  {
+    int index = s.IndexOf(";");
+    if (index > 0)
+    {
+      s = ByteSegments.O(s, index + 1);
+    }
+
+    ObjectList hdrs = ContentParameter.ParseParameters(s);
+    return ContentParameter.FindValue(hdrs, "filename");
+  }
+
+  private string GetUniqueFileName(string dir, string ext)
+  {
+    string filename = dir + ext;
+    FileReference file = new FileReference(filename);
+    if (!file.Exists() && file.CreateFile())
+    { //file did not exist and was created
+      return filename;
+    }
+
+    for (int a = 1; a <= MAX_UNIQUE; a++)
+    {
+      filename = dir + "-duplicate-" + a + ext;
+      file = new FileReference(filename);
+      if (!file.Exists() && file.CreateFile())
+        break;
+    }
+
+    return filename;
+  }
+
+  private string SanitizeFileName(string strIn)
+  {
+    StringBuilderWrapper buf = new StringBuilderWrapper();
+    buf.L(strIn);
+    int a = buf.W('\\');
+    int b = buf.W('/');
+
+    int index = a > b ? a : b;
+    if (index >= 0)
+      buf.b(index + 1);
+
+    buf.N("?", "");
+    buf.N("<", "");
+    buf.N(">", "");
+    buf.N(":", "");
+    buf.N("*", "");
+    buf.N("|", "");
+    buf.N("\"", "");
+
+    return buf.N();
+  }
+}
+}

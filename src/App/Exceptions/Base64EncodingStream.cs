@@ -1,0 +1,156 @@
+using System.IO;
+
+namespace App.Exceptions
+{
+internal sealed class Base64EncodingStream : MessageStreamAdapter
+{
+  private byte[] output = new byte[327680];
+
+  private int position = 0;
+
+  private int length = 0;
+
+  private int lineLength = 0;
+
+  private MessageStreamAdapter source = null;
+
+  private byte[] remainder = new byte[0];
+  private static char[] alphabet;
+
+
+
+  static Base64EncodingStream()
+  {
+    alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/".ToCharArray();
+  }
+
+
+  public Base64EncodingStream(MessageStreamAdapter b)
+  {
+    source = b;
+  }
+
+
+
+  public override int ReadBlock(byte[] b, int d, int g)
+  {
+    int h = ReadByte();
+    if (h == -1)
+    {
+      return -1;
+    }
+
+    b[d] = (byte)h;
+    int j = 1;
+    try
+    {
+      while (j < g)
+      {
+        h = ReadByte();
+        if (h == -1)
+        {
+          break;
+        }
+
+        b[d + j] = (byte)h;
+        j++;
+      }
+
+    }
+    catch (IOException)
+    {
+    }
+
+    return j;
+  }
+
+
+
+  public override int Read(byte[] b)
+  {
+    return ReadBlock(b, 0, b.Length);
+  }
+
+  public override int ReadByte()
+  {
+    if (this.position >= length)
+    {
+      FillBuffer();
+      if (length == 0)
+      {
+        return -1;
+      }
+
+    }
+
+    return output[this.position++];
+  }
+
+  public override void Close()
+  {
+    source.Close();
+  }
+
+  private void FillBuffer()
+  {
+    byte[] bTmp = new byte[196608];
+
+    // Copy any leftover bytes into current buffer
+    ArrayCopier.F(this.remainder, 0, bTmp, 0, this.remainder.Length);
+
+    // Read next buffer
+    int readLength = source.ReadBlock(bTmp, this.remainder.Length, bTmp.Length - this.remainder.Length);
+    int currentLength = readLength + this.remainder.Length;
+    this.position = length = 0;
+    int iCount = currentLength / 3;
+
+    // Save any remainder
+    this.remainder = new byte[currentLength % 3];
+    ArrayCopier.F(bTmp, currentLength - this.remainder.Length, this.remainder, 0, this.remainder.Length);
+
+    for (int i = 0; i < iCount; i++)
+    {
+      int index = i * 3;
+      output[length++] = (byte)alphabet[(bTmp[index] >> 2) & 0x3f];
+      output[length++] = (byte)alphabet[((bTmp[index] << 4) & 0x30) + ((bTmp[index + 1] >> 4) & 0x0f)];
+      output[length++] = (byte)alphabet[((bTmp[index + 1] << 2) & 0x3c) + ((bTmp[index + 2] >> 6) & 0x03)];
+      output[length++] = (byte)alphabet[bTmp[index + 2] & 0x3f];
+      lineLength += 4;
+      if (lineLength == 76)
+      {
+        output[length++] = ClientContext.J[0];
+        output[length++] = ClientContext.D[0];
+        lineLength = 0;
+      }
+    }
+
+    // If no more data and there are leftover bytes, encode them (possibly adding padding)
+    if (currentLength < 3 && this.remainder.Length > 0)
+    {
+      if (this.remainder.Length == 1)
+      {
+        output[length++] = (byte)alphabet[(this.remainder[0] >> 2) & 0x3f];
+        output[length++] = (byte)alphabet[(this.remainder[0] << 4) & 0x30];
+        output[length++] = (byte)'=';
+        output[length++] = (byte)'=';
+      }
+      else if (this.remainder.Length == 2)
+      {
+        output[length++] = (byte)alphabet[(this.remainder[0] >> 2) & 0x3f];
+        output[length++] = (byte)alphabet[((this.remainder[0] << 4) & 0x30) + ((this.remainder[1] >> 4) & 0x0f)];
+        output[length++] = (byte)alphabet[(this.remainder[1] << 2) & 0x3c];
+        output[length++] = (byte)'=';
+      }
+
+      this.remainder = new byte[0];
+      lineLength += 4;
+      if (lineLength == 76)
+      {
+        output[length++] = ClientContext.J[0];
+        output[length++] = ClientContext.D[0];
+        lineLength = 0;
+      }
+    }
+  }
+}
+}

@@ -1,0 +1,2629 @@
+using System;
+using System.IO;
+using System.Threading;
+
+namespace App.Exceptions
+{
+	internal class ImapSession : IAuthSettings
+	{
+      // --properties--
+      private string faclIdentifier = "";
+      private string faclRights = "";
+      private int fcurrentAction = 0;
+      private int fresponseMode = 0;
+      private string frawCommand = "";
+      private string fmailbox = "Inbox";
+      private string fmailboxFlags = "";
+      private string fbodyEncoding = "";
+      private string fbodyCharset = "";
+      private string fcontentType = "";
+      private int fmessageCount = 0;
+      private string fdate = "";
+      private string finternalDate = "";
+      private string fflags = "";
+      private string ffrom = "";
+      private int fheaderLimit = -1;
+      private ObjectList fheaders = new ObjectList();
+      private string fuid = "";
+      private string finReplyTo = "";
+      private string fmessageId = "";
+      private string freplyTo = "";
+      private string fsender = "";
+      private string fmessageSet = "";
+      private string fgmailMessageId = "";
+      private string fgmailThreadId = "";
+      private string fgmailLabels = "";
+      private long fsize = 0;
+      private long fsizeLong = 0;
+      private string fsubject = "";
+      private ByteBuffer fmessageData = new ByteBuffer();
+      private string fmessageCharset = "";
+      private string fnewMailboxName = "";
+      private string fpartId = "";
+      private string fpassword = "";
+      private int frecent = 0;
+      private string fmimePartHeaders = "";
+      private string fsearchCriteria = "";
+      private string fsortCriteria = "";
+      private string ffetchOption = "(FLAGS INTERNALDATE RFC822.SIZE ENVELOPE BODYSTRUCTURE)";
+      private bool fenableIdle = false;
+      private bool fuseUid = false;
+      private bool fpeek = false;
+      private string fuser = "";
+      private string fsearchResponse = null;
+      private bool fmailboxSelected = false;
+      private bool foverwrite = false;
+      private long fpartOffset = 0;
+      private long fpartLimit = 0;
+      private bool fignoreEmptyHeaderFields = false;
+      private bool ffetchPartsEnabled = false;
+      private bool fautoDecodeHeaders = true;
+      private bool falwaysReturnUids = false;
+      private string fuidValidity = "";
+      private bool fskipFetchAfterSearch = false;
+      private string fauthorizationIdentity = "";
+      private string fpartTransferEncoding = "";
+      private string fpartCharset = "";
+      private int ftagCounter = 0;
+      private ImapEventSink fsink = null;
+      private int fmessagePartLimit = -1;
+      private int fmessageInfoLimit = -1;
+      private int fmailboxLimit = -1;
+      private ObjectList faddresses = new ObjectList();
+      private ObjectList fmessageParts = new ObjectList();
+      private ObjectList fmessageInfos = new ObjectList();
+      private ObjectList fmailboxes = new ObjectList();
+      private bool futf7MailboxNames = true;
+      private ByteEncoder fencoder = new ByteEncoder(null, new object());
+      private string fappendToMailboxDateTime = "";
+      private bool fuseAttachmentNameParam = true;
+      protected internal string storeKeyword = "";
+      protected internal string storeArgument = "";
+      private bool fincludeHeaders = false;
+
+		// --methods--
+
+		public ImapSession(object threadTarget, object syncObject) : base(threadTarget, syncObject) {
+            if (threadTarget is ImapEventSink) {
+               fsink = (ImapEventSink) threadTarget;
+            }
+            bv(ClientContext.hy);
+            fencoder.d(true);
+            try {
+               by(262144);
+               bG(143);
+            }
+            catch (EngineException) { }
+            oj = 143;
+		}
+
+        //Set target for callback events
+        public override void hP(object obj)
+        {
+            if (obj is ImapEventSink)
+            {
+                fsink = (ImapEventSink)obj;
+            }
+            base.hP(obj);
+        }
+
+		public override void hJ(int mode) {
+			if (mode==6) {
+				ld=true;
+			}
+			//call base
+			base.hJ(mode);
+		}
+
+		public override void r(int authMechanism) {
+			base.r(authMechanism);
+
+			if (authMechanism == 0) {
+				((ClientContext)this).a.p(null);
+			}
+			else if (authMechanism == 1) {
+				((ClientContext)this).a.p("ISO-2022-JP");
+			}
+		}
+
+     protected internal override string o(CommandArgs pending)
+     {
+         if (pending.b("AlwaysReturnUIDs"))
+         {
+             if (pending.i())
+                 return "" + falwaysReturnUids;
+             else
+                 falwaysReturnUids = pending.H();
+         }
+         else if (pending.b("PrivateSimpleSearch"))
+         {
+             if (pending.i())
+                 return simpleSearch();
+         }
+         else if (pending.b("FetchOption"))
+         {
+             if (pending.i())
+                 return ffetchOption;
+             else
+                 ffetchOption = pending.N();
+         }
+         else if (pending.b("EnableIMAPIDLE"))
+         {
+             if (pending.i())
+                 return "" + fenableIdle;
+             else
+                 fenableIdle = pending.H();
+         }
+         else if (pending.b("MessagePartLimit"))
+         {
+             if (pending.i())
+                 return "" + fmessagePartLimit;
+             else
+                 fmessagePartLimit = pending.j();
+         }
+         else if (pending.b("MessageInfoLimit"))
+         {
+             if (pending.i())
+                 return "" + fmessageInfoLimit;
+             else
+                 fmessageInfoLimit = pending.j();
+         }
+         else if (pending.b("MailboxLimit"))
+         {
+             if (pending.i())
+                 return "" + fmailboxLimit;
+             else
+                 fmailboxLimit = pending.j();
+         }
+         else if (pending.b("HeaderLimit"))
+         {
+             if (pending.i())
+                 return "" + fheaderLimit;
+             else
+                 fheaderLimit = pending.j();
+         }
+         else if (pending.b("IgnoreEmptyHeaderFields"))
+         {
+             if (pending.i())
+                 return "" + fignoreEmptyHeaderFields;
+             else
+                 fignoreEmptyHeaderFields = pending.H();
+         }
+         else if (pending.b("AuthorizationIdentity"))
+         {
+             if (pending.i())
+                 return "" + fauthorizationIdentity;
+             else
+                 fauthorizationIdentity = pending.N();
+         }
+         else if (pending.b("AutoDecodeHeaders"))
+         {
+             if (pending.i())
+                 return "" + GetDecodeHeaders();
+             else
+                 SetDecodeHeaders(pending.H());
+         }
+         else if (pending.b("FetchAfterSearch"))
+         {
+             if (pending.i())
+                 return "" + !fskipFetchAfterSearch;
+             else
+                 fskipFetchAfterSearch = !pending.H();
+         }
+         else if (pending.b("MessageSizeLong"))
+         {
+             if (pending.i())
+                 return "" + fsizeLong;
+             else
+                 fsizeLong = pending.b();
+         }
+         else if (pending.b("FetchMessageMIMEPartHeaders"))
+         {
+             if (pending.i())
+                 return "";
+             else
+             {
+                 FetchPart(pending.C());
+                 return fmimePartHeaders;
+             }
+         }
+         else if (pending.b("UTF7MailboxNames"))
+         {
+             if (pending.i())
+                 return "" + futf7MailboxNames;
+             else
+                 futf7MailboxNames = pending.H();
+         }
+         else if (pending.b("AppendToMailboxDateTime"))
+         {
+             if (pending.i())
+                 return fappendToMailboxDateTime;
+             else
+                 fappendToMailboxDateTime = pending.N();
+         }
+         else if (pending.b("UseAttachmentNameParam"))
+         {
+             if (pending.i())
+                 return "" + fuseAttachmentNameParam;
+             else
+                 fuseAttachmentNameParam = pending.H();
+         }
+         else if (pending.b("AuthMechanism"))
+         {
+             if (pending.i())
+                 return "" + base.O();
+             else
+                 hJ(pending.j());
+         }
+         else if (pending.b("IncludeHeaders"))
+         {
+             if (pending.i())
+                 return "" + fincludeHeaders;
+             else 
+                 fincludeHeaders = pending.H();
+         }
+         else
+             return base.o(pending);
+
+         return "";
+     }
+
+      public void Append()
+      {
+         RunCommand(10);
+      }
+
+      public void CheckMailbox()
+      {
+         RunCommand(12);
+      }
+
+      public void CloseMailbox()
+      {
+         RunCommand(14);
+      }
+
+      public void Connect()
+      {
+         RunCommand(2);
+      }
+
+      public void CopyMessages()
+      {
+         RunCommand(11);
+      }
+
+      public void Examine()
+      {
+         RunCommand(6);
+      }
+
+      public void DeleteMailbox()
+      {
+         RunCommand(7);
+      }
+
+      public void MarkDeleted()
+      {
+         RunCommand(27);
+      }
+
+      public void DeleteAcl(string identifier)
+      {
+         faclIdentifier = identifier;
+         RunCommand(32);
+      }
+
+      public void GetAcl()
+      {
+         RunCommand(31);
+      }
+
+      public void SetAcl(string identifier, string rights)
+      {
+         faclIdentifier = identifier;
+         faclRights = rights;
+         RunCommand(33);
+      }
+
+      private string simpleSearch()
+      {
+          fskipFetchAfterSearch = true;
+          try
+          {
+              Search(fsearchCriteria);
+
+              int sp3 = fsearchResponse.IndexOf(" ");
+              if (sp3 == -1)
+                  return "";
+              sp3 = fsearchResponse.IndexOf(" ", sp3 + 1);
+              if (sp3 == -1)
+                  return "";
+
+              return ByteSegments.O(fsearchResponse, sp3 + 1);
+          }
+          finally
+          {
+              fskipFetchAfterSearch = false;
+          }
+      }
+
+      public void Logout()
+      {
+         RunCommand(3);
+      }
+
+      public void ExamineMailbox()
+      {
+         RunCommand(5);
+      }
+
+      public void FetchEnvelopes()
+      {
+         RunCommand(13);
+      }
+
+      public void FetchHeaders()
+      {
+         RunCommand(20);
+      }
+
+      public void FetchMessageInfo()
+      {
+         fbodyCharset = "";
+         fpartCharset = "";
+         RunCommand(19);
+      }
+
+      public void Fetch(string partId)
+      {
+         if (!foverwrite && od.Length > 0)
+         {
+            FileReference file = new FileReference(od);
+            if (file.Exists())
+               throw new EngineException(318, "LocalFile already exists and Overwrite is False.");
+         }
+         SetPartIdValue(partId);
+         if (ffetchPartsEnabled)
+         {
+            fpartTransferEncoding = "";
+            fpartCharset = "";
+            RunCommand(50);
+         }
+         try
+         {
+            if (u() && fincludeHeaders)
+            {
+               try
+               {
+                  if (od.Length != 0)
+                     y(0L);
+               }
+               catch (EngineException ge)
+               {
+                  ((ClientContext)this).b((Exception)ge);
+                  this.C(ge);
+               }
+               performAction(51, partId);
+            }
+            RunCommand(22);
+         }
+         finally
+         {
+            base.g();
+         }
+      }
+
+      public void FetchParts()
+      {
+         if (!foverwrite && od.Length > 0)
+         {
+            FileReference file = new FileReference(od);
+            if (file.Exists())
+               throw new EngineException(318, "LocalFile already exists and Overwrite is False.");
+         }
+         try
+         {
+            if (u() && fincludeHeaders)
+            {
+               try
+               {
+                  if (od.Length != 0)
+                     y(0L);
+               }
+               catch (EngineException ge)
+               {
+                  ((ClientContext)this).b((Exception)ge);
+                  this.C(ge);
+               }
+               RunCommand(20);
+            }
+            RunCommand(21);
+         }
+         finally
+         {
+            base.g();
+         }
+      }
+
+      public void ListMailboxes()
+      {
+         RunCommand(15);
+      }
+
+      public void ListSubscribed()
+      {
+         RunCommand(16);
+      }
+
+        public string EncodeMailboxName(string s)
+        {
+            return MailboxNameEncoder.T(s);
+        }
+
+      public void StoreFlags()
+      {
+         RunCommand(26);
+      }
+
+      public void Noop()
+      {
+         RunCommand(1);
+      }
+
+      public void RenameMailbox(string newName)
+      {
+         fnewMailboxName = newName;
+         RunCommand(8);
+      }
+
+      public void Unselect()
+      {
+         RunCommand(23);
+      }
+
+      public void Search(string criteria)
+      {
+         fsearchCriteria = (criteria != null) ? criteria : "";
+         RunCommand(9);
+      }
+
+      public void Select()
+      {
+         RunCommand(4);
+      }
+
+      public void SetRecipient(string flags)
+      {
+         fflags = flags;
+         RunCommand(24);
+      }
+
+      public void Subscribe()
+      {
+         RunCommand(17);
+      }
+
+      public void Unsubscribe()
+      {
+         RunCommand(25);
+      }
+
+      public void Create()
+      {
+         RunCommand(18);
+      }
+
+      public void ApplySettings(MessageStreamAdapter stream)
+      {
+         v(stream);
+         if (of != null)
+            od = "";
+      }
+
+      public void FetchPart(string partId)
+      {
+         performAction(51, partId);
+      }
+
+      public bool GetOverwriteFlag()
+      {
+         return fpeek;
+      }
+
+      public void SetOverwriteFlag(bool value)
+      {
+         fpeek = value;
+      }
+
+      public void SetPartOffset(long value)
+      {
+         fpartOffset = value;
+      }
+
+      public long GetPartOffset()
+      {
+         return fpartOffset;
+      }
+
+      public void SetPartLimit(long value)
+      {
+         fpartLimit = value;
+      }
+
+      public long GetPartLimit()
+      {
+         return fpartLimit;
+      }
+
+      public void StartIdle(string command)
+      {
+         frawCommand = (command != null) ? command : "";
+         if (fenableIdle && ByteSegments.Z(command, "IDLE"))
+            RunCommand(52);
+         else
+            RunCommand(28);
+      }
+
+      public string GetMailboxName()
+      {
+         return fmailbox;
+      }
+
+      public void SetMailboxName(string value)
+      {
+         fmailbox = (value != null) ? value : "";
+      }
+
+      public string GetSelectedFlags()
+      {
+         return fmailboxFlags;
+      }
+
+      public ObjectList GetMailboxes()
+      {
+         return faddresses;
+      }
+
+      public ObjectList GetMessageInfos()
+      {
+         return fmessageInfos;
+      }
+
+      public int GetMessageInfoCount()
+      {
+         return fmessageInfos.Size();
+      }
+
+      public ObjectList GetMessageParts()
+      {
+         return fmessageParts;
+      }
+
+      public int GetMessagePartCount()
+      {
+         return fmessageParts.Size();
+      }
+
+      public ObjectList GetMailboxEntries()
+      {
+         return fmailboxes;
+      }
+
+      public int GetMailboxEntryCount()
+      {
+         return fmailboxes.Size();
+      }
+
+      public int GetStatus()
+      {
+         return LC();
+      }
+
+      public void SetActionStep(int value)
+      {
+         bG(value);
+      }
+
+      public string GetLocalUserName()
+      {
+         return Lw();
+      }
+
+      public void SetBufferName(string value)
+      {
+         bc(value);
+      }
+
+      public string GetPartSubtype()
+      {
+         return fbodyEncoding;
+      }
+
+      public string GetPartType()
+      {
+         return fcontentType;
+      }
+
+      public int GetMessageCount()
+      {
+         return fmessageCount;
+      }
+
+      public string GetEnvelopeDate()
+      {
+         return fdate;
+      }
+
+      public string GetInternalDate()
+      {
+         return finternalDate;
+      }
+
+      public string GetMessageFlags()
+      {
+         return fflags;
+      }
+
+      public void SetMessageFlags(string value)
+      {
+         fflags = (value != null) ? value : "";
+      }
+
+      public string GetEnvelopeSubject()
+      {
+         return ffrom;
+      }
+
+      public ObjectList GetHeaders()
+      {
+         return fheaders;
+      }
+
+      public string GetHeaderText()
+      {
+         return BuildHeaderText(false);
+      }
+
+      public void AddHeader(string text)
+      {
+         HeaderBlock.ParseHeaders(fheaders, text);
+      }
+
+      public string GetMessageUid()
+      {
+         return fuid;
+      }
+
+      public string GetEnvelopeCc()
+      {
+         return finReplyTo;
+      }
+
+      public string GetEnvelopeBcc()
+      {
+         return fmessageId;
+      }
+
+      public string GetEnvelopeTo()
+      {
+         return freplyTo;
+      }
+
+      public string GetEnvelopeFrom()
+      {
+         return fsender;
+      }
+
+      public string GetMessageSet()
+      {
+         return fmessageSet;
+      }
+
+      public void SetMessageSet(string value)
+      {
+         fmessageSet = (value != null) ? value : "";
+      }
+
+      public long GetMessageSize()
+      {
+         return fsize;
+      }
+
+      public string GetEnvelopeSender()
+      {
+         return fsubject;
+      }
+
+      public string GetMessageBody()
+      {
+         if (fmessageCharset.Length > 0)
+            return ByteSegments.MM(fmessageData.m(), fmessageCharset);
+         else
+            return ((ClientContext)this).a.W(fmessageData.m());
+      }
+
+      public void SetMessageBody(string value)
+      {
+         string text = (value != null) ? value : "";
+         fmessageData.T(((ClientContext)this).a.m(text));
+         fmessageCharset = "";
+      }
+
+      public void SetFetchPartsEnabled(bool value)
+      {
+         ffetchPartsEnabled = value;
+      }
+
+      public bool GetFetchPartsEnabled()
+      {
+         return ffetchPartsEnabled;
+      }
+
+      public void SetDecodeHeaders(bool value)
+      {
+         fautoDecodeHeaders = value;
+      }
+
+      public bool GetDecodeHeaders()
+      {
+         return fautoDecodeHeaders;
+      }
+
+      public bool GetOverwrite()
+      {
+         return foverwrite;
+      }
+
+      public void SetOverwrite(bool value)
+      {
+         foverwrite = value;
+      }
+
+      public void SetPartIdValue(string value)
+      {
+         fpartId = (value != null) ? value : "";
+      }
+
+      public string GetPartIdText()
+      {
+         return fpassword;
+      }
+
+      public void SetPartIdText(string value)
+      {
+         fpassword = (value != null) ? value : "";
+      }
+
+      public int GetRecentCount()
+      {
+         return frecent;
+      }
+
+      public string GetSortCriteria()
+      {
+         return fsortCriteria;
+      }
+
+      public void SetFetchOptions(string value)
+      {
+         if (value == null)
+            value = "";
+         while (value.StartsWith("("))
+         {
+            int end = value.Length;
+            if (value[end - 1] == ')')
+               end--;
+            value = ByteSegments.B(value, 1, end);
+         }
+         fsortCriteria = value;
+      }
+
+      public bool GetUseUid()
+      {
+         return fuseUid;
+      }
+
+      public string GetUidValidity()
+      {
+         return fuidValidity;
+      }
+
+      public void SetUseUid(bool value)
+      {
+         fuseUid = value;
+      }
+
+      public string GetUserName()
+      {
+         return fuser;
+      }
+
+      public void SetUserName(string value)
+      {
+         fuser = (value != null) ? value : "";
+      }
+
+      protected internal override string ReadBytes(byte[] buffer, int index, int count) {
+        return ((ClientContext)this).a.x(buffer, index, count);
+      }
+
+      protected internal override int GetAvailableBytes() {
+         return 0;
+      }
+
+        protected internal virtual string TransformCriteria(string criteria)
+        {
+            return criteria;
+        }
+
+		internal override void ReadResponseBody() {
+            try
+            {
+                ServerCapabilities.Dn(true);
+                if (fcurrentAction == 21 || fcurrentAction == 22)
+                {
+                    base.ReadResponseBody();
+                    return;
+                }
+                TextBuffer sb = new TextBuffer();
+                while (true)
+                {
+                    base.ReadResponseBody();
+                    sb.nn(V);
+
+                    //If there is no literal to read, the response is complete
+                    if (!V.EndsWith("}")) break;
+
+                    int literalStart = V.LastIndexOf("{") + 1;
+                    int numBytes = int.Parse(ByteSegments.B(V, literalStart, V.Length - 1));
+                    sb.nn("\r\n");
+
+                    oi[1].f = numBytes;
+                    if (numBytes > 0)
+                    {
+                        if (fcurrentAction != 19) OnStartTransfer(1);
+                        bv(ClientContext.f);
+                        lock (im)
+                        {
+                            for (int received = 0; received < numBytes; )
+                            {
+                                int remaining = numBytes - received;
+                                ServerCapabilities.Dw(remaining);
+
+                                bW(true);
+                                Up();
+
+                                if (ob.j() > 0)
+                                {
+                                    int available = Math.Min(remaining, ob.j());
+
+                                    received += available;
+
+                                    string fetched = ob.N(0, available);
+                                    ob.Q(0, available);
+                                    if (fcurrentAction != 19) OnTransfer(1, received, fetched);
+
+                                    sb.nn(fetched);
+                                }
+                            }
+                            bW(false);
+                        }
+                        if (fcurrentAction != 19) OnEndTransfer(1);
+                        ServerCapabilities.Dw(0);
+                        bv(ClientContext.hy);
+                    }
+                }
+                V = sb.l();
+            }
+            finally
+            {
+                ServerCapabilities.Dn(false);
+            }
+		}
+
+      internal static int ParseIntOrZero(string num) {
+         try {
+            return int.Parse(num);
+         } catch (Exception) {
+            return 0;
+         }
+      }
+
+      internal static long ParseLongOrZero(string num) {
+         try {
+            return long.Parse(num);
+         } catch (Exception) {
+            return 0;
+         }
+      }
+
+      private string getParameterValue(string data, string field) {
+         TokenReader pp = new TokenReader(data, true);
+
+         while (pp.E()) {
+             string item = pp.W();
+             if (!pp.E()) return "";
+             string value = pp.W();
+             if (ByteSegments.Z(item, field))
+                 return decodeHeaderValue(value);
+         }
+         return "";
+      }
+
+      private string getMultipartSubtype(string body) {
+         string next = null;
+         TextBuffer subtype = new TextBuffer();
+         TokenReader reader = new TokenReader(body, true);
+
+         while (reader.E() && ((next == null) || (next.StartsWith("(")))) {
+            next = reader.N(false);
+         }
+
+         if (next != null)
+            TokenReader.b(next, 0, subtype);
+
+         return subtype.l();
+      }
+
+     private void processMailboxStatus()
+     {
+         TokenReader st = new TokenReader(V);
+
+         st.W(); //*
+         string second = st.W();
+         string third = st.W();
+         if (ByteSegments.Z(second, "FLAGS"))
+         {
+             fmailboxFlags = third;
+         }
+         else if (ByteSegments.Z(third, "EXISTS"))
+         {
+             fmessageCount = ParseIntOrZero(second);
+         }
+         else if (ByteSegments.Z(third, "RECENT"))
+         {
+             frecent = ParseIntOrZero(second);
+         }
+         else if (ByteSegments.Z(second, "OK"))
+         {
+             int bracketStart = V.ToLower().IndexOf("uidvalidity");
+             if (bracketStart == -1)
+                 return;
+             bracketStart += "uidvalidity".Length;
+
+             int bracketEnd = V.IndexOf("]", bracketStart);
+             if (bracketEnd == -1)
+                 return;
+
+             fuidValidity = ByteSegments.B(V, bracketStart, bracketEnd).Trim();
+         }
+     }
+
+     private void processListResponse()
+     {
+         if (isStatusUpdate())
+             return;
+
+         TokenReader st = new TokenReader(V);
+
+         st.W(); //*
+         st.W(); //LIST or LSUB
+         string attributes = st.W();
+         string delimiter = st.W();
+         string name = decodeMailbox(st.W());
+         OnMailboxList(name, delimiter, attributes);
+     }
+
+     //this gets one single address from within the ENVELOPE
+     private EnvelopeAddress parseAddress(string data) 
+     {
+         TokenReader st = new TokenReader(data, true);
+
+         string canonicalName = st.W();
+         string name = decodeHeaderValue(canonicalName);
+
+         st.W();
+
+         string mailbox = st.W() + "@" + st.W();
+         
+         return new EnvelopeAddress(name, mailbox, "", 0);
+     }
+
+     private string formatAddressList(string parenLine)
+     {
+         parenLine = convertNil(parenLine);
+
+         if (parenLine.Length <= 0 || parenLine.Equals("()"))
+             return "";
+
+         TokenReader st = new TokenReader(parenLine, true);
+         string email = st.N(false);
+         TextBuffer sb = new TextBuffer(this.parseAddress(email).W());
+         while ((email = st.N(false)).Length > 0)
+             sb.nn(", ").nn(this.parseAddress(email).W());
+         return sb.l();
+     }
+
+     // Take a parenLine of addresses and turn it into a list
+     private ObjectList parseAddressList(string parenLine)
+     {
+         ObjectList idList = new ObjectList();
+         parenLine = convertNil(parenLine);
+
+         if (parenLine.Length <= 0 || parenLine.Equals("()"))
+             return idList;
+
+         TokenReader st = new TokenReader(parenLine, true);
+         string email = st.N(false);
+
+         idList.Append(this.parseAddress(email));
+         while ((email = st.N(false)).Length > 0)
+         {
+             idList.Append(this.parseAddress(email));
+         }
+         return idList;
+     }
+
+     //parses the envelope to extract quite a few fields
+     private void parseEnvelope(string line)
+     {
+         TokenReader se = new TokenReader(line, true);
+         fdate = this.convertNil(se.W());
+         fsubject = this.decodeHeaderValue(se.W());
+         ffrom = this.formatAddressList(se.N(false));
+         fsender = this.formatAddressList(se.N(false));
+         freplyTo = this.formatAddressList(se.N(false));
+         ObjectList toList = this.parseAddressList(se.N(false));
+         int i = 0;
+         while (i < toList.Size())
+         {
+             EnvelopeAddress val = (EnvelopeAddress)toList.ItemAt(i);
+             val.v(0);
+             faddresses.Add((object)val);
+             i++;
+         }
+         ObjectList ccList = this.parseAddressList(se.N(false));
+         i = 0;
+         while (i < ccList.Size())
+         {
+             EnvelopeAddress val = (EnvelopeAddress)ccList.ItemAt(i);
+             val.v(1);
+             faddresses.Add((object)val);
+             i++;
+         }
+         ObjectList bccList = this.parseAddressList(se.N(false));
+         i = 0;
+         while (i < bccList.Size())
+         {
+             EnvelopeAddress val = (EnvelopeAddress)bccList.ItemAt(i);
+             val.v(2);
+             faddresses.Add((object)val);
+             i++;
+         }
+         finReplyTo = this.convertNil(se.W());
+         fmessageId = convertNil(se.W());
+     }
+
+      private bool isStatusUpdate()
+      {
+          return this.isStatusUpdate("");
+      }
+
+      //Untagged EXISTS, RECENT and EXPUNGE responses, and those listed in ignored, are not part of the command's own result.
+      private bool isStatusUpdate(string ignored)
+      {
+        TokenReader mr = new TokenReader(V);
+        mr.W();
+        string number = mr.W();
+        string derivedEvent = mr.W();
+
+        if (ByteSegments.Z(derivedEvent, "EXISTS"))
+        {
+            fmessageCount = ParseIntOrZero(number);
+            return true;
+        }
+        if (ByteSegments.Z(derivedEvent, "RECENT"))
+        {
+            frecent = ParseIntOrZero(number);
+            return true;
+        }
+        if (ByteSegments.Z(derivedEvent, "EXPUNGE"))
+            return true;
+
+        if (!ByteSegments.Jr(ignored))
+        {
+            if (ignored.IndexOf(derivedEvent) >= 0)
+                return true;
+        }
+        return false;
+      }
+
+      private void parseBodyStructure(string body)
+      {
+          TokenReader reader = new TokenReader(body, true);
+          fmessageParts.Clear();
+          string first = reader.N(false);
+          if (first.StartsWith("("))
+          {
+              string subtype = this.getMultipartSubtype(body);
+              fcontentType = "multipart/" + subtype;
+              int partNumber = 1;
+              while (first.StartsWith("("))
+              {
+                  parseBodyPart(first, "" + partNumber++, subtype);
+                  first = reader.N(false);
+              }
+          }
+          else
+          {
+              fcontentType = first + "/" + reader.W();
+              fbodyCharset = getParameterValue(reader.W(), "CHARSET");
+              reader.W();
+              reader.W();
+              fbodyEncoding = reader.W();
+              first = reader.W();
+              fsize = fsizeLong = ParseLongOrZero(first);
+          }
+      }
+
+      private void parseBodyPart(string part, string partId, string multipartType)
+      {
+          TokenReader reader = new TokenReader(part, true);
+          string first = reader.N(false);
+          if (first.StartsWith("("))
+          {
+              string subtype = this.getMultipartSubtype(part);
+              int index = 1;
+              while (first.StartsWith("("))
+              {
+                  string prefix = partId.Length != 0 ? partId + "." : partId;
+                  parseBodyPart(first, prefix + index++, subtype);
+                  first = reader.N(false);
+              }
+          }
+          else
+          {
+              string contentType = first.ToLower() + '/' + reader.W().ToLower();
+              string parameters = reader.W();
+              string contentId = convertNil(reader.W());
+              reader.W();
+              string encoding = reader.W();
+              long size = ParseLongOrZero(reader.W());
+              string disposition = "";
+              if (ByteSegments.Z(contentType, "message/rfc822"))
+              {
+                  reader.W();
+                  string innerBody = reader.N(false);
+                  reader.W();
+                  if (reader.E()) reader.W();
+                  if (reader.E()) disposition = convertNil(reader.W());
+                  OnMessagePart(partId, size, contentType, "", encoding, parameters, multipartType, contentId, disposition);
+                  if (innerBody.Length == 0)
+                      return;
+                  string innerId;
+                  if (innerBody.Length <= 1 || innerBody[1] == '(')
+                      innerId = partId;
+                  else
+                      innerId = partId + ".1";
+                  parseBodyPart(innerBody, innerId, "");
+              }
+              else
+              {
+                  string parameterList = "";
+                  try
+                  {
+                      parameterList = ByteSegments.B(parameters, 1, parameters.Length - 1);
+                  }
+                  catch (Exception) { }
+                  if (contentType.StartsWith("text/")) reader.W();
+                  if (reader.E()) reader.W();
+                  if (reader.E()) disposition = convertNil(reader.W());
+                  string fileName = getParameterValue(parameterList, "NAME");
+                  if (!fuseAttachmentNameParam || fileName.Length == 0 && disposition.Length > 0)
+                  {
+                      string dispositionName = "";
+                      bool extended = false;
+                      while (true)
+                      {
+                          TokenReader dispositionReader = new TokenReader(disposition, true);
+                          while (dispositionReader.E() && dispositionName.Length == 0)
+                              dispositionName = getParameterValue(dispositionReader.W(), "FILENAME" + (extended ? "*" : ""));
+                          if (dispositionName.Length > 0)
+                          {
+                              if (extended && fautoDecodeHeaders)
+                                  dispositionName = decodeExtendedValue(dispositionName);
+                              break;
+                          }
+                          if (extended)
+                              break;
+                          extended = true;
+                      }
+                      if (dispositionName.Length > 0)
+                          fileName = dispositionName;
+                  }
+                  OnMessagePart(partId, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition);
+              }
+          }
+      }
+
+      //Decodes a charset'language'percent-encoded parameter value
+      private string decodeExtendedValue(string value)
+      {
+          if (ByteSegments.Jr(value))
+              return value;
+          int firstQuote = value.IndexOf("'");
+          int lastQuote = value.LastIndexOf("'");
+          string charset = "";
+          if (firstQuote != lastQuote && firstQuote != -1 && lastQuote != -1)
+          {
+              charset = ByteSegments.B(value, 0, firstQuote);
+              value = ByteSegments.O(value, lastQuote + 1);
+          }
+          if (ByteSegments.Jr(value))
+              return value;
+          byte[] bytes = ByteSegments.Mn(value, ((ClientContext)this).a.wr());
+          ByteBuffer decoded = new ByteBuffer();
+          for (int i = 0; i < bytes.Length; i++)
+          {
+              byte current = bytes[i];
+              if (current == '%' && i + 2 < bytes.Length)
+              {
+                  decoded.k((byte)(ByteSegments.Je(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
+                  i += 2;
+              }
+              else
+              {
+                  decoded.k(current);
+              }
+          }
+          return ByteSegments.MM(decoded.m(), charset);
+      }
+
+      private void processFetchResponse()
+      {
+          if (isStatusUpdate())
+              return;
+
+          TokenReader st = new TokenReader(V);
+          st.W();
+          string messageNumber = st.W();
+          st.W();
+          TokenReader items = new TokenReader(st.N(false), true);
+          if (fcurrentAction == 50)
+          {
+              this.processPartMimeHeaders(items);
+          }
+          else
+          {
+              if (ffetchOption.Contains("BODY") && !V.Contains("BODY"))
+                  return;
+              processMessageInfo(messageNumber, items);
+          }
+      }
+
+      private void processPartMimeHeaders(TokenReader items)
+      {
+          string name;
+          while ((name = items.W()).Length > 0)
+          {
+              string value = items.N(false);
+              if (ffetchPartsEnabled && ByteSegments.Z(name, "BODY[" + fpartId + ".MIME]"))
+              {
+                  HeaderBlock headers = new HeaderBlock(value);
+                  for (int i = 0; i < headers.Count(); i++)
+                  {
+                      string headerName = headers.GetName(i);
+                      if (ByteSegments.Z(headerName, "Content-Transfer-Encoding"))
+                      {
+                          fpartTransferEncoding = headers.GetValue(i);
+                      }
+                      else if (ByteSegments.Z(headerName, "Content-Type"))
+                      {
+                          ObjectList parameters = ContentParameter.ParseParameters(headers.GetValue(i));
+                          for (int j = 0; j < parameters.Size(); j++)
+                          {
+                              ContentParameter parameter = (ContentParameter)parameters.ItemAt(j);
+                              if (parameter.MatchesName("charset"))
+                                  fpartCharset = parameter.GetValue();
+                          }
+                      }
+                  }
+              }
+          }
+      }
+
+      private void processMimeHeaderResponse()
+      {
+          fheaders.Clear();
+          TokenReader st = new TokenReader(V);
+          st.W();
+          st.W();
+          st.W();
+          TokenReader items = new TokenReader(st.N(false), true);
+          string name;
+          while ((name = items.W()).Length > 0)
+          {
+              if (name.StartsWith("BODY"))
+              {
+                  string value = items.N(false);
+                  fmimePartHeaders = value.Trim();
+                  parseHeaderLines(fmimePartHeaders);
+                  return;
+              }
+          }
+      }
+
+      private void processMessageInfo(string messageNumber, TokenReader items)
+      {
+          fuid = messageNumber;
+          fsubject = "";
+          fcontentType = "";
+          fbodyEncoding = "";
+          finReplyTo = "";
+          fmessageId = "";
+          fflags = "";
+          ffrom = "";
+          fsender = "";
+          freplyTo = "";
+          fdate = "";
+          finternalDate = "";
+          fmessageData = new ByteBuffer();
+          fmessageCharset = "";
+          fgmailMessageId = "";
+          fgmailThreadId = "";
+          fgmailLabels = "";
+          fheaders.Clear();
+          fsize = 0;
+          faddresses = new ObjectList();
+
+          string name;
+          while ((name = items.W()).Length > 0)
+          {
+              string value = items.N(false);
+              if (ByteSegments.Z(name, "UID"))
+                  fuid = value;
+              else if (ByteSegments.Z(name, "FLAGS"))
+                  fflags = convertNil(value);
+              else if (ByteSegments.Z(name, "INTERNALDATE"))
+                  finternalDate = convertNil(value);
+              else if (ByteSegments.Z(name, "RFC822.SIZE"))
+                  fsize = fsizeLong = ParseLongOrZero(value);
+              else if (ByteSegments.Z(name, "ENVELOPE"))
+                  this.parseEnvelope(value);
+              else if (ByteSegments.Z(name, "BODY") || ByteSegments.Z(name, "BODYSTRUCTURE"))
+                  this.parseBodyStructure(value);
+              else if (ByteSegments.Z(name, "X-GM-THRID"))
+                  fgmailThreadId = convertNil(value);
+              else if (ByteSegments.Z(name, "X-GM-MSGID"))
+                  fgmailMessageId = convertNil(value);
+              else if (ByteSegments.Z(name, "X-GM-LABELS"))
+                  fgmailLabels = decodeMailbox(convertNil(value));
+          }
+          this.OnMessageInfo(fuid, fsubject, fdate, ffrom, fflags, fsize, fgmailMessageId, fgmailThreadId, fgmailLabels);
+      }
+
+      private void processHeaderResponse()
+      {
+          if (isStatusUpdate())
+              return;
+
+          fheaders.Clear();
+          TokenReader st = new TokenReader(V);
+          st.W();
+          st.W();
+          st.W();
+          st = new TokenReader(st.N(false), true);
+
+          string name;
+          while ((name = st.W().ToUpper()).Length > 0)
+          {
+              string value = st.N(false);
+              if (name.Equals("UID"))
+              {
+                  fuid = value;
+              }
+              else if (name.StartsWith("BODY") || name.StartsWith("RFC822"))
+              {
+                  this.parseHeaderLines(value.Trim());
+              }
+          }
+      }
+
+      private void parseHeaderLines(string headerText)
+      {
+          int sofarCount = 0;
+          if (fincludeHeaders && u())
+          {
+              oi[1].f = headerText.Length + 4;
+              OnStartTransfer(1);
+          }
+          string unfolded = ByteSegments.m(headerText);
+          string[] lines = ByteSegments.d(unfolded, "\r\n");
+
+          for (int j = 0; j < lines.Length; j++)
+          {
+              if (fincludeHeaders && u())
+              {
+                  try {
+                     b(ByteSegments.Mn(lines[j], ((ClientContext)this).a.wr()), ClientContext.hy);
+                  } catch (EngineException ge) {
+                     ((ClientContext)this).b((Exception)ge);
+                     this.C(ge);
+                  }
+                  sofarCount += (lines[j].Length + 2);
+                  OnTransfer(1, sofarCount, lines[j] + "\r\n");
+              }
+
+              // First parse field and value.
+              string field = "";
+              string line = lines[j];
+
+              if ((char.IsWhiteSpace(lines[j][0])) == false)
+              {
+                  int colpos = lines[j].IndexOf(":");
+
+                  if (colpos > 0)
+                  {
+                      field = ByteSegments.B(line, 0, colpos);
+                      line = ByteSegments.O(line, colpos + 1);
+                  }
+                  else if ((colpos == 0) && (fignoreEmptyHeaderFields))
+                  {
+                      field = ByteSegments.O(line, colpos + 1).Trim();
+                      line = "";
+                  }
+              }
+              string value = decodeHeaderValue(line);
+
+              addHeaderLine(field, value, (value.Equals(line)));
+          }
+          if (fincludeHeaders && u())
+          {
+              try {
+                 b(ClientContext.f, ClientContext.hy);
+              } catch (EngineException ge) {
+                  ((ClientContext)this).b((Exception)ge);
+                  this.C(ge);
+              }
+              sofarCount += 2;
+              OnTransfer(1, sofarCount, "\r\n");
+              OnEndTransfer(1);
+          }
+      }
+
+      private byte[] getDecodedData(int encoding, string line)
+      {
+          if (encoding == 1)
+          {
+              return ByteSegments.A(line);
+          }
+          else
+          {
+             fencoder.k(false);
+             fencoder.v(((ClientContext)this).a.m(line));
+             fencoder.N(encoding);
+              try
+              {
+                  fencoder.H();
+              } catch (EngineException) {
+                 return ClientContext.f;
+              }
+
+              return fencoder.b();
+          }
+      }
+
+      //Decodes one line of a fetched body and passes it on to the output or the message buffer.
+      private void writeBodyLine(string line, int messageSofarCount)
+      {
+      byte[] data = null;
+      bool crlf = true;
+      try{
+          string encoding = "";
+
+          if (ffetchPartsEnabled)
+          {
+              if (fcurrentAction == 21)
+                  encoding = fbodyEncoding;
+              else
+                  encoding = fpartTransferEncoding;
+          }
+
+          if ((encoding != null) && (encoding.Length > 0))
+          {
+              if (ByteSegments.Z(encoding, "quoted-printable"))
+              {
+                  data = getDecodedData(2, line);
+                  crlf = !line.EndsWith("=");
+              }
+              else if (ByteSegments.Z(encoding, "base64"))
+              {
+                  data = getDecodedData(1, line);
+                  crlf = false;
+              }
+              else if (!(ByteSegments.Z(encoding, "7bit") || ByteSegments.Z(encoding, "8bit") || ByteSegments.Z(encoding, "binary")))
+              {
+                  FireError(317, "Unknown content encoding \"" + encoding + "\".");
+              }
+          }
+      }
+      catch (EngineException ge) {
+          this.C(ge);
+          ((ClientContext)this).b((Exception)ge);
+          return;
+      }
+
+      if (data == null)
+      {
+          data = ((ClientContext)this).a.m(line);
+      }
+
+      if (crlf)
+      {
+          byte[] bytes = new byte[data.Length + 2];
+          ArrayCopier.F(data, 0, bytes, 0, data.Length);
+          ArrayCopier.F(ClientContext.hy, 0, bytes, data.Length, 2);
+          data = bytes;
+          line += "\r\n";
+      }
+
+      if (u())
+      {
+         try {
+            b(data, ClientContext.f);
+         } catch (EngineException ge) {
+            ((ClientContext)this).b((Exception)ge);
+            this.C(ge);
+         }
+      }
+      //else accumulate data in memory
+      else
+      {
+         fmessageData.p(data);
+      }
+
+      OnTransfer(1, messageSofarCount, line);
+   }
+
+      private void processBodyResponse()
+      {
+         if (isStatusUpdate())
+            return;
+
+         int literalLength = -1;
+         int messageSofarCount = 0;
+
+         //Check to see if we have a literal to retrieve
+         if (V.EndsWith("}"))
+         {
+            literalLength = int.Parse(ByteSegments.B(V, V.LastIndexOf("{") + 1, V.Length - 1));
+         }
+         else
+         {
+            int depth = 0;
+            bool inQuotes = false;
+            for (int i = 0; i < V.Length; i++)
+            {
+               char current = V[i];
+
+               if (current == '\"')
+                  inQuotes = !inQuotes;
+               else if (inQuotes && (current == '\\'))
+                  i++;
+               else if (current == '(')
+                  depth++;
+               else if (current == ')')
+                  depth--;
+            }
+
+            TokenReader x = new TokenReader(V);
+            string rest = x.j();
+            if (depth == 0)
+            {
+               if (ByteSegments.Jr(rest))
+                  return;
+               int position = V.LastIndexOf(rest);
+               if (position > 0 && V[position - 1] == '"')
+                  V = rest;
+               else
+                  return;
+            }
+         }
+
+         fmessageData = new ByteBuffer();
+         if (u() && !fincludeHeaders)
+         {
+            try
+            {
+               if (od.Length != 0)
+                  y(0L);
+            }
+            catch (EngineException gke)
+            {
+               ((ClientContext)this).b((Exception)gke);
+               this.C(gke);
+            }
+         }
+         oi[1].f = literalLength;
+         OnStartTransfer(1);
+         
+         if (literalLength < 0)
+         {
+             writeBodyLine(V, messageSofarCount);
+         }
+         else
+         {
+            while (messageSofarCount < literalLength)
+            {
+               ReadResponseBody();
+
+               if (messageSofarCount + V.Length > literalLength)
+               {
+                  V = ByteSegments.B(V, 0, literalLength - messageSofarCount);
+               }
+
+               messageSofarCount += (V.Length + 2);
+               writeBodyLine(V, messageSofarCount);
+            }
+         }
+
+         OnEndTransfer(1);
+         if ((fcurrentAction == 21) && (fbodyCharset.Length > 0))
+         {
+            fmessageCharset = fbodyCharset;
+         }
+         else if (ffetchPartsEnabled && fpartCharset.Length > 0)
+         {
+            fmessageCharset = fpartCharset;
+         }
+         else
+         {
+            fmessageCharset = "";
+         }
+    }
+
+    private void processAclResponse()
+    {
+        if (isStatusUpdate())
+            return;
+
+        TokenReader s = new TokenReader(V);
+
+        s.W();
+        s.W();
+        string mailbox = decodeMailbox(s.W());
+        string identifier = "";
+        string rights = "";
+
+        while (s.E())
+        {
+            identifier = s.W();
+            rights = s.W();
+            OnMailboxAcl(mailbox, identifier, rights);
+        }
+    }
+
+    private void sendLine(string line, bool checkOk)
+    {
+        OnTrail(0, line);
+        F(line, "\r\n");
+        OnTrail(1, V);
+        if (checkOk && !V.StartsWith("" + ftagCounter + " OK "))
+        {
+            throw new EngineException(311, "IMAP protocol error. " + V + ".");
+        }
+    }
+
+    #region Command String Methods
+    private void sendIMAPCommand(string command, string arg1, string arg2, string literal)
+    {
+        TextBuffer sb = new TextBuffer();
+        string tag = ByteSegments.JU(ftagCounter = ftagCounter + 1);
+        sb.nn(tag).nn(' ');
+        sb.nn(command);
+        if (arg1 != null)
+            sb.nn(" ").nn(arg1.Length > 0 ? arg1 : "\"\"");
+        if (arg2 != null)
+            sb.nn(" ").nn(arg2.Length > 0 ? arg2 : "\"\"");
+        if (literal != null)
+        {
+            int literalLength = ((ClientContext)this).a.m(literal).Length;
+            sb.nn(" {").nn((object)literalLength).nn("}");
+        }
+        string commandLine = sb.l();
+        OnTrail(0, commandLine);
+        F(commandLine, "\r\n");
+        if (literal != null)
+        {
+            OnTrail(1, V);
+            OnTrail(0, literal);
+            H(literal);
+            m(ClientContext.hy);
+        }
+
+        while (true)
+        {
+            OnTrail(1, V);
+            if (V.StartsWith("*"))
+            {
+                if (fresponseMode == 30)
+                {
+                    //SORT response
+                    if (fcurrentAction == 9)
+                        fsearchResponse = V;
+                    else
+                        SetMessageSet(V.StartsWith("* SORT ") ? ByteSegments.O(V, 7).Replace(' ', ',') : "");
+                }
+                else
+                {
+                    switch (fcurrentAction)
+                    {
+                        case 1:
+                        case 4:
+                        case 5:
+                        case 52:
+                            processMailboxStatus();
+                            break;
+                        case 9:
+                            if (fresponseMode == 29)
+                                processFetchResponse();
+                            else if (!this.isStatusUpdate("FETCH"))
+                                fsearchResponse = V;
+                            break;
+                        case 15:
+                        case 16:
+                            processListResponse();
+                            break;
+                        case 19:
+                        case 50:
+                            processFetchResponse();
+                            break;
+                        case 20:
+                            processHeaderResponse();
+                            break;
+                        case 21:
+                        case 22:
+                            processBodyResponse();
+                            break;
+                        case 31:
+                            processAclResponse();
+                            break;
+                        case 51:
+                            processMimeHeaderResponse();
+                            break;
+                    }
+                }
+            }
+            else if (V.StartsWith("+"))  //This is a continuation request
+            {
+                if (fcurrentAction == 2)
+                    return;
+            }
+            else if (V.StartsWith(tag))
+            {
+                if (V.StartsWith(tag + " OK "))
+                    return;
+
+                throw new EngineException(311, "IMAP protocol error. " + V + ".");
+            }
+
+            //get next line
+            ReadResponseBody();
+        }
+    }
+
+    private void sendIMAPCommand(string command)
+    {
+        sendIMAPCommand(command, null, null, null);
+    }
+    private void sendIMAPCommand(string command, string arg1)
+    {
+        sendIMAPCommand(command, arg1, null, null);
+    }
+
+    private void sendIMAPCommand(string command, string arg1, string arg2)
+    {
+        sendIMAPCommand(command, arg1, arg2, null);
+    }
+    #endregion
+
+    internal void RequireSelected()
+    {
+        if (!fmailboxSelected)
+        {
+            throw new EngineException(314, "Please select a mailbox first.");
+        }
+    }
+
+    private void validateMessageSet()
+    {
+         applySortCriteria();
+            if (fmessageSet.Length == 0)
+            {
+               throw new EngineException(315, "MessageSet cannot be empty for this Action.");
+            }
+    }
+
+    private string padParens(string term)
+    {
+        if (term.StartsWith("("))
+            return term;
+        else
+            return "(" + term + ")";
+    }
+
+    private string getFetchOption()
+    {
+        if (!falwaysReturnUids)
+            return ffetchOption;
+
+        if (ffetchOption.IndexOf("UID") != -1)
+            return ffetchOption;
+
+        string option = ffetchOption;
+        if (option.EndsWith(")"))
+            option = ByteSegments.B(option, 0, option.Length - 1);
+        option += " UID)";
+
+        return option;
+    }
+
+    public bool IsDisconnected()
+    {
+        return fcurrentAction == 0;
+    }
+
+    public void RunCommand(int aid)
+    {
+        runAction(aid);
+    }
+
+	internal override void ResetState() {
+		mw = 3;
+	}    
+
+    private void runAction(int aid)
+    {
+        performAction(aid, "");
+    }
+
+	private void performAction(int aid, string partId) {
+        if (aid == 0)
+        {
+            UT();
+            return;
+        }
+
+        lock (im)
+        {
+            if ((fcurrentAction != 0) && (aid != 0) && (fcurrentAction != 52))
+            {
+                throw new EngineException(312, "Busy performing current action.");
+            }
+
+            if (fcurrentAction == 52)
+            {
+                H("DONE\r\n");
+                OnTrail(0, "DONE");
+                return;
+            }
+
+            base.C();
+
+            if (!Ly() && aid != 2 && aid != 3)
+            {
+                //in case we got disconnected, and we are not connecting or logging out.
+                runAction(2);
+            }
+
+            fcurrentAction = aid;
+            fresponseMode = 0;
+        }
+        try
+        {
+            string uid = "";
+            string command;
+            switch (aid)
+            {
+                case 1:
+                    sendIMAPCommand("NOOP");
+                    break;
+                case 52:
+                    int previousTimeout = k();
+                    z(0);
+                    Thread previousThread = ((ITimeoutSettings)this).D;
+                    ((ISslSettings)this).C();
+                    try
+                    {
+                        sendIMAPCommand("IDLE");
+                    }
+                    finally
+                    {
+                        z(previousTimeout);
+                        W(previousThread);
+                    }
+                    break;
+
+                case 2:
+                    if (!Ly())
+                    {
+                        OnTrail(2, "Connecting to IMAP server.");
+                        fmailboxSelected = false;
+
+                        F();
+
+                        bool greetingRead = false;
+                        bool startTls = false;
+                        switch (base.i())
+                        {
+                            case 0:
+                                if (LC() == 143)
+                                    startTls = true;
+                                else
+                                    N();
+                                break;
+                            case 1:
+                                N();
+                                break;
+                            case 2:
+                                startTls = true;
+                                break;
+                        }
+
+                        if (startTls)
+                        {
+                            ReadResponseBody();
+                            greetingRead = true;
+                            OnTrail(1, V);
+                            sendIMAPCommand("");
+                            N();
+                        }
+
+                        if (!greetingRead)
+                        {
+                            ReadResponseBody();
+                            OnTrail(1, V);
+                        }
+                    }
+                    switch (oh)
+                    {
+                        case 0:
+                            //login
+                            sendIMAPCommand("LOGIN", TokenReader.K(fuser, true), TokenReader.K(fpassword, false));
+                            break;
+                        case 1:
+                            //cram md5
+                            sendIMAPCommand("AUTHENTICATE CRAM-MD5");
+                            string cramMd5Challenge = ByteSegments.O(V, V.IndexOf(" ") + 1);
+                            string cramMd5Response = ByteSegments.Js(Q(ByteSegments.JP(cramMd5Challenge), fuser, fpassword));
+                            sendLine(cramMd5Response, true);
+                            break;
+                        case 2:
+                            //NTLM
+                            sendIMAPCommand("AUTHENTICATE NTLM");
+                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ""), false);
+                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ByteSegments.O(V, V.IndexOf(" "))), true);
+                            break;
+                        case 3:
+                        case 4:
+                            //plain
+                            sendIMAPCommand("AUTHENTICATE PLAIN");
+                            PlainAuth pac = new PlainAuth();
+                            pac.SetVariant(1);
+                            sendLine(pac.BuildCredential(fuser, fpassword, fauthorizationIdentity), true);
+                            break;
+
+                        case 7:
+                            BearerAuth gaa = new BearerAuth();
+                            gaa.SetVariant(1);
+                            sendIMAPCommand("AUTHENTICATE XOAUTH2", gaa.BuildCredential(fuser, fpassword, fauthorizationIdentity));
+
+                            if (V.StartsWith("+ "))
+                            {
+                                string credsRetVal = ByteSegments.O(V, 2);
+                                credsRetVal = credsRetVal.Trim();
+                                credsRetVal = ByteSegments.Js(ByteSegments.A(credsRetVal));
+
+                                sendLine("\r\n", false); //final response
+
+                                throw new EngineException(311, "IMAP protocol error.  Invalid SASL XOAUTH2 credentials. " + credsRetVal + ".");
+                            }
+                            break;
+
+                        case 5:
+                            //DIGEST-MD5
+                            DigestAuth daa = new DigestAuth();
+                            daa.SetVariant(1);
+                            daa.SetUri("imap/" + GetLocalUserName());
+
+                            sendIMAPCommand("AUTHENTICATE DIGEST-MD5");
+                            daa.ParseChallenge(ByteSegments.O(V, V.IndexOf(" ") + 1));
+
+                            string digestCredential = daa.BuildCredential(fuser, fpassword, fauthorizationIdentity);
+                            sendLine(digestCredential.Replace("\r\n", ""), false);
+                            sendLine("", true);
+                            break;
+
+                        case 6:
+                            //GSSAPI
+                            sendIMAPCommand("AUTHENTICATE GSSAPI");
+
+                            string service = ((ISslSettings)this).g();
+
+                            if (service == null || service.Length == 0)
+                                service = "IMAP4/" + Lw();
+
+                            sendLine(this.M("Kerberos", fuser, fpassword, service, ""), false);
+                            sendLine(L(ByteSegments.O(V, V.IndexOf(" ") + 1), fuser), true);
+                            break;
+                    }
+                    break;
+                case 3:
+                    //logout
+                    if (Ly())
+                    {
+                        sendIMAPCommand("LOGOUT");
+                        OnTrail(2, "Forcing disconnection from IMAP server.");
+                        ba(false);
+                    }
+                    break;
+                case 4:
+                    //select mailbox
+                    fmailboxFlags = "";
+                    frecent = fmessageCount = 0;
+                    fuidValidity = "";
+                    sendIMAPCommand("SELECT", quoteMailbox(fmailbox));
+                    fmailboxSelected = true;
+                    break;
+                case 5:
+                    //examine mailbox
+                    fmailboxFlags = "";
+                    frecent = fmessageCount = 0;
+                    sendIMAPCommand("EXAMINE", quoteMailbox(fmailbox));
+                    fmailboxSelected = true;
+                    break;
+                case 6:
+                    sendIMAPCommand("CREATE", quoteMailbox(fmailbox));
+                    break;
+                case 7:
+                    sendIMAPCommand("DELETE", quoteMailbox(fmailbox));
+                    break;
+                case 8:
+                    sendIMAPCommand("RENAME", quoteMailbox(fmailbox), quoteMailbox(fnewMailboxName));
+                    break;
+                case 9:
+                    //search mailbox
+                    RequireSelected();
+
+                    fsearchResponse = "";
+                    fmessageInfos.Clear();
+                    string searchCmd = "";
+                    string searchCriteria = fsearchCriteria;
+                    if (fsortCriteria.Length > 0)
+                    {
+                        string charset = ((ClientContext)this).T();
+                        if (charset.Length == 0)
+                            charset = "UTF-8";
+
+                        searchCmd = "SORT (" + fsortCriteria + ") " + charset;
+                        if (searchCriteria.Length == 0)
+                        {
+                            searchCriteria = "ALL";
+                        }
+                    }
+                    else
+                    {
+                        searchCmd = "SEARCH";
+                        searchCriteria = TransformCriteria(searchCriteria);
+                    }
+
+                    if (fuseUid || falwaysReturnUids)
+                    {
+                        searchCmd = "UID " + searchCmd;
+                    }
+
+                    sendIMAPCommand(searchCmd, searchCriteria);
+
+                    TokenReader splitVals;
+                    if (fskipFetchAfterSearch)
+                    {
+                        fgmailLabels = fgmailThreadId = fgmailMessageId = finternalDate = fdate = freplyTo = fsender = ffrom = fflags = fmessageId = finReplyTo = fuid = fbodyEncoding = fcontentType = fsubject = "";
+                        this.SetMessageBody("");
+                        fsize = 0;
+                        fheaders.Clear();
+                        faddresses.Clear();
+                        splitVals = new TokenReader(fsearchResponse);
+                        splitVals.W();
+                        splitVals.W();
+                        while ((uid = splitVals.W()).Length > 0)
+                        {
+                            fuid = uid;
+                            this.OnMessageInfo(fuid, "", "", "", "", 0, "", "", "");
+                        }
+                        fuid = "";
+                    }
+                    else
+                    {
+                        splitVals = new TokenReader(fsearchResponse);
+                        splitVals.W();
+                        splitVals.W();
+                        fresponseMode = 29;
+
+                        string fetchCommand = (fuseUid || falwaysReturnUids) ? "UID FETCH" : "FETCH";
+                        while ((uid = splitVals.W()).Length > 0)
+                        {
+                            sendIMAPCommand(fetchCommand, uid, ffetchOption);
+                        }
+                    }
+                    break;
+                case 10:
+                    //append message
+                    RequireSelected();
+
+                    string message = (fheaders.Size() > 0 ? BuildHeaderText(true) + "\r\n" : "") + GetMessageBody();
+
+                    string appendArgs = null;
+
+                    if (fflags != null && fflags.Length > 0)
+                    {
+                        appendArgs = padParens(fflags);
+                    }
+
+                    if (fappendToMailboxDateTime != null && fappendToMailboxDateTime.Length > 0)
+                    {
+                        if (appendArgs != null && appendArgs.Length > 0)
+                            appendArgs += " ";
+                        else
+                            appendArgs = "";
+
+                        if (!fappendToMailboxDateTime.StartsWith("\""))
+                            appendArgs += "\"";
+                        appendArgs += fappendToMailboxDateTime;
+
+                        if (!fappendToMailboxDateTime.EndsWith("\""))
+                            appendArgs += "\"";
+                    }
+                    sendIMAPCommand("APPEND", quoteMailbox(fmailbox), appendArgs, message);
+
+                    break;
+
+                case 11:
+                    //copy message
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID COPY" : "COPY", fmessageSet, quoteMailbox(fmailbox));
+
+                    break;
+
+                case 26:
+                    //move message
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID COPY" : "COPY", fmessageSet, quoteMailbox(fmailbox));
+                    sendIMAPCommand(fuseUid ? "UID STORE" : "STORE", fmessageSet, "+FLAGS (\\Deleted)");
+
+                    break;
+
+                case 27:
+                    //mark messages deleted
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID STORE" : "STORE", fmessageSet, "+FLAGS (\\Deleted)");
+
+                    break;
+
+                case 12:
+                    RequireSelected();
+
+                    sendIMAPCommand("CHECK");
+                    break;
+
+                case 13:
+                    RequireSelected();
+
+                    sendIMAPCommand("EXPUNGE");
+                    break;
+                case 14:
+                    RequireSelected();
+
+                    sendIMAPCommand("CLOSE");
+                    break;
+                case 15:
+                    fmailboxes.Clear();
+                    sendIMAPCommand("LIST \"\"", quoteMailbox(fmailbox));
+                    break;
+                case 16:
+                    sendIMAPCommand("LSUB \"\"", quoteMailbox(fmailbox));
+                    break;
+                case 17:
+                    sendIMAPCommand("SUBSCRIBE", quoteMailbox(fmailbox));
+                    break;
+                case 18:
+                    sendIMAPCommand("UNSUBSCRIBE", quoteMailbox(fmailbox));
+                    break;
+                case 19:
+                    fmessageInfos.Clear();
+                    RequireSelected();
+                    validateMessageSet();
+
+                    command = getFetchOption();
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+                case 20:
+                    RequireSelected();
+                    validateMessageSet();
+
+                    command = (fpeek) ? "BODY.PEEK[HEADER]" : "RFC822.HEADER";
+
+                    if (falwaysReturnUids)
+                    {
+                        command = "(" + command + " UID)";
+                    }
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+
+                case 21:
+                    RequireSelected();
+                    validateMessageSet();
+
+                    if (fpartOffset > 0 || fpartLimit > 0)
+                    {
+                        command = "BODY.PEEK[]<" + ((fpartOffset == 0) ? 0 : fpartOffset - 1) + "." + ((fpartLimit > 0) ? fpartLimit - fpartOffset + 1 : 0) + ">";
+                    }
+                    else
+                    {
+                        command = (fpeek) ? "BODY.PEEK[TEXT]" : "RFC822.TEXT";
+                    }
+
+                    if (falwaysReturnUids)
+                    {
+                        command = "(" + command + " UID)";
+                    }
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+                case 50:
+                    RequireSelected();
+                    if (fpartId.Length == 0 || fpartLimit < fpartOffset)
+                    {
+                        throw new EngineException(315, "A valid PartId is required for this Action.");
+                    }
+                    command = "BODY[" + fpartId + ".MIME]";
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+                case 22:
+                    RequireSelected();
+                    if (fpartId.Length == 0 || fpartLimit < fpartOffset)
+                    {
+                        throw new EngineException(315, "A valid PartId is required for this Action.");
+                    }
+                    command = "BODY" + ((fpeek) ? ".PEEK" : "") + "[" + fpartId + "]";
+
+                    if (fpartOffset > 0 || fpartLimit > 0)
+                    {
+                        command = command + "<" + ((fpartOffset == 0) ? 0 : fpartOffset - 1) + "." + ((fpartLimit > 0) ? fpartLimit - fpartOffset + 1 : 0) + ">";
+                    }
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+                case 23:
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID STORE" : "STORE", fmessageSet, formatFlag(23));
+                    break;
+
+                case 24:
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID STORE" : "STORE", fmessageSet, formatFlag(24));
+                    break;
+                case 25:
+                    RequireSelected();
+                    validateMessageSet();
+
+                    sendIMAPCommand(fuseUid ? "UID STORE" : "STORE", fmessageSet, formatFlag(25));
+                    break;
+
+                case 31:
+                    //get acl
+                    sendIMAPCommand("GETACL", quoteMailbox(fmailbox));
+                    break;
+                case 32:
+                    //delete acl
+                    sendIMAPCommand("DELETEACL", quoteMailbox(fmailbox), faclIdentifier);
+                    break;
+                case 33:
+                    //set acl
+                    sendIMAPCommand("SETACL", quoteMailbox(fmailbox), faclIdentifier + " " + faclRights);
+                    break;
+
+                case 51:
+                    RequireSelected();
+                    validateMessageSet();
+                    fmimePartHeaders = "";
+                    command = "BODY[" + partId + ".MIME]";
+
+                    sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
+                    break;
+
+                case 28:
+                    sendIMAPCommand(frawCommand);
+                    break;
+            }
+        }
+        finally
+        {
+            lock (im)
+            {
+                fcurrentAction = 0;
+                ((ISslSettings)this).C();
+                fresponseMode = 0;
+                if (il != null)
+                {
+                    if (il.H() == 201)
+                    {
+                        try
+                        {
+                            ((ISslSettings)this).b(false, false);
+                        }
+                        catch (EngineException) { }
+                    }
+                    ((ClientContext)this).C();
+                }
+                switch (aid)
+                {
+                    case 21:
+                    case 22:
+                        base.g();
+                        break;
+                }
+            }
+        }
+    }
+
+    private string formatFlag(int aid)
+    {
+        string formatting = "";
+
+        if (aid == 24)
+        {
+            formatting += "+";
+        }
+        else if (aid == 25)
+        {
+            formatting += "-";
+        }
+
+        if (storeKeyword.Length == 0)
+        {
+            formatting = formatting + "FLAGS " + padParens(fflags);
+        }
+        else
+        {
+            formatting = formatting + storeKeyword + " " + padParens(storeArgument);
+        }
+
+        return formatting;
+    }
+
+    private string quoteMailbox(string astring)
+    {
+        astring = TokenReader.K(astring, true);
+
+        if (futf7MailboxNames)
+        {
+            try
+            {
+                astring = fencoder.eq(astring);
+            }
+            catch (IOException ioe)
+            {
+                throw new EngineException((Exception)ioe);
+            }
+        }
+
+        return astring;
+    }
+
+    private string decodeMailbox(string astring)
+    {
+        if (futf7MailboxNames)
+        {
+            try
+            {
+                astring = fencoder.ep(astring);
+            }
+            catch (IOException ioe)
+            {
+                throw new EngineException((Exception)ioe);
+            }
+        }
+
+        return astring;
+    }
+
+    private void applySortCriteria()
+    {
+        if (fsortCriteria.Length > 0)
+        {
+            RequireSelected();
+            fsearchResponse = "";
+
+            string the_sc = (GetSortCriteria().StartsWith("(")) ? "" : "(";
+            the_sc += fsortCriteria;
+            the_sc += (GetSortCriteria().EndsWith(")")) ? "" : ")";
+
+            string encoding = (((ClientContext)this).T().Length > 0) ? ((ClientContext)this).T() : "UTF-8";
+
+            string searchCriteria = (GetMessageSet().Length > 0) ? fmessageSet : ((fsearchCriteria.Length > 0) ? fsearchCriteria : "ALL");
+
+            fresponseMode = 30;
+            sendIMAPCommand(fuseUid ? "UID SORT" : "SORT", the_sc + " " + encoding + " " + searchCriteria);
+            fresponseMode = 0;
+        }
+    }
+
+    internal string BuildHeaderText(bool fold)
+    {
+        string retval = "";
+        for (int i = 0; i < fheaders.Size(); i++)
+        {
+            HeaderValue y = (HeaderValue)fheaders.ItemAt(i);
+
+            if (fold)
+            {
+                retval = retval + ((ClientContext)this).a.S(y.GetName() + ": ", y.GetValue(), 72) + "\r\n";
+            }
+            else
+            {
+                retval = retval + y.GetName() + ": " + y.GetValue() + "\r\n";
+            }
+        }
+
+        return retval;
+    }
+
+    private string decodeHeaderValue(string s)
+    {
+        s = convertNil(s);
+        if (s.Length <= 0)
+            return "";
+        if (fautoDecodeHeaders)
+            return HeaderBlock.Unfold(((ClientContext)this).a.y(s));
+        else
+            return s;
+    }
+
+    public void SetMessageBytes(byte[] data)
+    {
+        AppendMessageBytes(data, true);
+    }
+
+    public void AppendMessageBytes(byte[] data, bool reset)
+    {
+        fmessageData.T(data);
+        if (reset)
+            fmessageCharset = "";
+    }
+
+    public byte[] GetMessageBytes()
+    {
+        return fmessageData.m();
+    }
+
+    public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
+    {
+        if (fsink != null)
+        {
+            fsink.FireConnectionStatus(connectionEvent, statusCode, description);
+        }
+    }
+
+    public override void OnStartTransfer(int direction)
+    {
+        if (fsink != null)
+        {
+            fsink.FireStartTransfer(direction);
+        }
+    }
+
+    public override void OnEndTransfer(int direction)
+    {
+        if (fsink != null)
+        {
+            fsink.FireEndTransfer(direction);
+        }
+    }
+
+		public virtual void OnHeader(string field, string value) {
+            if (fsink != null)
+            {
+				fsink.FireHeader(field, value);
+            }
+		}
+
+      private void addHeaderLine(string field, string value, bool unchanged)
+      {
+         if (field.Length == 0 && (fheaderLimit == -1 || fheaders.Size() <= fheaderLimit))
+         {
+            ((HeaderValue)fheaders.Last()).AppendToken(value, unchanged);
+         }
+         else if (fheaderLimit == -1 || fheaders.Size() < fheaderLimit)
+         {
+            fheaders.Append(new HeaderValue(field, value));
+         }
+         OnHeader(field, value);
+      }
+
+    public override void OnTrail(int direction, string text)
+    {
+        ((ITimeoutSettings)this).s(0);
+        if (fsink != null)
+        {
+            fsink.FirePITrail(direction, text);
+        }
+    }
+
+    public void OnMailboxAcl(string mailbox, string identifier, string rights)
+    {
+        if (fsink != null)
+        {
+            fsink.FireMailboxACL(mailbox, identifier, rights);
+        }
+    }
+
+      public virtual void OnMailboxList(string name, string delimiter, string flags)
+      {
+          if (fmailboxLimit == -1 || (fmailboxLimit > 0 && GetMailboxEntryCount() < fmailboxLimit))
+          {
+              fmailboxes.Append(new MailboxEntry(name, delimiter, flags));
+          }
+          if (fsink != null)
+          {
+              fsink.FireMailboxList(name, delimiter, flags);
+          }
+      }
+
+      public virtual void OnMessageInfo(string id, string subject, string date, string from, string flags, long messageSize, string messageId, string threadId, string labels)
+      {
+         if (fmessageInfoLimit == -1 || (fmessageInfoLimit > 0 && GetMessageInfoCount() < fmessageInfoLimit))
+         {
+            fmessageInfos.Append(new MessageInfo2(id, subject, date, from, flags, messageSize, messageId, threadId, labels));
+         }
+
+         if (fsink != null)
+         {
+            fsink.FireMessageInfo(id, subject, date, from, flags, messageSize);
+         }
+      }
+
+      public virtual void OnMessagePart(string partId, long size, string contentType, string fileName, string encoding, string parameters, string multipartType, string contentId, string disposition)
+      {
+         if (fmessagePartLimit == -1 || (fmessagePartLimit > 0 && GetMessagePartCount() < fmessagePartLimit))
+         {
+            fmessageParts.Append(new MessagePart2(partId, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition));
+         }
+
+         if (fsink != null)
+            fsink.FireMessagePart(partId, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition);
+      }
+
+      public virtual void OnTransfer(int dir, int count, string str)
+      {
+            if (fsink != null)
+                fsink.FireTransfer(dir, count, oi[dir].g(count), str);
+      }
+
+      private string convertNil(string val)
+      {
+         if ((val == null) || (ByteSegments.Z(val, "NIL")))
+            return "";
+         else
+            return val;
+      }
+	}
+}

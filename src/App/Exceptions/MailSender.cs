@@ -1,0 +1,1221 @@
+using System;
+
+namespace App.Exceptions
+{
+  internal class MailSender: IAuthSettings
+  {
+    private int currentAction = 0;
+    private int maxHeaderLength = 72;
+    private bool useEhlo = true;
+    private bool stopOnToErrors = true;
+    private bool stopOnCcErrors = true;
+    private bool stopOnBccErrors = false;
+    private string fromAddress = "";
+    private string replyTo = "";
+    private string subject = "";
+    private string otherHeaders = "";
+    private string messageText = "";
+    private string helloName = "";
+    private string rawCommand = "";
+    private string userName = "";
+    private string password = "";
+    private string returnPath = "";
+    private MessageStreamAdapter spoolStream = null;
+    private bool keepQueue = false;
+    private byte[] messageBytes = ClientContext.f;
+    private string returnReceiptTo = "";
+    private string dispositionNotificationTo = "";
+    private int priority = 0;
+    private int importance = 0;
+    private int sensitivity = 0;
+    private IMailConfigurable eventSink = null;
+    private string dateHeader = "*";
+    private string generatedDate = "";
+    private string messageId = "*";
+    private string generatedMessageId = "";
+    private bool allowEmptyTo = false;
+    private ObjectList recipients = new ObjectList();
+    private ObjectList headers = new ObjectList();
+    private string headerText = "";
+    private bool foldHeaders = true;
+    private bool sendReset = true;
+    private string authorizationIdentity = "";
+    private string messageIdAlgorithm = "MD5";
+  
+    public MailSender(Object owner, Object context)
+      : base(owner, context)
+    {
+      if (owner is IMailConfigurable) {
+        eventSink = (IMailConfigurable)owner;
+      }
+      bv(ClientContext.hy);
+      
+      try {
+        by(4096);
+        bX(262144);
+        bG(25);
+      } catch (EngineException) {
+      }
+      
+      ResetState();
+      oj = 25;
+    }
+
+    public override void HandleCode(int code) {
+      if (code == 6) {
+        ld = true;
+      }
+      
+      base.HandleCode(code);
+    }
+    
+    protected internal override string ReadSetting(CommandArgs args) {
+      if (args.b("KeepQueue")) {
+        if (args.i()) {
+          return "" + keepQueue;
+        }
+        else {
+          keepQueue = args.H();
+        }
+      }
+      else if (args.b("MaxHeaderLength")) {
+        if (args.i()) {
+          return "" + GetMaxHeaderLength();
+        }
+        else {
+          SetMaxHeaderLength(args.j());
+        }
+      }
+      else if (args.b("AllowEmptyTo")) {
+        if (args.i()) {
+          return "" + GetAllowEmptyTo();
+        }
+        else {
+          SetAllowEmptyTo(args.H());
+        }
+      }
+      else if (args.b("Hello")) {
+        if (args.i()) {
+          return "" + GetHelloName();
+        }
+        else {
+          SetHelloName(args.N());
+        }
+      }
+      else if (args.b("StopOnBccErrors")) {
+        if (args.i()) {
+          return "" + stopOnBccErrors;
+        }
+        else {
+          stopOnBccErrors = args.H();
+        }
+      }
+      else if (args.b("StopOnToErrors")) {
+        if (args.i()) {
+          return "" + stopOnToErrors;
+        }
+        else {
+          stopOnToErrors = args.H();
+        }
+      }
+      else if (args.b("StopOnCcErrors")) {
+        if (args.i()) {
+          return "" + stopOnCcErrors;
+        }
+        else {
+          stopOnCcErrors = args.H();
+        }
+      }
+      else if (args.b("OtherHeaders")) {
+        if (args.i()) {
+          return GetOtherHeaders();
+        }
+        else {
+          SetOtherHeaders(args.C());
+        }
+      }
+      else if (args.b("ReturnPath")) {
+        if (args.i()) {
+          return GetReturnPath();
+        }
+        else {
+          SetReturnPath(args.C());
+        }
+      }
+      else if (args.b("FoldHeaders")) {
+        if (args.i()) {
+          return "" + foldHeaders;
+        }
+        else {
+          foldHeaders = args.H();
+        }
+      }
+      else if (args.b("AuthorizationIdentity")) {
+        if (args.i()) {
+          return "" + authorizationIdentity;
+        }
+        else {
+          authorizationIdentity = args.N();
+        }
+      }
+      else if (args.b("MessageIdAlgorithm")) {
+        if (args.i()) {
+          return messageIdAlgorithm;
+        }
+        else {
+          messageIdAlgorithm = args.N();
+        }
+      }
+      else if (args.b("SendRSET")) {
+        if (args.i()) {
+          return "" + sendReset;
+        }
+        else {
+          sendReset = args.H();
+        }
+      }
+      else {
+        return base.ReadSetting(args);
+      }
+      return "";
+    }
+
+    // -- External Methods --
+    public void Connect()
+    {
+      RunAction(1);
+    }
+
+    public void Disconnect()
+    {
+      RunAction(2);
+    }
+
+    public void ExpandAddress(string address)
+    {
+      recipients.Clear();
+      recipients.Add(new EnvelopeAddress("", address, "", 0));
+      RunAction(5);
+    }
+
+    public void SendQueuedFiles(string queueDir)
+    {
+      FileReference directory = new FileReference(queueDir);
+      queueDir = directory.GetPath();
+      if (!directory.Exists()) {
+        throw new EngineException(202, "Could not find QueueDir \"" + queueDir + "\".");
+      }
+      
+      string[] fileNames = directory.ListFileNames(new QueuedFileFilter());
+      if (fileNames.Length == 0) {
+        return;
+      }
+      try {
+        ConnectAndLogin();
+        for (int i = 0; i < fileNames.Length; i++) {
+          SendQueuedFile(queueDir, fileNames[i]);
+        }
+      }
+      finally {
+        ForceDisconnect();
+        C();
+      }
+    }
+
+    private void SendQueuedFile(string queueDir, string fileName)
+    {
+      ReleaseConnection();
+      FileReference file = null;
+      RandomAccessStream reader = null;
+      
+      if (!queueDir.EndsWith(FileReference.GetDirectorySeparator())) {
+        queueDir = queueDir + FileReference.GetDirectorySeparator();
+      }
+      string filePath = queueDir + fileName;
+      string baseName = ByteSegments.B(filePath, 0, filePath.LastIndexOf("."));
+      bool sent = false;
+      
+      try {
+        file = new FileReference(filePath);
+        if (!file.MoveTo(new FileReference(baseName + ".sending"))) {
+          throw new EngineException(306, "Could not create file \"" + baseName + ".sending\".");
+        }
+        
+        file = new FileReference(baseName + ".sending");
+        reader = new RandomAccessStream(file.GetPath(), "r");
+        if (sendReset) SendCommand("RSET");
+        
+        string line = "";
+        while ((line = reader.ReadLine()).Length > 0)
+        {
+          SendCommand(line);
+          if (line.Equals("DATA")) break;
+        }
+        
+        byte[] buffer = new byte[base.Ls() == 0 ? 65536 : base.Ls()];
+        int count = 0;
+        
+        HandleStartTransfer(0);
+        while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
+        {
+          e(buffer, 0, count, 2);
+        }
+        HandleEndTransfer(0);
+        
+        SendCommand(null);
+        sent = true;
+      }
+      catch (System.IO.IOException) { throw new EngineException(305, "Could not read file."); }
+      finally {
+        try {
+          if (reader != null) reader.Close();
+        }
+        catch (System.IO.IOException) { }
+        if (sent) {
+          if (keepQueue) {
+            if (!file.MoveTo(new FileReference(baseName + ".sent"))) throw new EngineException(306, "Could not create file \"" + baseName + ".sent\".");
+          }
+          else if (!file.Delete()) throw new EngineException(304, "Could not delete file \"" + baseName + ".sending\".");
+        }
+        else {
+          if (!file.MoveTo(new FileReference(baseName + ".failed"))) throw new EngineException(306, "Could not create file \"" + baseName + ".failed\".");
+        }
+      }
+    }
+
+    public string EnqueueMessage(string queueDir)
+    {
+      FileReference file = null;
+      
+      file = FileReference.CreateInDirectory(queueDir);
+      string path = file.GetPath();
+      
+      try {
+        OpenSpoolFile(path);
+        Send();
+      }
+      finally {
+        CloseSpoolFile();
+      }
+      
+      string baseName = ByteSegments.B(path, 0, path.LastIndexOf("."));
+      
+      int i = 0;
+      while (!file.MoveTo(new FileReference(baseName + ".queued")) && i < 10000) {
+        baseName = ByteSegments.B(path, 0, path.LastIndexOf(".")) + "_" + (i++).ToString();
+      }
+      return file.GetPath();
+    }
+
+    public void Reset()
+    {
+      RunAction(4);
+    }
+
+    public virtual void Send()
+    {
+      RunAction(3);
+    }
+
+    public void SendSamlMail()
+    {
+      RunAction(7);
+    }
+
+    public void SendSendMail()
+    {
+      RunAction(9);
+    }
+
+    public void SendSomlMail()
+    {
+      RunAction(8);
+    }
+
+    public void VerifyAddress(string address)
+    {
+      recipients.Clear();
+      recipients.Add(new EnvelopeAddress("", address, "", 0));
+      RunAction(6);
+    }
+
+    public void AttachStream(MessageStreamAdapter stream)
+    {
+      g(stream);
+      if (oc != null) {
+        M = "";
+      }
+    }
+    
+    // -- Internal Methods --
+    private void SendRawLine(string line)
+    {
+      LogTrail(0, line);
+      F(line, "\r\n");
+      LogTrail(1, V);
+    }
+
+    internal void SendCommand(string command)
+    {
+      SendLine(command, null);
+    }
+
+    internal void SendLine(string command, MessageStreamAdapter stream)
+    {
+      if (command != null) LogTrail(0, command);
+      if (stream != null) {
+        try {
+          stream.wP(ByteSegments.JP(command + "\r\n"));
+        }
+        catch (System.IO.IOException ex) { throw new EngineException(304, ex.Message); }
+      }
+      else {
+        F(command, "\r\n");
+        bool failed = false;
+        for (; true; hc()) {
+          LogTrail(1, V);
+          
+          int length = V.Length;
+          if (length > 0) {
+            switch (V[0]) {
+              case '1': break;
+              case '2':
+                if (length > 3) {
+                  if (currentAction == 5) {
+                    HandleExpand(ByteSegments.O(V, 4));
+                  }
+                  if (V[3] == '-') {
+                    break;
+                  }
+                }
+                return;
+              case '3':
+                return;
+              default:
+                failed = true;
+                break;
+            }
+          }
+          else {
+            failed = true;
+          }
+          
+          if (failed) {
+            throw new EngineException(161, "SMTP protocol error. " + V + ".");
+          }
+        }
+      }
+    }
+
+    private string ExtractAddress(string address)
+    {
+      int start = address.IndexOf('<') + 1;
+      int end = address.IndexOf('>');
+      
+      if (end == -1) {
+        end = address.Length;
+      }
+      if (end - start > 256) {
+        end = start + 256;
+      }
+      
+      return ByteSegments.B(address, start, end);
+    }
+
+    private ObjectList ParseHeaderList(string text)
+    {
+      ObjectList list = new ObjectList();
+      
+      HeaderBlock.ParseHeaders(list, text);
+      
+      return list;
+    }
+
+    public ObjectList GetHeaders()
+    {
+      BuildHeaders(false);
+      return headers;
+    }
+
+    public string GetHeaderText()
+    {
+      BuildHeaders(false);
+      return headerText;
+    }
+
+    private string FormatHeader(string name, string value, bool encode)
+    {
+      int lineLength = foldHeaders ? maxHeaderLength : System.Int32.MaxValue;
+      if (encode) {
+        return a.S(name, value, lineLength);
+      }
+      else {
+        return a.k(name + value, lineLength);
+      }
+    }
+
+    public void BuildHeaders(bool generate)
+    {
+      if (GetOtherHeaders().StartsWith("\r\n")) {
+        headerText = GetOtherHeaders().Substring(2);
+        headers = ParseHeaderList(headerText);
+      }
+      else {
+        TextBuffer builder = new TextBuffer();
+        
+        string to = GetToAddress();
+        if (to.Length > 0) {
+          builder.nn(FormatHeader("To: ", to, true) + "\r\n");
+        }
+        if (fromAddress.Length > 0) {
+          builder.nn(FormatHeader("From: ", fromAddress, true) + "\r\n");
+        }
+        if (a.wo().Length > 0) {
+          int index = GetOtherHeaders().ToLower().IndexOf("content-type:");
+          if (!(index != -1 && (index <= 0 || GetOtherHeaders().LastIndexOf("\r\n", index) + 2 == index))) {
+            builder.nn(FormatHeader("Content-Type: ", "text/plain; charset=" + a.wo(), false) + "\r\n");
+          }
+        }
+        if (subject.Length > 0) {
+          builder.nn(FormatHeader("Subject: ", subject, true) + "\r\n");
+        }
+        if (replyTo.Length > 0) {
+          builder.nn(FormatHeader("Reply-To: ", replyTo, true) + "\r\n");
+        }
+        string date = "";
+        if (dateHeader.Equals("*")) {
+          if (generate) {
+            generatedDate = MailboxNameEncoder.C();
+          }
+          if (generatedDate.Length > 0) {
+            date = generatedDate;
+          }
+        }
+        else {
+          date = dateHeader;
+        }
+        if (date.Length > 0) {
+          builder.nn(FormatHeader("Date: ", date, false) + "\r\n");
+        }
+        string id = "";
+        if (messageId.Equals("*")) {
+          if (generate) {
+            generatedMessageId = "<" + MessageIdGenerator.b(MessageIdGenerator.i(this, ByteSegments.Z("md5", messageIdAlgorithm) ? 6 : 7), fromAddress) + ">";
+          }
+          if (generatedMessageId.Length > 0) {
+            id = generatedMessageId;
+          }
+        }
+        else {
+          id = messageId;
+        }
+        if (id.Length > 0) {
+          builder.nn(FormatHeader("Message-Id: ", id, false) + "\r\n");
+        }
+        string cc = GetCcAddress();
+        if (cc.Length > 0) {
+          builder.nn(FormatHeader("Cc: ", cc, true) + "\r\n");
+        }
+        if (returnReceiptTo.Length > 0) {
+          builder.nn("Return-Receipt-To: " + returnReceiptTo + "\r\n");
+        }
+        if (dispositionNotificationTo.Length > 0) {
+          builder.nn("Disposition-Notification-To: " + dispositionNotificationTo + "\r\n");
+        }
+        
+        switch (priority) {
+          case 1:
+            builder.nn("Priority: Normal\r\n");
+            break;
+          case 2:
+            builder.nn("Priority: Urgent\r\n");
+            break;
+          case 3:
+            builder.nn("Priority: Non-Urgent\r\n");
+            break;
+        }
+        switch (importance) {
+          case 1:
+            builder.nn("Importance: High\r\n");
+            break;
+          case 2:
+            builder.nn("Importance: Normal\r\n");
+            break;
+          case 3:
+            builder.nn("Importance: Low\r\n");
+            break;
+        }
+        switch (sensitivity) {
+          case 1:
+            builder.nn("Sensitivity: Personal\r\n");
+            break;
+          case 2:
+            builder.nn("Sensitivity: Private\r\n");
+            break;
+          case 3:
+            builder.nn("Sensitivity: Company-Confidential\r\n");
+            break;
+        }
+        if (GetOtherHeaders().Length > 0) {
+          builder.nn(GetOtherHeaders());
+        }
+        
+        headerText = builder.l();
+        headers = ParseHeaderList(headerText);
+      }
+    }
+
+    private void SendMessage(string verb)
+    {
+      if (fromAddress.Length == 0) {
+        throw new EngineException(164, "Please specify a sender (From).");
+      }
+      bool hasTo = false;
+      for (int i = 0; i < recipients.Size(); i++) {
+        if (GetRecipient(i).T() == 0) {
+          hasTo = true;
+          break;
+        }
+      }
+      
+      if (!(hasTo || allowEmptyTo)) {
+        throw new EngineException(165, "Please specify a recepient (To).");
+      }
+      
+      if (spoolStream == null) {
+        if (sendReset) SendCommand("RSET");
+      }
+      
+      SendLine(verb + " FROM: <" + ExtractAddress((returnPath.Length > 0 ? returnPath : fromAddress)) + ">", spoolStream);
+      
+      for (int j = 0; j < recipients.Size(); j++) {
+        EnvelopeAddress recipient = GetRecipient(j);
+        if (recipient.A().Length == 0) {
+          continue;
+        }
+        try {
+          string parameters = recipient.g().Length > 0 ? " " + recipient.g() : "";
+          SendLine("RCPT TO: <" + recipient.A() + ">" + parameters, spoolStream);
+        }
+        catch (EngineException ex) {
+          if ((recipient.T() == 0 && !stopOnToErrors) || (recipient.T() == 1 && !stopOnCcErrors) || (recipient.T() == 2 && !stopOnBccErrors)) {
+            C(ex);
+          }
+          else {
+            throw ex;
+          }
+        }
+      }
+      
+      SendLine("DATA", spoolStream);
+      
+      C(GetHeaderText() + "\r\n", spoolStream);
+      byte[] body = GetMessageBytes();
+      long attachedLength = base.y();
+      long total = attachedLength + body.Length;
+      if (total != 0) {
+        oi[0].f = total;
+        base.h = 0;
+        HandleStartTransfer(0);
+        ByteBuffer buffer = new ByteBuffer().T(body);
+        f(BufferHelper.A(buffer).m(), 2, spoolStream);
+        if (attachedLength != 0) C(M, 2, 1, false, spoolStream);
+        HandleEndTransfer(0);
+      }
+      C("\r\n", spoolStream);
+      SendLine(".", spoolStream);
+    }
+
+    private void SendMail(int action)
+    {
+      BuildHeaders(true);
+      switch (action) {
+        case 8: SendMessage("SOML"); break;
+        case 7: SendMessage("SAML"); break;
+        case 9: SendMessage("SEND"); break;
+        case 3: SendMessage("MAIL"); break;
+      }
+    }
+
+    private void Expand()
+    {
+      SendCommand(a.S("EXPN ", GetToAddress(), maxHeaderLength));
+    }
+
+    private void Verify()
+    {
+      SendCommand(a.S("VRFY ", GetToAddress(), maxHeaderLength));
+      recipients.Clear();
+      recipients.Add(new EnvelopeAddress("", V, "", 0));
+    }
+    
+    protected internal virtual void ResetState()
+    {
+      generatedMessageId = generatedDate = returnPath = returnReceiptTo = dispositionNotificationTo = M = messageText = otherHeaders = subject = replyTo = fromAddress = "";
+      messageId = dateHeader = "*";
+      priority = importance = sensitivity = 0;
+      recipients.Clear();
+    }
+    
+    internal override void SetWarningLevel()
+    {
+      mw = 3;
+    }
+    
+    private void ConnectAndLogin()
+    {
+      if (!base.Ly()) {
+        string hello = helloName;
+        if (helloName.Length == 0) {
+          hello = ThreadWaiter.m();
+        }
+        LogTrail(2, "Connecting to mail server.");
+        
+        base.F();
+        bool greeted = false;
+        
+        try {
+          int sslMode = base.i();
+          if (sslMode == 1 || (sslMode == 0 && base.LC() != 25)) {
+            base.N();
+          }
+          else if (sslMode == 0 || sslMode == 2) {
+            SendCommand(null);
+            greeted = true;
+            SendCommand("HELO " + hello);
+            SendCommand("");
+            base.N();
+          }
+          
+          if (!greeted) SendCommand(null);
+          
+          bool useHelo = true;
+          if (useEhlo) {
+            try {
+              SendCommand("EHLO " + hello);
+              useHelo = false;
+            }
+            catch (EngineException) { }
+          }
+          
+          if (useHelo) {
+            SendCommand("HELO " + hello);
+          }
+          
+          ByteEncoder encoder = new ByteEncoder(null, im);
+          encoder.w = 1;
+          encoder.ew(false);
+          switch (oh) {
+            case 0: {
+              if ((userName.Length > 0 && password.Length > 0)) {
+                SendCommand("AUTH LOGIN");
+                encoder.A(ByteSegments.JP(userName));
+                encoder.i(2);
+                SendCommand(ByteSegments.Js(encoder.E()));
+                encoder.A(ByteSegments.JP(password));
+                encoder.i(2);
+                SendCommand(ByteSegments.Js(encoder.E()));
+              }
+              break;
+            }
+            case 1: {
+              SendCommand("AUTH CRAM-MD5");
+              string challenge = ByteSegments.O(V, V.IndexOf(" ") + 1);
+              string response = ByteSegments.Js(Q(ByteSegments.JP(challenge), userName, password));
+              SendCommand(response);
+              break;
+            }
+            case 2: {
+              SendCommand("AUTH NTLM " + M("NTLM", userName, password, base.Lw(), ""));
+              SendCommand(M("NTLM", userName, password, base.Lw(), ByteSegments.O(V, V.IndexOf(" "))));
+              break;
+            }
+            case 6: {
+              string servicePrincipal = ((ISslSettings) this).g();
+              if ((servicePrincipal == null || servicePrincipal.Length == 0)) servicePrincipal = "SMTP/" + base.Lw();
+              SendCommand("AUTH GSSAPI " + M("Kerberos", userName, password, servicePrincipal, ""));
+              SendCommand(L(ByteSegments.O(V, V.IndexOf(" ") + 1), userName));
+              break;
+            }
+            case 7: {
+              BearerAuth bearer = new BearerAuth();
+              bearer.H(1);
+              SendCommand("AUTH XOAUTH2 " + bearer.BuildCredential(userName, password, authorizationIdentity));
+              if (V.StartsWith("334 ")) {
+                string details = ByteSegments.O(V, 4);
+                details = details.Trim();
+                details = ByteSegments.Js(ByteSegments.A(details));
+                SendRawLine("\r\n");
+                throw new EngineException(161, "SMTP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
+              }
+              break;
+            }
+            case 4: {
+              PlainAuth plain = new PlainAuth();
+              plain.H(1);
+              SendCommand("AUTH PLAIN " + plain.BuildCredential(userName, password, authorizationIdentity));
+              break;
+            }
+          } // switch
+        }
+        catch (EngineException) {
+          ForceDisconnect();
+          throw;
+        }
+      }
+    }
+
+    private void ForceDisconnect()
+    {
+      if (base.Ly()) {
+        try {
+          LogTrail(2, "Forcing disconnection from SMTP server.");
+          SendCommand("QUIT");
+        }
+        catch (System.Exception) {  }
+        try {
+          ba(false);
+        }
+        catch (System.Exception) {  }
+      }
+    }
+
+    internal void ReleaseConnection()
+    {
+      base.C();
+    }
+
+    public bool IsIdle()
+    {
+      return (currentAction == 0);
+    }
+    
+    protected internal void RunAction(int action)
+    {
+      if (action == 0) {
+        UT();
+      }
+      else {
+        lock (im) {
+          if (currentAction != 0) {
+            throw new EngineException(166, "Busy performing current action.");
+          }
+          
+          ReleaseConnection();
+          currentAction = action;
+        }
+        
+        bool wasConnected = base.Ly() || action == 1;
+        
+        try {
+          switch (action) {
+            case 3:
+            case 7:
+            case 8:
+            case 9:
+              if (spoolStream == null) ConnectAndLogin();
+              SendMail(action);
+              break;
+            case 1: ConnectAndLogin();
+              break;
+            case 2: ForceDisconnect();
+              break;
+            case 4: ResetState();
+              break;
+            case 5: ConnectAndLogin();
+              Expand();
+              break;
+            case 6: ConnectAndLogin();
+              Verify();
+              break;
+            case 10: ConnectAndLogin();
+              if (!(rawCommand.Length <= 0)) {
+                SendCommand(rawCommand);
+              }
+              break;
+          } // switch
+        }
+        finally {
+          EngineException error = il;
+          
+          if (!wasConnected) ForceDisconnect();
+          
+          lock (im) {
+            try {
+              if (error != null) {
+                if (error.H() == 201) {
+                  ba(false);
+                }
+                throw error;
+              }
+            }
+            finally {
+              currentAction = 0;
+            }
+          }
+          
+          C();
+        }
+      }
+    }
+
+    public EnvelopeAddress GetRecipient(int index)
+    {
+      EnsureRecipient(index);
+      return (EnvelopeAddress)recipients.ItemAt(index);
+    }
+
+    internal void EnsureRecipient(int index)
+    {
+      if (!(index >= 0 && index < recipients.Size())) {
+        throw new EngineException(202, "Invalid MessageRecipientIndex");
+      }
+      if (recipients.ItemAt(index) == null) {
+        recipients.Replace(new EnvelopeAddress(), index);
+      }
+    }
+
+    public ObjectList GetRecipients()
+    {
+      return recipients;
+    }
+
+    public void SetUserName(string value)
+    {
+      userName = value != null ? value : "";
+    }
+    public string GetUserName()
+    {
+      return userName;
+    }
+    public void SetPassword(string value)
+    {
+      password = value != null ? value : "";
+    }
+    public string GetPassword()
+    {
+      return password;
+    }
+    public string GetServerDomain()
+    {
+      return base.Lw();
+    }
+    public void SetServerHost(string value)
+    {
+      try {
+        bc(value);
+      }
+      catch (EngineException ex) {
+        throw ex;
+      }
+    }
+    public int GetServerResponseCode()
+    {
+      return base.LC();
+    }
+    public void SetTimeout(int value)
+    {
+      bG(value);
+    }
+    public string GetFromAddress()
+    {
+      return fromAddress;
+    }
+    public void SetFromAddress(string value)
+    {
+      fromAddress = value != null ? value : "";
+    }
+    public void SetToAddress(string value)
+    {
+      HeaderAccessor.O(recipients, value != null ? value : "", 0);
+    }
+    public string GetToAddress()
+    {
+      return HeaderAccessor.R(recipients, 0);
+    }
+    public void SetCcAddress(string value)
+    {
+      HeaderAccessor.O(recipients, value != null ? value : "", 1);
+    }
+    public string GetCcAddress()
+    {
+      return HeaderAccessor.R(recipients, 1);
+    }
+    public void SetBccAddress(string value)
+    {
+      HeaderAccessor.O(recipients, value != null ? value : "", 2);
+    }
+    public string GetBccAddress()
+    {
+      return HeaderAccessor.R(recipients, 2);
+    }
+    public string GetReturnPath()
+    {
+      return returnPath;
+    }
+    public void SetReturnPath(string value)
+    {
+      returnPath = ByteSegments.v(value);
+    }
+    public string GetReplyTo()
+    {
+      return replyTo;
+    }
+    public void SetReplyTo(string value)
+    {
+      replyTo = value != null ? value : "";
+    }
+    public string GetDateHeader()
+    {
+      if ((dateHeader.Equals("*") && generatedDate.Length > 0)) {
+        return generatedDate;
+      }
+      else return dateHeader;
+
+    }
+    public void SetDateHeader(string value)
+    {
+      dateHeader = value;
+    }
+    public string GetSubject()
+    {
+      return subject;
+    }
+    public void SetSubject(string value)
+    {
+      subject = value != null ? value : "";
+    }
+    public virtual string GetOtherHeaders()
+    {
+      return otherHeaders;
+    }
+    public void SetOtherHeaders(string value)
+    {
+      SetOtherHeadersRaw(value);
+    }
+    protected internal string GetOtherHeadersRaw()
+    {
+      return otherHeaders;
+    }
+    protected internal void SetOtherHeadersRaw(string value)
+    {
+      otherHeaders = IAuthSettings.X(value);
+    }
+    public byte[] GetMessageBytes()
+    {
+      if (messageBytes == null) {
+        try {
+          messageBytes = a.m(messageText);
+        }
+        catch (EngineException) {
+          messageBytes = ClientContext.f;
+        }
+      }
+      return messageBytes;
+    }
+    public void SetMessageBytes(byte[] value)
+    {
+      messageBytes = value;
+    }
+    public string GetMessageText()
+    {
+      if (messageBytes != null) {
+        try {
+          return ByteSegments.MM(messageBytes, a.wo());
+        }
+        catch (EngineException) {
+          return ByteSegments.Js(messageBytes);
+        }
+      }
+      else {
+        return messageText;
+      }
+    }
+    public void SetMessageFile(string value)
+    {
+      messageText = value != null ? value : "";
+      messageBytes = null;
+    }
+    public string GetHelloName()
+    {
+      return helloName;
+    }
+    public void SetHelloName(string value)
+    {
+      helloName = value != null ? value : "";
+    }
+    public bool GetAllowEmptyTo()
+    {
+      return allowEmptyTo;
+    }
+    public void SetAllowEmptyTo(bool value)
+    {
+      allowEmptyTo = value;
+    }
+    public int GetMaxHeaderLength()
+    {
+      return maxHeaderLength;
+    }
+    public void SetMaxHeaderLength(int value)
+    {
+      maxHeaderLength = value > 0 ? value : 0;
+    }
+    public void SendRawCommand(string command)
+    {
+      rawCommand = command != null ? command : "";
+      RunAction(10);
+    }
+    public bool GetUseEhlo()
+    {
+      return useEhlo;
+    }
+    public void SetUseEhlo(bool value)
+    {
+      useEhlo = value;
+    }
+    
+    private void OpenSpoolFile(string path)
+    {
+      lock (im) {
+        try {
+          CloseSpoolFile();
+          spoolStream = (MessageStreamAdapter)(System.IO.Stream)new PassthroughStream((System.IO.Stream)(MessageStreamAdapter)new FileOpener(path));
+        }
+        catch (System.IO.IOException ex) { throw new EngineException(303, ex.Message); }
+      }
+    }
+    private void CloseSpoolFile()
+    {
+      lock (im) {
+        if (spoolStream != null) {
+          try {
+            spoolStream.wx();
+          }
+          catch (System.IO.IOException) { }
+          finally {
+            spoolStream = null;
+          }
+        }
+      }
+    }
+
+    public void SetPriority(int value)
+    {
+      priority = value;
+    }
+    public int GetPriority()
+    {
+      return priority;
+    }
+    public void SetSensitivity(int value)
+    {
+      sensitivity = value;
+    }
+    public int GetSensitivity()
+    {
+      return sensitivity;
+    }
+    public string GetReturnReceiptTo()
+    {
+      return returnReceiptTo;
+    }
+    public void SetReturnReceiptTo(string value)
+    {
+      returnReceiptTo = ByteSegments.v(value);
+    }
+    public int GetImportance()
+    {
+      return importance;
+    }
+    public void SetImportance(int value)
+    {
+      importance = value;
+    }
+    public string GetMessageId()
+    {
+      if ((messageId.Equals("*") && generatedMessageId.Length > 0)) {
+        return generatedMessageId;
+      }
+      else return messageId;
+
+    }
+    public void SetMessageId(string value)
+    {
+      if (value != null && value.Length > 0 && !value.Equals("*")) {
+        int start = 0;
+        int end = value.Length;
+        while (start < value.Length && value[start] == '<') {
+          start++;
+        }
+        while (end > start && value[end - 1] == '>') {
+          end--;
+        }
+        value = ByteSegments.B(value, start, end);
+        value = "<" + MessageIdGenerator.b(value, fromAddress) + ">";
+      }
+      
+      messageId = value;
+    }
+    public string GetDispositionNotificationTo()
+    {
+      return dispositionNotificationTo;
+    }
+    public void SetDispositionNotificationTo(string value)
+    {
+      dispositionNotificationTo = ByteSegments.v(value);
+    }
+    
+    // -- Event Handlers --
+    public override void ReportConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
+    {
+      if (eventSink != null) eventSink.FireConnectionStatus(connectionEvent, statusCode, description);
+    }
+    public override void HandleConnected(int statusCode, string description)
+    {
+      if (statusCode == 0) {
+        LogTrail(2, "Connected.");
+      }
+      else {
+        C(new EngineException(162, "Error communicating with server."));
+      }
+    }
+    public override void HandleDisconnected(int statusCode, string description)
+    {
+      if (statusCode == 0) {
+        LogTrail(2, "Disconnected.");
+      }
+      else {
+        C(new EngineException(162, "Error communicating with server."));
+      }
+    }
+    public override void HandleStartTransfer(int direction)
+    {
+      if (eventSink != null) eventSink.FireStartTransfer(direction);
+    }
+    public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
+    {
+      if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred));
+    }
+    public override void HandleEndTransfer(int direction)
+    {
+      if (eventSink != null) eventSink.FireEndTransfer(direction);
+    }
+    public override void FireError(int errorCode, string description)
+    {
+      if (eventSink != null) eventSink.FireError(errorCode, description);
+    }
+    public override void LogTrail(int direction, string message)
+    {
+      if (eventSink != null) eventSink.FirePITrail(direction, message);
+    }
+    public virtual void HandleExpand(string address)
+    {
+      if (eventSink != null) eventSink.FireExpand(address);
+    }
+
+    protected internal static byte[] greetingCodeBytes = ByteSegments.JL("220");
+    protected internal static byte[] okCodeBytes = ByteSegments.JL("250");
+    protected internal static byte[] emptyBytes = ByteSegments.JL("");
+
+  } // MailSender
+} // App.Exceptions

@@ -1,0 +1,920 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace App.Exceptions
+{
+internal class MimeMessageSession : MailSender
+{
+	//The object on which to fire events
+
+	protected ClientEventSink parent;
+
+	private MimeEngine smimeMessage;
+
+	private int action = 0;
+	private string messageBody = "";
+	private bool isMessageFinalized = false;
+
+	//The temporary file used for chunking.
+	private FileReference temporaryFile = null;
+
+	// message bodies
+	private ObjectList messageParts = new ObjectList();					// a collection of message bodies
+	private int messageTextEncoding = 1;			// the default encoding of text parts of the message
+	private bool overrideFilename = false;	// whether to use the OverrideFilename values for attachment names
+
+	//constructor
+	public MimeMessageSession(object 
+    hostObject, object syncObject) : base(hostObject, syncObject)
+	{
+		// parent is a reference to the host object's callback class.
+		if(hostObject is ClientEventSink)
+		{
+			parent = (ClientEventSink)hostObject;
+		}
+
+		smimeMessage = new MimeEngine(null, syncObject);
+
+		smimeMessage.s(1000);
+		try {
+			smimeMessage.mJ().Add((object)new MimePart());
+		} catch (EngineException) { }
+	}
+
+	public override void c(bool a)
+	{
+		if (smimeMessage != null)
+		{
+		    smimeMessage.Dispose();
+		}
+		base.c(a);
+	}
+
+	#region Properties
+	protected internal override string ReadSetting(CommandArgs a)
+	{
+		int i;
+		if (a.b("MessageTextEncoding"))
+		{
+		    if (a.i())
+		    {
+		        return Convert.ToString(messageTextEncoding);
+		    }
+		    else
+		    {
+		        messageTextEncoding = a.j();
+		    }
+		}
+		else if (a.b("OverrideFilename"))
+		{
+		    if (a.i())
+		    {
+		        return Convert.ToString(Connect());
+		    }
+		    else
+		    {
+		        SetOverrideFilename(a.H());
+		    }
+		}
+		else if (a.b("AttachmentType"))
+		{
+		    i = a.T();
+		    if (a.i())
+		    {
+		        return ((AttachmentPart)messageParts.ElementAt(i)).GetContentType();
+		    }
+		    else
+		    {
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetContentType(a.N());
+		    }
+		}
+		else if (a.b("AttachmentEncoding"))
+		{
+		    i = a.T();
+		    if (a.i())
+		    {
+		        return Convert.ToString(((AttachmentPart)messageParts.ElementAt(i)).GetEncodingCode());
+		    }
+		    else
+		    {
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetEncodingIndex(a.j());
+		    }
+		}
+		else
+		{
+		    return base.ReadSetting(a);
+		}
+		return "";
+	}
+
+	/// <summary>
+	/// Adds a plain text part to the message.
+	/// </summary>
+	public void AddTextPart(string messageText)
+	{
+		if (isMessageFinalized) { throw new EngineException(166, "Busy performing current action."); }
+
+		AddPart(new AttachmentPart(messageText, "", (MessageStreamAdapter)null, ""));
+	}
+
+	#endregion
+
+
+	#region Methods
+
+	/// <summary>
+	/// Processes all message parts and content.
+	/// </summary>
+	public override void Send()
+	{
+		RunMessage(1);
+	}
+
+	public void SendSomlMail()
+	{
+		RunMessage(0);
+	}
+
+
+	/// <summary>
+	/// Whether no action is currently in progress.
+	/// </summary>
+	public bool SendSendMail()
+	{
+		return (action == 0);
+	}
+
+
+	protected internal override void ResetState()
+	{
+		if (messageParts != null) messageParts.Clear();
+		base.ResetState();
+	}
+	//Return true for RFC.
+	protected internal virtual bool ShouldEncode()
+	{
+		 return true;
+	}
+
+	//The method called internally to actually process the message.
+	protected internal void Disconnect()
+	{
+		if (!isMessageFinalized) FinalizeMessage(ShouldEncode());
+	}
+
+	private void FinalizeMessage(bool asRFC)
+	{
+
+		int i;
+		AttachmentPart att;
+
+		if (isMessageFinalized)
+		{
+		    throw new EngineException(166, "Busy performing current action.");
+		}
+
+		smimeMessage.UH(1);
+
+		ObjectList atts = smimeMessage.mJ();
+		for (i = 0; i < GetPartCount(); i++)
+		{
+		    att = (AttachmentPart)messageParts.ElementAt(i);
+		    if (overrideFilename)
+		    {
+		        att.SetFileName(att.GetName());
+		    }
+		    atts.Add((object)att);
+		}
+
+		if (GetPartCount() > 0)
+		{
+		    if (asRFC)
+		    {
+		        temporaryFile = FileReference.CreateTempFile("ipw", "tmp");
+		        smimeMessage.UU(ByteSegments.JP(temporaryFile.GetPath()));
+		        smimeMessage.Un(3);
+		        this.messageBody = smimeMessage.mn();
+		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+		        d(temporaryFile.GetPath());
+		    }
+		    else
+		    {
+		        smimeMessage.u();
+		        messageBody = smimeMessage.mn();
+		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.MM(smimeMessage.mm(), ((ClientContext)this).a.wo()));
+		    }
+		}
+		else
+		{
+		    this.messageBody = "";
+		    SetMessageFile(GetUserName());
+		    d("");
+		}
+		isMessageFinalized = true;
+	}
+
+
+	private void RunMessage(int a)
+	{
+		if (a == 0)
+		{
+		    UT();
+		}
+		else if (a == 1)
+		{
+		    lock (im)
+		    {
+		        if (action != 0)
+		        {
+		            throw new EngineException(166, "Busy performing current action.");
+		        }
+		        
+		        this.ReleaseConnection();
+		        
+		        action = a;
+		    }
+		    
+		    try
+		    {
+		        this.Disconnect();
+		        RunAction(3);
+		    }
+		    finally
+		    {
+		        this.isMessageFinalized = false;
+		        if (temporaryFile != null)
+		        {
+		            try
+		            {
+		                temporaryFile.Delete();
+		            }
+		            catch (Exception)
+		            {
+		                this.C(new EngineException(304, "Could not delete temporary file \"" + temporaryFile.GetFileName() + "\"."));
+		            }
+		            temporaryFile = null;
+		        }
+		        
+		        lock (im)
+		        {
+		            action = 0;
+		        }
+		    }
+		}
+	}
+
+	
+
+
+	public override string GetOtherHeaders()
+	{
+		return base.GetOtherHeaders() + this.messageBody;
+	}
+
+    /// <summary>
+    /// A list of the message parts for this message.
+    /// </summary>
+    public ObjectList GetPassword()
+    {
+        return messageParts;
+    }
+
+    /// <summary>
+    /// The number of message parts for this message.
+    /// </summary>
+    public int GetPartCount()
+    {
+        return messageParts.Size();
+    }
+
+	/// <summary>
+	/// Determines whether to use the OverrideFilename values when encoding attachment
+	///  names for email transport.
+	/// </summary>
+    public bool Connect()
+    {
+        return overrideFilename;
+    }
+
+    public void SetOverrideFilename(bool a)
+    {
+        overrideFilename = a;
+    }
+
+    public void AddPart(AttachmentPart a)
+    {
+        messageParts.Add((object)a);
+    }
+
+    public string GetUserName()
+    {
+        try
+        {
+            return ByteSegments.MM(smimeMessage.Us(0), ((ClientContext)this).a.wo());
+        }
+        catch (EngineException)
+        {
+            return "";
+        }
+    }
+
+    /// <summary>
+    /// Sets the plain text body of the message.
+    /// </summary>
+    public void SetBody(string a)
+    {
+        string j;
+        if (isMessageFinalized)
+        {
+            throw new EngineException(166, "Busy performing current action.");
+        }
+        j = "ISO-2022-JP";
+        if (ByteSegments.Z(j, ((ClientContext)this).a.wo()))
+        {
+            smimeMessage.C(0, 0);
+            smimeMessage.u(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+        }
+        else
+        {
+            if (((ClientContext)this).a.wo().Length > 0)
+            {
+                smimeMessage.u(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+            }            
+            smimeMessage.C(0, messageTextEncoding);
+        }
+        smimeMessage.i(0, "text/plain");
+        smimeMessage.b(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.m(a)));
+    }
+	#endregion
+
+	#region Event Firing Methods
+
+	public override void ReportConnectionStatus(string a, int b, string c, string d)
+	{
+		if (parent != null) parent.FireConnectionStatus(a, b, c);
+	}
+
+	public override void LogTrail(int a, string b)
+	{
+		if (parent != null) parent.FirePITrail(a, b);
+	}
+
+	public override void HandleStartTransfer(int a)
+	{
+		if (parent != null) parent.FireStartTransfer(a);
+	}
+
+	public override void HandleTransfer(int a, long b, byte[] c)
+	{
+		if (parent != null) parent.FireTransfer(a, b, oi[a].g(b));
+	}
+
+	public override void HandleEndTransfer(int a)
+	{
+		if (parent != null) parent.FireEndTransfer(a);
+	}
+
+	public override void FireError(int a, string b)
+	{
+		if (parent != null) parent.FireError(a, b);
+	}
+
+	#endregion
+
+	
+}
+internal sealed class FirewallSettings : SettingsBase
+{
+
+    private bool isConnected = false;	// used internally in Set calls for Firewall | Internet::isConnected
+
+    private string firewallAuth = "";
+    private string firewallHost = "";
+    private string firewallPassword = "";
+    private int firewallPort = 0;
+    private int firewallType = 0;
+    private string firewallUser = "";
+    private bool autoDetect = false;
+    private string proxyServer = "";
+    private string proxyUser = "";
+
+    public FirewallSettings()
+    {
+    }
+    /// <summary>
+    /// A computed HTTP authorization token.
+    /// </summary>
+	public string GetAuthorization()
+	{
+		return firewallAuth;
+	}
+
+	/// <summary>
+	/// Name or IP address of firewall (optional).
+	/// </summary>
+	public string GetHost()
+	{
+		return firewallHost;
+	}
+	/// <summary>
+	/// Password for firewall (optional).
+	/// </summary>
+	public string GetPassword()
+	{
+		return firewallPassword;
+	}
+
+	/// <summary>
+	/// Firewall port (optional).
+	/// </summary>
+	public int GetPort()
+	{
+		return firewallPort;
+	}
+	/// <summary>
+	/// Firewall type.
+	/// </summary>
+	public int GetProxyType()
+	{
+		return firewallType;
+	}
+	/// <summary>
+	/// User ID for firewall (optional).
+	/// </summary>
+	public string GetUser()
+	{
+		return firewallUser;
+	}
+
+	/// <summary>
+	/// Determine whether firewall settings are detected automatically or provided explicitly.
+	/// </summary>
+	public bool GetAutoDetect()
+	{
+		return this.autoDetect;
+	}
+	/// <summary>
+	/// Indicates which proxy server was used to connect to the Internet.
+	/// </summary>
+	public string GetProxyUrl()
+	{
+		return proxyServer;
+	}
+
+	/// <summary>
+	/// User identification for proxy server.
+	/// </summary>
+	public string GetProxyNote()
+	{
+		return proxyUser;
+	}
+
+    /// <summary>
+    /// A computed HTTP authorization token.
+    /// </summary>
+	public void SetAuthorization(string a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall Authorization while connected.");
+		}
+		firewallAuth = a == null ? "" : a;
+	}
+
+	/// <summary>
+	/// Name or IP address of firewall (optional).
+	/// </summary>
+	public void SetHost(string a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall Host while connected.");
+		}
+		firewallHost = a == null ? "" : a;
+	}
+	/// <summary>
+	/// Password for firewall (optional).
+	/// </summary>
+	public void SetPassword(string a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall Password while connected.");
+		}
+		firewallPassword = a == null ? "" : a;
+		CreateAuthorization();
+	}
+
+	/// <summary>
+	/// Firewall port (optional).
+	/// </summary>
+	public void SetPort(int a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall Port while connected.");
+		}
+		firewallPort = a;
+	}
+
+	/// <summary>
+	/// Firewall type.
+	/// </summary>
+	public void SetProxyType(int a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall Type while connected.");
+		}
+		firewallType = a;
+		if (firewallPort == 0)
+		{
+		    firewallPort = (a == 1 ? 80 : 1080);
+		}
+	}
+
+	/// <summary>
+	/// User ID for firewall (optional).
+	/// </summary>
+	public void SetUser(string a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall User while connected.");
+		}
+		firewallUser = a == null ? "" : a;
+		CreateAuthorization();
+	}
+
+	/// <summary>
+	/// Determine whether firewall settings are detected automatically or provided explicitly.
+	/// </summary>
+	public void SetAutoDetect(bool a)
+	{
+		if (isConnected)
+		{
+		    throw new EngineException(211, "Cannot change Firewall AutoDetect while connected.");
+		}
+		autoDetect = a;
+	}
+
+	private void CreateAuthorization()
+	{
+		if (firewallUser.Length == 0 && firewallPassword.Length == 0)
+	    {
+	        firewallAuth = "";
+	        return;
+	    }
+
+		ByteEncoder c = new ByteEncoder(null, new Object());
+		c.w = 1;
+		c.A(ByteSegments.JP(firewallUser + ":" + firewallPassword));
+		try
+		{
+		    c.i(2);
+		}
+		catch (EngineException)
+		{
+		}
+		firewallAuth = ByteSegments.Js(c.E());
+	}
+
+	public void SetConnected( bool a)
+	{
+		isConnected = a;
+	}
+
+}
+internal sealed class ServerInfo : SettingsBase
+{
+	private string address;
+	private int encodingMethod;
+	private int encoding;
+	private bool overrideFilename;
+
+	public ServerInfo(string a, int c, int d, bool e) 
+	{
+		address = a;
+		encodingMethod = c;
+		encoding = d;
+		overrideFilename = e;
+	}
+
+	public ServerInfo() 
+	{
+		address = "";
+		encodingMethod = 0;
+		encoding = 0;
+		overrideFilename = false;
+	}
+
+	public string GetAddress()
+	{
+		return address;
+	}
+
+	public int GetPort()
+	{
+		return encodingMethod;
+	}
+
+	public int GetTimeout()
+	{
+		return encoding;
+	}
+
+	public bool IsSecure()
+	{
+		return overrideFilename;
+	}
+
+	public override object Clone()
+	{
+		return MemberwiseClone();
+	}
+}
+internal sealed class HeaderValue: SettingsBase
+{
+    public HeaderValue() : this("", "") {}
+    
+    private string theme = "";
+    private string algorithm = "";
+
+    public HeaderValue(string p, string m) 
+    {
+        theme = p;
+        algorithm = m;
+    }
+
+    public void SetName(string a)
+    {
+        theme = a;
+    }
+    public string GetName()
+    {
+        return theme;
+    }
+
+    public void SetValue(string a)
+    {
+        algorithm = a;
+    }
+    public string GetValue()
+    {
+        return algorithm;
+    }
+
+    /// <summary>
+    /// Appends a value, separated from the existing value by a space.
+    /// </summary>
+
+    public void AppendValue(string a)
+    {
+        if (algorithm.Length > 0)
+        {
+            algorithm += " ";
+        }
+        algorithm += a;
+    }
+
+    public void AppendToken(string a, bool b)
+    {
+        if (algorithm.Length > 0 && b)
+        {
+            algorithm += " ";
+        }
+
+        algorithm += a;
+    }
+
+    public bool HasName(string pki)
+    {
+        return ByteSegments.Z(pki, theme);
+    }
+
+}
+internal sealed class ContentParameter
+{
+    private string encoding;
+    private string encodingLanguage;
+
+    /// <summary>
+    /// Extracts a range of characters, optionally trimming whitespace and surrounding quotes.
+    /// </summary>
+    private static String Extract(char[] chars, int from, int to, bool trim, bool unquote)
+    {
+        if (trim)
+        {
+            while (from < chars.Length
+             && Char.IsWhiteSpace(chars[from]))
+                ++from;
+            while (to > from
+             && Char.IsWhiteSpace(chars[to - 1]))
+                --to;
+        }
+        if (unquote)
+        {
+            if (from < to && chars[from] == '"')
+                ++from;
+            if (from < to && chars[to - 1] == '"')
+                --to;
+        }
+        return new String(chars, from, to - from);
+    }
+
+    public static ObjectList ParseParameters(String rawvalue)
+    {
+        return SplitParameters(rawvalue, ';');
+    }
+
+    /** Decode 8bit data covered by RFC 2231.
+     */
+    private static String DecodePercent(string rawvalue, string encoding, string language)
+    {
+        byte[] raw = ByteSegments.JL(rawvalue);
+        ByteBuffer result =
+         new ByteBuffer();
+        result.O(encoding);
+        for (int from = 0;
+             from < raw.Length;)
+        {
+            byte b = raw[from++];
+            if ('%' == b)
+            {
+                b = ByteEncoder.M(raw, from);
+                from += 2;
+            }
+            result.C((int)b);
+        }
+        return result.d();
+    }
+
+    /**
+     * Parse a header field value.
+     * Values are ended by the given separator.
+     * Accounts for <a href="http://tools.ietf.org/html/rfc2231#section-4.1">RFC 2231</a>.
+     */
+    public static ObjectList SplitParameters(string rawvalue, char separator)
+    {
+        ObjectList result = new ObjectList();
+        int state = 0;
+        int state_from = 0;
+        int state_to = 0;
+        string attribute = "";
+        string value = "";
+        bool inquote = false;
+        char[] chars = new char[0];
+
+        if (null != rawvalue && rawvalue.Length > 0)
+        {
+            chars = rawvalue.ToCharArray();
+        }
+
+        for (state_from = state_to = 0; state_to < chars.Length; ++state_to)
+        {
+            char c = chars[state_to];
+            switch (state)
+            {
+                case 0: // Pre-FIELD
+                	if (c == ';') {
+                		state_from = state_to + 1;
+                	} else if (c == '=') {
+                	    attribute = Extract(chars, state_from, state_to, true, false);
+                	    state_from = state_to + 1;
+                        state = 1;
+                	}
+                    break;
+
+                case 1: // Pre-VALUE
+                    if (c == '"') 
+                        inquote = !inquote;
+                    else if (c == separator && !inquote) 
+                    {
+                        value = Extract(chars, state_from, state_to, true, true);
+                        result.Append(new ContentParameter(attribute, value));
+                        state_from = state_to + 1;
+                        state = 0;
+                    }
+                    break;
+            }
+        }
+        if (state == 1)
+        {
+            value = Extract(chars, state_from, state_to, true, true);
+            result.Append(new ContentParameter(attribute, value));
+        }
+
+        string rfc2231 = "";
+        string rfc2231lang = "";
+        string rfc2231enc = "";
+        ContentParameter aggre = null;
+        for (int count = 0; count < result.Size(); ++count)
+        {
+            ContentParameter anything = (ContentParameter)result.ItemAt(count);
+            attribute = anything.GetName();
+            value = anything.GetValue();
+
+            int loc = attribute.IndexOf("*0");
+            if (loc > 0) {
+                rfc2231    = ByteSegments.B(attribute, 0, loc + 1);
+                aggre      = anything;
+                anything.SetName(ByteSegments.B(attribute, 0, loc));
+            }
+            if (attribute.EndsWith("*")) {
+                if (loc < 0) {
+                    anything.SetName(ByteSegments.B(attribute, 0, attribute.Length - 1));
+                }
+                int p1 = value.IndexOf('\'', 0);
+                int p2 = value.IndexOf('\'', p1 + 1);
+                if (p1 > 0 && p2 > p1) {
+                    rfc2231enc  = ByteSegments.B(value, 0, p1);
+                    rfc2231lang = ByteSegments.B(value, p1 + 1, p2);
+                    value       = ByteSegments.O(value, p2 + 1);
+                    anything.encoding = rfc2231enc;
+                    anything.encodingLanguage = rfc2231lang;
+                }
+                anything.needDecoding = true;
+                anything.SetValue(value);
+            }
+            if (null != aggre && loc < 0) {
+                if (attribute.StartsWith(rfc2231)) {
+                    aggre.SetValue(aggre.GetValue() + value);
+                    result.RemoveItemAt(count);
+                } else {
+                    aggre    = null;
+                    rfc2231  = "";
+                }
+                --count;
+            }
+        }
+        for (int count = 0; count < result.Size(); ++count)
+        {
+            ContentParameter param = (ContentParameter)result.ItemAt(count);
+            if (param.needDecoding) param.DecodeValue();
+        }
+        return result;
+    }
+
+    /**
+     * Find an attribute in a field value.
+     */
+    public static string FindValue(ObjectList fieldValue, string attribute)
+    {
+        for (int count = 0; count < fieldValue.Size(); ++count)
+        {
+            ContentParameter attr = (ContentParameter)fieldValue.ItemAt(count);
+            if (attr.MatchesName(attribute))
+            	return attr.GetValue();
+        }
+        return "";
+    }
+
+    private string attr = "";
+    private string value = "";
+    private bool needDecoding = false;
+
+    public ContentParameter(string attr, string value)
+    {
+    	this.attr  = attr;
+    	this.value = value;
+    }
+
+    public void SetName(string attr)
+    {
+    	this.attr  = attr;
+    }
+
+    public string GetName()
+    {
+    	return attr;
+    }
+
+    public void SetValue(string value)
+    {
+    	this.value = value;
+    }
+
+    public string GetValue()
+    {
+    	return value;
+    }
+
+    public bool MatchesName(string item)
+    {
+    	return ByteSegments.Z(item, attr);
+    }
+
+    public override string ToString()
+    {
+    	return attr + "=\"" + value + "\"";
+    }
+
+    private void DecodeValue()
+    {
+        if (!needDecoding) return;
+        // decode percent encoded string. rfc2231.
+        value = DecodePercent(value, encoding, encodingLanguage);
+    }
+}
+}

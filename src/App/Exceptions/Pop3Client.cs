@@ -1,0 +1,1403 @@
+using System;
+using System.Net.Mime;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography.X509Certificates;
+
+namespace App.Exceptions
+{
+	/// <summary>
+	/// Client that retrieves mail from a POP3 server.
+	/// </summary>
+	internal class Pop3Client : IAuthSettings
+	{
+		private System.Int64 bytesReceived;
+
+		private string apopTimestamp = "";
+		private int currentAction = 0;
+		private int receiveState = 0;
+		private int messageCount = 0;
+		private long mailboxSize = 0;
+		private int messageNumber = 1;
+		private int topLineCount = 0;
+		private bool includeHeaders = false;
+		private string customCommand = "";
+		private string userName = "";
+		private string password = "";
+		private string authorizationIdentity = "";
+		private bool autoDecodeHeaders = true;
+		private string lastHeaderName = "";
+		private ObjectList headers = new ObjectList();
+		private ByteBuffer messageBody = null;
+		private int messageSize = 0;
+		private string messageUid = null;
+		private bool lineComplete = false;
+		private bool getMessageSize = false;
+		private int maxHeaders = -1;
+		private ObjectList recipients = new ObjectList();
+		private int lastHeaderIndex = -1;
+		private string lastOriginalValue = "";
+		private string messageSubject = "";
+		private string messageFrom = "";
+		private string messageDate = "";
+		private string messageCc = "";
+		private string messageReplyTo = "";
+		private string messageTo = "";
+		private string charset = "";
+		private bool allowTerminationOctetInBody = false;
+		private IEventRaiser eventSink = null;
+		private bool populateMessageText = true;
+
+		protected internal static byte[] PlusOkBytes = ByteSegments.JL("+");
+
+		protected internal static byte[] StlsBytes = ByteSegments.JL("STLS\x000D\x000A");
+
+		public Pop3Client(object pop, object ps) : base(pop, ps)
+		{
+			if ((pop is IEventRaiser))
+			{
+				eventSink = ((IEventRaiser)pop);
+			}
+			bv(ClientContext.hy);
+			try
+			{
+				by(262144);
+				bG(110);
+			}
+			catch (EngineException)
+			{
+			}
+			oj = 110;
+		}
+
+		public override void SetEventSink(object pop)
+		{
+			if ((pop is IEventRaiser))
+			{
+				eventSink = ((IEventRaiser)pop);
+			}
+			base.SetEventSink(pop);
+		}
+
+		public override void SetStateFlag(int state)
+		{
+			if ((state == 6))
+			{
+				ld = true;
+			}
+			base.SetStateFlag(state);
+		}
+
+		protected internal override string GetOption(CommandArgs option)
+		{
+			// attempt to find a match among the list of properties		
+			if (option.b("MaxHeaders"))
+			{
+				if (option.i())
+				{
+					return "" + maxHeaders;
+				}
+				else
+				{
+					maxHeaders = option.j();
+				}
+			}
+			else if (option.b("IncludeHeaders"))
+			{
+				if (option.i())
+				{
+					return "" + includeHeaders;
+				}
+				else
+				{
+					includeHeaders = option.H();
+				}
+			}
+			else if (option.b("GetMessageSize"))
+			{
+				if (option.i())
+				{
+					return "" + getMessageSize;
+				}
+				else
+				{
+					getMessageSize = option.H();
+				}
+			}
+			else if (option.b("AuthorizationIdentity"))
+			{
+				if (option.i())
+				{
+					return "" + authorizationIdentity;
+				}
+				else
+				{
+					authorizationIdentity = option.N();
+				}
+			}
+			else if (option.b("AutoDecodeHeaders"))
+			{
+				if (option.i())
+				{
+					return "" + GetAutoDecode();
+				}
+				else
+				{
+					SetAutoDecode(option.H());
+				}
+			}
+			else if (option.b("PopulateMessageText"))
+			{
+				if (option.i())
+				{
+					return "" + populateMessageText;
+				}
+				else
+				{
+					populateMessageText = option.H();
+				}
+			}
+			else if (option.b("charset") || option.b("encoding"))
+			{
+				if (!option.i()) { charset = option.C(); }
+				return base.GetOption(option);
+			}
+			else if (option.b("AllowTerminationOctetInBody"))
+			{
+				if (option.i())
+				{
+					return "" + allowTerminationOctetInBody;
+				}
+				else
+				{
+					allowTerminationOctetInBody = option.H();
+				}
+			}
+			else
+			{
+				return base.GetOption(option);
+			}
+			return "";
+		}
+
+		/// <summary>
+		///   Connects and authenticates to a POP mail server.
+		/// </summary>
+		/// <remarks>
+		///   Connects to the POP server if no connection is open yet and
+		///   authenticates with the configured user name and password.
+		/// </remarks>
+		public void BeginLogin() { StartAction(1); }
+
+		/// <summary>
+		///   Deletes the current message.
+		/// </summary>
+		/// <remarks>
+		///   Marks the message specified by the message number as deleted and
+		///   refreshes the mailbox statistics.
+		/// </remarks>
+		public void BeginDelete() { StartAction(4); }
+
+		/// <summary>
+		///   Disconnects from the server.
+		/// </summary>
+		/// <remarks>
+		///   Sends QUIT and closes the connection to the server.
+		/// </remarks>
+		public void BeginQuit() { StartAction(2); }
+
+		/// <summary>
+		///   Resets the session.
+		/// </summary>
+		/// <remarks>
+		///   Sends RSET to the server and clears the charset.
+		/// </remarks>
+		public void BeginReset() { StartAction(5); charset = ""; }
+
+		/// <summary>
+		///   Resets the receive state.
+		/// </summary>
+		public override void ha()
+		{
+			lock(im)
+			{
+				base.ha();
+				receiveState = 0;
+			}
+		}
+
+		/// <summary>
+		///   Retrieves the current message.
+		/// </summary>
+		/// <remarks>
+		///   Retrieves the message specified by the message number. If GetMessageSize
+		///   is set, the size of the message is requested first.
+		/// </remarks>
+		public void BeginRetrieve()
+		{
+			oi[1].f = getMessageSize ? GetLineCount() : 0;
+			StartAction(3);
+		}
+
+		/// <summary>
+		///   Retrieves the current message header.
+		/// </summary>
+		/// <remarks>
+		///   Returns the header of the message that is specified by the message number.
+		/// </remarks>
+		public void BeginRetrieveTop() 
+		{ 
+			int iSaveMaxLines = topLineCount;
+			topLineCount = -1; 
+			try { StartAction(3); }
+			finally { topLineCount = iSaveMaxLines; }
+		}
+
+		/// <summary>
+		///   Retrieves the scan listing of all messages.
+		/// </summary>
+		public void BeginList() { StartAction(7); }
+
+		/// <summary>
+		///   Retrieves the unique-id listing of all messages.
+		/// </summary>
+		public void BeginUidl() { StartAction(8); }
+
+		public string DecodeText(string value)
+		{ return MailboxNameEncoder.T(value); }
+
+		/// <summary>
+		///   Performs the specified action.
+		/// </summary>
+		public void BeginAction(MessageStreamAdapter action){ v(action); if (of!=null) od=""; }
+
+		private void SendCommand(string command)
+		{
+			if (command != null)
+			{
+				string trail = command;
+				if (trail.StartsWith("PASS "))
+				{
+					trail = "PASS ********";
+				}
+				else if (trail.StartsWith("AUTH PLAIN "))
+				{
+					trail = "AUTH PLAIN ********";
+				}
+				lock(im)
+				{
+					LogTrail(0, trail);
+				}
+			}
+			F(command, "\r\n");
+			lock(im)
+			{
+				LogTrail(1, base.V);
+			}
+			if (!base.V.StartsWith("+"))
+			{
+				throw new EngineException(171, "POP protocol error. " + base.V + ".");
+			}
+		}
+
+		private static void CheckCommandArgument(string value)
+		{
+			if (value.IndexOf('\r') >= 0 || value.IndexOf('\n') >= 0)
+			{
+				throw new EngineException(171, "Line breaks are not allowed in command arguments.");
+			}
+		}
+
+		private void ApplyHeaderFields()
+		{
+			int i;
+			HeaderValue sb;
+
+			for(i = 0; i < headers.Size(); i++)
+			{
+				sb = (HeaderValue)headers.ElementAt(i);
+				if (sb.HasName("subject"))
+				{
+					messageSubject = sb.GetValue();
+				}
+				else if (sb.HasName("from"))
+				{
+					messageFrom = sb.GetValue();
+				}
+				else if (sb.HasName("date"))
+				{
+					messageDate = sb.GetValue();
+				}
+				else if (sb.HasName("cc"))
+				{
+					messageCc = sb.GetValue();
+				}
+				else if (sb.HasName("reply-to"))
+				{
+					messageReplyTo = sb.GetValue();
+				}
+				else if (sb.HasName("to"))
+				{
+					messageTo = sb.GetValue();
+				}
+			}
+		}
+
+		private void ClearMessageState()
+		{
+			messageTo = messageReplyTo = messageCc = messageDate = messageFrom = messageSubject = lastHeaderName = "";
+			headers.Clear();
+			messageBody = new ByteBuffer();
+		}
+
+		private void WaitForCompletion()
+		{
+			lock(im)
+			{
+				bW(true);
+				while(receiveState != 0)
+				{
+					Up();
+				}
+			}
+
+			bW(false);
+		}
+
+		private void ReadStat()
+		{
+			SendCommand("STAT");
+			
+			int pos = base.V.IndexOf(' ', 5);
+			string num = ByteSegments.B(base.V, 4, pos);
+
+			messageCount = System.Int32.Parse(num);
+
+			num = ByteSegments.O(base.V, pos + 1);
+
+			mailboxSize = System.Int64.Parse(num);
+		}
+
+		internal void PrepareSession()
+		{
+			base.C();
+			( (ClientContext) this ) .a.wc();
+			( (ClientContext) this ) .a.k(charset);
+		}
+
+		/// <summary>
+		/// Whether the class is ready for another action.
+		/// </summary>
+		/// <remarks>
+		/// Whether the class is ready for another action.
+		/// </remarks>
+		public bool IsIdle() { return (currentAction == 0 ? true : false); }
+
+		public void StartAction(int action) { PerformAction(action); }
+
+		private void PerformAction(int action)
+		{
+			string response;
+			byte[] bytes;
+			PlainAuth sasl;
+			DigestAuth digest;
+			string challenge;
+			string host, uri;
+
+			if (action == 0) 
+			{ 
+				UT(); 
+				return; 
+			}
+
+			lock(im)
+			{
+				if (currentAction != 0)
+				{
+					throw new EngineException(174, "Busy performing current action.");
+				}
+				
+				PrepareSession();
+
+				currentAction = action;
+			}
+
+			try
+			{
+				switch(action)
+				{
+					case 1: // login
+
+						if (!base.Ly())
+						{
+							ConnectToServer();
+						}
+
+						switch(oh)
+						{
+							case 0: // user/passwd
+								CheckCommandArgument(userName);
+								CheckCommandArgument(password);
+								SendCommand("USER " + userName);
+								SendCommand("PASS " + password);
+								break;
+
+							case 1: // cram md5
+								SendCommand("AUTH CRAM-MD5");
+								response = ByteSegments.O(base.V, base.V.IndexOf(" ") + 1);
+								bytes = Q(ByteSegments.JP(response), userName, password);
+								SendCommand(ByteSegments.Jv(bytes));
+								break;
+                            case 2: // ntlm
+                                SendCommand("AUTH NTLM");
+                                SendCommand(M("NTLM", userName, password, Lw(), ""));
+                                SendCommand(M("NTLM", userName, password, Lw(), ByteSegments.O(base.V, base.V.IndexOf(" ") + 1)));
+								break;
+							case 3: // apop
+								CheckCommandArgument(userName);
+								SendCommand("APOP " + userName + " " + ComputeApopDigest());
+								break;
+							case 4: // plain
+								sasl = new PlainAuth();
+								sasl.H(1);
+								SendCommand("AUTH PLAIN " + sasl.BuildCredential(userName, password, authorizationIdentity));
+								break;
+							case 5: // digest
+								digest = new DigestAuth();
+								digest.H(1);
+								digest.SetUri("pop/" + GetHostName());
+								SendCommand("AUTH DIGEST-MD5");
+								digest.ParseChallenge(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1));
+								challenge = digest.BuildCredential(userName, password, authorizationIdentity);
+								SendCommand(challenge.Replace("\x000D\x000A", ""));
+								break;
+							case 6: // kerberos
+                                host = ((ISslSettings)this).g();
+                                if (host == null || host.Length == 0) host = "POP3/" + Lw();
+								SendCommand("AUTH GSSAPI");
+                                SendCommand(M("Kerberos", userName, password, host, ""));
+								SendCommand(L(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1), userName));
+								break;
+						}
+						ReadStat();
+						break;
+
+					case 2: // quit
+
+						if (base.Ly())
+						{
+							try
+							{
+								lock(im)
+								{
+									LogTrail(2, "Forcing disconnection from POP server.");
+								}
+
+								SendCommand("QUIT");
+							}
+							finally
+							{
+								ba(false);
+							}
+						}
+						break;
+
+					case 5: // reset
+						SendCommand("RSET");
+						break;
+
+					case 4: // delete
+						SendCommand("DELE " + messageNumber);
+						ReadStat();
+						break;
+
+					case 3: // retrieve
+                        recipients.Clear();
+						lock(im)
+						{
+							ClearMessageState();
+							switch (topLineCount)
+							{
+								case -1:
+									uri = "TOP " + messageNumber + " 0"; break;
+								case 0:
+									uri = "RETR " + messageNumber; break;
+								default:
+									uri = "TOP " + messageNumber + " " + topLineCount; break;
+							}
+						}
+
+						SendCommand(uri);
+						receiveState = 1;
+						bytesReceived = 0;
+						if (includeHeaders)
+						{
+							if (od.Length > 0)
+							{
+								try
+								{
+									y(0);
+								}
+								catch (EngineException ex)
+								{
+									( (ClientContext) this ) .b(ex);
+									C(ex);
+								}
+							}
+							OnStartTransfer(1);
+						}
+						this.WaitForCompletion();
+                        ApplyHeaderFields();
+						break;
+
+					case 7: // list
+						SendCommand("LIST");
+                        receiveState = 3;
+						this.WaitForCompletion();
+						break;
+
+					case 8: // uidl
+						SendCommand("UIDL");
+                        receiveState = 4;
+						this.WaitForCompletion();
+						break;
+
+					case 9: // stat
+						ReadStat();
+						break;
+
+					case 10: // size of the current message
+						SendCommand("LIST " + messageNumber);
+						break;
+
+					case 11: // unique id of the current message
+						SendCommand("UIDL " + messageNumber);
+						break;
+
+					case 6: // custom
+						if (customCommand.Length > 0) 
+						{ 
+							SendCommand(customCommand); 
+						}
+						break;
+				}
+			}
+			finally
+			{
+				lock(im)
+				{
+					try
+					{
+						if (il != null)
+						{
+							if (il.H() == 201) // ESecureClosedByRemote
+							{
+								try { ((ISslSettings)this).b(false, true); }
+								catch (EngineException) { }
+							}
+
+							( (ClientContext) this ) .C();
+						}
+					}
+					finally
+					{
+						currentAction = 0;
+
+						((ISslSettings)this).C();
+					}
+				}
+			}
+		}
+
+		internal override void ResetMode() 
+		{
+			mw = 3; 
+		}
+
+		private void ConnectToServer()
+		{
+			bool secure = false;
+
+			messageCount = 0;
+			mailboxSize = 0;
+			apopTimestamp = null;
+
+			LogTrail(2, "Connecting to mail server.");
+			
+			F();
+			
+			SetMessageNumber(1);
+			
+			int sslMode = base.i();
+			if (sslMode == 2 || (sslMode == 0 && base.LC() == 110))
+			{
+				ReadGreeting();
+				secure = true;
+				SendCommand("STLS");
+				N();
+			}
+			else if (sslMode == 0 || sslMode == 1)
+			{
+				N();
+			}
+
+			if (!secure) { ReadGreeting(); }
+		}
+
+		private void ReadGreeting()
+		{
+			SendCommand(null);
+			int epos = base.V.IndexOf("<");
+			if (epos > -1)
+			{
+				apopTimestamp = ByteSegments.O(base.V, epos);
+			}
+		}
+
+		private string ComputeApopDigest()
+		{
+			if (apopTimestamp == null)
+			{
+				throw new EngineException(10000, "APOP timestamp not found.");
+			}
+			return ByteSegments.x(8, ByteSegments.x(6, apopTimestamp + password));
+		}
+
+		/// <summary>
+		///  Whether header values are decoded.
+		/// </summary>
+		/// <remarks>
+		///  If set to True, encoded header values are decoded as each message
+		///  header is received.
+		/// </remarks>
+		public void SetAutoDecode(bool value) { autoDecodeHeaders = value; }
+		public bool GetAutoDecode() { return autoDecodeHeaders; }
+
+		/// <summary>
+		///  The recipients collected from the To and Cc headers.
+		/// </summary>
+		/// <remarks>
+		///  The recipients collected from the To and Cc headers.
+		/// </remarks>
+		public ObjectList GetRecipients() { return recipients; }
+
+		/// <summary>
+		/// Returns the server's host name.
+		/// </summary>
+		/// <remarks>
+		/// Returns the server's host name.
+		/// </remarks>
+		public string GetHostName() { return Lw(); }
+		public void ReportError(string value) { bc(value); }
+
+		/// <summary>
+		///   The port number.
+		/// </summary>
+		/// <remarks>
+		///   The port number used in connecting to POP servers.
+		///   The default value is 110, which is the well-known port used for POP.
+		/// </remarks>
+		public int GetLastStatus() { return base.LC(); }
+		public void SetTimeout(int value) { bG(value); }
+
+		/// <summary>
+		///  The user ID in the POP connection.
+		/// </summary>
+		/// <remarks>
+		///  The User ID that is used to authenticate to the POP server.
+		/// </remarks>
+		public string GetUserName() { return userName; }
+		public void SetUserName(string value) { userName = (value != null ? value : ""); }
+
+		/// <summary>
+		///  The password in the POP connection.
+		/// </summary>
+		/// <remarks>
+		///  The Password that is used to authenticate to the POP server.
+		/// </remarks>
+		public string GetPassword() { return password; }
+		public void SetPassword(string value) { password = (value != null ? value : ""); }
+
+		/// <summary>
+		///  The unique identifier of the current message.
+		/// </summary>
+		/// <remarks>
+		///  The unique identifier of the current message, as returned by UIDL.
+		/// </remarks>
+		public string GetMessageText()
+		{
+			if (!base.Ly())
+			{
+				return "";
+			}
+
+			if (messageUid == null)
+			{
+				try
+				{
+					PerformAction(11);
+					messageUid = ByteSegments.O(base.V, base.V.IndexOf(' ', 4) + 1);
+				}
+				catch (System.Exception e)
+				{
+					C(new EngineException(e));
+					return "";
+				}
+			}
+
+			return messageUid;
+		}
+
+		/// <summary>
+		///  The number of messages in the mailbox.
+		/// </summary>
+		/// <remarks>
+		///  The number of messages in the mailbox.
+		/// </remarks>
+		public int GetMessageCount()
+		{
+			return messageCount;
+		}
+
+		/// <summary>
+		///  The size of the mailbox.
+		/// </summary>
+		/// <remarks>
+		///  Size of the mailbox in octets.
+		/// </remarks>
+		public long GetMessageSize()
+		{
+			try
+			{
+				PerformAction(9);
+			}
+			catch (System.Exception e)
+			{
+				C(new EngineException(e));
+			}
+
+			return mailboxSize;
+		}
+
+		/// <summary>
+		///   The message to process.
+		/// </summary>
+		/// <remarks>
+		///   This property determines which message will be processed by the actions
+		///   that require a message number.
+		/// </remarks>
+		public int GetMessageNumber() { return messageNumber; }
+		public void SetMessageNumber(int value)
+		{
+			lock(im)
+			{
+				messageNumber = value < 1 ? 1 : value;
+				headers.Clear();
+				messageBody = null;
+				messageSize = 0;
+				messageUid = null;
+			}
+		}
+
+		/// <summary>
+		///  The size of the current message.
+		/// </summary>
+		/// <remarks>
+		///  The size of the current message, taken from its scan listing.
+		/// </remarks>
+		public int GetLineCount()
+		{
+			if (!base.Ly())
+			{
+				return 0;
+			}
+
+			if (messageSize == 0)
+			{
+				try
+				{
+					PerformAction(10);
+					messageSize = System.Int32.Parse(ByteSegments.O(base.V, base.V.IndexOf(' ', 4) + 1));
+				}
+				catch (System.Exception e)
+				{
+					C(new EngineException(e));
+				}
+			}
+
+			return messageSize;
+		}
+
+		/// <summary>
+		///   Maximum number of lines to transfer.
+		/// </summary>
+		/// <remarks>
+		///   Setting this property to a value greater than 0 will cause the class
+		///   to retrieve only the specified number of lines from the beginning
+		///   of a message.
+		/// </remarks>
+		public int GetTopLineCount() { return topLineCount; }
+		public void SetTopLineCount(int value) { topLineCount = (value > 0 ? value : 0); }
+
+		/// <summary>
+		///   Whether header lines are included in the received message data.
+		/// </summary>
+		/// <remarks>
+		///   If set to True, header lines are passed on as message data while
+		///   a message is retrieved.
+		/// </remarks>
+		public bool GetIncludeHeaders() { return includeHeaders; }
+		public void SetIncludeHeaders(bool value) { includeHeaders = value; }
+
+		/// <summary>
+		///   Sends a custom command to the mail server.
+		/// </summary>
+		/// <remarks>
+		///   The command is sent to the mail server as soon as it is set.
+		/// </remarks>
+		public void SetCustomCommand(string value) { customCommand = (value != null ? value : ""); PerformAction(6); }
+
+		/// <summary>
+		/// This property represents the Headers that have been received in the last message.
+		/// </summary>
+		/// <remarks>
+		/// This property represents the Headers that have been received in the last message.
+		/// </remarks>
+		public ObjectList GetMessages()
+		{
+			lock(im)
+			{
+				return headers;
+			}
+		}
+
+		/// <summary>
+		///   The text of the last message.
+		/// </summary>
+		/// <remarks>
+		///   The text of the last message.
+		/// </remarks>
+		public string GetMessageBody()
+		{
+			lock(im)
+			{
+				if (messageBody == null)
+				{
+					return "";
+				}
+
+				try
+				{
+					return messageBody.d();
+				}
+				catch (EngineException)
+				{
+					return messageBody.Q();
+				}
+			}
+		}
+
+		/// <summary>
+		///  This property contains all of the headers concatenated together.
+		/// </summary>
+		/// <remarks>
+		///  This property contains all of the headers concatenated together.
+		/// </remarks>
+		public string GetHeadersText()
+		{
+			string headersText = "";
+
+			for (int i = 0; i < headers.Size(); i++)
+			{
+				if (((HeaderValue) headers.ItemAt(i)).GetName().Length > 0) headersText += ((HeaderValue) headers.ItemAt(i)).GetName() + ":";
+				headersText += " " + ((HeaderValue) headers.ItemAt(i)).GetValue() + "\x000D\x000A";
+			}
+
+			return headersText;
+		}
+
+		public void ParseHeaderBlock(string value) { HeaderBlock.ParseHeaders(headers, value); }
+
+		internal void AppendBody(byte[] data)
+		{
+			if (messageBody == null) 
+			{ 
+				messageBody = new ByteBuffer(); 
+			}
+
+			messageBody.T(data);
+		}
+
+		public byte[] GetBodyBytes() { return messageBody == null ? ClientContext.f : messageBody.m(); }
+
+		/// <summary>
+		///   This property contains the subject of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the subject of the last message.
+		/// </remarks>
+		public string GetSubject() { return messageSubject; }
+
+		/// <summary>
+		///   This property contains the from of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the from of the last message.
+		/// </remarks>
+		public string GetFrom() { return messageFrom; }
+
+		/// <summary>
+		///   This property contains the date of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the date of the last message.
+		/// </remarks>
+		public string GetDate() { return messageDate; }
+
+		/// <summary>
+		///   This property contains the cc of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the cc of the last message.
+		/// </remarks>
+		public string GetCc() { return messageCc; }
+
+		/// <summary>
+		///   This property contains the reply to of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the reply to of the last message.
+		/// </remarks>
+		public string GetReplyTo() { return messageReplyTo; }
+
+		/// <summary>
+		///   This property contains the to of the last message.
+		/// </summary>
+		/// <remarks>
+		///   This property contains the to of the last message.
+		/// </remarks>
+		public string GetTo() { return messageTo; }
+
+		/// <summary>
+		///   Fired when the connection with the server is established or broken.
+		/// </summary>
+		/// <remarks>
+		///   The ConnectionStatus event is fired when the component successfully
+		///   connects to the mail server, or when the connection is broken.
+		/// </remarks>
+		public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireConnectionStatus(connectionEvent, statusCode, description);
+			}
+		}
+
+		/// <summary>
+		/// Fired immediately after a connection completes (or fails).
+		/// </summary>
+		/// <remarks>
+		/// StatusCode indicates the success (or failure) of the connection attempt.
+		/// </remarks>
+		public override void OnConnected(int statusCode, string description)
+		{
+			if (statusCode == 0)
+			{
+				LogTrail(2, "Connected.");
+			}
+			else
+			{
+				C(new EngineException(172, "Error communicating with server."));
+			}
+		}
+
+		/// <summary>
+		/// Fired immediately after a connection terminates.
+		/// </summary>
+		/// <remarks>
+		/// StatusCode indicates if the client is being notified of a normal or
+		/// abnormal disconnection.
+		/// </remarks>
+		public override void OnDisconnected(int statusCode, string description)
+		{
+			if (statusCode == 0)
+			{
+				LogTrail(2, "Disconnected.");
+			}
+			else
+			{
+				C(new EngineException(172, "Error communicating with server."));
+			}
+		}
+
+		private void BeginBody()
+		{
+			if (!includeHeaders)
+			{
+				if (od.Length > 0)
+				{
+					try
+					{
+						y(0);
+					}
+					catch (EngineException ex)
+					{
+						( (ClientContext) this ) .b(ex);
+						C(ex);
+					}
+				}
+			}
+			lineComplete = true;
+			receiveState = 2;
+			OnStartTransfer(1);
+			lastHeaderIndex = -1;
+			lastOriginalValue = "";
+		}
+
+		/// <summary>
+		///   Processes each line of data received from the server.
+		/// </summary>
+		/// <remarks>
+		///   Header lines are parsed into header values, body lines are passed on
+		///   as transfer data, and listing lines are reported as message list entries.
+		/// </remarks>
+		public override void OnDataReceived(byte[] data, bool lineEnd)
+		{
+			string cmd;
+
+			if (receiveState == 1 && lineEnd && data.Length == 1 && data[0] == '.')
+			{
+				BeginBody(); 
+			}
+
+			switch (receiveState)
+			{
+				case 0:
+					// discard the data. 
+					base.OnDataReceived(data, lineEnd);
+					break;
+
+				case 1: // gathering or getting headers.
+
+					if (includeHeaders)
+					{
+						try
+						{
+							b(data, lineEnd ? ClientContext.hy : ClientContext.f);
+						}
+						catch (EngineException ex) 
+						{ 
+							( (ClientContext) this ) .b(ex);
+							C(ex);
+						}
+
+						if (messageBody != null)
+						{
+							if (populateMessageText)
+							{
+								messageBody.p(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+							}
+						}
+					}
+
+					if (lineEnd)
+					{
+						if (data.Length == 0)
+						{
+							if (oi[1].f >= base.Lx().Length) { oi[1].f -= base.Lx().Length; }
+							BeginBody();
+						}
+						else
+						{
+							if (oi[1].f >= data.Length + base.Lx().Length) { oi[1].f -= data.Length + base.Lx().Length; }
+							String tab = ByteSegments.Js(data);
+							String header_name = HeaderBlock.ParseName(tab); 
+							String header_value = HeaderBlock.ParseValue(tab);
+							String orig_header_value = header_value;
+							if (autoDecodeHeaders) 
+							{
+								header_value = (( (ClientContext) this ) .a.y(header_value));
+							}
+
+							AddHeader(header_name, header_value, orig_header_value);
+
+							if (header_name.Length > 0)
+							{
+								if (ByteSegments.Z(header_name, "TO"))
+								{
+									HeaderAccessor.O(recipients, header_value,0);
+								} 
+								else if (ByteSegments.Z(header_name, "CC"))
+								{
+									HeaderAccessor.O(recipients, header_value, 1);
+								}
+							} 
+							else if ((header_value.Length > 0) && (lastHeaderIndex > -1))
+							{
+								try
+								{
+									HeaderValue SbTemp = (HeaderValue) headers.ItemAt(lastHeaderIndex);
+									if (ByteSegments.Z("TO", SbTemp.GetName()))
+									{
+										HeaderAccessor.O(recipients, SbTemp.GetValue(), 0);
+									}
+									else if (ByteSegments.Z("CC", SbTemp.GetName()))
+									{
+										HeaderAccessor.O(recipients, SbTemp.GetValue(), 1);
+									}
+								}
+								catch (EngineException e)
+								{
+									( (ClientContext) this ) .b(e);
+									C(e);
+								}
+							}
+
+							if (header_name.Length > 0) lastHeaderName = header_name;
+
+							if (ByteSegments.Z(lastHeaderName, "Content-Type"))
+							{
+								( (ClientContext) this ) .a.d(header_value);
+
+								if (messageBody != null)
+								{
+									messageBody.O(((ClientContext) this) .a.wr());
+								}
+							}
+						}
+					}
+					break;
+
+				case 2: // downloading a message.
+
+					int len = data.Length;
+
+					if (lineComplete && len > 0 && data[0] == '.')
+					{
+						len--;
+
+						// check for a terminating line.
+						if (len == 0 && (!allowTerminationOctetInBody || !ServerCapabilities.ww()))
+						{
+							g();
+							OnEndTransfer(1);
+							receiveState = 0;
+							ThreadWaiter.d(im);
+							break;
+						}
+
+						if (!allowTerminationOctetInBody || len > 0)
+						{
+							byte[] tmparray = data;
+							data = new byte[len];
+							ArrayCopier.F(tmparray, 1, data, 0, len);
+						}
+					}
+
+					lineComplete = lineEnd;
+					bytesReceived += len;
+
+					if (lineEnd) { bytesReceived += 2;}
+
+					try
+					{
+						b(data, lineEnd ? ClientContext.hy : ClientContext.f);
+					}
+					catch (EngineException ex) 
+					{ 
+						( (ClientContext) this ) .b(ex);
+						C(ex);
+					}
+
+					if (messageBody != null)
+					{
+						if (populateMessageText)
+						{
+							messageBody.p(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+						}
+					}
+
+					if (((ClientContext) this) .a.wr().Length > 0)
+					{
+						data = ByteSegments.JP( ((ClientContext)this) .a.W(data));
+					}
+					RaiseTransfer(1, bytesReceived, data, lineEnd);
+					break;
+
+				case 3:	// list
+					cmd = ((ClientContext) this) .a.W(data);
+					int pos = cmd.IndexOf(' ');
+
+					try
+					{
+						int count = System.Int32.Parse(ByteSegments.B(cmd, 0, pos));
+						int size = System.Int32.Parse(ByteSegments.O(cmd, pos + 1));
+						RaiseMessageCount(count, size);
+					}
+					catch (System.Exception)
+					{
+						receiveState = 0;
+					}
+					break;
+
+				case 4:	// uidl
+					cmd = ((ClientContext) this) .a.W(data);
+					pos = cmd.IndexOf(' ');
+
+					try
+					{
+						int count = System.Int32.Parse(ByteSegments.B(cmd, 0, pos));
+						string size = ByteSegments.O(cmd, pos + 1);
+
+						RaiseMessageList(count, size);
+					}
+					catch (System.Exception)
+					{
+						receiveState = 0;
+					}
+					break;
+			}
+		}
+
+		/// <summary>
+		///   Starts a message transfer.
+		/// </summary>
+		/// <remarks>
+		///   The StartTransfer event is fired at the start of a GET operation.
+		/// </remarks>
+		public override void OnStartTransfer(int direction)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireStartTransfer(direction);
+			}
+		}
+
+		/// <summary>
+		///   Indicates the progress of a mail transfer.
+		/// </summary>
+		/// <remarks>
+		///   The Transfer event will be fired periodically during a message GET
+		///   operation.  All bytes received are returned as Text.
+		/// </remarks>
+		public void RaiseTransfer(int direction, long bytesTransferred, byte[] text, bool lineEnd)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred), text, lineEnd);
+			}
+		}
+
+		/// <summary>
+		///   Indicates the progress of a mail transfer.
+		/// </summary>
+		/// <remarks>
+		///   The Transfer event will be fired periodically during a message transfer.
+		/// </remarks>
+		public override void OnTransferData(int direction, long bytesTransferred, byte[] text)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred), text, false);
+			}
+		}
+
+		/// <summary>
+		///   Ends a message transfer.
+		/// </summary>
+		/// <remarks>
+		///   The EndTransfer event is fired when a message transfer ends.
+		/// </remarks>
+		public override void OnEndTransfer(int direction)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireEndTransfer(direction);
+			}
+		}
+
+		public override void FireError(int ErrorCode, string Description)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireError(ErrorCode, Description);
+			}
+		}
+
+		public virtual void RaiseMessageCount(int Count, int Size)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireMessageList(Count, "", Size);
+			}
+		}
+
+		public virtual void RaiseMessageList(int Count, string Size)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FireMessageList(Count, Size, 0);
+			}
+		}
+
+		/// <summary>
+		///   Shows the commands exchanged with the mail server.
+		/// </summary>
+		/// <remarks>
+		///   The PITrail event shows the commands sent to and the responses received
+		///   from the mail server.
+		/// </remarks>
+		public override void LogTrail(int direction, string Message)
+		{
+			if (eventSink != null)
+			{
+				eventSink.FirePITrail(direction, Message);
+			}
+		}
+
+		/// <summary>
+		///   This event is fired once for each message header received.
+		/// </summary>
+		/// <remarks>
+		///   This event is fired once for each message header received.
+		/// </remarks>
+		public virtual void AddHeader(string Field, string Value, string Orig)
+		{
+			// some POPs do not properly return enough lines for multipart messages.
+			// handle this situation by reconstructing the headers.
+
+			HeaderValue sb;
+
+			if ((Field.Length == 0) && ((maxHeaders == -1) || (headers.Size() <= maxHeaders)))
+			{
+				// only use this in spec-violating situations.
+				sb = (HeaderValue) headers.Last();
+				Orig = Orig.Trim();
+				if ((autoDecodeHeaders && lastOriginalValue.EndsWith("?=")) && (Orig.StartsWith("=?")))
+				{
+					sb.SetValue(sb.GetValue() + Value);
+				}
+				else
+				{
+					sb.AppendValue(Value);
+				}
+			}
+			else
+			{
+				if ((maxHeaders == -1) || (headers.Size() < maxHeaders))
+				{
+					headers.Append(new HeaderValue(Field, Value));
+					lastHeaderIndex = (headers.Size() - 1);
+				}
+			}
+
+			lastOriginalValue = Orig;
+
+			if (eventSink != null)
+			{
+				eventSink.FireHeader(Field, Value);
+			}
+		}
+	}
+}

@@ -1,0 +1,1170 @@
+using System;
+
+
+
+using System.Collections;
+ 
+
+
+
+namespace App.Exceptions
+{
+	internal sealed class SecureMailer : ClientContext, ISmimeComponent
+	{
+		protected internal int Operation;
+		protected internal int KeySize;
+		
+		protected internal bool RawFlag;
+		
+		protected internal bool Detached;
+		
+		protected internal MimeEngine MimeTree;
+		
+		protected internal bool ApplyBase64Encoding = true;
+		
+		protected internal bool SkipBase64Encoding = false;
+		
+		protected internal int HashAlgorithmCode = 0;
+		
+		protected internal bool OwnsInputStream = false;
+		
+		protected internal bool OwnsOutputStream = false;
+		
+		protected internal bool GenerateTimestamp = true;
+		
+		protected internal bool SignerIncluded = false;
+		
+		protected internal bool IncludeHeaders = false;
+		
+		protected internal bool IncludeInternalHeaders = true;
+		
+		protected internal bool ParseInternalHeaders = true;
+		
+		protected internal bool UseCryptoApi = false;
+		
+		protected internal ObjectList HeaderList = new ObjectList();
+		
+		protected internal ObjectList Recipients = new ObjectList();
+		
+		protected internal ObjectList VerifiedCertificates = new ObjectList();
+		
+		protected internal string PendingText = "";
+		
+		protected internal string Buffer = "";
+		
+		protected internal string DefaultContentType = "";
+		
+		protected internal string CipherOid = "";
+		
+		protected internal string DigestAlgorithm = "";
+		
+		protected internal string ContentHeader = "";
+		
+		protected internal string Csp = "";
+		
+		protected internal string RecipientCert = "";
+		
+		protected internal string RecipientCertFile = "";
+		
+		protected internal string SmimeCapabilities = "";
+		
+		protected internal byte[] Digest = ClientContext.f;
+		
+		protected internal byte[] ComputedHash = ClientContext.f;
+		
+		protected internal MessageStreamAdapter InputStream = null;
+		
+		protected internal MessageStreamAdapter OutputStream = null;
+		
+		protected internal HashComputer HashEngine = null;
+		
+		protected internal CertificateHandle SigningCertificate = null;
+		
+		protected internal CertificateHandle EncryptionCertificate = null;
+		
+		protected internal CertificateHandle VerifyCertificate = null;
+		
+		protected internal CertificateHandle RecipientCertificate = null;
+		
+		protected internal ObjectList ExtraCertificates = new ObjectList();
+		
+		
+		protected internal System.Collections.Hashtable DnNames = new System.Collections.Hashtable();
+		
+		private object  eventSink = null;
+		
+		private ISmimeComponent component = null;
+		
+		public SecureMailer(object owner, object context) : base(context)
+		{
+			if (owner is ISmimeComponent)
+			{
+				component = (ISmimeComponent) owner;
+			}
+			MimeTree = new MimeEngine(null, context);
+			Reset();
+			
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "1.2.840.113549.1.9.1", (System.Object) "E"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.3", (System.Object) "CN"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.6", (System.Object) "C"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.7", (System.Object) "L"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.8", (System.Object) "S"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.9", (System.Object) "STREET"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.10", (System.Object) "O"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.11", (System.Object) "OU"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.12", (System.Object) "T"); 
+			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.17", (System.Object) "PostalCode"); 
+		}
+		
+		public System.String GetSetting(CommandArgs option)
+		{
+			return o(option);
+		}
+		
+		protected internal override System.String o(CommandArgs option)
+		{
+			{
+				if (option.b("GenerateSignatureTimestamp"))
+				{
+					if (UseCryptoApi)
+					{
+						throw new EngineException(204, "Generating timestamps is not configurable when using the Crypto API.");
+					}
+					if (!option.i())
+					{
+						this.GenerateTimestamp = option.H();
+						return "";
+					}
+					else
+					{
+						return "" + this.GenerateTimestamp;
+					}
+				}
+				if (option.b("IncludeHeaders"))
+				{
+					if (!option.i())
+					{
+						IncludeHeaders = option.H();
+						return "";
+					}
+					else
+					{
+						return this.IncludeHeaders ? "True" : "False";
+					}
+				}
+				if (option.b("RecipientCert"))
+				{
+					if (!option.i())
+					{
+						RecipientCert = option.C();
+						return "";
+					}
+					else
+					{
+						return this.RecipientCert;
+					}
+				}
+				if (option.b("RecipientCertFile"))
+				{
+					if (!option.i())
+					{
+						RecipientCertFile = option.C();
+						return "";
+					}
+					else
+					{
+						return this.RecipientCertFile;
+					}
+				}
+				if (option.b("ApplyB64Encoding"))
+				{
+					if (!option.i())
+					{
+						this.ApplyBase64Encoding = option.H();
+						this.SkipBase64Encoding = !this.ApplyBase64Encoding;
+						return "";
+					}
+					else
+					{
+						return "" + this.ApplyBase64Encoding;
+					}
+				}
+				if (option.b("ParseInternalHeaders"))
+				{
+					if (!option.i())
+					{
+						ParseInternalHeaders = option.H();
+						return "";
+					}
+					else
+					{
+						return this.ParseInternalHeaders ? "True" : "False";
+					}
+				}
+				if (option.b("IncludeInternalHeaders"))
+				{
+					if (!option.i())
+					{
+						this.IncludeInternalHeaders = option.H();
+						return "";
+					}
+					else
+					{
+						return "" + this.IncludeInternalHeaders;
+					}
+				}
+				 if (option.b("SMIMECapabilities"))
+				{
+					if (option.i())
+					{
+						return this.SmimeCapabilities;
+					}
+				}
+				if (option.b("UseCryptoAPI"))
+				{
+					if (!option.i())
+					{
+						this.UseCryptoApi = option.H();
+						return "";
+					}
+					else
+					{
+						return "" + this.UseCryptoApi;
+					}
+				}
+				if (option.b("CSP"))
+				{
+					if (!UseCryptoApi)
+					{
+						throw new EngineException(204, "Getting the CSP is not available when not using the Crypto API.");
+					}
+					if (!option.i())
+					{
+						SetCsp(option.N());
+						return "";
+					}
+					else
+					{
+						return GetCsp();
+					}
+				}
+				return base.o(option);
+			}
+		}
+		
+		public void  SetInputStream(MessageStreamAdapter stream)
+		{
+			InputStream = stream;
+		}
+		
+		public void  SetOutputStream(MessageStreamAdapter stream)
+		{
+			OutputStream = stream;
+		}
+		
+		public void  AddCertificate(byte[] data)
+		{
+			CertificateHandle certificate = new CertificateHandle(data);
+			Recipients.Add(certificate);
+		}
+		
+		public void  Sign()
+		{
+			RunOperation(2);
+		}
+		
+		public void  Encrypt()
+		{
+			RunOperation(3);
+		}
+		
+		public void  SignAndEncrypt()
+		{
+			RunOperation(4);
+		}
+		
+		public void  Verify()
+		{
+			RunOperation(5);
+		}
+		
+		public void  VerifyOpaque()
+		{
+			RunOperation(6);
+		}
+		
+		public void  Decrypt()
+		{
+			RunOperation(7);
+		}
+		
+		public void  ResetAll()
+		{
+			RunOperation(1);
+		}
+		
+		public void  SetSigningCertificate(CertificateHandle certificate)
+		{
+			SigningCertificate = certificate;
+		}
+		
+		public CertificateHandle GetSigningCertificate()
+		{
+			return SigningCertificate;
+		}
+		
+		public void  SetEncryptionCertificate(CertificateHandle certificate)
+		{
+			EncryptionCertificate = certificate;
+		}
+		
+		public CertificateHandle GetEncryptionCertificate()
+		{
+			return EncryptionCertificate;
+		}
+		
+		public void  SetRaw(bool value)
+		{
+			RawFlag = value;
+		}
+		
+		public bool IsRaw()
+		{
+			return RawFlag;
+		}
+		
+		public void  SetAlgorithm(System.String  algorithm)
+		{
+			algorithm = algorithm.ToUpper();
+			CipherOid = ByteSegments.v(algorithm);
+			if (CipherOid.Equals("RC2CBC40"))
+			{
+				KeySize = 40;
+			}
+			else if (CipherOid.Equals("RC2CBC64"))
+			{
+				KeySize = 64;
+			}
+			else if (CipherOid.Equals("RC2CBC128"))
+			{
+				KeySize = 128;
+			}
+			else if (CipherOid.Equals("AESCBC128"))
+			{
+				KeySize = 128;
+			}
+			else if (CipherOid.Equals("AESCBC192"))
+			{
+				KeySize = 192;
+			}
+			else if (CipherOid.Equals("AESCBC256"))
+			{
+				KeySize = 256;
+			}
+			else
+			{
+				KeySize = 0;
+			}
+			CipherOid = AlgorithmOid.ToOid(CipherOid);
+			if ((CipherOid.Equals("1.2.840.113549.3.2") || CipherOid.Equals("2.16.840.1.101.3.4.1.2")) && KeySize == 0)
+			{
+				KeySize = 128;
+			}
+		}
+		
+		public System.String GetAlgorithm()
+		{
+			return CipherOid;
+		}
+		
+		public void  SetDetached(bool value)
+		{
+			Detached = value;
+		}
+		
+		public bool IsDetached()
+		{
+			return Detached;
+		}
+		
+		public void  SetContentHeader(System.String  header)
+		{
+			ContentHeader = ByteSegments.v(header);
+		}
+		
+		public System.String GetContentHeader()
+		{
+			return ContentHeader;
+		}
+		
+		public byte[] GetDigest()
+		{
+			return Digest;
+		}
+		
+		public void  SetDigest(byte[] data)
+		{
+			Digest = ByteSegments.y(data);
+		}
+		
+		public void  SetSignerIncluded(bool value)
+		{
+			SignerIncluded = value;
+		}
+		
+		public bool IsSignerIncluded()
+		{
+			return SignerIncluded;
+		}
+		
+		public ObjectList GetHeaders()
+		{
+			return HeaderList;
+		}
+		
+		public System.String GetHeadersText()
+		{
+			System.String  text = "";
+			int index = 0;
+			while (index < HeaderList.Size())
+			{
+				if (((HeaderValue)HeaderList.ItemAt(index)).GetName().Length > 0)
+				{
+					text = text + ((HeaderValue)HeaderList.ItemAt(index)).GetName() + ":";
+				}
+                text = text + " " + ((HeaderValue)HeaderList.ItemAt(index)).GetValue() + "\r\n";
+				index++;
+			}
+			return text;
+		}
+		
+		public void  ParseHeaders(System.String  text)
+		{
+			HeaderBlock.ParseHeaders(HeaderList, text);
+		}
+		
+		public bool IsSignedMessage()
+		{
+			System.String  text = this.GetHeadersText().ToLower();
+			if (text.IndexOf("application/pkcs7-signature") != - 1)
+				return true;
+			else if (text.IndexOf("application/x-pkcs7-signature") != - 1)
+				return true;
+			else if (text.IndexOf("signed-data") != - 1)
+				return true;
+			return false;
+		}
+		
+		public bool IsEnvelopedMessage()
+		{
+			System.String  text = this.GetHeadersText().ToLower();
+			if (text.IndexOf("application/pkcs7-mime") != - 1)
+				return true;
+			else if (text.IndexOf("application/x-pkcs7-mime") != - 1)
+				return true;
+            else if (text.ToLower().IndexOf("enveloped-data") != -1)
+                return true;
+			return false;
+		}
+		
+		public ObjectList GetRecipients()
+		{
+			return Recipients;
+		}
+		
+		public ObjectList GetVerifiedCertificates()
+		{
+			return VerifiedCertificates;
+		}
+		
+		public System.String GetDigestAlgorithm()
+		{
+			return DigestAlgorithm;
+		}
+
+        public void SetDigestAlgorithm(string algorithm)
+		{
+			algorithm = algorithm.ToUpper();
+			DigestAlgorithm = AlgorithmOid.ToOid(ByteSegments.v(algorithm));
+		}
+
+        protected internal string GetCsp()
+		{
+			return Csp;
+		}
+
+        protected internal void SetCsp(string value)
+		{
+			Csp = value;
+		}
+		
+		public System.String BuildHeaders()
+		{
+			System.String  text = "";
+			int index = 0;
+			while (index < HeaderList.Size())
+			{
+				HeaderValue header = (HeaderValue) HeaderList.ItemAt(index);
+                if (header.GetName().Length > 0)
+				{
+					text = text + header.GetName() + ": ";
+				}
+                text = text + header.GetValue() + "\r\n";
+				index++;
+			}
+			return text;
+		}
+		
+		private SmimeEventSink GetEventSink()
+		{
+			if (eventSink == null)
+			{
+				eventSink = new SmimeEventSink(this);
+			}
+			return (SmimeEventSink) eventSink;
+		}
+		
+		protected internal void  ComputeHash(byte[] data)
+		{
+			System.String  algorithm = "";
+			if (HashAlgorithmCode == 2)
+			{
+				algorithm = "md5";
+			}
+			else if (HashAlgorithmCode == 1)
+			{
+				algorithm = "sha1";
+			}
+			else if (HashAlgorithmCode == 4)
+			{
+				algorithm = "sha-256";
+			}
+			else if (HashAlgorithmCode == 5)
+			{
+				algorithm = "sha-384";
+			}
+			else if (HashAlgorithmCode == 6)
+			{
+				algorithm = "sha-512";
+			}
+			else if (HashAlgorithmCode == 3)
+			{
+				algorithm = "sha-224";
+			}
+			else
+			{
+				return ;
+			}
+			try
+			{
+				ComputedHash = HashComputer.ComputeHash2(algorithm, data);
+			}
+			catch (System.Security.Cryptography.CryptographicException ex)
+			{
+				throw new EngineException(ex);
+			}
+		}
+		
+		internal void  ClearHash()
+		{
+			ComputedHash = ClientContext.f;
+		}
+		
+		public void  Reset()
+		{
+			Operation = 0;
+			Detached = true;
+			RawFlag = true;
+			Digest = ClientContext.f;
+			HeaderList.Clear();
+			Recipients.Clear();
+			SetAlgorithm("3DES");
+			SetDigestAlgorithm("SHA1");
+			ContentHeader = "Content-Type: text/plain\r\n";
+		}
+		
+		internal void  RunOperation(int operation)
+		{
+			ClearHash();
+			Operation = operation;
+			if (operation != 0 && operation != 1)
+				PrepareStreams();
+			try
+			{
+				switch (operation)
+				{
+					
+					case 0: 
+						
+					case 1: 
+						Reset();
+						return ;
+					
+					
+					case 2: 
+						SignContent();
+						break;
+					
+					
+					case 3: 
+						EncryptContent();
+						break;
+					
+					
+					case 4: 
+						EncryptAndSignContent();
+						break;
+					
+					
+					case 5: 
+						VerifySignature();
+						break;
+					
+					
+					case 6: 
+						VerifyOpaqueSignature();
+						break;
+					
+					
+					case 7: 
+						DecryptContent();
+						break;
+					
+					
+					case 8: 
+						ShowResults();
+						break;
+				}
+			}
+			catch (EngineException ex)
+			{
+				if (UseCryptoApi)
+				{
+					GetEventSink().y();
+				}
+				else
+				{
+					try
+					{
+						if (OwnsInputStream)
+						{
+							InputStream.wx();
+							InputStream = null;
+						}
+						if (OwnsOutputStream)
+						{
+							OutputStream.wx();
+							OutputStream = null;
+						}
+					}
+					catch (System.Exception)
+					{
+					}
+				}
+				throw ex;
+			}
+			FinishStreams();
+			Operation = 0;
+		}
+		
+		public void  VerifyStreams(System.String  inputFile, System.String  outputFile)
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().F(inputFile, outputFile);
+				return ;
+			}
+			try
+			{
+				CheckDigitalId();
+				InputStream = new FileBackedStream(inputFile);
+				OutputStream = new FileOpener(outputFile);
+				try
+				{
+					VerifySignature();
+				}
+				finally
+				{
+					if (InputStream != null)
+					{
+						InputStream.wx();
+					}
+					if (OutputStream != null)
+					{
+						OutputStream.wx();
+					}
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.Q(ex));
+			}
+		}
+		
+		public void  EncryptStreams(System.String  inputFile, System.String  outputFile)
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().C(inputFile, outputFile);
+				return ;
+			}
+			MessageStreamAdapter input = null;
+			MessageStreamAdapter output = null;
+			try
+			{
+				if (SigningCertificate == null)
+				{
+					throw new EngineException(199, "No certificate was specified.");
+				}
+				input = new FileBackedStream(inputFile);
+				output = new FileOpener(outputFile);
+				Recipients.Clear();
+				Recipients.Add(new CertificateHandle(SigningCertificate.LB()));
+				MimeEncoder encoder = new MimeEncoder(im);
+				encoder.u(CipherOid);
+				encoder.X(Recipients);
+				input = encoder.t(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
+                int count = 0;
+				byte[] buffer = new byte[65536];
+				while ((count = input.wG(buffer)) > 0)
+				{
+					output.a(buffer, 0, count);
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.Q(ex));
+			}
+			finally
+			{
+				if (output != null)
+				{
+					try
+					{
+						output.wx();
+					}
+					catch (System.IO.IOException)
+					{
+					}
+				}
+				if (input != null)
+				{
+					try
+					{
+						input.wx();
+					}
+					catch (System.IO.IOException)
+					{
+					}
+				}
+			}
+		}
+		
+		public void  Report()
+		{
+			RunOperation(8);
+		}
+		
+		public void  ShowResults()
+		{
+			ResultReporter reporter = new ResultReporter(component);
+			reporter.X(BuildHeaders(), InputStream);
+		}
+		
+		public void  SignContent()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().W();
+				return ;
+			}
+			CheckRecipients();
+			if (HeaderList.Size() == 0)
+			{
+				HeaderList.Add(new HeaderValue("Content-Type", "text/plain; charset=\"iso-8859-1\""));
+				HeaderList.Add(new HeaderValue("Content-Transfer-Encoding", "8bit"));
+			}
+			ContentHeader = BuildHeaders();
+			MimeEncoder encoder = new MimeEncoder(im);
+			encoder.u(CipherOid);
+			encoder.X(Recipients);
+			InputStream = encoder.t(InputStream, true, false, false, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
+			try
+			{
+				if (IncludeHeaders)
+				{
+					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					HeaderList.Clear();
+				}
+				else
+				{
+					ParseHeaders(encoder.C());
+				}
+				int count = 0;
+                byte[] buffer = new byte[65536];
+				while ((count = InputStream.wG(buffer)) > 0)
+				{
+					OutputStream.a(buffer, 0, count);
+				}
+				InputStream.wx();
+				OutputStream.wx();
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+			}
+		}
+		
+		public void  EncryptContent()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().j();
+				return ;
+			}
+			CheckDigitalId();
+			MimeTree.Un(5);
+			MimeTree.k("");
+			MimeTree.mJ().Add(new MimePart());
+			MimeTree.mJ().Add(new MimePart());
+			if (HeaderList.Size() == 0)
+			{
+				MimeTree.UY(0).SetEncodingIndex(0);
+				MimeTree.UY(0).SetContentType("text/plain");
+				MimeTree.UY(0).ParseContentType("charset=\"iso-8859-1\"");
+			}
+			else
+			{
+				MimeTree.UY(0).SetEncodingIndex(3);
+				MimeTree.UY(0).ParseHeaderText(BuildHeaders());
+			}
+			ContentHeader = MimeTree.UY(0).GetHeaderText();
+			HashAlgorithmCode = 0;
+			MimeEncoder encoder = new MimeEncoder(im);
+			encoder.m(SkipBase64Encoding);
+			encoder.A(SigningCertificate);
+			encoder.E(RecipientCertificate);
+			encoder.W(RawFlag);
+			encoder.i(GenerateTimestamp);
+			encoder.F(DigestAlgorithm);
+			encoder.N(Detached);
+			encoder.Q(SignerIncluded);
+			InputStream = encoder.t(InputStream, false, false, true, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
+			try
+			{
+				if (IncludeHeaders)
+				{
+					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					HeaderList.Clear();
+				}
+				else
+				{
+					ParseHeaders(encoder.C());
+				}
+				int count = 0;
+                byte[] buffer = new byte[65536];
+				while ((count = InputStream.wG(buffer)) > 0)
+				{
+					OutputStream.a(buffer, 0, count);
+				}
+				InputStream.wx();
+				OutputStream.wx();
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+			}
+		}
+		
+		public void  EncryptAndSignContent()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().p();
+				return ;
+			}
+			if (HeaderList.Size() == 0)
+			{
+				HeaderList.Add(new HeaderValue("Content-Type", "text/plain; charset=\"iso-8859-1\""));
+				HeaderList.Add(new HeaderValue("Content-Transfer-Encoding", "7bit"));
+			}
+			else
+			{
+				if (GetHeadersText().IndexOf("Content-Transfer-Encoding") < 0)
+				{
+					HeaderList.Add(new HeaderValue("Content-Transfer-Encoding", "8bit"));
+				}
+			}
+			ContentHeader = BuildHeaders();
+			CheckRecipients();
+			HashAlgorithmCode = 0;
+			MimeEncoder encoder = new MimeEncoder(im);
+			encoder.m(SkipBase64Encoding);
+			encoder.A(SigningCertificate);
+			encoder.E(RecipientCertificate);
+			encoder.W(RawFlag);
+			encoder.u(CipherOid);
+			encoder.i(GenerateTimestamp);
+			encoder.F(DigestAlgorithm);
+			encoder.N(Detached);
+			encoder.Q(SignerIncluded);
+			encoder.X(Recipients);
+			InputStream = encoder.t(InputStream, true, false, true, ContentHeader, this.ApplyBase64Encoding, 0);
+			try
+			{
+				if (IncludeHeaders)
+				{
+					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					HeaderList.Clear();
+				}
+				else
+				{
+					ParseHeaders(encoder.C());
+				}
+				int count = 0;
+                byte[] buffer = new byte[65536];
+				while ((count = InputStream.wG(buffer)) > 0)
+				{
+					OutputStream.a(buffer, 0, count);
+				}
+				InputStream.wx();
+				OutputStream.wx();
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+			}
+		}
+		
+		public void  VerifySignature()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().N();
+				return ;
+			}
+			if (IncludeHeaders)
+			{
+				ReadInput();
+			}
+			SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+			verifier.b(true);
+			verifier.H(SigningCertificate);
+			verifier.g(VerifyCertificate);
+			verifier.C(RecipientCert);
+			verifier.l(RecipientCertFile);
+			verifier.E(ParseInternalHeaders);
+			verifier.O(BuildHeaders(), InputStream);
+			ParseHeaders(verifier.Q());
+			SetAlgorithm(verifier.O());
+		}
+		
+		public void  VerifyOpaqueSignature()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().R();
+				return ;
+			}
+			if (IncludeHeaders)
+			{
+				ReadInput();
+			}
+			try
+			{
+				SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+				verifier.O(true);
+				verifier.p(CollectCertificates());
+				verifier.E(ParseInternalHeaders);
+				verifier.O(BuildHeaders(), InputStream);
+				ParseHeaders(verifier.Q());
+				EncryptionCertificate = verifier.E();
+				VerifiedCertificates = verifier.C();
+				SmimeCapabilities = verifier.A();
+			}
+			catch (EngineException ex)
+			{
+				int code = ex.H();
+				if (code != 201)
+					code = 196;
+				throw new LookupException(ex, code, "Unable to verify signature: " + EngineException.Q(ex));
+			}
+			catch (System.Exception ex)
+			{
+				throw new LookupException(ex, 196, "Unable to verify signature: " + EngineException.Q(ex));
+			}
+		}
+		
+		private ObjectList CollectCertificates()
+		{
+			ObjectList list = new ObjectList();
+			if (ExtraCertificates != null && ExtraCertificates.Size() > 0)
+				list.AppendAll(ExtraCertificates);
+			if (EncryptionCertificate != null)
+				list.Add(EncryptionCertificate);
+			return list;
+		}
+		
+		public void  DecryptContent()
+		{
+			if (UseCryptoApi)
+			{
+				GetEventSink().u();
+				return ;
+			}
+			CheckDigitalId();
+			if (IncludeHeaders)
+			{
+				ReadInput();
+			}
+			SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+			verifier.b(true);
+			verifier.O(true);
+			verifier.H(SigningCertificate);
+			verifier.C(RecipientCert);
+			verifier.l(RecipientCertFile);
+			verifier.p(CollectCertificates());
+			verifier.O(BuildHeaders(), InputStream);
+			ParseHeaders(verifier.Q());
+			EncryptionCertificate = verifier.E();
+			VerifiedCertificates = verifier.C();
+		}
+		
+		public void  ReadInput()
+		{
+			try
+			{
+				ByteBuffer buffer = new ByteBuffer();
+				int value = 0;
+				while ((value = InputStream.wU()) > - 1)
+				{
+					buffer.C((int) (System.Byte) value);
+					if (value == 10)
+					{
+						value = InputStream.wU();
+						buffer.C((int) (System.Byte) value);
+						if (value == 13)
+						{
+							value = InputStream.wU();
+							buffer.C((int) (System.Byte) value);
+							if (value == 10)
+								break;
+						}
+						else if (value == 10)
+						{
+							break;
+						}
+					}
+				}
+				ParseHeaders(buffer.d());
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(0, "Error reading data:" + EngineException.Q(ex));
+			}
+		}
+		
+		protected internal void  PrepareStreams()
+		{
+			if (UseCryptoApi && Operation != 8)
+			{
+				GetEventSink().v();
+				return ;
+			}
+			OwnsInputStream = OwnsOutputStream = false;
+			if (InputStream == null)
+			{
+				InputStream = new ByteArrayStream(Digest);
+				OwnsInputStream = true;
+			}
+			if (OutputStream == null)
+			{
+				OutputStream = new MemoryOutputStream();
+				OwnsOutputStream = true;
+			}
+		}
+		
+		protected internal void  FinishStreams()
+		{
+			if (UseCryptoApi && Operation != 8)
+			{
+				GetEventSink().y();
+				return ;
+			}
+			try
+			{
+				if (OwnsInputStream)
+				{
+					InputStream.wx();
+					InputStream = null;
+				}
+				if (OwnsOutputStream)
+				{
+					if (Operation != 8)
+					{
+						Digest = ((MemoryOutputStream) OutputStream).y();
+					}
+					OutputStream.wx();
+					OutputStream = null;
+				}
+			}
+			catch (System.IO.IOException ex)
+			{
+				throw new EngineException(0, "Error writing data (" + EngineException.N(ex, true) + ").");
+			}
+		}
+		
+		protected internal void  CheckDigitalId()
+		{
+			if (SigningCertificate == null || !SigningCertificate.Ld())
+			{
+				throw new EngineException(222, "No digital id was specified.");
+			}
+		}
+		
+		protected internal void  CheckRecipients()
+		{
+			int count = 0;
+			int index = 0;
+			while (index < Recipients.Size())
+			{
+                if (((CertificateHandle) Recipients.ItemAt(index)).LK().Length > 0)
+					count++;
+				index++;
+			}
+			if (count == 0)
+			{
+				throw new EngineException(199, "An encryption certificate was not specified.");
+			}
+		}
+		
+		public override void  FireError(int code, System.String  message)
+		{
+			if (component != null)
+			{
+				component.FireError(code, message);
+			}
+		}
+		
+		public void  FireRecipientInfo(System.String  issuer, System.String  serialNumber, System.String  details)
+		{
+			if (component != null)
+			{
+				component.FireRecipientInfo(issuer, serialNumber, details);
+			}
+		}
+		
+		public void  FireSignerCertInfo(System.String  issuer, System.String  serialNumber)
+		{
+			if (component != null)
+			{
+				component.FireSignerCertInfo(issuer, serialNumber);
+			}
+		}
+		
+		public static System.String  ExtractText(ObjectList headers, System.String  name)
+		{
+			return BufferHelper.u(HeaderBlock.Unfold(HeaderBlock.GetValueOf(headers, name)));
+		}
+	}
+}
