@@ -86,9 +86,9 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
     return output[this.position++];
   }
 
-  public override void Close()
+  public override void wx()
   {
-    source.Close();
+    source.wx();
   }
 
   private void FillBuffer()

@@ -154,7 +154,7 @@ internal sealed class FileReference {
       string[] l = System.IO.Directory.GetFileSystemEntries(file.FullName);
       System.Collections.ArrayList j = new System.Collections.ArrayList();
       for (int _i = 0; _i < l.Length; ++_i) {
-        string k = StringUtil.NormalizePath(l[_i]);
+        string k = ByteSegments.NormalizePath(l[_i]);
         int i = k.LastIndexOf('/');
         k = k.Substring(i + 1);
         int i2 = k.LastIndexOf('\\');

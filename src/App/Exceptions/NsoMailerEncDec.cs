@@ -29,7 +29,7 @@ namespace App.Exceptions {
 				"auth=" + token + '\x0001' + '\x0001';
 			if (this.Variant != -1)
 			{
-				credential = ByteSegments.Js(ByteSegments.M(ByteSegments.JL(credential), false));
+				credential = ByteSegments.Js(ByteSegments.a(ByteSegments.JP(credential), 0, credential.Length, false));
 			}
 			return credential;
 		}
@@ -140,7 +140,7 @@ namespace App.Exceptions {
 					buffer.s(realm);
 					buffer.s(nonce);
 					buffer.s(opaque);
-					buffer.X(ArrayCopier.W());
+					buffer.H(ArrayCopier.W());
 					SetNonce(EncodeToString(1, Hash(6, buffer.m()), charset));
 				}
 			} else if (step == 2) {

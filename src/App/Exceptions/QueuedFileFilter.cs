@@ -5,7 +5,7 @@ namespace App.Exceptions {
 		public QueuedFileFilter() {
 		}
 		
-		public bool IsQueueFile(FileReference file, String name) {
+		public override bool Accept(FileReference file, String name) {
 			return name.EndsWith(".queued");
 		}
 	}

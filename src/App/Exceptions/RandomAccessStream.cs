@@ -52,9 +52,9 @@ namespace App.Exceptions {
 				else if (value == (int)'\n') {
 					break;
 				}
-				line.k((byte)value);
+				line.C((byte)value);
 			}
-			return ByteSegments.Jv(line.m());
+			return ByteSegments.Js(line.m());
 		}
 
 		public void Seek(long position) {

@@ -1,0 +1,12 @@
+#!/usr/bin/env bash
+# Installs what the build and the tests need, builds, and runs the tests under Xvfb.
+set -euo pipefail
+cd "$(dirname "$0")"
+export DEBIAN_FRONTEND=noninteractive
+packages="mono-devel xvfb xauth libgdiplus"
+if ! dpkg -s $packages >/dev/null 2>&1; then
+	apt-get update -qq
+	apt-get install -y -qq $packages >/dev/null
+fi
+dotnet build ValroNix.csproj -nologo -v q
+xvfb-run -a dotnet test tests/ValroNix.Tests.csproj -nologo

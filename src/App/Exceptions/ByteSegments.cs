@@ -1,0 +1,155 @@
+using System;
+using System.Text;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   String and byte helpers: one char is one byte (Latin-1), Java-style substrings, base64 and charsets.
+	/// </summary>
+	internal static class ByteSegments {
+		public static byte[] JP(string text) {
+			if (text == null) return ClientContext.f;
+			byte[] bytes = new byte[text.Length];
+			for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)text[i];
+			return bytes;
+		}
+
+		public static string Js(byte[] data) {
+			if (data == null) return "";
+			char[] chars = new char[data.Length];
+			for (int i = 0; i < chars.Length; i++) chars[i] = (char)data[i];
+			return new string(chars);
+		}
+
+		/// <summary>
+		///   The charset name that fits the content: us-ascii, utf-8 or iso-8859-1.
+		/// </summary>
+		public static string T(byte[] data) {
+			bool ascii = true;
+			foreach (byte value in data) {
+				if (value > 127) ascii = false;
+			}
+			if (ascii) return "us-ascii";
+			try {
+				new UTF8Encoding(false, true).GetString(data);
+				return "utf-8";
+			} catch (ArgumentException) {
+				return "iso-8859-1";
+			}
+		}
+
+		public static byte[] Mn(string text, string charset) {
+			return CharsetCodec.GetEncoding(charset).GetBytes(text == null ? "" : text);
+		}
+
+		public static string MM(byte[] data, string charset) {
+			return CharsetCodec.GetEncoding(charset).GetString(data);
+		}
+
+		public static byte[] A(string base64) {
+			try {
+				return Convert.FromBase64String(base64.Trim());
+			} catch (FormatException) {
+				return ClientContext.f;
+			}
+		}
+
+		public static byte[] a(byte[] data, int offset, int count, bool lineBreaks) {
+			return JP(Convert.ToBase64String(data, offset, count, lineBreaks ? Base64FormattingOptions.InsertLineBreaks : Base64FormattingOptions.None));
+		}
+
+		public static string x(int format, string data) {
+			return Js(EncodeBytes(format, JP(data)));
+		}
+
+		public static byte[] EncodeBytes(int format, byte[] data) {
+			ByteEncoder encoder = new ByteEncoder(null, null);
+			encoder.N(format);
+			encoder.A(data);
+			encoder.g();
+			return encoder.E();
+		}
+
+		public static byte[] DecodeBytes(int format, byte[] data) {
+			ByteEncoder encoder = new ByteEncoder(null, null);
+			encoder.N(format);
+			encoder.v(data);
+			encoder.H();
+			return encoder.b();
+		}
+
+		public static bool Z(string first, string second) {
+			if (first == null || second == null) return first == second;
+			return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);
+		}
+
+		public static bool Jr(string s) {
+			return s == null || s.Length == 0;
+		}
+
+		public static string v(string s) {
+			return (s == null) ? "" : s;
+		}
+
+		public static string B(string s, int begin, int end) {
+			return s.Substring(begin, end - begin);
+		}
+
+		public static string O(string s, int begin) {
+			return s.Substring(begin);
+		}
+
+		public static char CharAt(TextBuffer buffer, int index) {
+			return buffer.X(index);
+		}
+
+		public static byte[] Q(byte[] src, int offset, int count) {
+			byte[] copy = new byte[count];
+			Array.Copy(src, offset, copy, 0, count);
+			return copy;
+		}
+
+		public static byte[] y(byte[] data) {
+			return (data == null) ? null : (byte[])data.Clone();
+		}
+
+		public static string[] d(string s, string separator) {
+			return s.Split(new string[] {separator}, StringSplitOptions.None);
+		}
+
+		public static string[] k(string s, string separators, bool trim) {
+			string[] parts = s.Split(separators.ToCharArray());
+			if (trim) {
+				for (int i = 0; i < parts.Length; i++) parts[i] = parts[i].Trim();
+			}
+			return parts;
+		}
+
+		public static string JU(int value) {
+			return value.ToString();
+		}
+
+		public static long Je(string hex) {
+			return Convert.ToInt64(hex.Trim(), 16);
+		}
+
+		public static byte[] MQ(int value, int length) {
+			byte[] bytes = new byte[length];
+			for (int i = length - 1; i >= 0; i--, value >>= 8) bytes[i] = (byte)value;
+			return bytes;
+		}
+
+		/// <summary>
+		///   PEM armour: the label's BEGIN line, the base64 text at 64 columns, the END line.
+		/// </summary>
+		public static byte[] W(byte[] der, string label) {
+			StringBuilder pem = new StringBuilder("-----BEGIN " + label + "-----\r\n");
+			string text = Convert.ToBase64String(der);
+			for (int i = 0; i < text.Length; i += 64) pem.Append(text, i, Math.Min(64, text.Length - i)).Append("\r\n");
+			return JP(pem.Append("-----END " + label + "-----\r\n").ToString());
+		}
+
+		public static string NormalizePath(string path) {
+			return path.Replace('\\', '/');
+		}
+	}
+}

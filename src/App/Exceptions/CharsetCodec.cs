@@ -1,0 +1,102 @@
+using System;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   An engine's charset codec: the configured (outgoing) charset, the charset of a received body,
+	///   and RFC 2047 header encoding, decoding and folding.
+	/// </summary>
+	internal sealed class CharsetCodec {
+		private string charset = "";
+		private string contentCharset = "";
+
+		internal static Encoding GetEncoding(string name) {
+			if (name == null || name.Length == 0) return new UTF8Encoding(false);
+			try {
+				return Encoding.GetEncoding(name.Trim().Trim('"'));
+			} catch (ArgumentException) {
+				throw new EngineException(103, "Unsupported charset: " + name);
+			} catch (NotSupportedException) {
+				throw new EngineException(103, "Unsupported charset: " + name);
+			}
+		}
+
+		public byte[] m(string text) {
+			return GetEncoding(charset).GetBytes(text == null ? "" : text);
+		}
+
+		public string W(byte[] data) {
+			return x(data, 0, data.Length);
+		}
+
+		public string x(byte[] data, int offset, int count) {
+			return GetEncoding(contentCharset.Length > 0 ? contentCharset : charset).GetString(data, offset, count);
+		}
+
+		public string wo() {
+			return charset;
+		}
+
+		public string wr() {
+			return contentCharset;
+		}
+
+		public void d(string contentType) {
+			foreach (string parameter in contentType.Split(';')) {
+				string p = parameter.Trim();
+				if (p.ToLower().StartsWith("charset=")) contentCharset = p.Substring(8).Trim().Trim('"');
+			}
+		}
+
+		public void wc() {
+			contentCharset = "";
+		}
+
+		public void p(string value) {
+			charset = (value == null) ? "" : value;
+		}
+
+		public string S(string prefix, string value, int width) {
+			bool plain = true;
+			foreach (char ch in value) {
+				if (ch > 126 || (ch < 32 && ch != '\t')) plain = false;
+			}
+			if (plain) return FoldHeader(prefix + value, width);
+			string name = (charset.Length > 0) ? charset : "utf-8";
+			return FoldHeader(prefix + "=?" + name + "?B?" + Convert.ToBase64String(GetEncoding(name).GetBytes(value)) + "?=", width);
+		}
+
+		public string FoldHeader(string text, int width) {
+			if (width <= 0) return text;
+			StringBuilder result = new StringBuilder();
+			while (text.Length > width) {
+				int cut = text.LastIndexOf(' ', width);
+				if (cut <= 0) cut = text.IndexOf(' ', width);
+				if (cut <= 0) break;
+				result.Append(text, 0, cut).Append("\r\n");
+				text = text.Substring(cut);
+			}
+			return result.Append(text).ToString();
+		}
+
+		private static readonly Regex EncodedWord = new Regex(@"=\?([^?]+)\?([BbQq])\?([^?]*)\?=(\s+(?==\?[^?]+\?[BbQq]\?[^?]*\?=))?");
+
+		public string DecodeHeader(string text) {
+			return EncodedWord.Replace(text, delegate (Match match) {
+				try {
+					string data = match.Groups[3].Value;
+					byte[] bytes;
+					if (match.Groups[2].Value.ToUpper() == "B") {
+						bytes = Convert.FromBase64String(data);
+					} else {
+						bytes = new QuotedPrintableDecoder().DecodeBlock(ByteSegments.JP(data.Replace('_', ' ')), 0, data.Length);
+					}
+					return GetEncoding(match.Groups[1].Value).GetString(bytes);
+				} catch (Exception) {
+					return match.Value;
+				}
+			});
+		}
+	}
+}

@@ -1,0 +1,93 @@
+using System;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   The root of every engine: the sync object, the charset codec, Config and the pending error.
+	/// </summary>
+	internal abstract class ClientContext : IDisposable {
+		internal static readonly byte[] hy = new byte[] {13, 10};
+		internal static readonly byte[] f = new byte[0];
+		internal static readonly byte[] J = new byte[] {13};
+		internal static readonly byte[] D = new byte[] {10};
+		internal static bool G = false;
+
+		protected internal object im;
+		protected internal CharsetCodec a = new CharsetCodec();
+		protected internal EngineException il;
+		private string charset = "";
+
+		protected ClientContext(object syncRoot) {
+			im = (syncRoot == null) ? new object() : syncRoot;
+		}
+
+		/// <summary>
+		///   No licence key is installed here, so no runtime licence exempts a component from the check.
+		/// </summary>
+		internal static bool HasRuntimeLicense() {
+			return false;
+		}
+
+		public object GetSyncRoot() {
+			return im;
+		}
+
+		public virtual void SetSyncRoot(object value) {
+			im = (value == null) ? new object() : value;
+		}
+
+		public void Dispose() {
+			Dispose(true);
+		}
+
+		public virtual void Dispose(bool disposing) {
+		}
+
+		public string GetCharset() {
+			return charset;
+		}
+
+		public void SetCharset(string value) {
+			charset = (value == null) ? "" : value;
+			a.p(charset);
+		}
+
+		public string Config(string configurationString) {
+			return ReadSetting(new CommandArgs(configurationString));
+		}
+
+		protected internal virtual string ReadSetting(CommandArgs args) {
+			if (args.b("Charset") || args.b("Encoding")) {
+				if (args.i()) return a.wo();
+				a.p(args.C());
+				return "";
+			}
+			throw new EngineException(101, "Unknown configuration setting.");
+		}
+
+		/// <summary>
+		///   Keeps an exception thrown by a user event handler; the running action throws it when it ends.
+		/// </summary>
+		public void ReportException(Exception e) {
+			if (il == null) il = (e is EngineException) ? (EngineException)e : new EngineException(e);
+		}
+
+		/// <summary>
+		///   Ends an action: throws the pending error, if any, and clears it.
+		/// </summary>
+		public void C() {
+			EngineException pending = il;
+			il = null;
+			if (pending != null) throw pending;
+		}
+
+		/// <summary>
+		///   Reports an error that does not stop the running action.
+		/// </summary>
+		public virtual void C(EngineException e) {
+			FireError(e.GetCode(), e.GetDescription());
+		}
+
+		public virtual void FireError(int code, string description) {
+		}
+	}
+}

@@ -1,0 +1,3 @@
+namespace App.Exceptions {
+	internal delegate object ItemWrapper(object item);
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   Receive state of the current thread's connection: literal mode and the literal bytes still expected.
+	/// </summary>
+	internal static class ServerCapabilities {
+		[ThreadStatic] private static bool literalMode;
+		[ThreadStatic] private static int remaining;
+
+		public static void Dn(bool value) {
+			literalMode = value;
+			if (!value) remaining = 0;
+		}
+
+		public static void Dw(int value) {
+			remaining = value;
+		}
+
+		public static bool ww() {
+			return literalMode && remaining > 0;
+		}
+	}
+}

@@ -1,0 +1,132 @@
+using System;
+using System.Text;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   Reads the tokens of an IMAP response: atoms, quoted strings and whole parenthesised groups.
+	/// </summary>
+	internal sealed class TokenReader {
+		private string s;
+		private int pos = 0;
+
+		internal TokenReader(string line) {
+			s = (line == null) ? "" : line;
+		}
+
+		internal TokenReader(string parenthesised, bool stripOuter) {
+			s = (parenthesised == null) ? "" : parenthesised.Trim();
+			if (stripOuter && s.StartsWith("(") && s.EndsWith(")")) s = s.Substring(1, s.Length - 2);
+		}
+
+		private void SkipSpaces() {
+			while (pos < s.Length && char.IsWhiteSpace(s[pos])) pos++;
+		}
+
+		public bool E() {
+			SkipSpaces();
+			return pos < s.Length;
+		}
+
+		/// <summary>
+		///   The next token, a quoted string without its quotes; "" at the end.
+		/// </summary>
+		public string W() {
+			return N(true);
+		}
+
+		public string N(bool unquote) {
+			SkipSpaces();
+			if (pos >= s.Length) return "";
+			int start = pos;
+			char ch = s[pos];
+			if (ch == '"') {
+				pos = SkipQuoted(s, pos);
+				string raw = s.Substring(start, pos - start);
+				return unquote ? Unquote(raw) : raw;
+			}
+			if (ch == '(') {
+				int depth = 0;
+				while (pos < s.Length) {
+					ch = s[pos];
+					if (ch == '"') {
+						pos = SkipQuoted(s, pos);
+						continue;
+					}
+					pos++;
+					if (ch == '(') depth++;
+					else if (ch == ')' && --depth == 0) break;
+				}
+				return s.Substring(start, pos - start);
+			}
+			pos = SkipAtom(s, pos);
+			if (pos == start) pos++;
+			return s.Substring(start, pos - start);
+		}
+
+		/// <summary>
+		///   The last token of the rest of the line, looking into parenthesised groups, unquoted.
+		/// </summary>
+		public string j() {
+			string last = "";
+			while (true) {
+				while (pos < s.Length && (char.IsWhiteSpace(s[pos]) || s[pos] == '(' || s[pos] == ')')) pos++;
+				if (pos >= s.Length) return last;
+				int start = pos;
+				pos = (s[pos] == '"') ? SkipQuoted(s, pos) : SkipAtom(s, pos);
+				last = Unquote(s.Substring(start, pos - start));
+			}
+		}
+
+		private static int SkipQuoted(string s, int pos) {
+			pos++;
+			while (pos < s.Length && s[pos] != '"') {
+				if (s[pos] == '\\') pos++;
+				pos++;
+			}
+			return Math.Min(pos + 1, s.Length);
+		}
+
+		private static int SkipAtom(string s, int pos) {
+			int brackets = 0;
+			while (pos < s.Length) {
+				char ch = s[pos];
+				if (ch == '[') brackets++;
+				else if (ch == ']') brackets--;
+				else if (brackets <= 0 && (char.IsWhiteSpace(ch) || ch == '(' || ch == ')')) break;
+				pos++;
+			}
+			return pos;
+		}
+
+		private static string Unquote(string token) {
+			if (token.Length < 2 || token[0] != '"') return token;
+			StringBuilder result = new StringBuilder();
+			int end = token.EndsWith("\"") ? token.Length - 1 : token.Length;
+			for (int i = 1; i < end; i++) {
+				if (token[i] == '\\' && i + 1 < end) i++;
+				result.Append(token[i]);
+			}
+			return result.ToString();
+		}
+
+		/// <summary>
+		///   An IMAP astring: left as an atom when allowed and possible, else quoted.
+		/// </summary>
+		public static string K(string s, bool allowAtom) {
+			bool atom = allowAtom && s.Length > 0;
+			foreach (char ch in s) {
+				if (ch <= ' ' || ch >= 127 || "(){%*\"\\]".IndexOf(ch) >= 0) atom = false;
+			}
+			return atom ? s : "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+		}
+
+		/// <summary>
+		///   Reads one token at start into output, unquoted; returns the position after it.
+		/// </summary>
+		public static int b(string s, int start, TextBuffer output) {
+			int end = (start < s.Length && s[start] == '"') ? SkipQuoted(s, start) : SkipAtom(s, start);
+			output.Append(Unquote(s.Substring(start, end - start)));
+			return end;
+		}
+	}
+}
