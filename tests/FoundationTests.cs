@@ -72,6 +72,15 @@ namespace ValroNix.Tests {
 			Assert.Equal("BODY[HEADER.FIELDS (SUBJECT)]", fetch.W());
 			Assert.Equal("{12}", fetch.W());
 			Assert.Equal("(\"a\" \"b)\")", fetch.N(false));
+			Assert.Equal("\"MIXED\"", new TokenReader("\"MIXED\" x").N(true));
+			TokenReader literal = new TokenReader("* 1 FETCH (BODY[HEADER] {13}\r\nSubject: )(\r\n UID 4)");
+			literal.W();
+			literal.W();
+			literal.W();
+			TokenReader items = new TokenReader(literal.W(), true);
+			Assert.Equal("BODY[HEADER]", items.W());
+			Assert.Equal("Subject: )(\r\n", items.W());
+			Assert.Equal("UID", items.W());
 
 			TextBuffer subtype = new TextBuffer();
 			TokenReader.b("\"MIXED\"", 0, subtype);

@@ -10,6 +10,7 @@ namespace App.Exceptions {
 	internal sealed class CharsetCodec {
 		private string charset = "";
 		private string contentCharset = "";
+		internal int codePageMode = 0;
 
 		internal static Encoding GetEncoding(string name) {
 			if (name == null || name.Length == 0) return new UTF8Encoding(false);
@@ -20,6 +21,10 @@ namespace App.Exceptions {
 			} catch (NotSupportedException) {
 				throw new EngineException(103, "Unsupported charset: " + name);
 			}
+		}
+
+		public int GetCodePageMode() {
+			return codePageMode;
 		}
 
 		public byte[] m(string text) {

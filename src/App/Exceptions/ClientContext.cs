@@ -51,6 +51,13 @@ namespace App.Exceptions {
 			a.p(charset);
 		}
 
+		/// <summary>
+		///   Sets the code-page mode: 1 is Japanese (ISO-2022-JP).
+		/// </summary>
+		public virtual void r(int mode) {
+			a.codePageMode = mode;
+		}
+
 		public string Config(string configurationString) {
 			return ReadSetting(new CommandArgs(configurationString));
 		}

@@ -48,6 +48,16 @@ namespace App.Exceptions {
 			}
 		}
 
+		public long b() {
+			try {
+				return long.Parse(N());
+			} catch (FormatException) {
+				throw new EngineException(102, "Invalid integer value: " + value);
+			} catch (OverflowException) {
+				throw new EngineException(102, "Invalid integer value: " + value);
+			}
+		}
+
 		public int GetIndex() {
 			return index;
 		}

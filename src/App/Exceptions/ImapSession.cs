@@ -98,21 +98,21 @@ namespace App.Exceptions
 		}
 
         //Set target for callback events
-        public override void hP(object obj)
+        public override void SetEventSink(object obj)
         {
             if (obj is ImapEventSink)
             {
                 fsink = (ImapEventSink)obj;
             }
-            base.hP(obj);
+            base.SetEventSink(obj);
         }
 
-		public override void hJ(int mode) {
+		public override void HandleCode(int mode) {
 			if (mode==6) {
 				ld=true;
 			}
 			//call base
-			base.hJ(mode);
+			base.HandleCode(mode);
 		}
 
 		public override void r(int authMechanism) {
@@ -126,7 +126,7 @@ namespace App.Exceptions
 			}
 		}
 
-     protected internal override string o(CommandArgs pending)
+     protected internal override string ReadSetting(CommandArgs pending)
      {
          if (pending.b("AlwaysReturnUIDs"))
          {
@@ -251,9 +251,9 @@ namespace App.Exceptions
          else if (pending.b("AuthMechanism"))
          {
              if (pending.i())
-                 return "" + base.O();
+                 return "" + base.GetAuthMechanism();
              else
-                 hJ(pending.j());
+                 HandleCode(pending.j());
          }
          else if (pending.b("IncludeHeaders"))
          {
@@ -263,7 +263,7 @@ namespace App.Exceptions
                  fincludeHeaders = pending.H();
          }
          else
-             return base.o(pending);
+             return base.ReadSetting(pending);
 
          return "";
      }
@@ -401,7 +401,7 @@ namespace App.Exceptions
                }
                catch (EngineException ge)
                {
-                  ((ClientContext)this).b((Exception)ge);
+                  ((ClientContext)this).ReportException((Exception)ge);
                   this.C(ge);
                }
                performAction(51, partId);
@@ -433,7 +433,7 @@ namespace App.Exceptions
                }
                catch (EngineException ge)
                {
-                  ((ClientContext)this).b((Exception)ge);
+                  ((ClientContext)this).ReportException((Exception)ge);
                   this.C(ge);
                }
                RunCommand(20);
@@ -870,14 +870,14 @@ namespace App.Exceptions
                 while (true)
                 {
                     base.ReadResponseBody();
-                    sb.nn(V);
+                    sb.Append(V);
 
                     //If there is no literal to read, the response is complete
                     if (!V.EndsWith("}")) break;
 
                     int literalStart = V.LastIndexOf("{") + 1;
                     int numBytes = int.Parse(ByteSegments.B(V, literalStart, V.Length - 1));
-                    sb.nn("\r\n");
+                    sb.Append("\r\n");
 
                     oi[1].f = numBytes;
                     if (numBytes > 0)
@@ -904,7 +904,7 @@ namespace App.Exceptions
                                     ob.Q(0, available);
                                     if (fcurrentAction != 19) OnTransfer(1, received, fetched);
 
-                                    sb.nn(fetched);
+                                    sb.Append(fetched);
                                 }
                             }
                             bW(false);
@@ -914,7 +914,7 @@ namespace App.Exceptions
                         bv(ClientContext.hy);
                     }
                 }
-                V = sb.l();
+                V = sb.GetText();
             }
             finally
             {
@@ -963,7 +963,7 @@ namespace App.Exceptions
          if (next != null)
             TokenReader.b(next, 0, subtype);
 
-         return subtype.l();
+         return subtype.GetText();
       }
 
      private void processMailboxStatus()
@@ -1041,8 +1041,8 @@ namespace App.Exceptions
          string email = st.N(false);
          TextBuffer sb = new TextBuffer(this.parseAddress(email).W());
          while ((email = st.N(false)).Length > 0)
-             sb.nn(", ").nn(this.parseAddress(email).W());
-         return sb.l();
+             sb.Append(", ").Append(this.parseAddress(email).W());
+         return sb.GetText();
      }
 
      // Take a parenLine of addresses and turn it into a list
@@ -1269,12 +1269,12 @@ namespace App.Exceptions
               byte current = bytes[i];
               if (current == '%' && i + 2 < bytes.Length)
               {
-                  decoded.k((byte)(ByteSegments.Je(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
+                  decoded.C((byte)(ByteSegments.Je(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
                   i += 2;
               }
               else
               {
-                  decoded.k(current);
+                  decoded.C(current);
               }
           }
           return ByteSegments.MM(decoded.m(), charset);
@@ -1438,7 +1438,7 @@ namespace App.Exceptions
               oi[1].f = headerText.Length + 4;
               OnStartTransfer(1);
           }
-          string unfolded = ByteSegments.m(headerText);
+          string unfolded = HeaderBlock.Unfold(headerText);
           string[] lines = ByteSegments.d(unfolded, "\r\n");
 
           for (int j = 0; j < lines.Length; j++)
@@ -1448,7 +1448,7 @@ namespace App.Exceptions
                   try {
                      b(ByteSegments.Mn(lines[j], ((ClientContext)this).a.wr()), ClientContext.hy);
                   } catch (EngineException ge) {
-                     ((ClientContext)this).b((Exception)ge);
+                     ((ClientContext)this).ReportException((Exception)ge);
                      this.C(ge);
                   }
                   sofarCount += (lines[j].Length + 2);
@@ -1483,7 +1483,7 @@ namespace App.Exceptions
               try {
                  b(ClientContext.f, ClientContext.hy);
               } catch (EngineException ge) {
-                  ((ClientContext)this).b((Exception)ge);
+                  ((ClientContext)this).ReportException((Exception)ge);
                   this.C(ge);
               }
               sofarCount += 2;
@@ -1550,7 +1550,7 @@ namespace App.Exceptions
       }
       catch (EngineException ge) {
           this.C(ge);
-          ((ClientContext)this).b((Exception)ge);
+          ((ClientContext)this).ReportException((Exception)ge);
           return;
       }
 
@@ -1573,14 +1573,14 @@ namespace App.Exceptions
          try {
             b(data, ClientContext.f);
          } catch (EngineException ge) {
-            ((ClientContext)this).b((Exception)ge);
+            ((ClientContext)this).ReportException((Exception)ge);
             this.C(ge);
          }
       }
       //else accumulate data in memory
       else
       {
-         fmessageData.p(data);
+         fmessageData.H(data);
       }
 
       OnTransfer(1, messageSofarCount, line);
@@ -1641,7 +1641,7 @@ namespace App.Exceptions
             }
             catch (EngineException gke)
             {
-               ((ClientContext)this).b((Exception)gke);
+               ((ClientContext)this).ReportException((Exception)gke);
                this.C(gke);
             }
          }
@@ -1706,9 +1706,9 @@ namespace App.Exceptions
 
     private void sendLine(string line, bool checkOk)
     {
-        OnTrail(0, line);
+        LogTrail(0, line);
         F(line, "\r\n");
-        OnTrail(1, V);
+        LogTrail(1, V);
         if (checkOk && !V.StartsWith("" + ftagCounter + " OK "))
         {
             throw new EngineException(311, "IMAP protocol error. " + V + ".");
@@ -1720,31 +1720,31 @@ namespace App.Exceptions
     {
         TextBuffer sb = new TextBuffer();
         string tag = ByteSegments.JU(ftagCounter = ftagCounter + 1);
-        sb.nn(tag).nn(' ');
-        sb.nn(command);
+        sb.Append(tag).Append(' ');
+        sb.Append(command);
         if (arg1 != null)
-            sb.nn(" ").nn(arg1.Length > 0 ? arg1 : "\"\"");
+            sb.Append(" ").Append(arg1.Length > 0 ? arg1 : "\"\"");
         if (arg2 != null)
-            sb.nn(" ").nn(arg2.Length > 0 ? arg2 : "\"\"");
+            sb.Append(" ").Append(arg2.Length > 0 ? arg2 : "\"\"");
         if (literal != null)
         {
             int literalLength = ((ClientContext)this).a.m(literal).Length;
-            sb.nn(" {").nn((object)literalLength).nn("}");
+            sb.Append(" {").Append((object)literalLength).Append("}");
         }
-        string commandLine = sb.l();
-        OnTrail(0, commandLine);
+        string commandLine = sb.GetText();
+        LogTrail(0, commandLine);
         F(commandLine, "\r\n");
         if (literal != null)
         {
-            OnTrail(1, V);
-            OnTrail(0, literal);
+            LogTrail(1, V);
+            LogTrail(0, literal);
             H(literal);
             m(ClientContext.hy);
         }
 
         while (true)
         {
-            OnTrail(1, V);
+            LogTrail(1, V);
             if (V.StartsWith("*"))
             {
                 if (fresponseMode == 30)
@@ -1879,7 +1879,7 @@ namespace App.Exceptions
         runAction(aid);
     }
 
-	internal override void ResetState() {
+	internal override void ResetMode() {
 		mw = 3;
 	}    
 
@@ -1891,7 +1891,7 @@ namespace App.Exceptions
 	private void performAction(int aid, string partId) {
         if (aid == 0)
         {
-            UT();
+            Interrupt();
             return;
         }
 
@@ -1905,7 +1905,7 @@ namespace App.Exceptions
             if (fcurrentAction == 52)
             {
                 H("DONE\r\n");
-                OnTrail(0, "DONE");
+                LogTrail(0, "DONE");
                 return;
             }
 
@@ -1930,8 +1930,8 @@ namespace App.Exceptions
                     sendIMAPCommand("NOOP");
                     break;
                 case 52:
-                    int previousTimeout = k();
-                    z(0);
+                    int previousTimeout = GetTimeout();
+                    SetConnectionTimeout(0);
                     Thread previousThread = ((ITimeoutSettings)this).D;
                     ((ISslSettings)this).C();
                     try
@@ -1940,7 +1940,7 @@ namespace App.Exceptions
                     }
                     finally
                     {
-                        z(previousTimeout);
+                        SetConnectionTimeout(previousTimeout);
                         W(previousThread);
                     }
                     break;
@@ -1948,14 +1948,14 @@ namespace App.Exceptions
                 case 2:
                     if (!Ly())
                     {
-                        OnTrail(2, "Connecting to IMAP server.");
+                        LogTrail(2, "Connecting to IMAP server.");
                         fmailboxSelected = false;
 
                         F();
 
                         bool greetingRead = false;
                         bool startTls = false;
-                        switch (base.i())
+                        switch (base.GetSslStartMode())
                         {
                             case 0:
                                 if (LC() == 143)
@@ -1975,7 +1975,7 @@ namespace App.Exceptions
                         {
                             ReadResponseBody();
                             greetingRead = true;
-                            OnTrail(1, V);
+                            LogTrail(1, V);
                             sendIMAPCommand("");
                             N();
                         }
@@ -1983,7 +1983,7 @@ namespace App.Exceptions
                         if (!greetingRead)
                         {
                             ReadResponseBody();
-                            OnTrail(1, V);
+                            LogTrail(1, V);
                         }
                     }
                     switch (oh)
@@ -2064,7 +2064,7 @@ namespace App.Exceptions
                     if (Ly())
                     {
                         sendIMAPCommand("LOGOUT");
-                        OnTrail(2, "Forcing disconnection from IMAP server.");
+                        LogTrail(2, "Forcing disconnection from IMAP server.");
                         ba(false);
                     }
                     break;
@@ -2102,7 +2102,7 @@ namespace App.Exceptions
                     string searchCriteria = fsearchCriteria;
                     if (fsortCriteria.Length > 0)
                     {
-                        string charset = ((ClientContext)this).T();
+                        string charset = ((ClientContext)this).GetCharset();
                         if (charset.Length == 0)
                             charset = "UTF-8";
 
@@ -2364,7 +2364,7 @@ namespace App.Exceptions
                 fresponseMode = 0;
                 if (il != null)
                 {
-                    if (il.H() == 201)
+                    if (il.GetCode() == 201)
                     {
                         try
                         {
@@ -2457,7 +2457,7 @@ namespace App.Exceptions
             the_sc += fsortCriteria;
             the_sc += (GetSortCriteria().EndsWith(")")) ? "" : ")";
 
-            string encoding = (((ClientContext)this).T().Length > 0) ? ((ClientContext)this).T() : "UTF-8";
+            string encoding = (((ClientContext)this).GetCharset().Length > 0) ? ((ClientContext)this).GetCharset() : "UTF-8";
 
             string searchCriteria = (GetMessageSet().Length > 0) ? fmessageSet : ((fsearchCriteria.Length > 0) ? fsearchCriteria : "ALL");
 
@@ -2493,7 +2493,7 @@ namespace App.Exceptions
         if (s.Length <= 0)
             return "";
         if (fautoDecodeHeaders)
-            return HeaderBlock.Unfold(((ClientContext)this).a.y(s));
+            return HeaderBlock.Unfold(((ClientContext)this).a.DecodeHeader(s));
         else
             return s;
     }
@@ -2559,7 +2559,7 @@ namespace App.Exceptions
          OnHeader(field, value);
       }
 
-    public override void OnTrail(int direction, string text)
+    public override void LogTrail(int direction, string text)
     {
         ((ITimeoutSettings)this).s(0);
         if (fsink != null)

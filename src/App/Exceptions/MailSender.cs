@@ -255,12 +255,12 @@ namespace App.Exceptions
         byte[] buffer = new byte[base.Ls() == 0 ? 65536 : base.Ls()];
         int count = 0;
         
-        HandleStartTransfer(0);
+        OnStartTransfer(0);
         while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
         {
           e(buffer, 0, count, 2);
         }
-        HandleEndTransfer(0);
+        OnEndTransfer(0);
         
         SendCommand(null);
         sent = true;
@@ -372,7 +372,7 @@ namespace App.Exceptions
       else {
         F(command, "\r\n");
         bool failed = false;
-        for (; true; hc()) {
+        for (; true; ReadResponseBody()) {
           LogTrail(1, V);
           
           int length = V.Length;
@@ -450,7 +450,7 @@ namespace App.Exceptions
         return a.S(name, value, lineLength);
       }
       else {
-        return a.k(name + value, lineLength);
+        return a.FoldHeader(name + value, lineLength);
       }
     }
 
@@ -465,22 +465,22 @@ namespace App.Exceptions
         
         string to = GetToAddress();
         if (to.Length > 0) {
-          builder.nn(FormatHeader("To: ", to, true) + "\r\n");
+          builder.Append(FormatHeader("To: ", to, true) + "\r\n");
         }
         if (fromAddress.Length > 0) {
-          builder.nn(FormatHeader("From: ", fromAddress, true) + "\r\n");
+          builder.Append(FormatHeader("From: ", fromAddress, true) + "\r\n");
         }
         if (a.wo().Length > 0) {
           int index = GetOtherHeaders().ToLower().IndexOf("content-type:");
           if (!(index != -1 && (index <= 0 || GetOtherHeaders().LastIndexOf("\r\n", index) + 2 == index))) {
-            builder.nn(FormatHeader("Content-Type: ", "text/plain; charset=" + a.wo(), false) + "\r\n");
+            builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + a.wo(), false) + "\r\n");
           }
         }
         if (subject.Length > 0) {
-          builder.nn(FormatHeader("Subject: ", subject, true) + "\r\n");
+          builder.Append(FormatHeader("Subject: ", subject, true) + "\r\n");
         }
         if (replyTo.Length > 0) {
-          builder.nn(FormatHeader("Reply-To: ", replyTo, true) + "\r\n");
+          builder.Append(FormatHeader("Reply-To: ", replyTo, true) + "\r\n");
         }
         string date = "";
         if (dateHeader.Equals("*")) {
@@ -495,7 +495,7 @@ namespace App.Exceptions
           date = dateHeader;
         }
         if (date.Length > 0) {
-          builder.nn(FormatHeader("Date: ", date, false) + "\r\n");
+          builder.Append(FormatHeader("Date: ", date, false) + "\r\n");
         }
         string id = "";
         if (messageId.Equals("*")) {
@@ -510,57 +510,57 @@ namespace App.Exceptions
           id = messageId;
         }
         if (id.Length > 0) {
-          builder.nn(FormatHeader("Message-Id: ", id, false) + "\r\n");
+          builder.Append(FormatHeader("Message-Id: ", id, false) + "\r\n");
         }
         string cc = GetCcAddress();
         if (cc.Length > 0) {
-          builder.nn(FormatHeader("Cc: ", cc, true) + "\r\n");
+          builder.Append(FormatHeader("Cc: ", cc, true) + "\r\n");
         }
         if (returnReceiptTo.Length > 0) {
-          builder.nn("Return-Receipt-To: " + returnReceiptTo + "\r\n");
+          builder.Append("Return-Receipt-To: " + returnReceiptTo + "\r\n");
         }
         if (dispositionNotificationTo.Length > 0) {
-          builder.nn("Disposition-Notification-To: " + dispositionNotificationTo + "\r\n");
+          builder.Append("Disposition-Notification-To: " + dispositionNotificationTo + "\r\n");
         }
         
         switch (priority) {
           case 1:
-            builder.nn("Priority: Normal\r\n");
+            builder.Append("Priority: Normal\r\n");
             break;
           case 2:
-            builder.nn("Priority: Urgent\r\n");
+            builder.Append("Priority: Urgent\r\n");
             break;
           case 3:
-            builder.nn("Priority: Non-Urgent\r\n");
+            builder.Append("Priority: Non-Urgent\r\n");
             break;
         }
         switch (importance) {
           case 1:
-            builder.nn("Importance: High\r\n");
+            builder.Append("Importance: High\r\n");
             break;
           case 2:
-            builder.nn("Importance: Normal\r\n");
+            builder.Append("Importance: Normal\r\n");
             break;
           case 3:
-            builder.nn("Importance: Low\r\n");
+            builder.Append("Importance: Low\r\n");
             break;
         }
         switch (sensitivity) {
           case 1:
-            builder.nn("Sensitivity: Personal\r\n");
+            builder.Append("Sensitivity: Personal\r\n");
             break;
           case 2:
-            builder.nn("Sensitivity: Private\r\n");
+            builder.Append("Sensitivity: Private\r\n");
             break;
           case 3:
-            builder.nn("Sensitivity: Company-Confidential\r\n");
+            builder.Append("Sensitivity: Company-Confidential\r\n");
             break;
         }
         if (GetOtherHeaders().Length > 0) {
-          builder.nn(GetOtherHeaders());
+          builder.Append(GetOtherHeaders());
         }
         
-        headerText = builder.l();
+        headerText = builder.GetText();
         headers = ParseHeaderList(headerText);
       }
     }
@@ -616,11 +616,11 @@ namespace App.Exceptions
       if (total != 0) {
         oi[0].f = total;
         base.h = 0;
-        HandleStartTransfer(0);
+        OnStartTransfer(0);
         ByteBuffer buffer = new ByteBuffer().T(body);
         f(BufferHelper.A(buffer).m(), 2, spoolStream);
         if (attachedLength != 0) C(M, 2, 1, false, spoolStream);
-        HandleEndTransfer(0);
+        OnEndTransfer(0);
       }
       C("\r\n", spoolStream);
       SendLine(".", spoolStream);
@@ -657,7 +657,7 @@ namespace App.Exceptions
       recipients.Clear();
     }
     
-    internal override void SetWarningLevel()
+    internal override void ResetMode()
     {
       mw = 3;
     }
@@ -675,7 +675,7 @@ namespace App.Exceptions
         bool greeted = false;
         
         try {
-          int sslMode = base.i();
+          int sslMode = base.GetSslStartMode();
           if (sslMode == 1 || (sslMode == 0 && base.LC() != 25)) {
             base.N();
           }
@@ -739,7 +739,7 @@ namespace App.Exceptions
             }
             case 7: {
               BearerAuth bearer = new BearerAuth();
-              bearer.H(1);
+              bearer.SetVariant(1);
               SendCommand("AUTH XOAUTH2 " + bearer.BuildCredential(userName, password, authorizationIdentity));
               if (V.StartsWith("334 ")) {
                 string details = ByteSegments.O(V, 4);
@@ -752,7 +752,7 @@ namespace App.Exceptions
             }
             case 4: {
               PlainAuth plain = new PlainAuth();
-              plain.H(1);
+              plain.SetVariant(1);
               SendCommand("AUTH PLAIN " + plain.BuildCredential(userName, password, authorizationIdentity));
               break;
             }
@@ -793,7 +793,7 @@ namespace App.Exceptions
     protected internal void RunAction(int action)
     {
       if (action == 0) {
-        UT();
+        Interrupt();
       }
       else {
         lock (im) {
@@ -843,7 +843,7 @@ namespace App.Exceptions
           lock (im) {
             try {
               if (error != null) {
-                if (error.H() == 201) {
+                if (error.GetCode() == 201) {
                   ba(false);
                 }
                 throw error;
@@ -1166,11 +1166,11 @@ namespace App.Exceptions
     }
     
     // -- Event Handlers --
-    public override void ReportConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
+    public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
     {
       if (eventSink != null) eventSink.FireConnectionStatus(connectionEvent, statusCode, description);
     }
-    public override void HandleConnected(int statusCode, string description)
+    public override void OnConnected(int statusCode, string description)
     {
       if (statusCode == 0) {
         LogTrail(2, "Connected.");
@@ -1179,7 +1179,7 @@ namespace App.Exceptions
         C(new EngineException(162, "Error communicating with server."));
       }
     }
-    public override void HandleDisconnected(int statusCode, string description)
+    public override void OnDisconnected(int statusCode, string description)
     {
       if (statusCode == 0) {
         LogTrail(2, "Disconnected.");
@@ -1188,7 +1188,7 @@ namespace App.Exceptions
         C(new EngineException(162, "Error communicating with server."));
       }
     }
-    public override void HandleStartTransfer(int direction)
+    public override void OnStartTransfer(int direction)
     {
       if (eventSink != null) eventSink.FireStartTransfer(direction);
     }
@@ -1196,7 +1196,7 @@ namespace App.Exceptions
     {
       if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred));
     }
-    public override void HandleEndTransfer(int direction)
+    public override void OnEndTransfer(int direction)
     {
       if (eventSink != null) eventSink.FireEndTransfer(direction);
     }
@@ -1213,9 +1213,9 @@ namespace App.Exceptions
       if (eventSink != null) eventSink.FireExpand(address);
     }
 
-    protected internal static byte[] greetingCodeBytes = ByteSegments.JL("220");
-    protected internal static byte[] okCodeBytes = ByteSegments.JL("250");
-    protected internal static byte[] emptyBytes = ByteSegments.JL("");
+    protected internal static byte[] greetingCodeBytes = ByteSegments.JP("220");
+    protected internal static byte[] okCodeBytes = ByteSegments.JP("250");
+    protected internal static byte[] emptyBytes = ByteSegments.JP("");
 
   } // MailSender
 } // App.Exceptions

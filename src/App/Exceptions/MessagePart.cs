@@ -28,7 +28,7 @@ namespace App.Exceptions
 
 		protected internal MessageStreamAdapter Destination = null;
 
-		public byte[] Content = ByteArrays.h;
+		public byte[] Content = ClientContext.f;
 		public int EncodingIndex = -1;
 
 		protected internal bool IsLoaded = true;
@@ -121,7 +121,7 @@ namespace App.Exceptions
 			engine = owner;
 			if (owner != null) {
 				SetMarked(owner.g());
-				Charset = ((ClientContext)owner).T();
+				Charset = ((ClientContext)owner).GetCharset();
 			}
 		}
 
@@ -190,7 +190,7 @@ namespace App.Exceptions
 
 		public static string SanitizeFileName(string fileName) {
 			TextBuffer buffer = new TextBuffer(fileName);
-			for (int index = 0; index < buffer.i(); index++) {
+			for (int index = 0; index < buffer.GetLength(); index++) {
 				char ch = buffer.X(index);
 				bool replace = false;
 				bool check = ch < '\0' || ch > '\u001f';
@@ -212,7 +212,7 @@ namespace App.Exceptions
 					buffer.X(index, '_');
 				}
 			}
-			return buffer.l();
+			return buffer.GetText();
 		}
 
 		public string GetDispositionHeader() {
@@ -431,7 +431,7 @@ namespace App.Exceptions
 				FilePath = path;
 				bool empty = Content.Length == 0;
 				if (!empty) {
-					Content = ByteArrays.h;
+					Content = ClientContext.f;
 					TransferEncoding = "";
 					MimeType = "";
 				}
@@ -456,7 +456,7 @@ namespace App.Exceptions
 		}
 
 		public void SetContentBytes(byte[] content) {
-			Content = ((content != null) ? content : ByteArrays.h);
+			Content = ((content != null) ? content : ClientContext.f);
 			bool keep = FilePath.Length == 0;
 			if (!keep) {
 				SetName("");
@@ -500,7 +500,7 @@ namespace App.Exceptions
 				IsLoaded = true;
 				loaded = !ByteSegments.Jr(Charset);
 				if (!loaded) {
-					Charset = ((ClientContext)engine).T();
+					Charset = ((ClientContext)engine).GetCharset();
 				}
 				engine = null;
 				StreamOffset = 0L;
@@ -539,7 +539,7 @@ namespace App.Exceptions
 				}
 				else {
 					try {
-						result = Source.wB();
+						result = Source.Available();
 					} catch (Exception) {
 						result = 0;
 					}
@@ -568,25 +568,25 @@ namespace App.Exceptions
 			TextBuffer buffer = new TextBuffer();
 			if (Boundary.Length > 0) {
 				if (engine == null || !engine.mF()) {
-					buffer.nn("boundary=\"" + Boundary + "\"");
+					buffer.Append("boundary=\"" + Boundary + "\"");
 				}
 				else {
-					buffer.nn("boundary=" + Boundary);
+					buffer.Append("boundary=" + Boundary);
 				}
 			}
 			if (Name.Length > 0) {
-				if (buffer.i() > 0) {
-					buffer.nn("; ");
+				if (buffer.GetLength() > 0) {
+					buffer.Append("; ");
 				}
-				buffer.nn("name=\"" + Name + "\"");
+				buffer.Append("name=\"" + Name + "\"");
 			}
 			if (ContentTypeParams.Length > 0) {
-				if (buffer.i() > 0) {
-					buffer.nn("; ");
+				if (buffer.GetLength() > 0) {
+					buffer.Append("; ");
 				}
-				buffer.nn(ContentTypeParams);
+				buffer.Append(ContentTypeParams);
 			}
-			return buffer.l();
+			return buffer.GetText();
 		}
 
 		protected internal virtual string BuildDispositionHeader() {
@@ -594,21 +594,21 @@ namespace App.Exceptions
 			string fileName = FileName;
 			TextBuffer buffer = new TextBuffer();
 			if (name.Length > 0) {
-				buffer.nn("name=\"" + name + "\"");
+				buffer.Append("name=\"" + name + "\"");
 			}
 			if (fileName.Length > 0) {
-				if (buffer.i() > 0) {
-					buffer.nn("; ");
+				if (buffer.GetLength() > 0) {
+					buffer.Append("; ");
 				}
-				buffer.nn("filename=\"" + fileName + "\"");
+				buffer.Append("filename=\"" + fileName + "\"");
 			}
 			if (DispositionParams.Length > 0) {
-				if (buffer.i() > 0) {
-					buffer.nn("; ");
+				if (buffer.GetLength() > 0) {
+					buffer.Append("; ");
 				}
-				buffer.nn(DispositionParams);
+				buffer.Append(DispositionParams);
 			}
-			return buffer.l();
+			return buffer.GetText();
 		}
 
 		protected internal virtual void BuildHeaders() {

@@ -42,13 +42,13 @@ internal class MimeMessageSession : MailSender
 		} catch (EngineException) { }
 	}
 
-	public override void c(bool a)
+	public override void Dispose(bool a)
 	{
 		if (smimeMessage != null)
 		{
 		    smimeMessage.Dispose();
 		}
-		base.c(a);
+		base.Dispose(a);
 	}
 
 	#region Properties
@@ -79,7 +79,7 @@ internal class MimeMessageSession : MailSender
 		}
 		else if (a.b("AttachmentType"))
 		{
-		    i = a.T();
+		    i = a.GetIndex();
 		    if (a.i())
 		    {
 		        return ((AttachmentPart)messageParts.ElementAt(i)).GetContentType();
@@ -91,7 +91,7 @@ internal class MimeMessageSession : MailSender
 		}
 		else if (a.b("AttachmentEncoding"))
 		{
-		    i = a.T();
+		    i = a.GetIndex();
 		    if (a.i())
 		    {
 		        return Convert.ToString(((AttachmentPart)messageParts.ElementAt(i)).GetEncodingCode());
@@ -219,7 +219,7 @@ internal class MimeMessageSession : MailSender
 	{
 		if (a == 0)
 		{
-		    UT();
+		    Interrupt();
 		}
 		else if (a == 1)
 		{
@@ -332,25 +332,25 @@ internal class MimeMessageSession : MailSender
         j = "ISO-2022-JP";
         if (ByteSegments.Z(j, ((ClientContext)this).a.wo()))
         {
-            smimeMessage.C(0, 0);
-            smimeMessage.u(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+            smimeMessage.SetPartEncoding(0, 0);
+            smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
         }
         else
         {
             if (((ClientContext)this).a.wo().Length > 0)
             {
-                smimeMessage.u(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+                smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
             }            
-            smimeMessage.C(0, messageTextEncoding);
+            smimeMessage.SetPartEncoding(0, messageTextEncoding);
         }
-        smimeMessage.i(0, "text/plain");
-        smimeMessage.b(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.m(a)));
+        smimeMessage.SetPartContentType(0, "text/plain");
+        smimeMessage.SetPartData(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.m(a)));
     }
 	#endregion
 
 	#region Event Firing Methods
 
-	public override void ReportConnectionStatus(string a, int b, string c, string d)
+	public override void OnConnectionStatus(string a, int b, string c, string d)
 	{
 		if (parent != null) parent.FireConnectionStatus(a, b, c);
 	}
@@ -360,7 +360,7 @@ internal class MimeMessageSession : MailSender
 		if (parent != null) parent.FirePITrail(a, b);
 	}
 
-	public override void HandleStartTransfer(int a)
+	public override void OnStartTransfer(int a)
 	{
 		if (parent != null) parent.FireStartTransfer(a);
 	}
@@ -370,7 +370,7 @@ internal class MimeMessageSession : MailSender
 		if (parent != null) parent.FireTransfer(a, b, oi[a].g(b));
 	}
 
-	public override void HandleEndTransfer(int a)
+	public override void OnEndTransfer(int a)
 	{
 		if (parent != null) parent.FireEndTransfer(a);
 	}
@@ -732,7 +732,7 @@ internal sealed class ContentParameter
      */
     private static String DecodePercent(string rawvalue, string encoding, string language)
     {
-        byte[] raw = ByteSegments.JL(rawvalue);
+        byte[] raw = ByteSegments.JP(rawvalue);
         ByteBuffer result =
          new ByteBuffer();
         result.O(encoding);

@@ -6,7 +6,7 @@ namespace App.Exceptions {
 	/// </summary>
 	internal static class ServerCapabilities {
 		[ThreadStatic] private static bool literalMode;
-		[ThreadStatic] private static int remaining;
+		[ThreadStatic] internal static int remaining;
 
 		public static void Dn(bool value) {
 			literalMode = value;

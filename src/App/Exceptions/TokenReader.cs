@@ -3,7 +3,8 @@ using System.Text;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   Reads the tokens of an IMAP response: atoms, quoted strings and whole parenthesised groups.
+	///   Reads the tokens of an IMAP response: atoms, quoted strings, literals ({n} CRLF and n characters)
+	///   and whole parenthesised groups.
 	/// </summary>
 	internal sealed class TokenReader {
 		private string s;
@@ -31,10 +32,13 @@ namespace App.Exceptions {
 		///   The next token, a quoted string without its quotes; "" at the end.
 		/// </summary>
 		public string W() {
-			return N(true);
+			return N(false);
 		}
 
-		public string N(bool unquote) {
+		/// <summary>
+		///   The next token; a quoted string keeps its quotes only when asked.
+		/// </summary>
+		public string N(bool keepQuotes) {
 			SkipSpaces();
 			if (pos >= s.Length) return "";
 			int start = pos;
@@ -42,7 +46,7 @@ namespace App.Exceptions {
 			if (ch == '"') {
 				pos = SkipQuoted(s, pos);
 				string raw = s.Substring(start, pos - start);
-				return unquote ? Unquote(raw) : raw;
+				return keepQuotes ? raw : Unquote(raw);
 			}
 			if (ch == '(') {
 				int depth = 0;
@@ -52,15 +56,34 @@ namespace App.Exceptions {
 						pos = SkipQuoted(s, pos);
 						continue;
 					}
+					if (ch == '{' && LiteralEnd(s, pos) > 0) {
+						pos = LiteralEnd(s, pos);
+						continue;
+					}
 					pos++;
 					if (ch == '(') depth++;
 					else if (ch == ')' && --depth == 0) break;
 				}
 				return s.Substring(start, pos - start);
 			}
+			if (ch == '{' && LiteralEnd(s, pos) > 0) {
+				pos = LiteralEnd(s, pos);
+				start = s.IndexOf('\n', start) + 1;
+				return s.Substring(start, pos - start);
+			}
 			pos = SkipAtom(s, pos);
 			if (pos == start) pos++;
 			return s.Substring(start, pos - start);
+		}
+
+		/// <summary>
+		///   The end of the literal ({n} CRLF and n characters) at pos, or -1 when there is none.
+		/// </summary>
+		private static int LiteralEnd(string s, int pos) {
+			int end = SkipAtom(s, pos);
+			int length;
+			if (s[end - 1] != '}' || !int.TryParse(s.Substring(pos + 1, end - pos - 2), out length) || string.CompareOrdinal(s, end, "\r\n", 0, 2) != 0) return -1;
+			return Math.Min(s.Length, end + 2 + length);
 		}
 
 		/// <summary>

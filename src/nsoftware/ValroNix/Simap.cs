@@ -2113,7 +2113,7 @@ namespace nsoftware.ValroNix {
 		public void DeleteFromMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).DeleteMessages();
+				((App.Exceptions.ImapSession)obj).MarkDeleted();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2143,7 +2143,7 @@ namespace nsoftware.ValroNix {
 		public void Disconnect() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.Disconnect();
+				obj.Logout();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);

@@ -1,0 +1,7 @@
+namespace App.Exceptions {
+	/// <summary>
+	///   Marks the protocol components.
+	/// </summary>
+	internal interface IComponentOptions {
+	}
+}

@@ -1,0 +1,13 @@
+namespace App.Exceptions {
+	/// <summary>
+	///   The expected size of a transfer in one direction, and the percentage done.
+	/// </summary>
+	internal sealed class TransferProgress {
+		internal long f = 0;
+
+		public int g(long done) {
+			if (f <= 0) return 0;
+			return (int)System.Math.Min(100, done * 100 / f);
+		}
+	}
+}
