@@ -17,5 +17,5 @@ mkdir -p $dir/mail $dir/dovecot-run
 chown vmail:vmail $dir/mail
 echo "test:{PLAIN}secret" > $dir/users
 sed "s|@DIR@|$dir|g" "$(dirname "$0")/dovecot.conf" > $dir/dovecot.conf
-dovecot -c $dir/dovecot.conf
+dovecot -c $dir/dovecot.conf </dev/null >/dev/null 2>&1
 for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/143) 2>/dev/null && break; sleep 0.2; done
