@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d"
+packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d python3-aiosmtpd"
 if ! dpkg -s $packages >/dev/null 2>&1; then
 	apt-get update -qq
 	apt-get install -y -qq $packages >/dev/null

@@ -49,9 +49,9 @@ namespace App.Exceptions
 		private IEventRaiser eventSink = null;
 		private bool populateMessageText = true;
 
-		protected internal static byte[] PlusOkBytes = ByteSegments.JL("+");
+		protected internal static byte[] PlusOkBytes = ByteSegments.JP("+");
 
-		protected internal static byte[] StlsBytes = ByteSegments.JL("STLS\x000D\x000A");
+		protected internal static byte[] StlsBytes = ByteSegments.JP("STLS\x000D\x000A");
 
 		public Pop3Client(object pop, object ps) : base(pop, ps)
 		{
@@ -80,16 +80,16 @@ namespace App.Exceptions
 			base.SetEventSink(pop);
 		}
 
-		public override void SetStateFlag(int state)
+		public override void HandleCode(int state)
 		{
 			if ((state == 6))
 			{
 				ld = true;
 			}
-			base.SetStateFlag(state);
+			base.HandleCode(state);
 		}
 
-		protected internal override string GetOption(CommandArgs option)
+		protected internal override string ReadSetting(CommandArgs option)
 		{
 			// attempt to find a match among the list of properties		
 			if (option.b("MaxHeaders"))
@@ -161,7 +161,7 @@ namespace App.Exceptions
 			else if (option.b("charset") || option.b("encoding"))
 			{
 				if (!option.i()) { charset = option.C(); }
-				return base.GetOption(option);
+				return base.ReadSetting(option);
 			}
 			else if (option.b("AllowTerminationOctetInBody"))
 			{
@@ -176,7 +176,7 @@ namespace App.Exceptions
 			}
 			else
 			{
-				return base.GetOption(option);
+				return base.ReadSetting(option);
 			}
 			return "";
 		}
@@ -383,7 +383,7 @@ namespace App.Exceptions
 		{
 			base.C();
 			( (ClientContext) this ) .a.wc();
-			( (ClientContext) this ) .a.k(charset);
+			( (ClientContext) this ) .a.p(charset);
 		}
 
 		/// <summary>
@@ -407,7 +407,7 @@ namespace App.Exceptions
 
 			if (action == 0) 
 			{ 
-				UT(); 
+				Interrupt(); 
 				return; 
 			}
 
@@ -447,7 +447,7 @@ namespace App.Exceptions
 								SendCommand("AUTH CRAM-MD5");
 								response = ByteSegments.O(base.V, base.V.IndexOf(" ") + 1);
 								bytes = Q(ByteSegments.JP(response), userName, password);
-								SendCommand(ByteSegments.Jv(bytes));
+								SendCommand(ByteSegments.Js(bytes));
 								break;
                             case 2: // ntlm
                                 SendCommand("AUTH NTLM");
@@ -460,12 +460,12 @@ namespace App.Exceptions
 								break;
 							case 4: // plain
 								sasl = new PlainAuth();
-								sasl.H(1);
+								sasl.SetVariant(1);
 								SendCommand("AUTH PLAIN " + sasl.BuildCredential(userName, password, authorizationIdentity));
 								break;
 							case 5: // digest
 								digest = new DigestAuth();
-								digest.H(1);
+								digest.SetVariant(1);
 								digest.SetUri("pop/" + GetHostName());
 								SendCommand("AUTH DIGEST-MD5");
 								digest.ParseChallenge(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1));
@@ -541,7 +541,7 @@ namespace App.Exceptions
 								}
 								catch (EngineException ex)
 								{
-									( (ClientContext) this ) .b(ex);
+									( (ClientContext) this ) .ReportException(ex);
 									C(ex);
 								}
 							}
@@ -591,7 +591,7 @@ namespace App.Exceptions
 					{
 						if (il != null)
 						{
-							if (il.H() == 201) // ESecureClosedByRemote
+							if (il.GetCode() == 201) // ESecureClosedByRemote
 							{
 								try { ((ISslSettings)this).b(false, true); }
 								catch (EngineException) { }
@@ -629,7 +629,7 @@ namespace App.Exceptions
 			
 			SetMessageNumber(1);
 			
-			int sslMode = base.i();
+			int sslMode = base.GetSslStartMode();
 			if (sslMode == 2 || (sslMode == 0 && base.LC() == 110))
 			{
 				ReadGreeting();
@@ -1043,7 +1043,7 @@ namespace App.Exceptions
 					}
 					catch (EngineException ex)
 					{
-						( (ClientContext) this ) .b(ex);
+						( (ClientContext) this ) .ReportException(ex);
 						C(ex);
 					}
 				}
@@ -1088,7 +1088,7 @@ namespace App.Exceptions
 						}
 						catch (EngineException ex) 
 						{ 
-							( (ClientContext) this ) .b(ex);
+							( (ClientContext) this ) .ReportException(ex);
 							C(ex);
 						}
 
@@ -1096,7 +1096,7 @@ namespace App.Exceptions
 						{
 							if (populateMessageText)
 							{
-								messageBody.p(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+								messageBody.H(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
 							}
 						}
 					}
@@ -1117,7 +1117,7 @@ namespace App.Exceptions
 							String orig_header_value = header_value;
 							if (autoDecodeHeaders) 
 							{
-								header_value = (( (ClientContext) this ) .a.y(header_value));
+								header_value = (( (ClientContext) this ) .a.DecodeHeader(header_value));
 							}
 
 							AddHeader(header_name, header_value, orig_header_value);
@@ -1149,7 +1149,7 @@ namespace App.Exceptions
 								}
 								catch (EngineException e)
 								{
-									( (ClientContext) this ) .b(e);
+									( (ClientContext) this ) .ReportException(e);
 									C(e);
 								}
 							}
@@ -1206,7 +1206,7 @@ namespace App.Exceptions
 					}
 					catch (EngineException ex) 
 					{ 
-						( (ClientContext) this ) .b(ex);
+						( (ClientContext) this ) .ReportException(ex);
 						C(ex);
 					}
 
@@ -1214,7 +1214,7 @@ namespace App.Exceptions
 					{
 						if (populateMessageText)
 						{
-							messageBody.p(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+							messageBody.H(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
 						}
 					}
 
@@ -1295,7 +1295,7 @@ namespace App.Exceptions
 		/// <remarks>
 		///   The Transfer event will be fired periodically during a message transfer.
 		/// </remarks>
-		public override void OnTransferData(int direction, long bytesTransferred, byte[] text)
+		public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
 		{
 			if (eventSink != null)
 			{

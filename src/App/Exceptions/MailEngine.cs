@@ -1,0 +1,7 @@
+using System;
+namespace App.Exceptions {
+	internal class MailEngine : Pop3Client {
+		public MailEngine(Object obj, Object state) : base(obj, state) {
+		}
+	}
+}

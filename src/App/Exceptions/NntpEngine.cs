@@ -1,0 +1,9 @@
+using System;
+
+namespace App.Exceptions {
+	
+	internal class NntpEngine : NntpSession {
+		public NntpEngine(Object obj, Object state) : base(obj, state) {
+		}
+	}
+}
