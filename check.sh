@@ -4,10 +4,14 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d python3-aiosmtpd"
+packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d python3-aiosmtpd inn2"
 if ! dpkg -s $packages >/dev/null 2>&1; then
 	apt-get update -qq
-	apt-get install -y -qq $packages >/dev/null
+	# inn2's set-up fails until inn.conf names a domain: name one, then finish it
+	apt-get install -y -qq $packages >/dev/null || true
+	sed -i 's/^#domain:.*/domain: localdomain/' /etc/news/inn.conf
+	dpkg --configure -a >/dev/null
+	dpkg -s $packages >/dev/null
 fi
 dotnet build ValroNix.csproj -nologo -v q
 tests/servers/start.sh

@@ -1,10 +1,16 @@
 #!/usr/bin/env bash
 # Starts the local test servers on 127.0.0.1: dovecot (IMAP 143/993, POP3 110/995) with the user
 # "test" (password "secret") in a maildir, using a self-signed certificate made here, and aiosmtpd
-# (SMTP 25, smtpd.py) saving messages in /tmp/valronix-servers/smtp.
+# (SMTP 25, smtpd.py) saving messages in /tmp/valronix-servers/smtp, and inn2 (NNTP 119; groups
+# local.general and local.test take posts from localhost; local.new is listed by NEWGROUPS).
 set -euo pipefail
 dir=/tmp/valronix-servers
 mkdir -p $dir
+wait_port() {
+	for i in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done
+	echo "no server on port $1" >&2
+	return 1
+}
 id vmail >/dev/null 2>&1 || useradd -r -M -d /nonexistent -s /usr/sbin/nologin vmail
 if [ ! -f $dir/server.pem ]; then
 	openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=localhost/O=ValroNix Test" \
@@ -13,13 +19,14 @@ fi
 
 # dovecot
 pkill -x dovecot 2>/dev/null || true
+for i in $(seq 100); do pgrep -x dovecot >/dev/null || break; sleep 0.2; done
 rm -rf $dir/mail $dir/dovecot-run
 mkdir -p $dir/mail $dir/dovecot-run
 chown vmail:vmail $dir/mail
 echo "test:{PLAIN}secret" > $dir/users
 sed "s|@DIR@|$dir|g" "$(dirname "$0")/dovecot.conf" > $dir/dovecot.conf
 dovecot -c $dir/dovecot.conf </dev/null >/dev/null 2>&1
-for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/143) 2>/dev/null && break; sleep 0.2; done
+wait_port 143
 
 # aiosmtpd
 [ -f $dir/smtpd.pid ] && kill $(cat $dir/smtpd.pid) 2>/dev/null || true
@@ -27,4 +34,12 @@ rm -rf $dir/smtp
 mkdir -p $dir/smtp
 setsid /usr/bin/python3 "$(dirname "$0")/smtpd.py" $dir/smtp </dev/null >$dir/smtpd.log 2>&1 &
 echo $! > $dir/smtpd.pid
-for i in $(seq 50); do (exec 3<>/dev/tcp/127.0.0.1/25) 2>/dev/null && break; sleep 0.2; done
+wait_port 25
+
+# inn2: connections from 127.0.0.1 go to its news reader (nnrpd), not to the feed peer
+sed -i 's/^\( *hostname: *\)"localhost, 127.0.0.1, ::1"/\1"127.0.0.2"/' /etc/news/incoming.conf
+su news -s /bin/sh -c "/usr/lib/news/bin/rc.news stop" </dev/null >/dev/null 2>&1 || true
+for i in $(seq 100); do pgrep -x innd >/dev/null || break; sleep 0.2; done
+su news -s /bin/sh -c /usr/lib/news/bin/rc.news </dev/null >$dir/innd.log 2>&1 || true
+wait_port 119
+grep -q "^local.new " /var/lib/news/active || su news -s /bin/sh -c "/usr/lib/news/bin/ctlinnd -s newgroup local.new y test" </dev/null >/dev/null 2>&1

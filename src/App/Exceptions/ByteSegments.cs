@@ -148,6 +148,13 @@ namespace App.Exceptions {
 			return JP(pem.Append("-----END " + label + "-----\r\n").ToString());
 		}
 
+		/// <summary>
+		///   A single-line header value: null becomes "", CR and LF are removed.
+		/// </summary>
+		public static string SanitizeValue(string value) {
+			return (value == null) ? "" : value.Replace("\r", "").Replace("\n", "");
+		}
+
 		public static string NormalizePath(string path) {
 			return path.Replace('\\', '/');
 		}

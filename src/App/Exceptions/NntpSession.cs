@@ -102,14 +102,14 @@ namespace App.Exceptions
 				eventSink = (IEventSource) owner;
 			try
 			{
-				SetLineLimit(5000);
-				SetRemotePort(sslEnabled ? 563 : 119);
+				by(5000);
+				bG(sslEnabled ? 563 : 119);
 			}
 			catch (EngineException)
 			{
 			}
-			defaultPort = 119;
-			SetLineTerminator(ClientContext.CrLf);
+			oj = 119;
+			bv(ClientContext.hy);
 			ResetFields();
 		}
 
@@ -120,71 +120,71 @@ namespace App.Exceptions
 			base.SetEventSink(sink);
 		}
 
-		protected internal override String GetProperty(CommandArgs args)
+		protected internal override String ReadSetting(CommandArgs args)
 		{
-			if (args.Matches("MaxHeaderLength"))
+			if (args.b("MaxHeaderLength"))
 			{
-				if (args.IsQuery())
+				if (args.i())
 					return "" + GetLineWidth();
-				SetLineWidth(args.GetIntValue());
+				SetLineWidth(args.j());
 			}
-			else if (args.Matches("ArticleInfoLimit"))
+			else if (args.b("ArticleInfoLimit"))
 			{
-				if (args.IsQuery())
+				if (args.i())
 					return "" + articleInfoLimit;
-				articleInfoLimit = args.GetIntValue();
+				articleInfoLimit = args.j();
 			}
-			else if (args.Matches("GroupInfoLimit"))
+			else if (args.b("GroupInfoLimit"))
 			{
-				if (args.IsQuery())
+				if (args.i())
 					return "" + groupInfoLimit;
-				groupInfoLimit = args.GetIntValue();
+				groupInfoLimit = args.j();
 			}
-			else if (args.Matches("HeaderLimit"))
+			else if (args.b("HeaderLimit"))
 			{
-				if (args.IsQuery())
+				if (args.i())
 					return "" + headerLimit;
-				headerLimit = args.GetIntValue();
+				headerLimit = args.j();
 			}
-			else if (args.Matches("ArticleCount"))
+			else if (args.b("ArticleCount"))
 			{
 				return "" + articleCount;
 			}
-			else if (args.Matches("FirstArticle"))
+			else if (args.b("FirstArticle"))
 			{
 				return "" + firstArticle;
 			}
-			else if (args.Matches("LastArticle"))
+			else if (args.b("LastArticle"))
 			{
 				return "" + lastArticle;
 			}
-			else if (args.Matches("GroupListFirstArticle"))
+			else if (args.b("GroupListFirstArticle"))
 			{
 				return "" + groupListFirstArticle;
 			}
-			else if (args.Matches("GroupListLastArticle"))
+			else if (args.b("GroupListLastArticle"))
 			{
 				return "" + groupListLastArticle;
 			}
-			else if (args.Matches("GroupOverviewArticleNumber"))
+			else if (args.b("GroupOverviewArticleNumber"))
 			{
 				return "" + overviewArticleNumber;
 			}
-			else if (args.Matches("GroupOverviewArticleSize"))
+			else if (args.b("GroupOverviewArticleSize"))
 			{
 				return "" + overviewArticleSize;
 			}
-			else if (args.Matches("GroupOverviewArticleLines"))
+			else if (args.b("GroupOverviewArticleLines"))
 			{
 				return "" + overviewArticleLines;
 			}
-			else if (args.Matches("GroupSearchArticleNumber"))
+			else if (args.b("GroupSearchArticleNumber"))
 			{
 				return "" + searchArticleNumber;
 			}
 			else
 			{
-				return base.GetProperty(args);
+				return base.ReadSetting(args);
 			}
 			return "";
 		}
@@ -236,7 +236,7 @@ namespace App.Exceptions
 
 		public String EncodeText(String text)
 		{
-			return MailboxNameEncoder.Encode(text);
+			return MailboxNameEncoder.T(text);
 		}
 
 		public void Post()
@@ -251,26 +251,26 @@ namespace App.Exceptions
 
 		public void PostArticle(MessageStreamAdapter stream)
 		{
-			SetOutputStream(stream);
-			if (outputStream != null)
-				outputFile = "";
+			v(stream);
+			if (of != null)
+				od = "";
 		}
 
 		private void SendCommand(String command)
 		{
 			Boolean failed = false;
 			if (command != null)
-				OnStatusMessage(0, command.StartsWith("AUTHINFO PASS ", StringComparison.OrdinalIgnoreCase) ? "AUTHINFO PASS ********" : command);
-			WriteLine(command, "\r\n");
+				LogTrail(0, command.StartsWith("AUTHINFO PASS ", StringComparison.OrdinalIgnoreCase) ? "AUTHINFO PASS ********" : command);
+			F(command, "\r\n");
 			while (true)
 			{
-				OnStatusMessage(1, ResponseLine);
-				int length = ResponseLine.Length;
-				if (!(length > 3 && ResponseLine[3] == '-'))
+				LogTrail(1, V);
+				int length = V.Length;
+				if (!(length > 3 && V[3] == '-'))
 				{
 					if (length > 0)
 					{
-						switch (ResponseLine[0])
+						switch (V[0])
 						{
 							case '1':
 								break;
@@ -288,8 +288,8 @@ namespace App.Exceptions
 					}
 				}
 				if (failed)
-					throw new EngineException(181, "NNTP protocol error. " + ResponseLine + ".");
-				ReadLine();
+					throw new EngineException(181, "NNTP protocol error. " + V + ".");
+				ReadResponseBody();
 			}
 		}
 
@@ -310,19 +310,19 @@ namespace App.Exceptions
 			receiveState = state;
 			bytesReceived = 0;
 			lineBuffer.Clear();
-			SetWaiting(true);
+			bW(true);
 			while (receiveState != 0)
 			{
-				if (!IsConnected())
+				if (!Ly())
 					throw new EngineException(32000, "Connection closed.");
-				WaitForData();
+				Up();
 			}
-			SetWaiting(false);
+			bW(false);
 		}
 
 		private void ResetFields()
 		{
-			lastHeaderName = xpatRange = xpatPattern = xpatHeader = rawCommand = messageFile = extraHeaders = organization = references = newsgroups = subject = messageId = date = replyTo = from = "";
+			lastHeaderName = xpatRange = xpatPattern = xpatHeader = rawCommand = M = extraHeaders = organization = references = newsgroups = subject = messageId = date = replyTo = from = "";
 			articleText = null;
 			bodyBuffer = null;
 			bodyLineCount = 0;
@@ -330,10 +330,10 @@ namespace App.Exceptions
 
 		private void ConnectAndLogin()
 		{
-			if (!IsConnected())
+			if (!Ly())
 			{
-				OnStatusMessage(2, "Connecting to news server.");
-				OpenConnection();
+				LogTrail(2, "Connecting to news server.");
+				F();
 				try
 				{
 					SendCommand(null);
@@ -358,16 +358,16 @@ namespace App.Exceptions
 
 		private void Quit()
 		{
-			if (IsConnected())
+			if (Ly())
 			{
 				try
 				{
-					OnStatusMessage(2, "Forcing disconnection from NNTP server.");
+					LogTrail(2, "Forcing disconnection from NNTP server.");
 					SendCommand("QUIT");
 				}
 				finally
 				{
-					CloseConnection(false);
+					ba(false);
 				}
 			}
 		}
@@ -383,41 +383,41 @@ namespace App.Exceptions
 			String targetGroups = newsgroups.Length > 0 ? newsgroups : currentGroup;
 			SendCommand("POST");
 			TextBuffer header = new TextBuffer();
-			header.Append(codec.EncodeHeader("From: ", from, lineWidth) + "\r\n");
-			header.Append(codec.EncodeHeader("Subject: ", subject, lineWidth) + "\r\n");
-			header.Append(codec.FoldHeader("Newsgroups: " + targetGroups, lineWidth) + "\r\n");
-			if (codec.GetCharset().Length > 0)
+			header.Append(a.S("From: ", from, lineWidth) + "\r\n");
+			header.Append(a.S("Subject: ", subject, lineWidth) + "\r\n");
+			header.Append(a.FoldHeader("Newsgroups: " + targetGroups, lineWidth) + "\r\n");
+			if (a.wo().Length > 0)
 			{
 				int index = extraHeaders.ToLower().IndexOf("content-type:");
 				if (!(index != -1 && (index <= 0 || extraHeaders.LastIndexOf("\r\n", index) + 2 == index)))
-					header.Append(codec.FoldHeader("Content-Type: text/plain; charset=" + codec.GetCharset(), lineWidth) + "\r\n");
+					header.Append(a.FoldHeader("Content-Type: text/plain; charset=" + a.wo(), lineWidth) + "\r\n");
 			}
 			if (replyTo.Length > 0)
-				header.Append(codec.EncodeHeader("Reply-To: ", replyTo, lineWidth) + "\r\n");
+				header.Append(a.S("Reply-To: ", replyTo, lineWidth) + "\r\n");
 			if (references.Length > 0)
-				header.Append(codec.FoldHeader("References: " + references, lineWidth) + "\r\n");
+				header.Append(a.FoldHeader("References: " + references, lineWidth) + "\r\n");
 			if (organization.Length > 0)
-				header.Append(codec.EncodeHeader("Organization: ", organization, lineWidth) + "\r\n");
+				header.Append(a.S("Organization: ", organization, lineWidth) + "\r\n");
 			if (extraHeaders.Length > 0)
 				header.Append(extraHeaders);
 			header.Append("\r\n");
-			SendText(header.GetText());
-			long fileSize = GetMessageFileSize();
+			H(header.GetText());
+			long fileSize = y();
 			long total = fileSize;
 			if (bodyBuffer != null)
 				total += bodyBuffer.Length();
 			if (total != 0)
 			{
-				transfers[0].Total = total;
-				bytesTransferred = 0;
+				oi[0].f = total;
+				h = 0;
 				OnStartTransfer(0);
 				if (bodyBuffer != null)
-					SendData(BufferHelper.Prepare(bodyBuffer).ToArray(), 2);
+					f(BufferHelper.A(bodyBuffer).m(), 2, null);
 				if (fileSize != 0)
-					SendFile(messageFile, 2, 1, false);
+					C(M, 2, 1, false, null);
 				OnEndTransfer(0);
 			}
-			SendBytes(ClientContext.CrLf);
+			m(ClientContext.hy);
 			SendCommand(".");
 		}
 
@@ -432,7 +432,7 @@ namespace App.Exceptions
 			try
 			{
 				SendCommand("GROUP " + currentGroup);
-				FieldTokenizer fields = new FieldTokenizer(ResponseLine, " ");
+				FieldTokenizer fields = new FieldTokenizer(V, " ");
 				fields.Next();
 				articleCount = long.Parse(fields.Next());
 				firstArticle = long.Parse(fields.Next());
@@ -466,7 +466,7 @@ namespace App.Exceptions
 			String name = fields.Next();
 			String last = fields.Next();
 			String first = fields.Next();
-			Boolean canPost = ByteSegments.EqualsIgnoreCase(fields.Next(), "Y");
+			Boolean canPost = ByteSegments.Z(fields.Next(), "Y");
 			int firstNumber = 0;
 			int lastNumber = 0;
 			try
@@ -495,8 +495,8 @@ namespace App.Exceptions
 			int size = 0;
 			int lines = 0;
 			String numberText = fields.Next();
-			String subjectText = codec.DecodeHeader(fields.Next());
-			String fromText = codec.DecodeHeader(fields.Next());
+			String subjectText = a.DecodeHeader(fields.Next());
+			String fromText = a.DecodeHeader(fields.Next());
 			String dateText = fields.Next();
 			String idText = fields.Next();
 			String referencesText = fields.Next();
@@ -535,7 +535,7 @@ namespace App.Exceptions
 				int number = (int) searchArticleNumber;
 				if (searchArticleNumber > 2147483647)
 					number = -1;
-				OnGroupSearch(number, tokens.NextToken());
+				OnGroupSearch(number, line.Substring(line.IndexOf(" ") + 1).TrimStart());
 			}
 			catch (Exception e)
 			{
@@ -549,8 +549,8 @@ namespace App.Exceptions
 
 		internal void AbortSession()
 		{
-			RaisePendingError();
-			codec.Reset();
+			C();
+			a.wc();
 		}
 
 		public Boolean IsIdle()
@@ -567,7 +567,7 @@ namespace App.Exceptions
 		{
 			if (action == 0)
 			{
-				DoEvents();
+				Interrupt();
 			}
 			else if (currentAction != 0)
 			{
@@ -576,7 +576,7 @@ namespace App.Exceptions
 			else
 			{
 				AbortSession();
-				if ((!IsConnected() && action != 1) && action != 2)
+				if ((!Ly() && action != 1) && action != 2)
 					ConnectAndLogin();
 				currentAction = action;
 
@@ -598,8 +598,8 @@ namespace App.Exceptions
 							ReceiveResponse(4);
 							break;
 
-						case 5: if (codec.GetCodePageMode() == 1)
-								codec.SetCharset("ISO-2022-JP");
+						case 5: if (a.GetCodePageMode() == 1)
+								a.p("ISO-2022-JP");
 							SendCommand("XOVER " + overviewRange);
 							ReceiveResponse(5);
 							break;
@@ -615,8 +615,8 @@ namespace App.Exceptions
 							break;
 
 						case 8: PrepareArticle();
-							if (codec.GetCodePageMode() == 1)
-								codec.SetCharset("ISO-2022-JP");
+							if (a.GetCodePageMode() == 1)
+								a.p("ISO-2022-JP");
 							SendCommand("BODY " + articleId);
 							ReceiveResponse(2);
 							break;
@@ -641,18 +641,18 @@ namespace App.Exceptions
 				}
 				catch (EngineException ne)
 				{
-					SetPendingError(ne);
+					ReportException(ne);
 				}
 				finally
 				{
 					try
 					{
-						if (connection != null)
+						if (il != null)
 						{
-							if (connection.GetState() == 201)
-								CloseConnection(false);
+							if (il.GetCode() == 201)
+								ba(false);
 
-							RaisePendingError();
+							((ClientContext)this).C();
 						}
 					}
 					finally
@@ -665,14 +665,14 @@ namespace App.Exceptions
 
 		public String GetStatusText()
 		{
-			return GetLastReply();
+			return Lw();
 		}
 
 		public void SendLine(String line)
 		{
 			try
 			{
-				SendRawLine(line);
+				bc(line);
 			}
 			catch (EngineException e)
 			{
@@ -682,14 +682,14 @@ namespace App.Exceptions
 
 		public int GetTimeout()
 		{
-			return GetRemotePort();
+			return LC();
 		}
 
 		public void SetTimeout(int value)
 		{
 			try
 			{
-				SetRemotePort(value);
+				bG(value);
 			}
 			catch (EngineException e)
 			{
@@ -784,7 +784,7 @@ namespace App.Exceptions
 
 		public void SetExtraHeaders(String value)
 		{
-			extraHeaders = ByteSegments.SanitizeHeaders(value);
+			extraHeaders = X(value);
 		}
 
 		public String GetPostText()
@@ -794,7 +794,7 @@ namespace App.Exceptions
 
 		public String GetBodyText()
 		{
-			return (bodyBuffer != null) ? bodyBuffer.Decode() : "";
+			return (bodyBuffer != null) ? bodyBuffer.d() : "";
 		}
 
 		internal void SetPostText(String value)
@@ -809,12 +809,12 @@ namespace App.Exceptions
 
 		internal void SetBodyBytes(byte[] value)
 		{
-			bodyBuffer = new ByteBuffer().Assign(value);
+			bodyBuffer = new ByteBuffer().T(value);
 		}
 
 		internal byte[] GetBodyBytes()
 		{
-			return (bodyBuffer == null) ? ClientContext.Empty : bodyBuffer.ToArray();
+			return (bodyBuffer == null) ? ClientContext.f : bodyBuffer.m();
 		}
 
 		public void SetBodyText(String value)
@@ -825,8 +825,8 @@ namespace App.Exceptions
 			}
 			else
 			{
-				bodyBuffer = new ByteBuffer().Append(codec.Encode(value));
-				bodyBuffer.SetCharset(codec.GetCharset());
+				bodyBuffer = new ByteBuffer().H(a.m(value));
+				bodyBuffer.O(a.wo());
 			}
 		}
 
@@ -986,17 +986,17 @@ namespace App.Exceptions
 		public override void OnConnected(int statusCode, String description)
 		{
 			if (statusCode == 0)
-				OnStatusMessage(2, "Connected.");
+				LogTrail(2, "Connected.");
 			else
-				ReportError(new EngineException(182, "Error communicating with server."));
+				C(new EngineException(182, "Error communicating with server."));
 		}
 
 		public override void OnDisconnected(int statusCode, String description)
 		{
 			if (statusCode == 0)
-				OnStatusMessage(2, "Disconnected.");
+				LogTrail(2, "Disconnected.");
 			else
-				ReportError(new EngineException(182, "Error communicating with server."));
+				C(new EngineException(182, "Error communicating with server."));
 		}
 
 		public override void OnDataReceived(byte[] data, Boolean lineEnd)
@@ -1012,16 +1012,16 @@ namespace App.Exceptions
 					{
 						if (data.Length == 0)
 						{
-							if (outputFile.Length != 0)
+							if (od.Length != 0)
 							{
 								try
 								{
-									OpenOutput(0);
+									y(0);
 								}
 								catch (EngineException e)
 								{
-									SetPendingError(e);
-									ReportError(e);
+									ReportException(e);
+									C(e);
 								}
 							}
 							lineStart = true;
@@ -1033,7 +1033,7 @@ namespace App.Exceptions
 						}
 						else
 						{
-							String line = ByteSegments.GetString(data);
+							String line = ByteSegments.Js(data);
 							String name = HeaderBlock.ParseName(line);
 							String value = HeaderBlock.ParseValue(line);
 							AddHeader(name, value);
@@ -1045,31 +1045,31 @@ namespace App.Exceptions
 									articleText.Append(name).Append(":");
 								articleText.Append(" ").Append(value).Append("\r\n");
 							}
-							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
+							if (ByteSegments.Z(lastHeaderName, "Content-Type"))
 							{
-								codec.ParseContentType(value);
+								a.d(value);
 								if (bodyBuffer != null)
-									bodyBuffer.SetCharset(codec.GetContentCharset());
+									bodyBuffer.O(a.wr());
 							}
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Subject") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "From") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "Reply-To"))
+							else if (ByteSegments.Z(lastHeaderName, "Subject") || ByteSegments.Z(lastHeaderName, "From") || ByteSegments.Z(lastHeaderName, "Reply-To"))
 							{
-								value = codec.DecodeHeader(value);
+								value = a.DecodeHeader(value);
 							}
-							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "from"))
+							if (ByteSegments.Z(lastHeaderName, "from"))
 								from += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "reply-to"))
+							else if (ByteSegments.Z(lastHeaderName, "reply-to"))
 								replyTo += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "newsgroups"))
+							else if (ByteSegments.Z(lastHeaderName, "newsgroups"))
 								newsgroups += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "references"))
+							else if (ByteSegments.Z(lastHeaderName, "references"))
 								references += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "organization"))
+							else if (ByteSegments.Z(lastHeaderName, "organization"))
 								organization += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "subject"))
+							else if (ByteSegments.Z(lastHeaderName, "subject"))
 								subject += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "message-id"))
+							else if (ByteSegments.Z(lastHeaderName, "message-id"))
 								messageId += value;
-							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "date"))
+							else if (ByteSegments.Z(lastHeaderName, "date"))
 								date += value;
 						}
 					}
@@ -1089,37 +1089,37 @@ namespace App.Exceptions
 					{
 						if (data.Length == 1)
 						{
-							CloseOutput();
+							g();
 							OnEndTransfer(1);
 							receiveState = 0;
 							return;
 						}
-						data = ByteSegments.Slice(data, 1, data.Length - 1);
+						data = ByteSegments.Q(data, 1, data.Length - 1);
 					}
 					lineStart = lineEnd;
 					try
 					{
-						WriteOutput(data, lineEnd ? ClientContext.CrLf : ClientContext.Empty);
+						b(data, lineEnd ? ClientContext.hy : ClientContext.f);
 					}
 					catch (EngineException e)
 					{
-						SetPendingError(e);
-						ReportError(e);
+						ReportException(e);
+						C(e);
 					}
 					if (lineEnd)
 						bodyLineCount++;
 					if (bodyBuffer != null && !(bodyLineLimit != 0 && bodyLineCount > bodyLineLimit))
 					{
-						bodyBuffer.Write(data);
+						bodyBuffer.H(data);
 						if (lineEnd)
-							bodyBuffer.Append(ClientContext.CrLf);
+							bodyBuffer.H(ClientContext.hy);
 					}
 					bytesReceived += data.Length + (lineEnd ? 2 : 0);
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
 					return;
 
 				default:
-					lineBuffer.Write(data);
+					lineBuffer.H(data);
 					if (lineBuffer.Length() == 0 || (lineBuffer.Length() == 1 && lineBuffer.GetBuffer()[0] == 46))
 					{
 						receiveState = 0;
@@ -1131,19 +1131,19 @@ namespace App.Exceptions
 							switch (receiveState)
 							{
 								case 4:
-									ParseGroupLine(lineBuffer.GetString());
+									ParseGroupLine(lineBuffer.Q());
 									break;
 								case 5:
-									ParseOverviewLine(lineBuffer.GetString());
+									ParseOverviewLine(lineBuffer.Q());
 									break;
 								case 6:
-									ParseSearchLine(lineBuffer.GetString());
+									ParseSearchLine(lineBuffer.Q());
 									break;
 							}
 						}
 						catch (EngineException e)
 						{
-							ReportError(e);
+							C(e);
 						}
 						lineBuffer.Clear();
 					}
@@ -1166,13 +1166,13 @@ namespace App.Exceptions
 		public void RaiseTransfer(int direction, int bytes, byte[] data, Boolean lineEnd)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, transfers[direction].Percent(bytes), data, lineEnd);
+				eventSink.FireTransfer(direction, bytes, oi[direction].g(bytes), data, lineEnd);
 		}
 
-		public override void OnTransfer(int direction, long bytes, byte[] data)
+		public override void HandleTransfer(int direction, long bytes, byte[] data)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, transfers[direction].Percent(bytes), data, false);
+				eventSink.FireTransfer(direction, bytes, oi[direction].g(bytes), data, false);
 		}
 
 		public override void FireError(int code, String description)
@@ -1217,7 +1217,7 @@ namespace App.Exceptions
 				eventSink.FireGroupSearch(number, header);
 		}
 
-		public override void OnStatusMessage(int direction, String message)
+		public override void LogTrail(int direction, String message)
 		{
 			if (eventSink != null)
 				eventSink.FirePITrail(direction, message);
