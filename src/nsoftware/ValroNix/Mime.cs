@@ -50,17 +50,17 @@ namespace nsoftware.ValroNix {
 			try {
 				syncObj = new object();
 				obj = new MimeEngine(this, syncObj);
-				obj.k(""); obj.A(""); obj.UO(""); obj.UT("");
+				obj.k(""); obj.SetContentType(""); obj.UO(""); obj.UT("");
 			} catch (EngineException) {
 			}
 
-			if (ClientContext.Q()) {
+			if (ClientContext.HasRuntimeLicense()) {
 				rtk_pass = true;
 				return;
 			}
 			if (rtk != null) {
 				this.rtk = rtk;
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 				return;
 			}
@@ -183,8 +183,8 @@ namespace nsoftware.ValroNix {
 		[Description("Gets or sets an object that can be used to synchronize access to this component.")]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public object SyncRoot {
-		  get { return obj.A(); }
-		  set { obj.H(value); }
+		  get { return obj.GetSyncRoot(); }
+		  set { obj.SetSyncRoot(value); }
 		}
 
 		/// <summary>
@@ -196,13 +196,13 @@ namespace nsoftware.ValroNix {
 		public void FireError(int errorCode, string description) {
 			if (OnError != null) {
 				MimeErrorEventArgs oe = new MimeErrorEventArgs();
-				oe.Charset = obj.T();
+				oe.Charset = obj.GetCharset();
 				oe._ErrorCode = errorCode; oe._Description = description; 
 				try {
 					if ((invoker != null) && invoker.InvokeRequired) {
 						lock(syncObj) {
 							System.IAsyncResult asyncResult = invoker.BeginInvoke(OnError, new object[]{this, oe});
-							while (!asyncResult.IsCompleted) { ThreadWaiter.U(syncObj, 10); }
+							while (!asyncResult.IsCompleted) { ThreadWaiter.Wait(syncObj, 10); }
 							invoker.EndInvoke(asyncResult);
 						}
 					} else {
@@ -210,7 +210,7 @@ namespace nsoftware.ValroNix {
 					}
 				} catch (Exception _ex) {
 				EngineException _ex2 = new EngineException(_ex, -1, "External application error: " + _ex.Message);
-					obj.b(_ex2);
+					obj.ReportException(_ex2);
 					
 				}
 
@@ -227,13 +227,13 @@ namespace nsoftware.ValroNix {
 		public void FireHeader(int partIndex, string field, byte[] value) {
 			if (OnHeader != null) {
 				MimeHeaderEventArgs oe = new MimeHeaderEventArgs();
-				oe.Charset = obj.T();
+				oe.Charset = obj.GetCharset();
 				oe._PartIndex = partIndex; oe._Field = field; oe._ValueB = value; 
 				try {
 					if ((invoker != null) && invoker.InvokeRequired) {
 						lock(syncObj) {
 							System.IAsyncResult asyncResult = invoker.BeginInvoke(OnHeader, new object[]{this, oe});
-							while (!asyncResult.IsCompleted) { ThreadWaiter.U(syncObj, 10); }
+							while (!asyncResult.IsCompleted) { ThreadWaiter.Wait(syncObj, 10); }
 							invoker.EndInvoke(asyncResult);
 						}
 					} else {
@@ -243,11 +243,11 @@ namespace nsoftware.ValroNix {
 				EngineException _ex2 = new EngineException(_ex, -1, "External application error: " + _ex.Message);
 					if (OnError != null) {
 						MimeErrorEventArgs e = new MimeErrorEventArgs();
-						e._ErrorCode = _ex2.H();
-						e._Description = _ex2.j();
+						e._ErrorCode = _ex2.GetCode();
+						e._Description = _ex2.GetDescription();
 						OnError(this, e);
 					}
-					obj.b(_ex2);
+					obj.ReportException(_ex2);
 					
 				}
 
@@ -262,13 +262,13 @@ namespace nsoftware.ValroNix {
 		public void FireProgress(int percentDone) {
 			if (OnProgress != null) {
 				MimeProgressEventArgs oe = new MimeProgressEventArgs();
-				oe.Charset = obj.T();
+				oe.Charset = obj.GetCharset();
 				oe._PercentDone = percentDone; 
 				try {
 					if ((invoker != null) && invoker.InvokeRequired) {
 						lock(syncObj) {
 							System.IAsyncResult asyncResult = invoker.BeginInvoke(OnProgress, new object[]{this, oe});
-							while (!asyncResult.IsCompleted) { ThreadWaiter.U(syncObj, 10); }
+							while (!asyncResult.IsCompleted) { ThreadWaiter.Wait(syncObj, 10); }
 							invoker.EndInvoke(asyncResult);
 						}
 					} else {
@@ -278,11 +278,11 @@ namespace nsoftware.ValroNix {
 				EngineException _ex2 = new EngineException(_ex, -1, "External application error: " + _ex.Message);
 					if (OnError != null) {
 						MimeErrorEventArgs e = new MimeErrorEventArgs();
-						e._ErrorCode = _ex2.H();
-						e._Description = _ex2.j();
+						e._ErrorCode = _ex2.GetCode();
+						e._Description = _ex2.GetDescription();
 						OnError(this, e);
 					}
-					obj.b(_ex2);
+					obj.ReportException(_ex2);
 					
 				}
 
@@ -368,7 +368,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 			
-				try { obj.A(value);
+				try { obj.SetContentType(value);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -434,14 +434,14 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 		 		
-				try { return CertificateTextDecoder.b(obj.mm(), obj.T());
+				try { return CertificateTextDecoder.b(obj.mm(), obj.GetCharset());
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.UU(CertificateTextDecoder.i(value, obj.T()));
+				try { obj.UU(CertificateTextDecoder.i(value, obj.GetCharset()));
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -491,12 +491,12 @@ namespace nsoftware.ValroNix {
 		/// <param name="configurationString">The configuration setting to set or retrieve.</param>
 		public string Config(string configurationString) {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			if (configurationString == "NodeID")
-				return ComponentInfo.J();
-			try { return obj.E(configurationString);
+				return ComponentInfo.GetNodeId();
+			try { return obj.Config(configurationString);
 			} catch (EngineException _ex) {
 			throw new ValroNixMimeException(_ex);
 			}
@@ -507,7 +507,7 @@ namespace nsoftware.ValroNix {
 		/// </summary>
 		public void DecodeFromFile() {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.y();
@@ -522,7 +522,7 @@ namespace nsoftware.ValroNix {
 		///		<param name="inputStream">The stream you wish to decode.</param>
 		public void DecodeFromStream(System.IO.Stream inputStream) {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.H((MessageStreamAdapter)inputStream);
@@ -536,7 +536,7 @@ namespace nsoftware.ValroNix {
 		/// </summary>
 		public void DecodeFromString() {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.p();
@@ -550,7 +550,7 @@ namespace nsoftware.ValroNix {
 		/// </summary>
 		public void EncodeToFile() {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.H();
@@ -565,10 +565,10 @@ namespace nsoftware.ValroNix {
 		///		<param name="outputStream">The stream the message will be encoded to.</param>
 		public void EncodeToStream(System.IO.Stream outputStream) {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.C((MessageStreamAdapter)outputStream);
+			try { obj.EncodeTo((MessageStreamAdapter)outputStream);
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -579,7 +579,7 @@ namespace nsoftware.ValroNix {
 		/// </summary>
 		public void EncodeToString() {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.u();
@@ -593,7 +593,7 @@ namespace nsoftware.ValroNix {
 		/// </summary>
 		public void ResetData() {
 			if (!rtk_pass) {
-				LicenseKeyStore.f(28, typeof(Mime), rtk);
+				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
 			try { obj.v();
