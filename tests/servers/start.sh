@@ -16,6 +16,19 @@ if [ ! -f $dir/server.pem ]; then
 	openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=localhost/O=ValroNix Test" \
 		-keyout $dir/server.key -out $dir/server.pem 2>/dev/null
 fi
+# S/MIME: a CA and the users alice and bob, each as PEM (certificate, key) and PFX (password "test")
+if [ ! -f $dir/certs/bob.pfx ]; then
+	mkdir -p $dir/certs
+	cd $dir/certs
+	openssl req -x509 -newkey rsa:2048 -nodes -days 30 -subj "/CN=ValroNix Test CA/O=ValroNix Test" -keyout ca.key -out ca.pem 2>/dev/null
+	for user in alice bob; do
+		openssl req -newkey rsa:2048 -nodes -subj "/CN=$user/O=ValroNix Test/emailAddress=$user@example.com" -keyout $user.key -out $user.csr 2>/dev/null
+		openssl x509 -req -in $user.csr -CA ca.pem -CAkey ca.key -set_serial 0x$(openssl rand -hex 8) -days 30 -out $user.pem 2>/dev/null
+		openssl pkcs12 -export -in $user.pem -inkey $user.key -certfile ca.pem -passout pass:test \
+			-keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -out $user.pfx
+	done
+	cd - >/dev/null
+fi
 
 # dovecot
 pkill -x dovecot 2>/dev/null || true

@@ -1112,7 +1112,7 @@ namespace App.Exceptions {
 							SelectCertificate(systemCertificatesList, value);
 							break;
 						case EntryPfxFile:
-							pfxPathText.Text=ByteSegments.Jv(value.O());
+							pfxPathText.Text=ByteSegments.Js(value.O());
 							pfxPasswordText.Text=value.m();
 							OpenStore(2, pfxPathText.Text, pfxPasswordText.Text);
 							LoadCertificates(pfxCertificatesList);
@@ -1303,20 +1303,20 @@ namespace App.Exceptions {
 		}
 
 		private void ShowPemKey(CertificateHandle cert) {
-			pemPathText.Text = ByteSegments.Jv(cert.O());
+			pemPathText.Text = ByteSegments.Js(cert.O());
 			pemPasswordText.Text = cert.m();
 			pemKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Jv(cert.LK());
+			string privBlob = ByteSegments.Js(cert.LK());
 			if (privBlob.Length > 0)
 				pemKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
 			clearButton.Enabled = okButton.Enabled = true;
 		}
 		private void ShowPpkKey(CertificateHandle cert) {
-			ppkPathText.Text = ByteSegments.Jv(cert.O());
+			ppkPathText.Text = ByteSegments.Js(cert.O());
 			ppkPasswordText.Text = cert.m();
 			ppkKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Jv(cert.LK());
+			string privBlob = ByteSegments.Js(cert.LK());
 			if (privBlob.Length > 0)
 				ppkKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
@@ -1341,11 +1341,11 @@ namespace App.Exceptions {
 		private void ShowPublicKey(CertificateHandle cert) {
 			if (cert != null) {
 				if (cert.X() == EntryPublicKeyFile) {
-					publicKeyPathText.Text = ByteSegments.Jv(cert.O());
-					publicKeyDataText.Text = ByteSegments.Jv(cert.LK());
+					publicKeyPathText.Text = ByteSegments.Js(cert.O());
+					publicKeyDataText.Text = ByteSegments.Js(cert.LK());
 				} else {
 					publicKeyPathText.Text = "";
-					publicKeyDataText.Text = ByteSegments.Jv(cert.O());
+					publicKeyDataText.Text = ByteSegments.Js(cert.O());
 				}
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
@@ -1372,7 +1372,7 @@ namespace App.Exceptions {
 
 		private void ShowSshPublicKey(CertificateHandle sshpub) {
 			if (sshpub != null) {
-				sshKeyText.Text = ByteSegments.Jv(sshpub.LK());
+				sshKeyText.Text = ByteSegments.Js(sshpub.LK());
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
 				clearButton.Enabled = okButton.Enabled = false;

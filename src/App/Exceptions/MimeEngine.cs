@@ -187,15 +187,13 @@ namespace App.Exceptions {
 		}
 
 		public void H(MessageStreamAdapter input) {
-			MemoryStream data = new MemoryStream();
-			byte[] buffer = new byte[65536];
-			int count;
+			byte[] data;
 			try {
-				while ((count = input.ReadBlock(buffer, 0, buffer.Length)) > 0) data.Write(buffer, 0, count);
+				data = ReadAll(input);
 			} catch (IOException e) {
 				throw new EngineException(e, 305, "Cannot read the stream: " + e.Message);
 			}
-			Decode(data.ToArray());
+			Decode(data);
 		}
 
 		public void p() {
@@ -291,7 +289,7 @@ namespace App.Exceptions {
 			}
 		}
 
-		private static byte[] ReadAll(MessageStreamAdapter input) {
+		internal static byte[] ReadAll(MessageStreamAdapter input) {
 			MemoryStream data = new MemoryStream();
 			byte[] buffer = new byte[65536];
 			int count;
@@ -429,14 +427,14 @@ namespace App.Exceptions {
 			contentTypeAttr = type.ContentTypeParams;
 		}
 
-		private static byte[] ToCrLf(byte[] data) {
+		internal static byte[] ToCrLf(byte[] data) {
 			for (int i = 0; i < data.Length; i++) {
 				if (data[i] == 10 && (i == 0 || data[i - 1] != 13)) return BufferHelper.A(new ByteBuffer().T(data)).m();
 			}
 			return data;
 		}
 
-		private static int IndexOf(byte[] data, byte[] pattern, int start) {
+		internal static int IndexOf(byte[] data, byte[] pattern, int start) {
 			for (int i = Math.Max(0, start); i + pattern.Length <= data.Length; i++) {
 				int j = 0;
 				while (j < pattern.Length && data[i + j] == pattern[j]) j++;

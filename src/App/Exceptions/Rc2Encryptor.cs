@@ -16,9 +16,9 @@ namespace App.Exceptions
 
 			ICryptoTransform ret = null;
 
-			SymmetricAlgorithm algo = new Rc2CryptoServiceProvider();
+			SymmetricAlgorithm algo = new RC2CryptoServiceProvider();
 
-			((Rc2CryptoServiceProvider) algo).KeySize = keyLengthBytes;
+			((RC2CryptoServiceProvider) algo).KeySize = keyLengthBytes;
 			algo.Padding = PaddingMode.PKCS7;
 
 			ret = algo.CreateEncryptor(key, initialValue);

@@ -118,10 +118,10 @@ namespace App.Exceptions
 		
 		public System.String GetSetting(CommandArgs option)
 		{
-			return o(option);
+			return ReadSetting(option);
 		}
 		
-		protected internal override System.String o(CommandArgs option)
+		protected internal override System.String ReadSetting(CommandArgs option)
 		{
 			{
 				if (option.b("GenerateSignatureTimestamp"))
@@ -248,7 +248,7 @@ namespace App.Exceptions
 						return GetCsp();
 					}
 				}
-				return base.o(option);
+				return base.ReadSetting(option);
 			}
 		}
 		
@@ -726,9 +726,9 @@ namespace App.Exceptions
 				input = encoder.t(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
                 int count = 0;
 				byte[] buffer = new byte[65536];
-				while ((count = input.wG(buffer)) > 0)
+				while ((count = input.Read(buffer)) > 0)
 				{
-					output.a(buffer, 0, count);
+					output.Write(buffer, 0, count);
 				}
 			}
 			catch (System.IO.IOException ex)
@@ -802,9 +802,9 @@ namespace App.Exceptions
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
-				while ((count = InputStream.wG(buffer)) > 0)
+				while ((count = InputStream.Read(buffer)) > 0)
 				{
-					OutputStream.a(buffer, 0, count);
+					OutputStream.Write(buffer, 0, count);
 				}
 				InputStream.wx();
 				OutputStream.wx();
@@ -863,9 +863,9 @@ namespace App.Exceptions
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
-				while ((count = InputStream.wG(buffer)) > 0)
+				while ((count = InputStream.Read(buffer)) > 0)
 				{
-					OutputStream.a(buffer, 0, count);
+					OutputStream.Write(buffer, 0, count);
 				}
 				InputStream.wx();
 				OutputStream.wx();
@@ -923,9 +923,9 @@ namespace App.Exceptions
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
-				while ((count = InputStream.wG(buffer)) > 0)
+				while ((count = InputStream.Read(buffer)) > 0)
 				{
-					OutputStream.a(buffer, 0, count);
+					OutputStream.Write(buffer, 0, count);
 				}
 				InputStream.wx();
 				OutputStream.wx();
@@ -984,7 +984,7 @@ namespace App.Exceptions
 			}
 			catch (EngineException ex)
 			{
-				int code = ex.H();
+				int code = ex.GetCode();
 				if (code != 201)
 					code = 196;
 				throw new LookupException(ex, code, "Unable to verify signature: " + EngineException.Q(ex));
@@ -1036,16 +1036,16 @@ namespace App.Exceptions
 			{
 				ByteBuffer buffer = new ByteBuffer();
 				int value = 0;
-				while ((value = InputStream.wU()) > - 1)
+				while ((value = InputStream.ReadByte()) > - 1)
 				{
 					buffer.C((int) (System.Byte) value);
 					if (value == 10)
 					{
-						value = InputStream.wU();
+						value = InputStream.ReadByte();
 						buffer.C((int) (System.Byte) value);
 						if (value == 13)
 						{
-							value = InputStream.wU();
+							value = InputStream.ReadByte();
 							buffer.C((int) (System.Byte) value);
 							if (value == 10)
 								break;

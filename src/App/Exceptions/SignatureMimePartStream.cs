@@ -96,9 +96,9 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
     return dataLeft > 0 ? dataLeft : 0;
   }
 
-  public override void Close()
+  public override void wx()
   {
-    this.source.Close();
+    this.source.wx();
   }
 
   private void FillBuffer()
@@ -163,7 +163,7 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     byte[] bSig = SignData(bSignedData);
     part.H(binaryEncoding ? bSig : ByteSegments.a(bSig, 0, bSig.Length, true));
-    part.H(ClientContext.h);
+    part.H(ClientContext.hy);
     part.s(boundary + "--");
     part.H(ClientContext.hy);
     buffer = part.m();

@@ -95,9 +95,9 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     return dataLeft > 0 ? dataLeft : 0;
   }
 
-  public override void Close()
+  public override void wx()
   {
-    source.Close();
+    source.wx();
   }
 
   private void FillBuffer()

@@ -84,12 +84,12 @@ namespace nsoftware.ValroNix {
 
       } catch (EngineException) {}
       
-      if (ClientContext.Q()) {
+      if (ClientContext.HasRuntimeLicense()) {
         rtk_pass = true;
       }
       else if (rtk != null) { // if rtk key is provided, then use that
         this.rtk = rtk;
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
       else if (GetHttpContext() != null && System.ComponentModel.LicenseManager.CurrentContext.UsageMode == System.ComponentModel.LicenseUsageMode.Runtime) {
@@ -192,14 +192,14 @@ namespace nsoftware.ValroNix {
     public void FireError(int errorCode, string description) {
       if (OnError != null) {
         SmimeErrorEventArgs e = new SmimeErrorEventArgs();
-        e.Charset = ((ClientContext)obj).T();
+        e.Charset = ((ClientContext)obj).GetCharset();
         e._ErrorCode = errorCode;
         e._Description = description;
         try {
           if (invoker != null && invoker.InvokeRequired) {
             lock(syncObj) {
               System.IAsyncResult r = invoker.BeginInvoke(OnError, new object[]{this, e});
-              while (!r.IsCompleted) ThreadWaiter.U(syncObj, 10);
+              while (!r.IsCompleted) ThreadWaiter.Wait(syncObj, 10);
               invoker.EndInvoke(r);
             }
           }
@@ -207,7 +207,7 @@ namespace nsoftware.ValroNix {
             OnError(this, e);
         } catch (Exception ex) {
           EngineException ee = new EngineException(ex, -1, "External application error: " + ex.Message);
-          obj.b(ee);
+          obj.ReportException(ee);
         }
       }
     }
@@ -216,7 +216,7 @@ namespace nsoftware.ValroNix {
     public void FireRecipientInfo(string issuer, string serialNumber, string encryptionAlgorithm) {
       if (OnRecipientInfo != null) {
         SmimeRecipientInfoEventArgs e = new SmimeRecipientInfoEventArgs();
-        e.Charset = ((ClientContext)obj).T();
+        e.Charset = ((ClientContext)obj).GetCharset();
         e._Issuer = issuer;
         e._SerialNumber = serialNumber;
         e._EncryptionAlgorithm = encryptionAlgorithm;
@@ -224,7 +224,7 @@ namespace nsoftware.ValroNix {
           if (invoker != null && invoker.InvokeRequired) {
             lock(syncObj) {
               System.IAsyncResult r = invoker.BeginInvoke(OnRecipientInfo, new object[]{this, e});
-              while (!r.IsCompleted) ThreadWaiter.U(syncObj, 10);
+              while (!r.IsCompleted) ThreadWaiter.Wait(syncObj, 10);
               invoker.EndInvoke(r);
             }
           }
@@ -234,11 +234,11 @@ namespace nsoftware.ValroNix {
           EngineException ee = new EngineException(ex, -1, "External application error: " + ex.Message);
           if (OnError != null) {
             SmimeErrorEventArgs ce = new SmimeErrorEventArgs();
-            ce._ErrorCode = ee.H();
-            ce._Description = ee.j();
+            ce._ErrorCode = ee.GetCode();
+            ce._Description = ee.GetDescription();
             OnError(this, ce);
           }
-          obj.b(ee);
+          obj.ReportException(ee);
         }
       }
     }
@@ -247,14 +247,14 @@ namespace nsoftware.ValroNix {
     public void FireSignerCertInfo(string issuer, string serialNumber) {
       if (OnSignerCertInfo != null) {
         SmimeSignerCertInfoEventArgs e = new SmimeSignerCertInfoEventArgs();
-        e.Charset = ((ClientContext)obj).T();
+        e.Charset = ((ClientContext)obj).GetCharset();
         e._Issuer = issuer;
         e._SerialNumber = serialNumber;
         try {
           if (invoker != null && invoker.InvokeRequired) {
             lock(syncObj) {
               System.IAsyncResult r = invoker.BeginInvoke(OnSignerCertInfo, new object[]{this, e});
-              while (!r.IsCompleted) ThreadWaiter.U(syncObj, 10);
+              while (!r.IsCompleted) ThreadWaiter.Wait(syncObj, 10);
               invoker.EndInvoke(r);
             }
           }
@@ -264,11 +264,11 @@ namespace nsoftware.ValroNix {
           EngineException ee = new EngineException(ex, -1, "External application error: " + ex.Message);
           if (OnError != null) {
             SmimeErrorEventArgs ce = new SmimeErrorEventArgs();
-            ce._ErrorCode = ee.H();
-            ce._Description = ee.j();
+            ce._ErrorCode = ee.GetCode();
+            ce._Description = ee.GetDescription();
             OnError(this, ce);
           }
-          obj.b(ee);
+          obj.ReportException(ee);
         }
       }
     }
@@ -277,8 +277,8 @@ namespace nsoftware.ValroNix {
     [Browsable(false)]
     [Description("Gets or sets an object that can be used to synchronize access to this component.")]
     public object SyncRoot {
-      get {return obj.A();}
-      set {obj.H(value);}
+      get {return obj.GetSyncRoot();}
+      set {obj.SetSyncRoot(value);}
     }
 #endregion
         
@@ -498,11 +498,11 @@ namespace nsoftware.ValroNix {
     [Browsable(false)]
     public string Message {
       get {
-        try {return CertificateTextDecoder.b(obj.GetDigest(), ((ClientContext)obj).T());}
+        try {return CertificateTextDecoder.b(obj.GetDigest(), ((ClientContext)obj).GetCharset());}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetDigest(CertificateTextDecoder.i(value, ((ClientContext)obj).T()));}
+        try {obj.SetDigest(CertificateTextDecoder.i(value, ((ClientContext)obj).GetCharset()));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -585,7 +585,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void AddRecipientCert(byte[] certEncoded){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -598,13 +598,13 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public string Config(string configurationString){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
-      if (configurationString == "NodeID") return ComponentInfo.J();
+      if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
       try {
-      return obj.E(configurationString);
+      return obj.Config(configurationString);
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -613,7 +613,7 @@ namespace nsoftware.ValroNix {
     public void Decrypt(){
      
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -626,7 +626,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void DecryptAndVerifySignature(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -639,7 +639,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void DecryptFile(string inputFile, string outputFile){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -652,7 +652,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void Encrypt(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -665,7 +665,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void EncryptFile(string inputFile, string outputFile){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -678,7 +678,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void GetRecipientInfo(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -691,12 +691,12 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void Reset(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
       try {
-      obj.O();
+      obj.ResetAll();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -704,7 +704,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void SetInputStream(Stream inputStream){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -717,7 +717,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void SetOutputStream(Stream outputStream){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -730,7 +730,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void Sign(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -743,7 +743,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void SignAndEncrypt(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 
@@ -756,7 +756,7 @@ namespace nsoftware.ValroNix {
     /// </summary>
     public void VerifySignature(){
       if (!rtk_pass) {
-        LicenseKeyStore.f(79, typeof(Smime), rtk);
+        LicenseKeyStore.Validate(79, typeof(Smime), rtk);
         rtk_pass = true;
       }
 

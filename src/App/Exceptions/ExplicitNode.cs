@@ -1,0 +1,14 @@
+using System.IO;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   A [0] EXPLICIT wrapper around the node b.
+	/// </summary>
+	internal sealed class ExplicitNode : AsnNode {
+		public AsnNode b;
+
+		internal override void Encode(MemoryStream output, EncodedData streamed) {
+			WriteConstructed(output, 0xA0, streamed, b);
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using System.IO;
+
+namespace App.Exceptions {
+	/// <summary>
+	///   An OCTET STRING (hd).
+	/// </summary>
+	internal sealed class MessageDigestValue : AsnNode {
+		public byte[] hd = ClientContext.f;
+
+		internal override void Encode(MemoryStream output, EncodedData streamed) {
+			WritePrimitive(output, 0x04, hd == null ? ClientContext.f : hd);
+		}
+	}
+}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using App.Exceptions;
+using nsoftware.ValroNix;
+using Xunit;
+
+namespace ValroNix.Tests {
+	public class SmimeTests {
+		internal const string Certs = "/tmp/valronix-servers/certs/";
+
+		internal static Certificate Own(string user) {
+			return new Certificate(2, Certs + user + ".pfx", "test", "*");
+		}
+
+		/// <summary>
+		///   A Smime component holding a message made by another (headers and body), as a mail client would receive it.
+		/// </summary>
+		static Smime Received(string headers, string body, string user) {
+			Smime smime = new Smime();
+			if (user != null) smime.Certificate = Own(user);
+			smime.MessageHeadersString = headers;
+			smime.Message = body;
+			return smime;
+		}
+
+		static string OpenSsl(string arguments, string input) {
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, input);
+			return Run("openssl", arguments.Insert(arguments.IndexOf(' '), " -in " + file));
+		}
+
+		internal static string Run(string program, string arguments) {
+			Process process = Process.Start(new ProcessStartInfo(program, arguments) {RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false});
+			string output = process.StandardOutput.ReadToEnd();
+			string error = process.StandardError.ReadToEnd();
+			process.WaitForExit();
+			Assert.True(process.ExitCode == 0, program + " " + arguments + ": " + error);
+			return output;
+		}
+
+		[Fact]
+		public void SignsDetachedAndOpaqueAndVerifies() {
+			foreach (bool detached in new bool[] {true, false}) {
+				Smime smime = new Smime();
+				smime.Certificate = Own("alice");
+				smime.DetachedSignature = detached;
+				smime.SigningAlgorithm = "SHA256";
+				smime.Message = "Signed text.\r\n";
+				Engines.Of<SecureMailer>(smime).Encrypt();
+				Assert.Contains(detached ? "multipart/signed" : "smime-type=signed-data", smime.MessageHeadersString);
+				Assert.True(smime.MessageSigned);
+
+				List<string> signers = new List<string>();
+				Smime reader = Received(smime.MessageHeadersString, smime.Message, null);
+				reader.OnSignerCertInfo += (s, e) => signers.Add(e.Issuer + " " + e.SerialNumber);
+				Engines.Of<SecureMailer>(reader).VerifyOpaque();
+				Assert.Equal("Signed text.\r\n", reader.Message);
+				Assert.Contains("CN=alice", reader.SignerCert.Subject);
+				Assert.Equal(new[] {reader.SignerCert.Issuer + " " + reader.SignerCert.SerialNumber}, signers);
+				Assert.Contains("CN=ValroNix Test CA", signers[0]);
+				OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
+			}
+		}
+
+		[Fact]
+		public void EncryptsToTwoRecipientsWithEachCipher() {
+			foreach (string cipher in new string[] {"3DES", "AESCBC256", "RC2CBC128"}) {
+				Smime smime = new Smime();
+				smime.RecipientCerts.Add(new Certificate(Certs + "alice.pem"));
+				smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
+				smime.EncryptingAlgorithm = cipher;
+				smime.Message = "Secret " + cipher + ".\r\n";
+				Engines.Of<SecureMailer>(smime).Sign();
+				Assert.True(smime.MessageEncrypted);
+				foreach (string user in new string[] {"alice", "bob"}) {
+					List<string> recipients = new List<string>();
+					Smime reader = Received(smime.MessageHeadersString, smime.Message, user);
+					reader.OnRecipientInfo += (s, e) => recipients.Add(e.SerialNumber + " " + e.EncryptionAlgorithm);
+					Engines.Of<SecureMailer>(reader).Verify();
+					Assert.Equal("Secret " + cipher + ".\r\n", reader.Message);
+					Assert.Equal(2, recipients.Count);
+					Assert.Contains(reader.Certificate.SerialNumber + " " + cipher, recipients);
+				}
+			}
+		}
+
+		[Fact]
+		public void SignsAndEncryptsThenDecryptsAndVerifies() {
+			Smime smime = new Smime();
+			smime.Certificate = Own("alice");
+			smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
+			smime.Message = "Both.\r\n";
+			Engines.Of<SecureMailer>(smime).SignAndEncrypt();
+			Smime reader = Received(smime.MessageHeadersString, smime.Message, "bob");
+			Engines.Of<SecureMailer>(reader).Decrypt();
+			Assert.Equal("Both.\r\n", reader.Message);
+			Assert.Contains("CN=alice", reader.SignerCert.Subject);
+			string decrypted = OpenSsl("smime -decrypt -recip " + Certs + "bob.pem -inkey " + Certs + "bob.key", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
+			Assert.Contains("multipart/signed", decrypted);
+		}
+
+		[Fact]
+		public void ReadsWhatOpenSslProduced() {
+			string signed = OpenSsl("smime -sign -signer " + Certs + "alice.pem -inkey " + Certs + "alice.key", "Content-Type: text/plain\r\n\r\nFrom openssl.\r\n");
+			string encrypted = OpenSsl("smime -encrypt -aes256 " + Certs + "bob.pem", signed).Replace("\n", "\r\n");
+			int split = encrypted.IndexOf("\r\n\r\n");
+			Smime reader = Received(encrypted.Substring(0, split + 2), encrypted.Substring(split + 4), "bob");
+			Engines.Of<SecureMailer>(reader).Decrypt();
+			Assert.Equal("From openssl.", reader.Message.TrimEnd());
+			Assert.Contains("CN=alice", reader.SignerCert.Subject);
+		}
+
+		[Fact]
+		public void RefusesATamperedMessageAndACertificateWithoutItsKey() {
+			Smime smime = new Smime();
+			smime.Certificate = Own("alice");
+			smime.Message = "Original.\r\n";
+			Engines.Of<SecureMailer>(smime).Encrypt();
+			Smime reader = Received(smime.MessageHeadersString, smime.Message.Replace("Original.", "Modified."), null);
+			EngineException e = Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
+			Assert.Equal(196, e.GetCode());
+
+			smime = new Smime();
+			smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
+			smime.Message = "Secret.\r\n";
+			Engines.Of<SecureMailer>(smime).Sign();
+			reader = Received(smime.MessageHeadersString, smime.Message, null);
+			reader.Certificate = new Certificate(Certs + "bob.pem");
+			Assert.Equal(222, Assert.Throws<EngineException>(() => Engines.Of<SecureMailer>(reader).Decrypt()).GetCode());
+		}
+
+		[Fact]
+		public void SignsWithACertificateFromTheUsersSystemStore() {
+			Run("certmgr", "-importKey -c -p test My " + Certs + "bob.pfx");
+			Smime smime = new Smime();
+			smime.Certificate = new Certificate(0, "My", "", "CN=bob");
+			Assert.True(smime.Certificate.PrivateKeyAvailable);
+			smime.Message = "From the store.\r\n";
+			Engines.Of<SecureMailer>(smime).Encrypt();
+			OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
+		}
+
+		[Fact]
+		public void PublicMethodsRefuseWithoutALicence() {
+			Smime smime = new Smime();
+			smime.Certificate = Own("alice");
+			Assert.Throws<EngineException>(() => smime.Sign());
+		}
+	}
+}
