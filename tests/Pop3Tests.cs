@@ -21,6 +21,7 @@ namespace ValroNix.Tests {
 		public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text, bool EOL) { Text += System.Text.Encoding.ASCII.GetString(text) + (EOL ? "\r\n" : ""); }
 	}
 
+	[Collection("INBOX")]
 	public class Pop3Tests {
 		static MailEngine Login(Pop3Sink sink, int mechanism, string password = "secret") {
 			MailEngine pop = new MailEngine(sink, new object());

@@ -4,7 +4,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   A recipient: display name, address, RCPT TO options and kind (0 To, 1 Cc, 2 Bcc).
 	/// </summary>
-	internal sealed class EnvelopeAddress {
+	internal sealed class EnvelopeAddress : SettingsBase {
 		private string name = "";
 		private string address = "";
 		private string options = "";
@@ -22,6 +22,22 @@ namespace App.Exceptions {
 
 		public string A() {
 			return address;
+		}
+
+		public void SetAddress(string value) {
+			address = ByteSegments.v(value);
+		}
+
+		public string GetName() {
+			return name;
+		}
+
+		public void SetName(string value) {
+			name = ByteSegments.v(value);
+		}
+
+		public void SetOptions(string value) {
+			options = ByteSegments.v(value);
 		}
 
 		public string g() {

@@ -15,6 +15,9 @@ namespace App.Exceptions {
 		private int remotePort = 0;
 		private string localHost = "";
 		private FirewallSettings firewall = new FirewallSettings();
+		private CertificateHandle sslCert;
+		private CertificateHandle sslAcceptServerCert;
+		protected internal CertificateHandle sslServerCert;
 		private byte[] lineEnd = ClientContext.hy;
 		private int lineLimit = 2048;
 		private int bufferSize = 0;
@@ -123,6 +126,26 @@ namespace App.Exceptions {
 		public void SetFirewall(FirewallSettings value) {
 			if (Ly()) throw new EngineException(211, "Cannot change Firewall while connected.");
 			firewall = (value == null) ? new FirewallSettings() : value;
+		}
+
+		public CertificateHandle GetSslCert() {
+			return sslCert;
+		}
+
+		public void SetSslCert(CertificateHandle value) {
+			sslCert = value;
+		}
+
+		public CertificateHandle GetSslAcceptServerCert() {
+			return sslAcceptServerCert;
+		}
+
+		public void SetSslAcceptServerCert(CertificateHandle value) {
+			sslAcceptServerCert = value;
+		}
+
+		public CertificateHandle GetSslServerCert() {
+			return sslServerCert;
 		}
 
 		public int GetSslStartMode() {

@@ -2,7 +2,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   The summary of a fetched IMAP message.
 	/// </summary>
-	internal sealed class MessageInfo2 : SettingsBase {
+	internal class MessageInfo2 : SettingsBase {
 		private string id = "";
 		private string subject = "";
 		private string date = "";

@@ -2,7 +2,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   One part of an IMAP message's BODYSTRUCTURE.
 	/// </summary>
-	internal sealed class MessagePart2 : SettingsBase {
+	internal class MessagePart2 : SettingsBase {
 		private string partId = "";
 		private long size = 0;
 		private string contentType = "";

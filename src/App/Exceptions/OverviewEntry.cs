@@ -2,7 +2,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   One line of an NNTP overview (XOVER).
 	/// </summary>
-	internal sealed class OverviewEntry : SettingsBase {
+	internal class OverviewEntry : SettingsBase {
 		private int number = 0;
 		private string subject = "";
 		private string from = "";

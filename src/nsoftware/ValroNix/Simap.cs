@@ -33,7 +33,7 @@ namespace nsoftware.ValroNix {
 			try {
 				syncObj = new object();
 				obj = new App.Exceptions.SimapEngine(this, syncObj);
-				obj.SetAuthMechanism(0);
+				obj.HandleCode(0);
 				obj.SetFetchPartsEnabled(false);
 				obj.SetLocalFile("");
 				obj.SetMailboxName("Inbox");
@@ -44,7 +44,7 @@ namespace nsoftware.ValroNix {
 				obj.SetSigningAlgorithm("SHA1");
 				obj.SetFetchOptions("");
 				obj.SetSslStartMode(3);
-				obj.SetTimeout(60);
+				obj.SetConnectionTimeout(60);
 				obj.SetUserName("");
 			}
 			catch (App.Exceptions.EngineException x) { }
@@ -95,7 +95,7 @@ namespace nsoftware.ValroNix {
 				if (rtk == null || rtk.Length <= 0) {
 					try {
 						int ret_code = 0;
-						rtk = App.Exceptions.LicenseKeyStore.ReadKey(31, typeof(Simap), ref ret_code);
+						rtk = App.Exceptions.LicenseKeyStore.b(31, typeof(Simap), ref ret_code);
 					}
 					catch (Exception) {}
 					if (rtk == null)
@@ -1018,7 +1018,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetAuthMechanism((int)value);
+					obj.HandleCode((int)value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1084,7 +1084,7 @@ namespace nsoftware.ValroNix {
 		public bool Connected {
 			get {
 				try {
-					return obj.IsConnected();
+					return obj.Ly();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1333,7 +1333,7 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 				try {
-					return App.Exceptions.CertificateTextDecoder.Decode(obj.GetMessageBytes(), ((App.Exceptions.ClientContext)obj).GetCharset());
+					return App.Exceptions.CertificateTextDecoder.b(obj.GetMessageBytes(), ((App.Exceptions.ClientContext)obj).GetCharset());
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1341,7 +1341,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.Encode(value, ((App.Exceptions.ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.i(value, ((App.Exceptions.ClientContext)obj).GetCharset()));
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1350,7 +1350,7 @@ namespace nsoftware.ValroNix {
 		}
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.SetMessageBytes(App.Exceptions.ByteSegments.Copy(value, offset, length));
+				obj.SetMessageBytes(App.Exceptions.ByteSegments.Q(value, offset, length));
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -1930,7 +1930,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetTimeout(value);
+					obj.SetConnectionTimeout(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);

@@ -16,7 +16,7 @@ namespace nsoftware.ValroNix {
   /// </remarks>
 	[DefaultEvent("OnTransfer")]
 	[LicenseProvider(typeof(SnntpExtraValues))]
-  public class Snntp : System.ComponentModel.Component, IComponentCore2, ISecureClient, IEventSource, IComponentOptions {
+  public class Snntp : System.ComponentModel.Component, IConnectionEventSink, ISecureEventSink, IEventSource, IComponentOptions {
 		private NntpEngine obj;
 		private object syncObj;
 		private string rtk;
@@ -61,20 +61,20 @@ namespace nsoftware.ValroNix {
 				obj.SendLine("");
 				obj.SetPassword("");
 				obj.SetSigningAlgorithm("SHA1");
-				((ISslSettings)obj).SetStartMode((int)SnntpSSLStartModes.sslNone);
+				((ISslSettings)obj).SetSslStartMode((int)SnntpSSLStartModes.sslNone);
 				obj.SetConnectionTimeout(60);
 				((NntpSession)obj).SetUserName("");
 			}
 			catch (EngineException) { 
 			}
-			if (ClientContext.IsDesignTime())
+			if (ClientContext.HasRuntimeLicense())
 				rtk_pass = true;
 			else
 			{
 				if (rtk != null)
 				{
 					this.rtk = rtk;
-					LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), rtk);
+					LicenseKeyStore.Validate(25, typeof(Snntp), rtk);
 					rtk_pass = true;
 				}
 				else
@@ -126,7 +126,7 @@ namespace nsoftware.ValroNix {
 				try
 				{
 					int ret = 0;
-					this.rtk = LicenseKeyStore.GetRuntimeKey(25, typeof(Snntp), ref ret);
+					this.rtk = LicenseKeyStore.b(25, typeof(Snntp), ref ret);
 				}
 				catch (System.Exception) {}
 				return rtk == null? "" : rtk;
@@ -414,7 +414,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -452,7 +452,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -530,7 +530,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -584,7 +584,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -624,7 +624,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -664,7 +664,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -704,7 +704,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -750,7 +750,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -788,7 +788,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -826,7 +826,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -872,7 +872,7 @@ namespace nsoftware.ValroNix {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
 			if (OnError != null) {
 				SnntpErrorEventArgs err = new SnntpErrorEventArgs();
-				err._ErrorCode = ex2.GetErrorCode();
+				err._ErrorCode = ex2.GetCode();
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
@@ -1063,7 +1063,7 @@ namespace nsoftware.ValroNix {
 	public Certificate SSLAcceptServerCert {
 		get {
 		  try {
-                CertificateHandle innerobj = ((ISslSettings)obj).GetAcceptServerCert();
+                CertificateHandle innerobj = ((ISslSettings)obj).GetSslAcceptServerCert();
 				return innerobj != null ? new Certificate(innerobj) : null;
 			} catch (EngineException ex) {
 				throw new ValroNixSnntpException(ex); 
@@ -1071,7 +1071,7 @@ namespace nsoftware.ValroNix {
 		}
 		set { 
 		  try {
-                obj.SetAcceptServerCert(value != null ? value.Unwrap() : null);
+                obj.SetSslAcceptServerCert(value != null ? value.Unwrap() : null);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1124,7 +1124,7 @@ namespace nsoftware.ValroNix {
 	public Certificate SSLServerCert {
 		get {
 		  try {
-                CertificateHandle innerobj = ((ISslSettings)obj).GetServerCert();
+                CertificateHandle innerobj = ((ISslSettings)obj).GetSslServerCert();
 				return innerobj != null ? new Certificate(innerobj) : null;
 			} catch (EngineException ex) {
 				throw new ValroNixSnntpException(ex); 
@@ -1381,7 +1381,7 @@ namespace nsoftware.ValroNix {
 		}
 		set { 
 		  try {
-				obj.SetAttachedFile(value);
+				obj.d(value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1457,7 +1457,7 @@ namespace nsoftware.ValroNix {
 	public bool Connected {
 		get {
 		  try {
-				return obj.IsConnected();
+				return obj.Ly();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2091,14 +2091,14 @@ namespace nsoftware.ValroNix {
 	public SnntpSSLStartModes SSLStartMode {
 		get {
 		  try {
-				return (SnntpSSLStartModes)((ISslSettings)obj).GetStartMode();
+				return (SnntpSSLStartModes)((ISslSettings)obj).GetSslStartMode();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
 		}
 		set { 
 		  try {
-				((ISslSettings)obj).SetStartMode((int)value);
+				((ISslSettings)obj).SetSslStartMode((int)value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2121,7 +2121,7 @@ namespace nsoftware.ValroNix {
 	public int Timeout {
 		get {
 		  try {
-				return ((ITimeoutSettings)obj).GetConnectionTimeout();
+				return ((ITimeoutSettings)obj).GetTimeout();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2177,7 +2177,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void AddRecipientCert(byte[] certEncoded) {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2198,7 +2198,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public string Config(string configurationString) {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		if (configurationString == "NodeID")
@@ -2225,7 +2225,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Connect() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2244,7 +2244,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Decrypt() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2264,7 +2264,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void DecryptAndVerifySignature() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2284,7 +2284,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Disconnect() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2308,7 +2308,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void DoEvents() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2328,7 +2328,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Encrypt() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2350,7 +2350,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void FetchArticle() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2374,7 +2374,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void FetchArticleBody() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2396,7 +2396,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void FetchArticleHeaders() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2424,7 +2424,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void GroupOverview() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2450,7 +2450,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void GroupSearch() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2470,7 +2470,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Interrupt() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2491,7 +2491,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void ListGroups() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2514,7 +2514,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void ListNewGroups() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2533,7 +2533,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public string LocalizeDate(string dateTime) {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2565,7 +2565,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void PostArticle() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2585,7 +2585,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void ResetHeaders() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2603,7 +2603,7 @@ namespace nsoftware.ValroNix {
 	/// </param>
 	public void SetArticleStream(Stream articleStream) {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2623,7 +2623,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void Sign() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2643,7 +2643,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void SignAndEncrypt() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {
@@ -2662,7 +2662,7 @@ namespace nsoftware.ValroNix {
 	/// </remarks>
 	public void VerifySignature() {
 		if (!rtk_pass) {
-			LicenseKeyStore.ActivateRuntimeKey(25, typeof(Snntp), this.rtk);
+			LicenseKeyStore.Validate(25, typeof(Snntp), this.rtk);
 			rtk_pass = true;
 		}
 		try {

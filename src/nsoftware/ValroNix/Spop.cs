@@ -14,7 +14,7 @@ namespace nsoftware.ValroNix {
   /// <summary>The Spop component is used to retrieve messages from a mail server.</summary>
   [LicenseProvider(typeof(SpopExtraValues))]
   [DefaultEvent("OnTransfer")]
-  public class Spop : System.ComponentModel.Component, IMailComponent, ISecureComponent, IEventRaiser, IComponentOptions {
+  public class Spop : System.ComponentModel.Component, IConnectionEventSink, ISecureEventSink, IEventRaiser, IComponentOptions {
     #region Method and Property Declarations
 
     internal MailEngine obj;
@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
       try {
         this.syncObj = new object();
         obj = new MailEngine(this, this.syncObj);
-        obj.SetStateFlag(0);   //AuthMechanism
+        obj.HandleCode(0);   //AuthMechanism
         obj.SetIncludeHeaders(false);   //IncludeHeaders
         obj.ReportError("");   //MailServer
         obj.SetTopLineCount(0);   //MaxLines
@@ -56,18 +56,18 @@ namespace nsoftware.ValroNix {
         obj.SetPassword("");   //Password
         obj.SetSigningAlgorithm("SHA1");   //SigningAlgorithm
         ((ISslSettings)obj).SetSslStartMode(3);   //SSLStartMode
-        obj.SetOperationTimeout(60);   //Timeout
+        obj.SetConnectionTimeout(60);   //Timeout
         obj.SetUserName("");   //User
       }
       catch (EngineException) {
       }
-      if (ClientContext.IsLicenseExempt()) {
+      if (ClientContext.HasRuntimeLicense()) {
         rtk_pass = true;
       }
       else {
        if (rtk != null) {   
         this.rtk = rtk; 
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;
         }
 	else if (GetHttpContext() != null && LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
@@ -113,7 +113,7 @@ namespace nsoftware.ValroNix {
         if (rtk != null && rtk.Length > 0) return rtk;  
         try {
           int s = 0;
-          rtk = LicenseKeyStore.GetRuntimeKey('\u0018', typeof(Spop), ref s);
+          rtk = LicenseKeyStore.b('\u0018', typeof(Spop), ref s);
         }
         catch (Exception) {
           // Intentionally ignore this exception
@@ -766,7 +766,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          obj.SetStateFlag((int)value);
+          obj.HandleCode((int)value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -808,7 +808,7 @@ namespace nsoftware.ValroNix {
     public bool Connected {
       get {
         try {
-          return ((ISslSettings)obj).IsConnected();
+          return ((ISslSettings)obj).Ly();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1008,7 +1008,7 @@ namespace nsoftware.ValroNix {
     public string Message {
       get {
         try {
-          return CertificateTextDecoder.ToText(obj.GetBodyBytes(), ((ClientContext)obj).GetCharset());
+          return CertificateTextDecoder.b(obj.GetBodyBytes(), ((ClientContext)obj).GetCharset());
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1362,7 +1362,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          obj.SetOperationTimeout(value);
+          obj.SetConnectionTimeout(value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1417,7 +1417,7 @@ namespace nsoftware.ValroNix {
     /// <summary>This method is used to set or retrieve component configuration settings.</summary>
     public string Config(string configurationString) {
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       if (configurationString == "NodeID") 
@@ -1437,7 +1437,7 @@ namespace nsoftware.ValroNix {
     public void Connect() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1455,7 +1455,7 @@ namespace nsoftware.ValroNix {
     public void Decrypt() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1473,7 +1473,7 @@ namespace nsoftware.ValroNix {
     public void DecryptAndVerifySignature() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1491,7 +1491,7 @@ namespace nsoftware.ValroNix {
     public void Delete() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1509,7 +1509,7 @@ namespace nsoftware.ValroNix {
     public void Disconnect() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1527,7 +1527,7 @@ namespace nsoftware.ValroNix {
     public void DoEvents() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1545,7 +1545,7 @@ namespace nsoftware.ValroNix {
     public void Interrupt() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1563,7 +1563,7 @@ namespace nsoftware.ValroNix {
     public void ListMessageSizes() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1581,7 +1581,7 @@ namespace nsoftware.ValroNix {
     public void ListMessageUIDs() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1599,7 +1599,7 @@ namespace nsoftware.ValroNix {
     public string LocalizeDate(string dateTime) {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1617,7 +1617,7 @@ namespace nsoftware.ValroNix {
     public void Reset() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1635,7 +1635,7 @@ namespace nsoftware.ValroNix {
     public void Retrieve() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1653,7 +1653,7 @@ namespace nsoftware.ValroNix {
     public void RetrieveHeaders() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1671,7 +1671,7 @@ namespace nsoftware.ValroNix {
     public void SetMessageStream(System.IO.Stream messageStream) {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {
@@ -1689,7 +1689,7 @@ namespace nsoftware.ValroNix {
     public void VerifySignature() {
 
       if (!rtk_pass) {
-        LicenseKeyStore.ValidateKey('\u0018', typeof(Spop), rtk);
+        LicenseKeyStore.Validate('\u0018', typeof(Spop), rtk);
         rtk_pass = true;  
       }
       try {

@@ -14,7 +14,7 @@ namespace nsoftware.ValroNix {
     /// </remarks>
     [DefaultEvent("OnTransfer")]
     [LicenseProvider(typeof(SsmtpExtraValues))]
-	public class Ssmtp : System.ComponentModel.Component, IMailComponentCore, IMailEventSource, IMailConfigurable, IComponentOptions {
+	public class Ssmtp : System.ComponentModel.Component, IConnectionEventSink, ISecureEventSink, IMailConfigurable, IComponentOptions {
         private ProtocolEngine obj;
         private object syncObj;
         private static readonly Object licenseManagerLock = new Object();
@@ -65,13 +65,13 @@ obj.SetSensitivity(0);  // Sensitivity
 obj.SetSigningAlgorithm("SHA1");  // SigningAlgorithm
 obj.SetSslStartMode(3);  // SSLStartMode
 obj.SetSubject("");  // Subject
-obj.SetTimeoutValue(60);  // Timeout
+obj.SetConnectionTimeout(60);  // Timeout
 			} catch (EngineException) {}
-            if (ClientContext.IsLicenseExempt()) {
+            if (ClientContext.HasRuntimeLicense()) {
                 rtk_pass = true;
             } else if (rtk != null) {
                 this.rtk = rtk;
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof(Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof(Ssmtp), rtk);
                 rtk_pass = true;
             } else if (GetHttpContext() != null && LicenseManager.CurrentContext.UsageMode == LicenseUsageMode.Runtime) {
 				lock (typeof(LicenseManager)) {
@@ -132,7 +132,7 @@ obj.SetTimeoutValue(60);  // Timeout
             if (rtk != null && rtk.Length > 0) return rtk;
             try {
                 int rv = 0;
-                rtk = LicenseKeyStore.GetRuntimeKey(23, typeof(Ssmtp), ref rv);
+                rtk = LicenseKeyStore.b(23, typeof(Ssmtp), ref rv);
             } catch (Exception) {}
             return (rtk == null) ? "" : rtk;
 		}
@@ -207,7 +207,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -237,7 +237,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -262,7 +262,7 @@ obj.SetTimeoutValue(60);  // Timeout
                 } else OnError(this, e);
             } catch (Exception ex) {
                 EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -292,7 +292,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -323,7 +323,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -357,7 +357,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
             accept[0] = e._Accept;
         }
@@ -388,7 +388,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -418,7 +418,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -450,7 +450,7 @@ obj.SetTimeoutValue(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportError((Exception)ex2);
+                ((ClientContext)obj).ReportException((Exception)ex2);
             }
         }
     }
@@ -829,7 +829,7 @@ obj.SetTimeoutValue(60);  // Timeout
 				public bool Connected {
 		get {
 			try {
-				return ((ISslSettings)obj).IsConnected();
+				return ((ISslSettings)obj).Ly();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1171,7 +1171,7 @@ obj.SetTimeoutValue(60);  // Timeout
 						public string Message {
 			get {
 				try {
-					return CertificateTextDecoder.Decode(obj.GetMessageBytes(), ((ClientContext)obj).GetCharset());
+					return CertificateTextDecoder.b(obj.GetMessageBytes(), ((ClientContext)obj).GetCharset());
                 }
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);
@@ -1180,7 +1180,7 @@ obj.SetTimeoutValue(60);  // Timeout
 			
 			set {
 				try {
-					obj.SetMessageBytes(CertificateTextDecoder.Encode(value, ((ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(CertificateTextDecoder.i(value, ((ClientContext)obj).GetCharset()));
 				}
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);
@@ -1190,7 +1190,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		}
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.SetMessageBytes(ByteSegments.Copy(value,offset,length));
+				obj.SetMessageBytes(ByteSegments.Q(value,offset,length));
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1615,7 +1615,7 @@ obj.SetTimeoutValue(60);  // Timeout
 				public int Timeout {
 		get {
 			try {
-				return obj.GetTimeoutValue();
+				return obj.GetTimeout();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1624,7 +1624,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		
 		set {
 			try {
-				obj.SetTimeoutValue(value);
+				obj.SetConnectionTimeout(value);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1668,7 +1668,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		
 		public void AddRecipientCert(/* in */ byte[] certEncoded)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1680,7 +1680,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		}
 		public string Config(string configurationString) {
             if ( ! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
             if (configurationString == "NodeID") {
@@ -1699,7 +1699,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Connect()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1715,7 +1715,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Disconnect()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1731,7 +1731,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void DoEvents()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1747,7 +1747,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Encrypt()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1766,7 +1766,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </remarks>
 		public void Expand(string emailAddress)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1782,7 +1782,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Interrupt()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1798,7 +1798,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void ProcessQueue(string queueDir)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1814,7 +1814,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public string Queue(string queueDir)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1830,7 +1830,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void ResetHeaders()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1846,7 +1846,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Send()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1862,7 +1862,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void SendToTerminalAndEmail()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1878,7 +1878,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void SendToTerminalOnly()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1894,7 +1894,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void SendToTerminalOrEmail()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1910,7 +1910,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void SetMessageStream(/* in */ System.IO.Stream messageStream)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1926,7 +1926,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Sign()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1942,7 +1942,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void SignAndEncrypt()  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {
@@ -1958,7 +1958,7 @@ obj.SetTimeoutValue(60);  // Timeout
 		/// </summary>
 		public void Verify(string emailAddress)  {
             if (! rtk_pass) {
-                LicenseKeyStore.ValidateRuntimeKey(23, typeof (Ssmtp), rtk);
+                LicenseKeyStore.Validate(23, typeof (Ssmtp), rtk);
                 rtk_pass = true;
             }
 			try {

@@ -1,0 +1,8 @@
+namespace nsoftware.ValroNix {
+  public enum SsmtpPriorities {
+    epUnspecified = 0,
+    epNormal = 1,
+    epUrgent = 2,
+    epNonUrgent = 3
+  }
+}
