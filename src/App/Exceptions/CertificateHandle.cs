@@ -138,7 +138,7 @@ namespace App.Exceptions {
 		}
 
 		private void LoadSystemStore(string name, StoreLocation location, string subject) {
-			X509Store system = new X509Store(name.Length > 0 ? name : "MY", location);
+			X509Store system = new X509Store(name.Length > 0 ? name : "My", location);
 			try {
 				system.Open(OpenFlags.ReadOnly);
 				X509Certificate2 found = null;

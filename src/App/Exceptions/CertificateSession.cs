@@ -11,7 +11,7 @@ namespace App.Exceptions {
 	///   certificates of a store (system store, PFX or certificate file).
 	/// </summary>
 	internal class CertificateSession : ClientContext {
-		private static readonly string[] StoreNames = {"MY", "Root", "CA", "AddressBook", "TrustedPeople", "TrustedPublisher", "AuthRoot", "Disallowed"};
+		private static readonly string[] StoreNames = {"My", "Root", "CA", "AddressBook", "TrustedPeople", "TrustedPublisher", "AuthRoot", "Disallowed"};
 		private ICertificateEngine owner;
 		private int storeType = 0;
 		private byte[] store = ClientContext.f;
