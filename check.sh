@@ -4,7 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
-packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d python3-aiosmtpd inn2"
+packages="mono-devel xvfb xauth libgdiplus openssl dovecot-imapd dovecot-pop3d python3-aiosmtpd inn2 tinyproxy dante-server"
 if ! dpkg -s $packages >/dev/null 2>&1; then
 	apt-get update -qq
 	# inn2's set-up fails until inn.conf names a domain: name one, then finish it

@@ -2,7 +2,8 @@
 # Starts the local test servers on 127.0.0.1: dovecot (IMAP 143/993, POP3 110/995) with the user
 # "test" (password "secret") in a maildir, using a self-signed certificate made here, and aiosmtpd
 # (SMTP 25, smtpd.py) saving messages in /tmp/valronix-servers/smtp, and inn2 (NNTP 119; groups
-# local.general and local.test take posts from localhost; local.new is listed by NEWGROUPS).
+# local.general and local.test take posts from localhost; local.new is listed by NEWGROUPS), and
+# the proxies below.
 set -euo pipefail
 dir=/tmp/valronix-servers
 mkdir -p $dir
@@ -56,3 +57,17 @@ for i in $(seq 100); do pgrep -x innd >/dev/null || break; sleep 0.2; done
 su news -s /bin/sh -c /usr/lib/news/bin/rc.news </dev/null >$dir/innd.log 2>&1 || true
 wait_port 119
 grep -q "^local.new " /var/lib/news/active || su news -s /bin/sh -c "/usr/lib/news/bin/ctlinnd -s newgroup local.new y test" </dev/null >/dev/null 2>&1
+
+# tinyproxy (HTTP tunnel on 8888, Basic user proxyuser/proxypass) and dante (SOCKS4 and SOCKS5 on
+# 1080; SOCKS5 users are system users: proxyuser/proxypass)
+id proxyuser >/dev/null 2>&1 || useradd -r -M -d /nonexistent -s /usr/sbin/nologin proxyuser
+echo "proxyuser:proxypass" | chpasswd
+for server in tinyproxy danted; do
+	[ -f $dir/$server.pid ] && kill $(cat $dir/$server.pid) 2>/dev/null || true
+	sed "s|@DIR@|$dir|g" "$(dirname "$0")/$server.conf" > $dir/$server.conf
+done
+for i in $(seq 50); do pgrep -x tinyproxy >/dev/null || pgrep -x danted >/dev/null || break; sleep 0.2; done
+tinyproxy -c $dir/tinyproxy.conf </dev/null >/dev/null 2>&1
+danted -D -f $dir/danted.conf -p $dir/danted.pid </dev/null >/dev/null 2>&1
+wait_port 8888
+wait_port 1080

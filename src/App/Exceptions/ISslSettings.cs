@@ -177,35 +177,128 @@ namespace App.Exceptions {
 		}
 
 		/// <summary>
-		///   Opens the TCP connection to the remote host and port.
+		///   Opens the TCP connection to the remote host and port, through the firewall when one is set.
 		/// </summary>
 		public void F() {
 			if (remoteHost.Length == 0) throw new EngineException(108, "No remote host specified.");
-			if (firewall.GetProxyType() != 0) throw new EngineException(109, "Connecting through a firewall is not supported yet.");
+			int type = firewall.GetProxyType();
+			string proxyHost = firewall.GetHost();
+			int proxyPort = firewall.GetPort();
+			if (firewall.GetAutoDetect()) DetectProxy(ref type, ref proxyHost, ref proxyPort);
+			string host = (type == 0) ? remoteHost : proxyHost;
+			int port = (type == 0) ? remotePort : proxyPort;
 			interrupted = false;
 			receivedLength = 0;
 			s(0);
-			OnConnectionStatus("RemoteHostResolved", 0, "Resolving " + remoteHost + ".", "");
+			OnConnectionStatus("RemoteHostResolved", 0, "Resolving " + host + ".", "");
 			Socket connecting = null;
 			try {
-				IPAddress[] addresses = Dns.GetHostAddresses(remoteHost);
+				IPAddress[] addresses = Dns.GetHostAddresses(host);
 				IPAddress address = Array.Find(addresses, ip => ip.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0];
 				connecting = new Socket(address.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
 				if (localHost.Length > 0) connecting.Bind(new IPEndPoint(IPAddress.Parse(localHost), 0));
-				IAsyncResult result = connecting.BeginConnect(address, remotePort, null, null);
+				IAsyncResult result = connecting.BeginConnect(address, port, null, null);
 				int wait = RemainingTime();
 				if (!result.AsyncWaitHandle.WaitOne(wait)) throw new EngineException(201, "Timeout.");
 				connecting.EndConnect(result);
+				stream = new NetworkStream(connecting, false);
+				if (type != 0) {
+					OnConnectionStatus("FirewallConnected", 0, "Connected to the firewall " + host + ":" + port + ".", "");
+					connecting.ReceiveTimeout = Math.Max(0, RemainingTime());
+					Traverse(type);
+				}
 			} catch (Exception e) {
 				if (connecting != null) connecting.Close();
-				EngineException error = (e is EngineException) ? (EngineException)e : new EngineException(e, 110, "Cannot connect to " + remoteHost + ":" + remotePort + ": " + e.Message);
+				stream = null;
+				EngineException error = (e is EngineException) ? (EngineException)e : new EngineException(e, 110, "Cannot connect to " + host + ":" + port + ": " + e.Message);
 				OnConnected(error.GetCode(), error.GetDescription());
 				throw error;
 			}
 			socket = connecting;
-			stream = new NetworkStream(socket, false);
+			firewall.SetConnected(true);
 			OnConnectionStatus("RemoteHostConnected", 0, "Connected to " + remoteHost + ":" + remotePort + ".", "");
 			OnConnected(0, "OK");
+		}
+
+		/// <summary>
+		///   The system proxy (ProxyServer of the Internet Settings): "socks=" is SOCKS4, "https=", "http=" or a
+		///   plain host:port a tunnel; none when the proxy is off or the remote host is bypassed.
+		/// </summary>
+		private void DetectProxy(ref int type, ref string host, ref int port) {
+			type = 0;
+			if (!ProxySettings.IsProxyEnabled(false) || ProxySettings.IsBypassed(remoteHost, remotePort, null)) return;
+			foreach (string entry in ProxySettings.GetProxyServer(false).Split(';')) {
+				string value = entry.Trim();
+				int equals = value.IndexOf('=');
+				string scheme = (equals < 0) ? "" : value.Substring(0, equals).ToLower();
+				value = value.Substring(equals + 1);
+				int colon = value.LastIndexOf(':');
+				if (value.Length == 0 || (scheme.Length > 0 && scheme != "socks" && scheme != "https" && scheme != "http")) continue;
+				if (type == 2 || (type == 1 && scheme != "socks" && scheme != "https")) continue;
+				type = (scheme == "socks") ? 2 : 1;
+				host = (colon < 0) ? value : value.Substring(0, colon);
+				port = (colon < 0) ? (type == 1 ? 80 : 1080) : int.Parse(value.Substring(colon + 1));
+			}
+		}
+
+		/// <summary>
+		///   Opens the way to the remote host through the firewall: 1 HTTP CONNECT tunnel, 2 SOCKS4, 3 SOCKS5.
+		/// </summary>
+		private void Traverse(int type) {
+			string user = firewall.GetUser();
+			if (type == 1) {
+				string request = "CONNECT " + remoteHost + ":" + remotePort + " HTTP/1.1\r\nHost: " + remoteHost + ":" + remotePort + "\r\n";
+				if (firewall.GetAuthorization().Length > 0) request += "Proxy-Authorization: Basic " + firewall.GetAuthorization() + "\r\n";
+				Write(ByteSegments.JP(request + "\r\n"));
+				string status = ProxyLine();
+				while (ProxyLine().Length > 0) {
+				}
+				string[] words = status.Split(' ');
+				if (words.Length < 2 || words[1] != "200") throw new EngineException(212, "Firewall error: " + status);
+			} else if (type == 2) {
+				IPAddress address = Array.Find(Dns.GetHostAddresses(remoteHost), ip => ip.AddressFamily == AddressFamily.InterNetwork);
+				ByteBuffer request = new ByteBuffer().H(new byte[] {4, 1, (byte)(remotePort >> 8), (byte)remotePort}).H(address.GetAddressBytes());
+				Write(request.H(ByteSegments.JP(user)).H(new byte[] {0}).m());
+				byte[] reply = ProxyRead(8);
+				if (reply[1] != 90) throw new EngineException(212, "Firewall error: the SOCKS4 server refused the connection (code " + reply[1] + ").");
+			} else {
+				Write(user.Length > 0 ? new byte[] {5, 2, 0, 2} : new byte[] {5, 1, 0});
+				byte[] method = ProxyRead(2);
+				if (method[1] == 2) {
+					byte[] name = ByteSegments.JP(user), password = ByteSegments.JP(firewall.GetPassword());
+					Write(new ByteBuffer().H(new byte[] {1, (byte)name.Length}).H(name).H(new byte[] {(byte)password.Length}).H(password).m());
+					if (ProxyRead(2)[1] != 0) throw new EngineException(212, "Firewall error: the SOCKS5 server refused the user name or password.");
+				} else if (method[1] != 0) {
+					throw new EngineException(212, "Firewall error: the SOCKS5 server accepts none of the offered authentication methods.");
+				}
+				byte[] target = ByteSegments.JP(remoteHost);
+				Write(new ByteBuffer().H(new byte[] {5, 1, 0, 3, (byte)target.Length}).H(target).H(new byte[] {(byte)(remotePort >> 8), (byte)remotePort}).m());
+				byte[] reply = ProxyRead(4);
+				if (reply[1] != 0) throw new EngineException(212, "Firewall error: the SOCKS5 server refused the connection (code " + reply[1] + ").");
+				ProxyRead(reply[3] == 1 ? 6 : reply[3] == 4 ? 18 : ProxyRead(1)[0] + 2);
+			}
+		}
+
+		private void Write(byte[] data) {
+			stream.Write(data, 0, data.Length);
+		}
+
+		private byte[] ProxyRead(int count) {
+			byte[] data = new byte[count];
+			for (int read = 0; read < count; ) {
+				int n = stream.Read(data, read, count - read);
+				if (n <= 0) throw new EngineException(212, "Firewall error: the firewall closed the connection.");
+				read += n;
+			}
+			return data;
+		}
+
+		private string ProxyLine() {
+			ByteBuffer line = new ByteBuffer();
+			for (byte[] one = ProxyRead(1); one[0] != 10; one = ProxyRead(1)) {
+				if (one[0] != 13) line.C(one[0]);
+			}
+			return line.Q();
 		}
 
 		/// <summary>
@@ -228,6 +321,7 @@ namespace App.Exceptions {
 			socket = null;
 			stream = null;
 			receivedLength = 0;
+			firewall.SetConnected(false);
 			ha();
 			if (fireEvents) {
 				OnDisconnected(0, "OK");
