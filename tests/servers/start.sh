@@ -63,7 +63,7 @@ grep -q "^local.new " /var/lib/news/active || su news -s /bin/sh -c "/usr/lib/ne
 id proxyuser >/dev/null 2>&1 || useradd -r -M -d /nonexistent -s /usr/sbin/nologin proxyuser
 echo "proxyuser:proxypass" | chpasswd
 for server in tinyproxy danted; do
-	[ -f $dir/$server.pid ] && kill $(cat $dir/$server.pid) 2>/dev/null || true
+	pkill -x $server 2>/dev/null || true
 	sed "s|@DIR@|$dir|g" "$(dirname "$0")/$server.conf" > $dir/$server.conf
 done
 for i in $(seq 50); do pgrep -x tinyproxy >/dev/null || pgrep -x danted >/dev/null || break; sleep 0.2; done
