@@ -5,7 +5,8 @@ using System.Text;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   Encodes and decodes data by format number: 1 Base64, 2 quoted-printable, 6 MD5, 7 SHA-1, 8 hex;
+	///   Encodes and decodes data by format number: 1 Base64, 2 quoted-printable, 3 URL (decoding), 6 MD5,
+	///   7 SHA-1, 8 hex;
 	///   and mailbox names in IMAP's modified UTF-7.
 	/// </summary>
 	internal class ByteEncoder {
@@ -85,6 +86,7 @@ namespace App.Exceptions {
 						break;
 					}
 					case 2: decoded = new QuotedPrintableDecoder().DecodeBlock(encoded, 0, encoded.Length); break;
+					case 3: decoded = ByteSegments.JP(Uri.UnescapeDataString(text.Replace('+', ' '))); break;
 					case 8: {
 						text = text.Trim();
 						decoded = new byte[text.Length / 2];

@@ -77,6 +77,13 @@ namespace App.Exceptions {
 			return encoder.b();
 		}
 
+		/// <summary>
+		///   Text decoded with a format of ByteEncoder (3: URL encoding).
+		/// </summary>
+		public static string Normalize(int format, string text) {
+			return Js(DecodeBytes(format, JP(text)));
+		}
+
 		public static bool Z(string first, string second) {
 			if (first == null || second == null) return first == second;
 			return string.Equals(first, second, StringComparison.OrdinalIgnoreCase);

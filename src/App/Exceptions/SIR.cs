@@ -22,20 +22,20 @@ namespace App.Exceptions {
   private string htmlSource = "";
   private string tempFilePath = "";
   private int textEncoding = 1;
-  private byte[] transferText = ClientContext.EmptyBytes;
+  private byte[] transferText = ClientContext.f;
   private string outerMimeType = "";
   private MessageStreamAdapter sourceStream = null;
   private HtmlParser htmlParser = null;
-  private IMailSettings mailSettings = null;
+  private ClientEventSink mailSettings = null;
 
   public MimeMessageBuilder(object owner, object sync) : base(owner, sync) {
-    if (owner is IMailSettings) {
-      mailSettings = (IMailSettings)owner;
+    if (owner is ClientEventSink) {
+      mailSettings = (ClientEventSink)owner;
     }
     plainText = new TextBuffer();
     htmlText = new TextBuffer();
     htmlParser = new HtmlParser(this, sync);
-    ((ClientContext)htmlParser).Configure("HTMLComments=true");
+    ((ClientContext)htmlParser).Config("HTMLComments=true");
   }
 
   public override void Dispose(bool disposing) {
@@ -45,11 +45,11 @@ namespace App.Exceptions {
     base.Dispose(disposing);
   }
 
-  public override void Attach(object owner) {
-    if (owner is IMailSettings) {
-      mailSettings = (IMailSettings)owner;
+  public override void SetEventSink(object owner) {
+    if (owner is ClientEventSink) {
+      mailSettings = (ClientEventSink)owner;
     }
-    base.Attach(owner);
+    base.SetEventSink(owner);
   }
 
   public override void Send() {
@@ -69,7 +69,7 @@ namespace App.Exceptions {
   }
 
   public void VerifyAddress(string path) {
-    tempFilePath = ByteSegments.NullToEmpty(path);
+    tempFilePath = ByteSegments.v(path);
   }
 
   public string SendSamlMail() {
@@ -105,56 +105,56 @@ namespace App.Exceptions {
       } else {
         output = new MemoryOutputStream();
       }
-      MimeEngine message = new MimeEngine(null, SyncRoot);
+      MimeEngine message = new MimeEngine(null, im);
       int partCount = 1 + images.Size() + attachments.Size() + linkedFiles.Size();
       if (partCount == 1 && htmlText.GetLength() == 0) {
         SetMessageFile(plainText.GetText());
         SetOtherHeadersRaw(GetOtherHeaders());
       } else {
-        message.Configure("MaxParts=" + partCount + 3);
-        message.Parts().Clear();
+        message.Config("MaxParts=" + partCount + 3);
+        message.mJ().Clear();
         for (int i = 0; i < partCount; i++) {
-          message.Parts().Add(new MimePart());
+          message.mJ().Add(new MimePart());
         }
         if (htmlText.GetLength() > 0) {
-          MimeEngine alternative = new MimeEngine(null, SyncRoot);
-          alternative.Parts().Add(new MimePart());
-          alternative.Parts().Add(new MimePart());
+          MimeEngine alternative = new MimeEngine(null, im);
+          alternative.mJ().Add(new MimePart());
+          alternative.mJ().Add(new MimePart());
           alternative.SetCharset(GetCharset());
           alternative.SetContentType("multipart/alternative");
-          alternative.SetPartData(0, Codec.Encode(plainText.GetText()));
+          alternative.SetPartData(0, a.m(plainText.GetText()));
           alternative.SetPartContentType(0, "text/plain");
           alternative.SetPartEncoding(0, textEncoding);
-          alternative.SetPartData(1, Codec.Encode(htmlText.GetText()));
+          alternative.SetPartData(1, a.m(htmlText.GetText()));
           alternative.SetPartEncoding(1, textEncoding);
           alternative.SetPartContentType(1, "text/html");
-          string charset = Codec.GetCharsetName();
+          string charset = a.wo();
           if (charset.Length > 0) {
             alternative.SetPartParameters(0, "charset=\"" + charset + "\"");
             alternative.SetPartParameters(1, "charset=\"" + charset + "\"");
           }
           if (partCount > 1) {
-            alternative.Encode();
-            message.SetPartData(0, alternative.GetEncodedData());
+            alternative.u();
+            message.SetPartData(0, alternative.mm());
             message.SetPartEncoding(0, 4);
-            message.SetPartHeaders(0, alternative.GetHeaders());
+            message.SetPartHeaders(0, alternative.mn());
           } else {
             alternative.EncodeTo(output);
-            mimeHeaders = alternative.GetHeaders();
+            mimeHeaders = alternative.mn();
             SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
             if (ShouldUseTempFile()) {
-              SetMessageSourceFile(TempFile.GetPath());
+              d(TempFile.GetPath());
             }
           }
         } else if (partCount > 1) {
-          if (Codec.GetCharsetName().Length != 0) {
+          if (a.wo().Length != 0) {
             message.SetPartEncoding(0, 0);
-            message.SetPartParameters(0, "charset=\"" + Codec.GetCharsetName() + "\"");
+            message.SetPartParameters(0, "charset=\"" + a.wo() + "\"");
           } else {
             message.SetPartEncoding(0, 1);
           }
           message.SetPartContentType(0, "text/plain");
-          message.SetPartData(0, plainText == null ? ClientContext.EmptyBytes : Codec.Encode(plainText.GetText()));
+          message.SetPartData(0, plainText == null ? ClientContext.f : a.m(plainText.GetText()));
         } else {
           SetMessageFile(plainText.GetText());
         }
@@ -184,7 +184,7 @@ namespace App.Exceptions {
             part++;
           }
           for (int i = 0; i < ReleaseConnection(); i++) {
-            ObjectList parts = message.Parts();
+            ObjectList parts = message.mJ();
             AttachmentPart attachment = (AttachmentPart)attachments.ElementAt(i);
             if (overrideFilenames) {
               attachment.SetFileName(attachment.GetName());
@@ -202,7 +202,7 @@ namespace App.Exceptions {
             message.SetPartEncoding(part, 2);
             string extension = "";
             if (fileName.LastIndexOf(".") >= 0) {
-              extension = ByteSegments.SubstringFrom(fileName, fileName.LastIndexOf("."));
+              extension = ByteSegments.O(fileName, fileName.LastIndexOf("."));
             }
             if (extension.Equals(".css")) {
               message.SetPartEncoding(part, 1);
@@ -214,21 +214,21 @@ namespace App.Exceptions {
             part++;
           }
           message.EncodeTo(output);
-          mimeHeaders = message.GetHeaders();
+          mimeHeaders = message.mn();
           SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
           if (ShouldUseTempFile()) {
-            SetMessageSourceFile(TempFile.GetPath());
+            d(TempFile.GetPath());
           }
         }
       }
       if (!ShouldUseTempFile()) {
-        SetMessageFile(GetMessageText() + ByteSegments.GetRawString(((MemoryOutputStream)output).ToArray()));
+        SetMessageFile(GetMessageText() + ByteSegments.Js(((MemoryOutputStream)output).y()));
       }
       messageBuilt = true;
     } finally {
       if (output != null) {
         try {
-          output.Close();
+          output.wx();
         } catch (System.IO.IOException) {}
       }
     }
@@ -242,7 +242,7 @@ namespace App.Exceptions {
     if (action != 1) {
       return;
     }
-    lock (SyncRoot) {
+    lock (im) {
       if (currentAction != 0) {
         throw new EngineException(166,"Busy performing current action.");
       }
@@ -260,14 +260,14 @@ namespace App.Exceptions {
         try {
           TempFile.Delete();
         } catch (System.Exception) {
-          ReportWarning(new EngineException(304,"Could not delete temporary file \"" + TempFile.GetFileName() + "\"."));
+          C(new EngineException(304,"Could not delete temporary file \"" + TempFile.GetFileName() + "\"."));
         }
         TempFile = null;
       }
-      lock (SyncRoot) {
+      lock (im) {
         currentAction = 0;
-        ((ISslSettings)this).CompleteAction();
-        ((ClientContext)this).EndAction();
+        ((ISslSettings)this).C();
+        ((ClientContext)this).C();
       }
     }
   }
@@ -280,64 +280,64 @@ namespace App.Exceptions {
 
   protected internal override string ReadSetting(CommandArgs setting) {
     int index;
-    if (setting.Matches("CurrentDirectory")) {
-      if (setting.IsQuery()) {
+    if (setting.b("CurrentDirectory")) {
+      if (setting.i()) {
         return GetServerDomain();
       }
-      SetCurrentDirectory(setting.GetValue());
-    } else if (setting.Matches("TempFilePath")) {
-      if (setting.IsQuery()) {
+      SetCurrentDirectory(setting.N());
+    } else if (setting.b("TempFilePath")) {
+      if (setting.i()) {
         return SendSomlMail();
       }
-      VerifyAddress(setting.GetValue());
-    } else if (setting.Matches("OuterMimeContentType")) {
-      if (setting.IsQuery()) {
+      VerifyAddress(setting.N());
+    } else if (setting.b("OuterMimeContentType")) {
+      if (setting.i()) {
         return SendSamlMail();
       }
-      SetOuterMimeType(setting.GetValue());
-    } else if (setting.Matches("OverrideFilename")) {
-      if (setting.IsQuery()) {
+      SetOuterMimeType(setting.N());
+    } else if (setting.b("OverrideFilename")) {
+      if (setting.i()) {
         return "" + GetHeaderText();
       }
-      SetOverrideFilenames(setting.GetBoolValue());
-    } else if (setting.Matches("AttachmentType")) {
+      SetOverrideFilenames(setting.H());
+    } else if (setting.b("AttachmentType")) {
       index = setting.GetIndex();
-      if (setting.IsQuery()) {
+      if (setting.i()) {
         return ((AttachmentPart)attachments.ElementAt(index)).GetContentType();
       }
-      ((AttachmentPart)attachments.ElementAt(index)).SetContentType(setting.GetValue());
-    } else if (setting.Matches("MessageTextEncoding")) {
-      if (setting.IsQuery()) {
+      ((AttachmentPart)attachments.ElementAt(index)).SetContentType(setting.N());
+    } else if (setting.b("MessageTextEncoding")) {
+      if (setting.i()) {
         return "" + textEncoding;
       }
-      textEncoding = setting.GetIntValue();
+      textEncoding = setting.j();
     } else {
-      if (setting.Matches("MessageHeadersString") && setting.IsQuery()) {
+      if (setting.b("MessageHeadersString") && setting.i()) {
         return base.GetHeaderText();
       }
-      if (setting.Matches("TransferText") && setting.IsQuery()) {
-        return ByteSegments.GetString(transferText);
+      if (setting.b("TransferText") && setting.i()) {
+        return ByteSegments.Js(transferText);
       }
-      if (setting.Matches("HTMLComments")) {
+      if (setting.b("HTMLComments")) {
         return htmlParser.ReadSetting(setting);
       }
-      if (setting.Matches("UseTempFile")) {
-        if (setting.IsQuery()) {
+      if (setting.b("UseTempFile")) {
+        if (setting.i()) {
           return "" + GetUseTempFile();
         }
-        SetUseTempFile(setting.GetBoolValue());
-      } else if (setting.Matches("AttachmentEncoding")) {
+        SetUseTempFile(setting.H());
+      } else if (setting.b("AttachmentEncoding")) {
         index = setting.GetIndex();
-        if (setting.IsQuery()) {
+        if (setting.i()) {
           return "" + ((AttachmentPart)attachments.ElementAt(index)).GetEncodingCode();
         }
-        ((AttachmentPart)attachments.ElementAt(index)).SetEncodingIndex(setting.GetIntValue());
-      } else if (setting.Matches("ImageData")) {
+        ((AttachmentPart)attachments.ElementAt(index)).SetEncodingIndex(setting.j());
+      } else if (setting.b("ImageData")) {
         index = setting.GetIndex();
-        if (setting.IsQuery()) {
+        if (setting.i()) {
           return "" + GetImageDataText(index);
         }
-        SetImageDataText(index, setting.GetRawValue());
+        SetImageDataText(index, setting.C());
       } else {
         return base.ReadSetting(setting);
       }
@@ -407,7 +407,7 @@ namespace App.Exceptions {
     inPre = false;
     baseUrl = "";
     htmlParser.Reset();
-    ((ClientContext)htmlParser).SetTextEncoding(GetTextEncoding());
+    ((ClientContext)htmlParser).SetCharset(GetCharset());
     System.IO.TextReader reader;
     int count;
     char[] buffer = new char[4096];
@@ -440,7 +440,7 @@ namespace App.Exceptions {
           }
         } finally {
           try {
-            if (templateStream != null) templateStream.Close();
+            if (templateStream != null) templateStream.wx();
           } catch (System.Exception) {}
         }
       }
@@ -499,10 +499,10 @@ namespace App.Exceptions {
   }
 
   public void SetTemplateFilePath(string path) {
-    templateFilePath = ByteSegments.NullToEmpty(path);
+    templateFilePath = ByteSegments.v(path);
     LoadHtml();
     if (templateFilePath.Length > 0) {
-      SetCurrentDirectory(ByteSegments.Slice(templateFilePath, 0, templateFilePath.LastIndexOf(FileReference.GetDirectorySeparator()) + 1));
+      SetCurrentDirectory(ByteSegments.B(templateFilePath, 0, templateFilePath.LastIndexOf(FileReference.GetDirectorySeparator()) + 1));
     }
   }
 
@@ -534,10 +534,10 @@ namespace App.Exceptions {
       index = FindResource(name, list);
     }
     if (index == -1) {
-      extension = name.LastIndexOf(".") >= 0 ? ByteSegments.SubstringFrom(name, name.LastIndexOf(".")) : "";
-      if (ByteSegments.EqualsIgnoreCase(extension, ".GIF")) {
+      extension = name.LastIndexOf(".") >= 0 ? ByteSegments.O(name, name.LastIndexOf(".")) : "";
+      if (ByteSegments.Z(extension, ".GIF")) {
         list.Add(new ImageResource(name, MakeContentId(name), "image/gif"));
-      } else if (ByteSegments.EqualsIgnoreCase(extension, ".JPG") || ByteSegments.EqualsIgnoreCase(extension, ".JPEG")) {
+      } else if (ByteSegments.Z(extension, ".JPG") || ByteSegments.Z(extension, ".JPEG")) {
         list.Add(new ImageResource(name, MakeContentId(name), "image/jpeg"));
       } else {
         list.Add(new ImageResource(name, MakeContentId(name), "application/binary"));
@@ -583,22 +583,22 @@ namespace App.Exceptions {
   }
 
   private static string CombineUrl(string baseUrl, string url) {
-    if (ByteSegments.IsEmpty(baseUrl)) return url;
-    if (ByteSegments.IsEmpty(url)) return baseUrl;
+    if (ByteSegments.Jr(baseUrl)) return url;
+    if (ByteSegments.Jr(url)) return baseUrl;
     if (url.Length > 1 && url[1] == ':') {
       return url;
     }
     if (url.StartsWith("/") || url.StartsWith("\\")) {
       int slash = baseUrl.IndexOf("/");
       if (slash < 0) slash = baseUrl.IndexOf("\\");
-      if (slash >= 0) baseUrl = ByteSegments.Slice(baseUrl, 0, slash + 1);
-      url = ByteSegments.SubstringFrom(url, 1);
+      if (slash >= 0) baseUrl = ByteSegments.B(baseUrl, 0, slash + 1);
+      url = ByteSegments.O(url, 1);
     }
     if (!baseUrl.EndsWith("/") && !baseUrl.EndsWith("\\")) baseUrl += "/";
     return baseUrl + url;
   }
 
-  public override void ReportConnectionStatus(string connectionEvent, int statusCode, string description, string detail) {
+  public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string detail) {
     if (mailSettings != null) mailSettings.FireConnectionStatus(connectionEvent, statusCode, description);
   }
 
@@ -606,16 +606,16 @@ namespace App.Exceptions {
     if (mailSettings != null) mailSettings.FirePITrail(direction, message);
   }
 
-  public override void HandleStartTransfer(int direction) {
+  public override void OnStartTransfer(int direction) {
     if (mailSettings != null) mailSettings.FireStartTransfer(direction);
   }
 
   public override void HandleTransfer(int direction, long bytesTransferred, byte[] text) {
     transferText = text;
-    if (mailSettings != null) mailSettings.FireTransfer(direction, bytesTransferred, TransferLogs[direction].GetBytes(bytesTransferred));
+    if (mailSettings != null) mailSettings.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred));
   }
 
-  public override void HandleEndTransfer(int direction) {
+  public override void OnEndTransfer(int direction) {
     if (mailSettings != null) mailSettings.FireEndTransfer(direction);
   }
 
@@ -631,7 +631,7 @@ namespace App.Exceptions {
         lastWasSpace = true;
       }
     }
-    string text = ByteSegments.DecodeText(data, GetTextEncoding());
+    string text = ByteSegments.MM(data, GetCharset());
     for (int i = 0; i < text.Length; i++) {
       char c = text[i];
       switch (c) {
@@ -697,56 +697,56 @@ namespace App.Exceptions {
   }
 
   public void MapEntity(string entity, string[] result) {
-    if (ByteSegments.EqualsIgnoreCase(entity, "lt")) {
+    if (ByteSegments.Z(entity, "lt")) {
       result[0] = "" + '\u0001';
-    } else if (ByteSegments.EqualsIgnoreCase(entity, "gt")) {
+    } else if (ByteSegments.Z(entity, "gt")) {
       result[0] = "" + '\u0002';
-    } else if (ByteSegments.EqualsIgnoreCase(entity, "amp")) {
+    } else if (ByteSegments.Z(entity, "amp")) {
       result[0] = "" + '\u0003';
-    } else if (ByteSegments.EqualsIgnoreCase(entity, "nbsp")) {
+    } else if (ByteSegments.Z(entity, "nbsp")) {
       result[0] = "" + '\u0004';
-    } else if (ByteSegments.EqualsIgnoreCase(entity, "quot")) {
+    } else if (ByteSegments.Z(entity, "quot")) {
       result[0] = "" + '\u0005';
     }
   }
 
   public void AppendStartTag(string prefix, string namespaceUri, string tagName, bool isEmpty) {
     htmlText.Append("<").Append(tagName);
-    bool isImage = ByteSegments.EqualsIgnoreCase(tagName, "IMG");
-    bool isLink = ByteSegments.EqualsIgnoreCase(tagName, "LINK");
-    bool isBody = ByteSegments.EqualsIgnoreCase(tagName, "BODY");
-    bool isBase = ByteSegments.EqualsIgnoreCase(tagName, "BASE");
-    if (ByteSegments.EqualsIgnoreCase(tagName, "PRE")) inPre = true;
+    bool isImage = ByteSegments.Z(tagName, "IMG");
+    bool isLink = ByteSegments.Z(tagName, "LINK");
+    bool isBody = ByteSegments.Z(tagName, "BODY");
+    bool isBase = ByteSegments.Z(tagName, "BASE");
+    if (ByteSegments.Z(tagName, "PRE")) inPre = true;
     for (int i = 0; i < htmlParser.Attributes.Size(); i++) {
       HtmlAttribute attribute = (HtmlAttribute)htmlParser.Attributes.ItemAt(i);
       string name = attribute.GetName();
       string value = attribute.GetValue();
       if (value.ToLower().StartsWith("file:///")) {
-        value = ByteSegments.SubstringFrom(value, 8);
+        value = ByteSegments.O(value, 8);
       }
       htmlText.Append(" " + name);
       if (value.Length <= 0) {
         continue;
       }
       bool isRemote = value.IndexOf("://") >= 0;
-      if (!isRemote && !ByteSegments.IsEmpty(baseUrl) && !value.StartsWith("data:")) isRemote = baseUrl.IndexOf("://") >= 0;
+      if (!isRemote && !ByteSegments.Jr(baseUrl) && !value.StartsWith("data:")) isRemote = baseUrl.IndexOf("://") >= 0;
       char quote = value.IndexOf("\"") > 0 ? '\'' : '"';
       htmlText.Append("=" + quote);
-      if (isImage && !isRemote && ByteSegments.EqualsIgnoreCase(name, "SRC")) {
+      if (isImage && !isRemote && ByteSegments.Z(name, "SRC")) {
         if (value.StartsWith("data:")) {
           htmlText.Append(value);
         } else {
           htmlText.Append("cid:" + RegisterImage(-1, CombineUrl(baseUrl, value)));
         }
-      } else if (isLink && !isRemote && ByteSegments.EqualsIgnoreCase(name, "HREF") && value[0] != '/') {
+      } else if (isLink && !isRemote && ByteSegments.Z(name, "HREF") && value[0] != '/') {
         htmlText.Append("cid:" + RegisterLinkedFile(-1, CombineUrl(baseUrl, value)));
-      } else if (isBody && !isRemote && ByteSegments.EqualsIgnoreCase(name, "BACKGROUND")) {
+      } else if (isBody && !isRemote && ByteSegments.Z(name, "BACKGROUND")) {
         if (IsImageFile(value)) {
           htmlText.Append("cid:" + RegisterImage(-1, CombineUrl(baseUrl, value)));
         } else {
           htmlText.Append("cid:" + RegisterLinkedFile(-1, CombineUrl(baseUrl, value)));
         }
-      } else if (isBase && ByteSegments.EqualsIgnoreCase(name, "HREF")) {
+      } else if (isBase && ByteSegments.Z(name, "HREF")) {
         baseUrl = value;
         htmlText.Append(value);
       } else {
@@ -777,18 +777,18 @@ namespace App.Exceptions {
       htmlText.Append(quote);
     }
     htmlText.Append(">");
-    if (ByteSegments.EqualsIgnoreCase(tagName, "P")) {
+    if (ByteSegments.Z(tagName, "P")) {
       plainText.Append("\r\n\r\n");
-    } else if (ByteSegments.EqualsIgnoreCase(tagName, "BR") || ByteSegments.EqualsIgnoreCase(tagName, "LI") || ByteSegments.EqualsIgnoreCase(tagName, "DT") || ByteSegments.EqualsIgnoreCase(tagName, "DD") || ByteSegments.EqualsIgnoreCase(tagName, "UL") || ByteSegments.EqualsIgnoreCase(tagName, "H1") || ByteSegments.EqualsIgnoreCase(tagName, "H2") || ByteSegments.EqualsIgnoreCase(tagName, "H3") || ByteSegments.EqualsIgnoreCase(tagName, "H4") || ByteSegments.EqualsIgnoreCase(tagName, "H5") || ByteSegments.EqualsIgnoreCase(tagName, "H6") || ByteSegments.EqualsIgnoreCase(tagName, "H7") || ByteSegments.EqualsIgnoreCase(tagName, "H8") || ByteSegments.EqualsIgnoreCase(tagName, "H9") || ByteSegments.EqualsIgnoreCase(tagName, "DIV") || ByteSegments.EqualsIgnoreCase(tagName, "OL") || ByteSegments.EqualsIgnoreCase(tagName, "TR")) {
+    } else if (ByteSegments.Z(tagName, "BR") || ByteSegments.Z(tagName, "LI") || ByteSegments.Z(tagName, "DT") || ByteSegments.Z(tagName, "DD") || ByteSegments.Z(tagName, "UL") || ByteSegments.Z(tagName, "H1") || ByteSegments.Z(tagName, "H2") || ByteSegments.Z(tagName, "H3") || ByteSegments.Z(tagName, "H4") || ByteSegments.Z(tagName, "H5") || ByteSegments.Z(tagName, "H6") || ByteSegments.Z(tagName, "H7") || ByteSegments.Z(tagName, "H8") || ByteSegments.Z(tagName, "H9") || ByteSegments.Z(tagName, "DIV") || ByteSegments.Z(tagName, "OL") || ByteSegments.Z(tagName, "TR")) {
       plainText.Append("\r\n");
     }
-    if (ByteSegments.EqualsIgnoreCase(tagName, "TD") || ByteSegments.EqualsIgnoreCase(tagName, "TH") || ByteSegments.EqualsIgnoreCase(tagName, "LI") || ByteSegments.EqualsIgnoreCase(tagName, "DT") || ByteSegments.EqualsIgnoreCase(tagName, "DD")) {
+    if (ByteSegments.Z(tagName, "TD") || ByteSegments.Z(tagName, "TH") || ByteSegments.Z(tagName, "LI") || ByteSegments.Z(tagName, "DT") || ByteSegments.Z(tagName, "DD")) {
       plainText.Append("  ");
     }
   }
 
   public void AppendEndTag(string prefix, string namespaceUri, string tagName, bool isEmpty) {
-    if (ByteSegments.EqualsIgnoreCase(tagName, "PRE")) {
+    if (ByteSegments.Z(tagName, "PRE")) {
       inPre = false;
     }
     if (!isEmpty) {
@@ -805,7 +805,7 @@ namespace App.Exceptions {
   }
 
   public void AppendConditionalComment(string condition, string content) {
-    if (condition.ToLower().StartsWith("if") || ByteSegments.EqualsIgnoreCase(condition, "endif")) {
+    if (condition.ToLower().StartsWith("if") || ByteSegments.Z(condition, "endif")) {
       htmlText.Append("<![" + condition + "]>");
     } else {
       htmlText.Append("<![ " + condition + " [" + content + "]]>");
@@ -818,12 +818,12 @@ namespace App.Exceptions {
 
   private string GetImageDataText(int index) {
     ImageResource image = GetImage(index);
-    return ByteSegments.DecodeText(ByteSegments.EncodeBytes(8, image.GetData()), null);
+    return ByteSegments.MM(ByteSegments.EncodeBytes(8, image.GetData()), null);
   }
 
   private void SetImageDataText(int index, string text) {
     ImageResource image = GetImage(index);
-    image.SetData(ByteSegments.DecodeBytes(8, ByteSegments.EncodeText(text, null)));
+    image.SetData(ByteSegments.DecodeBytes(8, ByteSegments.Mn(text, null)));
   }
 
   private bool IsImageFile(string path) {
@@ -906,7 +906,7 @@ namespace App.Exceptions {
   }
 
   public void SetData(byte[] data) {
-    Data = ByteSegments.CloneBytes(data);
+    Data = ByteSegments.y(data);
   }
 
   public override object Clone() {

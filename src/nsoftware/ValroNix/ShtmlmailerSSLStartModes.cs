@@ -1,0 +1,8 @@
+namespace nsoftware.ValroNix {
+  public enum ShtmlmailerSSLStartModes {
+    sslAutomatic = 0,
+    sslImplicit = 1,
+    sslExplicit = 2,
+    sslNone = 3
+  }
+}
