@@ -156,13 +156,13 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     {
       try
       {
-        output.Close();
+        output.wx();
       }
       catch (IOException ex) { }
       try
       {
         if (captureStream != null)
-          captureStream.Close();
+          captureStream.wx();
       }
       catch (IOException e2) { }
 
@@ -190,7 +190,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     buffer[count++] = (byte)d;
   }
 
-  public override void WriteBuffer(byte[] d)
+  public override void wP(byte[] d)
   {
     Write(d, 0, d.Length);
   }
@@ -223,11 +223,11 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
     if (base64Decoder != null)
     {
-      output.WriteBuffer(base64Decoder.k(buffer, 0, count));
+      output.wP(base64Decoder.k(buffer, 0, count));
     }
     else if (quotedPrintableDecoder != null)
     {
-      output.WriteBuffer(quotedPrintableDecoder.DecodeBlock(buffer, 0, count));
+      output.wP(quotedPrintableDecoder.DecodeBlock(buffer, 0, count));
     }
     else
     {
@@ -248,7 +248,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     output.Flush();
   }
 
-  public override void Close()
+  public override void wx()
   {
     try
     {
@@ -265,10 +265,10 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
     if (captureStream != null)
     {
-      captureStream.Close();
+      captureStream.wx();
     }
 
-    output.Close();
+    output.wx();
   }
 
   private string GetDispositionFileName(string s)
