@@ -1,11 +1,14 @@
-# The SMTP test server: aiosmtpd on 127.0.0.1:25 with AUTH PLAIN/LOGIN for test/secret, answers to
+# The SMTP test server: aiosmtpd on 127.0.0.1:25 with STARTTLS (the certificate and key given), AUTH
+# PLAIN/LOGIN for test/secret, answers to
 # VRFY and EXPN, a refused recipient (refused@...), and each message saved as a .eml file in the
 # folder given, behind X-Envelope-From and X-Envelope-To lines.
-import os, sys, time, uuid
+import os, ssl, sys, time, uuid
 from aiosmtpd.controller import Controller
 from aiosmtpd.smtp import SMTP, AuthResult, LoginPassword, syntax
 
 folder = sys.argv[1]
+tls = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
+tls.load_cert_chain(sys.argv[2], sys.argv[3])
 
 class Mailbox:
     async def handle_RCPT(self, server, session, envelope, address, options):
@@ -38,6 +41,6 @@ def authenticate(server, session, envelope, mechanism, auth_data):
     ok = isinstance(auth_data, LoginPassword) and auth_data.login == b"test" and auth_data.password == b"secret"
     return AuthResult(success=ok, handled=False)
 
-TestController(Mailbox(), hostname="127.0.0.1", port=25, authenticator=authenticate, auth_require_tls=False).start()
+TestController(Mailbox(), hostname="127.0.0.1", port=25, authenticator=authenticate, auth_require_tls=False, tls_context=tls).start()
 while True:
     time.sleep(3600)

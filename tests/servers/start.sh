@@ -30,6 +30,7 @@ if [ ! -f $dir/certs/bob.pfx ]; then
 	done
 	cd - >/dev/null
 fi
+cp $dir/server.pem $dir/server.key /etc/news/
 
 # dovecot
 pkill -x dovecot 2>/dev/null || true
@@ -37,7 +38,7 @@ for i in $(seq 100); do pgrep -x dovecot >/dev/null || break; sleep 0.2; done
 rm -rf $dir/mail $dir/dovecot-run
 mkdir -p $dir/mail $dir/dovecot-run
 chown vmail:vmail $dir/mail
-echo "test:{PLAIN}secret" > $dir/users
+printf "test:{PLAIN}secret\nalice:{PLAIN}wonderland\n" > $dir/users
 sed "s|@DIR@|$dir|g" "$(dirname "$0")/dovecot.conf" > $dir/dovecot.conf
 dovecot -c $dir/dovecot.conf </dev/null >/dev/null 2>&1
 wait_port 143
@@ -46,12 +47,16 @@ wait_port 143
 [ -f $dir/smtpd.pid ] && kill $(cat $dir/smtpd.pid) 2>/dev/null || true
 rm -rf $dir/smtp
 mkdir -p $dir/smtp
-setsid /usr/bin/python3 "$(dirname "$0")/smtpd.py" $dir/smtp </dev/null >$dir/smtpd.log 2>&1 &
+setsid /usr/bin/python3 "$(dirname "$0")/smtpd.py" $dir/smtp $dir/server.pem $dir/server.key </dev/null >$dir/smtpd.log 2>&1 &
 echo $! > $dir/smtpd.pid
 wait_port 25
 
-# inn2: connections from 127.0.0.1 go to its news reader (nnrpd), not to the feed peer
+# inn2: connections from 127.0.0.1 go to its news reader (nnrpd), not to the feed peer; STARTTLS with
+# the test certificate
 sed -i 's/^\( *hostname: *\)"localhost, 127.0.0.1, ::1"/\1"127.0.0.2"/' /etc/news/incoming.conf
+chown news /etc/news/server.pem /etc/news/server.key
+sed -i '/^tlscertfile:/d; /^tlskeyfile:/d' /etc/news/inn.conf
+printf "tlscertfile: /etc/news/server.pem\ntlskeyfile: /etc/news/server.key\n" >> /etc/news/inn.conf
 su news -s /bin/sh -c "/usr/lib/news/bin/rc.news stop" </dev/null >/dev/null 2>&1 || true
 for i in $(seq 100); do pgrep -x innd >/dev/null || break; sleep 0.2; done
 su news -s /bin/sh -c /usr/lib/news/bin/rc.news </dev/null >$dir/innd.log 2>&1 || true

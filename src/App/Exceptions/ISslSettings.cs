@@ -8,7 +8,7 @@ namespace App.Exceptions {
 	///   The TCP client under every protocol engine: connection, remote and local host, line and raw
 	///   reading, sending, the SSL start mode and the firewall setting.
 	/// </summary>
-	internal abstract class ISslSettings : ITimeoutSettings {
+	internal abstract class ISslSettings : ITimeoutSettings, TransportStream, SslEventHandlers {
 		private Socket socket;
 		private Stream stream;
 		private string remoteHost = "";
@@ -24,6 +24,9 @@ namespace App.Exceptions {
 		private byte[] received = new byte[0];
 		private int receivedLength = 0;
 		private bool interrupted = false;
+		private ISecureChannel channel;
+		private bool handshakeDone = false;
+		private CodedException handshakeError;
 		protected internal object eventSink;
 		protected internal int oj = 0;
 		protected internal bool sslEnabled = false;
@@ -314,6 +317,11 @@ namespace App.Exceptions {
 		public void b(bool graceful, bool fireEvents) {
 			if (socket == null) return;
 			try {
+				if (channel != null) channel.Shutdown();
+			} catch (Exception) {
+			}
+			channel = null;
+			try {
 				if (graceful) socket.Shutdown(SocketShutdown.Both);
 			} catch (SocketException) {
 			}
@@ -330,10 +338,100 @@ namespace App.Exceptions {
 		}
 
 		/// <summary>
-		///   Starts TLS on the open connection.
+		///   Starts TLS on the open connection and waits for the handshake to end.
 		/// </summary>
 		public void N() {
-			throw new EngineException(280, "TLS is not supported yet.");
+			if (stream == null) throw new EngineException(112, "Not connected.");
+			SecureChannel secure = new SecureChannel(true, false, 0, "", 0, false, 0, false);
+			secure.SetTargetName(remoteHost);
+			secure.SetHostName(remoteHost);
+			secure.SetValidateCertificate(true);
+			if (sslCert != null) secure.SetCertificateProvider(new nsoftware.Sys.Internal.Public.Certificate(sslCert.LB(), sslCert.su()));
+			secure.SetSslEvents(this);
+			channel = secure;
+			handshakeDone = false;
+			handshakeError = null;
+			try {
+				secure.StartHandshake(this);
+				while (!handshakeDone) {
+					int count = ReadSocket();
+					if (count <= 0) throw new CodedException(276, "The server closed the connection during the TLS handshake.");
+					channel.AppendReceivedData(received, receivedLength, count);
+				}
+			} catch (EngineException e) {
+				if (handshakeError == null) handshakeError = (e is CodedException) ? (CodedException)e : new CodedException(e);
+			}
+			if (handshakeError != null) {
+				channel = null;
+				b(false, true);
+				throw handshakeError;
+			}
+		}
+
+		public void G(byte[] buffer, int offset, int length, int dataType, int plainLength) {
+			stream.Write(buffer, offset, length);
+		}
+
+		/// <summary>
+		///   Decrypted data from the TLS channel joins the received bytes.
+		/// </summary>
+		public int n(byte[] buffer, int offset, int length) {
+			if (received.Length - receivedLength < length) Array.Resize(ref received, receivedLength + length + 65536);
+			Array.Copy(buffer, offset, received, receivedLength, length);
+			receivedLength += length;
+			return length;
+		}
+
+		public void hc(bool closed) {
+			channel = null;
+		}
+
+		/// <summary>
+		///   The channel reports each piece of payload it sent; transfers are reported where the data is sent.
+		/// </summary>
+		public void hM(byte[] sent) {
+		}
+
+		/// <summary>
+		///   A TLS error the channel also fires as an Error event: it goes to the trail; the handshake's
+		///   outcome decides whether the connection fails.
+		/// </summary>
+		public void hL(CodedException error) {
+			LogTrail(2, error.GetDescription());
+		}
+
+		public void Dh() {
+			handshakeDone = true;
+		}
+
+		/// <summary>
+		///   The handshake ended: with an error, or with none when it succeeded.
+		/// </summary>
+		public void ru(CodedException error) {
+			handshakeError = error;
+			handshakeDone = true;
+		}
+
+		/// <summary>
+		///   The channel gave up: the connection is closed when the handshake returns.
+		/// </summary>
+		public void LL() {
+			handshakeDone = true;
+		}
+
+		public void FireSSLStatus(string message) {
+			ISecureEventSink sink = eventSink as ISecureEventSink;
+			if (sink != null) sink.FireSSLStatus(message);
+		}
+
+		/// <summary>
+		///   Keeps the server's certificate, accepts it when it is SSLAcceptServerCert, and asks the owner.
+		/// </summary>
+		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
+			sslServerCert = new CertificateHandle(certEncoded);
+			if (sslAcceptServerCert != null && Org.BouncyCastle.Utilities.Arrays.AreEqual(sslAcceptServerCert.LB(), sslServerCert.LB())) accept[0] = true;
+			ISecureEventSink sink = eventSink as ISecureEventSink;
+			if (sink != null) sink.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
 		}
 
 		/// <summary>
@@ -377,7 +475,8 @@ namespace App.Exceptions {
 		internal void Send(byte[] data, int offset, int count) {
 			if (stream == null) throw new EngineException(112, "Not connected.");
 			try {
-				stream.Write(data, offset, count);
+				if (channel != null) channel.WriteEncrypted(data, offset, count, 1);
+				else stream.Write(data, offset, count);
 				s(0);
 			} catch (IOException e) {
 				b(false, true);
@@ -392,6 +491,18 @@ namespace App.Exceptions {
 		public void Up() {
 			if (DeliverBuffered()) return;
 			if (stream == null) throw new EngineException(interrupted ? 114 : 115, interrupted ? "Interrupted." : "Connection closed.");
+			int count = ReadSocket();
+			s(0);
+			if (channel != null) channel.AppendReceivedData(received, receivedLength, count);
+			else receivedLength += count;
+			DeliverBuffered();
+		}
+
+		/// <summary>
+		///   Reads from the socket to the end of the received bytes (without counting them); throws on
+		///   timeout, interruption or a closed connection.
+		/// </summary>
+		private int ReadSocket() {
 			if (received.Length - receivedLength < 65536) Array.Resize(ref received, receivedLength + 65536);
 			int count;
 			try {
@@ -411,9 +522,7 @@ namespace App.Exceptions {
 				b(false, true);
 				throw new EngineException(115, "Connection closed by the remote host.");
 			}
-			s(0);
-			receivedLength += count;
-			DeliverBuffered();
+			return count;
 		}
 
 		private bool DeliverBuffered() {

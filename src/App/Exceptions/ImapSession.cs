@@ -1976,7 +1976,7 @@ namespace App.Exceptions
                             ReadResponseBody();
                             greetingRead = true;
                             LogTrail(1, V);
-                            sendIMAPCommand("");
+                            sendIMAPCommand("STARTTLS");
                             N();
                         }
 

@@ -683,7 +683,7 @@ namespace App.Exceptions
             SendCommand(null);
             greeted = true;
             SendCommand("HELO " + hello);
-            SendCommand("");
+            SendCommand("STARTTLS");
             base.N();
           }
           

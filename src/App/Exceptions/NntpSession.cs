@@ -336,7 +336,14 @@ namespace App.Exceptions
 				F();
 				try
 				{
+					int sslMode = GetSslStartMode();
+					if (sslMode == 1 || (sslMode == 0 && LC() != 119)) N();
 					SendCommand(null);
+					if (sslMode == 2 || (sslMode == 0 && LC() == 119))
+					{
+						SendCommand("STARTTLS");
+						N();
+					}
 					if (userName.Length > 0)
 						SendCommand("AUTHINFO USER " + userName);
 					if (password.Length > 0)

@@ -5,7 +5,7 @@ using nsoftware.Sys.Internal.Public;
 
 namespace App.Exceptions
 {
-  internal sealed class SecureChannel : ConnectionBase, ISecureChannel
+  internal sealed class SecureChannel : ClientContext, ISecureChannel
   {
     private static bool isWindowsXP;
 
@@ -379,7 +379,7 @@ namespace App.Exceptions
     {
       lock (sendLock)
       {
-        ((ConnectionHost)this).C();
+        ((ClientContext)this).C();
         if (isReading)
           throw new SocketException(10035);
 
@@ -541,7 +541,7 @@ namespace App.Exceptions
             }
 
             bool[] oTrusted = new bool[] { (status == 0) };
-            mySocket.FireSSLServerAuthentication(StringUtil.JL(chainBase64), subject64, issuer64, statusText, oTrusted);
+            mySocket.FireSSLServerAuthentication(ByteSegments.JP(chainBase64), subject64, issuer64, statusText, oTrusted);
             if (oTrusted[0] != (true))
             {
               mySocket.FireSSLStatus(tmpString + " certificate verification failed. Aborting connection...");
@@ -584,8 +584,8 @@ namespace App.Exceptions
       {
         throw new Exception();
       }
-      byte[] array = StringUtil.W(StringUtil.y(buffer), "CERTIFICATE");
-      return StringUtil.Js(array);
+      byte[] array = ByteSegments.W(ByteSegments.y(buffer), "CERTIFICATE");
+      return ByteSegments.Js(array);
     }
 
     private bool DecryptReceived()
@@ -819,9 +819,9 @@ namespace App.Exceptions
 
       if (mySocket != (null))
       {
-        ConnectionHost host = mySocket as ConnectionHost;
+        ClientContext host = mySocket as ClientContext;
         if (host != (null))
-          host.FireError(te.H(), e.Message);
+          host.FireError(te.GetCode(), e.Message);
       }
     }
 
@@ -889,7 +889,7 @@ namespace App.Exceptions
       }
       catch (Exception ex)
       {
-        b(ex);
+        ReportException(ex);
       }
     }
 
@@ -899,10 +899,10 @@ namespace App.Exceptions
     private void Cleanup()
     {
       Shutdown();
-      AuthenticatorBase oSSL;
+      ISslSettings oSSL;
       if (mySocket != (null))
       {
-        oSSL = mySocket as AuthenticatorBase;
+        oSSL = mySocket as ISslSettings;
         if (oSSL != (null))
           oSSL.LL();
       }
@@ -1073,7 +1073,7 @@ namespace App.Exceptions
     private void CompleteHandshake(Exception e)
     {
       CodedException te = null;
-      AuthenticatorBase oSSL;
+      ISslSettings oSSL;
       if (e != null)
       {
         if (e is CodedException)
@@ -1084,12 +1084,12 @@ namespace App.Exceptions
         {
           te = new CodedException(e);
         }
-        b(te);
+        ReportException(te);
       }
 
       if (mySocket != (null))
       {
-        oSSL = mySocket as AuthenticatorBase;
+        oSSL = mySocket as ISslSettings;
         if (oSSL != (null))
           oSSL.ru(te);
       }

@@ -1,0 +1,7 @@
+namespace App.Exceptions {
+	/// <summary>
+	///   A server-side TLS callback; client channels take none.
+	/// </summary>
+	internal interface ServerCallback {
+	}
+}
