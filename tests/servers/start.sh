@@ -43,7 +43,8 @@ sed "s|@DIR@|$dir|g" "$(dirname "$0")/dovecot.conf" > $dir/dovecot.conf
 dovecot -c $dir/dovecot.conf </dev/null >/dev/null 2>&1
 wait_port 143
 
-# aiosmtpd
+# aiosmtpd (in place of the MTA that inn2 brings)
+pkill -x exim4 2>/dev/null || true
 [ -f $dir/smtpd.pid ] && kill $(cat $dir/smtpd.pid) 2>/dev/null || true
 rm -rf $dir/smtp
 mkdir -p $dir/smtp
