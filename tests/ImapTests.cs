@@ -133,6 +133,35 @@ namespace ValroNix.Tests {
 		}
 
 		[Fact]
+		public void LogsInWithEachMechanismAndIdles() {
+			foreach (int mechanism in new int[] {1, 4, 5}) {
+				SimapEngine imap = new SimapEngine(new ImapSink(), new object());
+				imap.SetBufferName("127.0.0.1");
+				imap.SetActionStep(143);
+				imap.SetUserName("test");
+				imap.SetPartIdText("secret");
+				imap.HandleCode(mechanism);
+				imap.Connect();
+				imap.Logout();
+			}
+			ImapSink sink = new ImapSink();
+			SimapEngine idle = Connect(sink);
+			idle.Config("EnableIMAPIDLE=true");
+			idle.SetMailboxName("INBOX");
+			idle.Select();
+			System.Threading.Thread done = new System.Threading.Thread(() => {
+				System.Threading.Thread.Sleep(500);
+				idle.StartIdle("DONE");
+			});
+			done.Start();
+			idle.StartIdle("IDLE");
+			done.Join();
+			Assert.Contains(sink.Trail, t => t.StartsWith("1 + idling"));
+			Assert.Contains(sink.Trail, t => t.Contains(" OK Idle completed"));
+			idle.Logout();
+		}
+
+		[Fact]
 		public void ReadsTheMailboxAcl() {
 			ImapSink sink = new ImapSink();
 			SimapEngine imap = Connect(sink);
