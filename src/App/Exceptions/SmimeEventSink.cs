@@ -4,10 +4,7 @@ namespace App.Exceptions {
 	///   Windows, so every operation refuses here; with UseCryptoAPI off (the default) BouncyCastle does the work.
 	/// </summary>
 	internal sealed class SmimeEventSink {
-		private SecureMailer owner;
-
 		internal SmimeEventSink(SecureMailer owner) {
-			this.owner = owner;
 		}
 
 		private static void Refuse() {
