@@ -44,6 +44,7 @@ namespace ValroNix.Tests {
 
 		[Fact]
 		public void CertificateEditorListsTheStoresAndReturnsTheChoice() {
+			SmimeTests.Run("certmgr", "-add -c My " + SmimeTests.Certs + "bob.cer");
 			SmimeTests.Run("certmgr", "-importKey -c -p test My " + SmimeTests.Certs + "bob.pfx");
 			Certificate old = SmimeTests.Own("alice");
 			Designer designer = new Designer();

@@ -133,6 +133,7 @@ namespace ValroNix.Tests {
 
 		[Fact]
 		public void SignsWithACertificateFromTheUsersSystemStore() {
+			Run("certmgr", "-add -c My " + Certs + "bob.cer");
 			Run("certmgr", "-importKey -c -p test My " + Certs + "bob.pfx");
 			Smime smime = new Smime();
 			smime.Certificate = new Certificate(0, "My", "", "CN=bob");

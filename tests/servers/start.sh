@@ -30,6 +30,8 @@ if [ ! -f $dir/certs/bob.pfx ]; then
 	done
 	cd - >/dev/null
 fi
+# bob's certificate alone (DER), for Mono's certificate store
+openssl x509 -in $dir/certs/bob.pem -outform DER -out $dir/certs/bob.cer
 cp $dir/server.pem $dir/server.key /etc/news/
 
 # dovecot
