@@ -25,13 +25,14 @@ namespace ValroNix.Tests {
 			List<string> events = new List<string>();
 			simap.OnConnectionStatus += (s, e) => events.Add("status " + e.ConnectionEvent);
 			simap.OnPITrail += (s, e) => events.Add("trail " + e.Direction);
-			simap.OnMailboxList += (s, e) => events.Add("mailbox " + e.Mailbox);
+			simap.OnMailboxList += (s, e) => events.Add("mailbox " + e.Mailbox + " " + e.Charset);
 			SimapEngine imap = Engines.Of<SimapEngine>(simap);
+			imap.Config("Charset=iso-8859-1");
 			imap.Connect();
 			Assert.True(simap.Connected);
 			simap.Mailbox = "*";
 			imap.ListMailboxes();
-			Assert.Contains("mailbox INBOX", events);
+			Assert.Contains("mailbox INBOX iso-8859-1", events);
 			Assert.Contains("status RemoteHostConnected", events);
 			Assert.Contains(simap.MailboxList, m => m.Name == "INBOX" && m.Delimiter == "/");
 			imap.Logout();

@@ -61,6 +61,8 @@ namespace ValroNix.Tests {
 			Assert.Contains("INBOX", sink.Mailboxes);
 			Assert.Contains(name, sink.Mailboxes);
 			Assert.Contains(imap.GetMailboxEntries().ToArray(), e => ((MailboxEntry)e).GetName() == name);
+			imap.ListSubscribed();
+			Assert.Single(imap.GetMailboxEntries().ToArray(), e => ((MailboxEntry)e).GetName() == name);
 			imap.SetMailboxName(name);
 			imap.RenameMailbox(name + "x");
 			imap.SetMailboxName(name + "x");

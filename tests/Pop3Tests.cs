@@ -57,7 +57,7 @@ namespace ValroNix.Tests {
 		public void LogsInListsRetrievesDeletesAndResets() {
 			string subject = Guid.NewGuid().ToString("N");
 			Deliver(subject);
-			foreach (int mechanism in new int[] {3, 4, 1}) {
+			foreach (int mechanism in new int[] {3, 4, 1, 5}) {
 				MailEngine other = Login(new Pop3Sink(), mechanism);
 				Assert.True(other.GetMessageCount() > 0);
 				other.BeginQuit();

@@ -48,7 +48,7 @@ namespace ValroNix.Tests {
 				smtp.HandleCode(mechanism);
 				smtp.SetUserName("test");
 				smtp.SetPassword("secret");
-				smtp.SetFromAddress("Ann <ann@example.com>");
+				smtp.SetFromAddress("Zoë <ann@example.com>");
 				smtp.SetToAddress("Bob <bob@example.com>, carl@example.com");
 				smtp.SetCcAddress("dave@example.com");
 				smtp.SetBccAddress("hidden@example.com");
@@ -56,7 +56,7 @@ namespace ValroNix.Tests {
 				smtp.SetImportance(1);
 				smtp.SetPriority(2);
 				smtp.SetSensitivity(3);
-				smtp.SetMessageFile("Hello.\r\n.leading dot\r\n");
+				smtp.SetMessageFile("Grüße.\r\n.leading dot\r\n");
 				smtp.Send();
 				Assert.Contains(mechanism == 0 ? "0 AUTH LOGIN" : "0 AUTH PLAIN AHRlc3QAc2VjcmV0", sink.Trail);
 
@@ -69,7 +69,8 @@ namespace ValroNix.Tests {
 				Assert.Contains("Importance: High\r\nSensitivity: Company-Confidential\r\n", message.Replace("Priority: Urgent\r\n", ""));
 				Assert.Contains("Priority: Urgent\r\n", message);
 				Assert.Matches(@"Message-Id: <[0-9a-f]+@example\.com>", message);
-				Assert.EndsWith("\r\n\r\nHello.\r\n.leading dot\r\n\r\n", message);
+				Assert.Contains("From: =?utf-8?B?Wm/Dqw==?= <ann@example.com>\r\nContent-Type: text/plain; charset=utf-8\r\n", message);
+				Assert.EndsWith("\r\n\r\nGrüße.\r\n.leading dot\r\n\r\n", message);
 			}
 		}
 
@@ -107,7 +108,8 @@ namespace ValroNix.Tests {
 				smtp.SetFromAddress("ann@example.com");
 				smtp.SetToAddress("bob@example.com");
 				smtp.SetSubject(subject);
-				smtp.SetMessageFile("Queued " + subject + "\r\n");
+				if (subject == subjects[0]) smtp.SetMessageFile("Queued " + subject + "\r\n");
+				else smtp.AttachStream(new MemoryStream(ByteSegments.JP("Queued " + subject + "\r\n")));
 				Assert.EndsWith(".queued", smtp.EnqueueMessage(queue));
 			}
 			Assert.Equal(2, Directory.GetFiles(queue, "*.queued").Length);

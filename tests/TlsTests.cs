@@ -5,6 +5,7 @@ using nsoftware.ValroNix;
 using Xunit;
 
 namespace ValroNix.Tests {
+	[Collection("INBOX")]
 	public class TlsTests {
 		const string ServerCert = "/tmp/valronix-servers/server.pem";
 
@@ -57,6 +58,13 @@ namespace ValroNix.Tests {
 
 		[Fact]
 		public void SpopSsmtpAndSnntpStartTls() {
+			string large = "Subject: large\r\n\r\n" + new System.Text.StringBuilder().Insert(0, new string('x', 76) + "\r\n", 20000);
+			SimapEngine imap = ImapTests.Connect(new ImapSink());
+			imap.SetMailboxName("INBOX");
+			imap.Select();
+			imap.SetMessageBody(large);
+			imap.Append();
+			imap.Logout();
 			foreach (int port in new int[] {995, 110}) {
 				Spop spop = new Spop();
 				spop.MailServer = "127.0.0.1";
@@ -68,6 +76,10 @@ namespace ValroNix.Tests {
 				MailEngine pop = Engines.Of<MailEngine>(spop);
 				pop.BeginLogin();
 				Assert.StartsWith("+OK", spop.LastReply);
+				spop.MessageNumber = spop.MessageCount;
+				pop.BeginRetrieve();
+				Assert.True(spop.MessageText.Length > 1500000 && large.EndsWith(spop.MessageText, StringComparison.Ordinal));
+				if (port == 110) pop.BeginDelete();
 				pop.BeginQuit();
 			}
 

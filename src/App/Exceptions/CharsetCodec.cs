@@ -8,7 +8,7 @@ namespace App.Exceptions {
 	///   and RFC 2047 header encoding, decoding and folding.
 	/// </summary>
 	internal sealed class CharsetCodec {
-		private string charset = "";
+		private string charset = "utf-8";
 		private string contentCharset = "";
 		internal int codePageMode = 0;
 
@@ -59,17 +59,20 @@ namespace App.Exceptions {
 		}
 
 		public void p(string value) {
-			charset = (value == null) ? "" : value;
+			charset = (value == null || value.Length == 0) ? "utf-8" : value;
 		}
 
+		// a run of words (or quoted strings) that hold text other than printable ASCII
+		private static readonly Regex EncodedRun = new Regex(@"(""[^""]*[^\t\x20-\x7e][^""]*""|[^\s""<>]*[^\t\x20-\x7e][^\s""<>]*)(\s+(""[^""]*[^\t\x20-\x7e][^""]*""|[^\s""<>]*[^\t\x20-\x7e][^\s""<>]*))*");
+
+		/// <summary>
+		///   Folds a header, with each run of words that hold non-ASCII text as one encoded word (RFC 2047).
+		/// </summary>
 		public string S(string prefix, string value, int width) {
-			bool plain = true;
-			foreach (char ch in value) {
-				if (ch > 126 || (ch < 32 && ch != '\t')) plain = false;
-			}
-			if (plain) return FoldHeader(prefix + value, width);
 			string name = (charset.Length > 0) ? charset : "utf-8";
-			return FoldHeader(prefix + "=?" + name + "?B?" + Convert.ToBase64String(GetEncoding(name).GetBytes(value)) + "?=", width);
+			return FoldHeader(prefix + EncodedRun.Replace(value, delegate (Match match) {
+				return "=?" + name + "?B?" + Convert.ToBase64String(GetEncoding(name).GetBytes(match.Value.Replace("\"", ""))) + "?=";
+			}), width);
 		}
 
 		public string FoldHeader(string text, int width) {

@@ -14,7 +14,6 @@ namespace App.Exceptions {
 		protected internal object im;
 		protected internal CharsetCodec a = new CharsetCodec();
 		protected internal EngineException il;
-		private string charset = "";
 
 		protected ClientContext(object syncRoot) {
 			im = (syncRoot == null) ? new object() : syncRoot;
@@ -43,12 +42,11 @@ namespace App.Exceptions {
 		}
 
 		public string GetCharset() {
-			return charset;
+			return a.wo();
 		}
 
 		public void SetCharset(string value) {
-			charset = (value == null) ? "" : value;
-			a.p(charset);
+			a.p(value);
 		}
 
 		/// <summary>

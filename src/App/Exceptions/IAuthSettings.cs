@@ -153,7 +153,12 @@ namespace App.Exceptions {
 		}
 
 		public long y() {
-			return (M.Length > 0) ? new FileReference(M).GetLength() : 0;
+			if (oc == null) return (M.Length > 0) ? new FileReference(M).GetLength() : 0;
+			MemoryStream copy = new MemoryStream();
+			((Stream)oc).CopyTo(copy);
+			copy.Position = 0;
+			oc = copy;
+			return copy.Length;
 		}
 
 		public void g(MessageStreamAdapter source) {
@@ -178,12 +183,15 @@ namespace App.Exceptions {
 		}
 
 		/// <summary>
-		///   Sends a file's contents as message data; mode 1 normalises line ends, and a CRLF follows when asked.
+		///   Sends a file's contents (or the attached stream's) as message data; mode 1 normalises line ends,
+		///   and a CRLF follows when asked.
 		/// </summary>
 		public void C(string file, int dataType, int mode, bool appendCrLf, MessageStreamAdapter spool) {
 			byte[] data;
 			try {
-				data = File.ReadAllBytes(file);
+				MemoryStream copy = new MemoryStream();
+				if (oc != null) ((Stream)oc).CopyTo(copy);
+				data = (oc != null) ? copy.ToArray() : File.ReadAllBytes(file);
 			} catch (Exception e) {
 				throw new EngineException(e, 305, "Cannot read file " + file + ": " + e.Message);
 			}

@@ -499,15 +499,16 @@ namespace App.Exceptions {
 		}
 
 		/// <summary>
-		///   Reads from the socket to the end of the received bytes (without counting them); throws on
-		///   timeout, interruption or a closed connection.
+		///   Reads from the socket to the end of the received bytes (without counting them; while TLS is on,
+		///   a TLS record's worth at most, which the channel's buffer holds); throws on timeout, interruption
+		///   or a closed connection.
 		/// </summary>
 		private int ReadSocket() {
 			if (received.Length - receivedLength < 65536) Array.Resize(ref received, receivedLength + 65536);
 			int count;
 			try {
 				socket.ReceiveTimeout = Math.Max(0, RemainingTime());
-				count = stream.Read(received, receivedLength, received.Length - receivedLength);
+				count = stream.Read(received, receivedLength, (channel != null) ? 16384 : received.Length - receivedLength);
 			} catch (IOException e) {
 				SocketException cause = e.InnerException as SocketException;
 				bool timeout = !interrupted && cause != null && (cause.SocketErrorCode == SocketError.TimedOut || cause.SocketErrorCode == SocketError.WouldBlock);

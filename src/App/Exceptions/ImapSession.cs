@@ -2237,6 +2237,7 @@ namespace App.Exceptions
                     sendIMAPCommand("LIST \"\"", quoteMailbox(fmailbox));
                     break;
                 case 16:
+                    fmailboxes.Clear();
                     sendIMAPCommand("LSUB \"\"", quoteMailbox(fmailbox));
                     break;
                 case 17:

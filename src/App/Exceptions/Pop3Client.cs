@@ -471,6 +471,7 @@ namespace App.Exceptions
 								digest.ParseChallenge(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1));
 								challenge = digest.BuildCredential(userName, password, authorizationIdentity);
 								SendCommand(challenge.Replace("\x000D\x000A", ""));
+								SendCommand("");
 								break;
 							case 6: // kerberos
                                 host = ((ISslSettings)this).g();
