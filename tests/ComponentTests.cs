@@ -114,6 +114,10 @@ namespace ValroNix.Tests {
 			pop.DecryptAndVerify();
 			Assert.Equal("Top secret.", spop.MessageText.Trim());
 			Assert.Contains("CN=alice", spop.SignerCert.Subject);
+			pop.BeginRetrieve();
+			pop.Decrypt();
+			Assert.True(spop.MessageSigned);
+			Assert.Null(spop.SignerCert);
 			pop.BeginQuit();
 		}
 
@@ -140,6 +144,7 @@ namespace ValroNix.Tests {
 			Assert.Equal(subject, reader.ArticleSubject);
 			read.VerifySignature();
 			Assert.Equal("Signed article.", reader.ArticleText.Trim());
+			Assert.DoesNotContain("multipart/signed", reader.ArticleHeaders);
 			Assert.Contains("CN=alice", reader.SignerCert.Subject);
 			read.Disconnect();
 		}

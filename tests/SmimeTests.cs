@@ -62,11 +62,17 @@ namespace ValroNix.Tests {
 				Assert.Contains("CN=ValroNix Test CA", signers[0]);
 				OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 			}
+			Smime whole = new Smime();
+			whole.Certificate = Own("alice");
+			Engines.Of<SecureMailer>(whole).Config("IncludeHeaders=true");
+			whole.Message = "Headers included.\r\n";
+			Engines.Of<SecureMailer>(whole).Encrypt();
+			Assert.Contains("Headers included.", OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", whole.Message));
 		}
 
 		[Fact]
 		public void EncryptsToTwoRecipientsWithEachCipher() {
-			foreach (string cipher in new string[] {"3DES", "AESCBC256", "RC2CBC128"}) {
+			foreach (string cipher in new string[] {"3DES", "AESCBC256", "RC2CBC40"}) {
 				Smime smime = new Smime();
 				smime.RecipientCerts.Add(new Certificate(Certs + "alice.pem"));
 				smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
@@ -97,6 +103,11 @@ namespace ValroNix.Tests {
 			Engines.Of<SecureMailer>(reader).Decrypt();
 			Assert.Equal("Both.\r\n", reader.Message);
 			Assert.Contains("CN=alice", reader.SignerCert.Subject);
+			reader = Received(smime.MessageHeadersString, smime.Message, "bob");
+			Engines.Of<SecureMailer>(reader).Verify();
+			Assert.True(reader.MessageSigned);
+			reader = Received(reader.MessageHeadersString, reader.Message.Replace("Both.", "Bath."), null);
+			Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
 			string decrypted = OpenSsl("smime -decrypt -recip " + Certs + "bob.pem -inkey " + Certs + "bob.key", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 			Assert.Contains("multipart/signed", decrypted);
 		}
@@ -121,12 +132,15 @@ namespace ValroNix.Tests {
 			Smime reader = Received(smime.MessageHeadersString, smime.Message.Replace("Original.", "Modified."), null);
 			EngineException e = Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
 			Assert.Equal(196, e.GetCode());
+			reader = Received(smime.MessageHeadersString, smime.Message.Remove(smime.Message.IndexOf("application/pkcs7-signature") + 100), null);
+			Assert.Contains("signature part is incomplete", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque()).Message);
 
 			smime = new Smime();
 			smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
 			smime.Message = "Secret.\r\n";
 			Engines.Of<SecureMailer>(smime).Sign();
 			reader = Received(smime.MessageHeadersString, smime.Message, null);
+			Assert.Contains("not signed", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque()).Message);
 			reader.Certificate = new Certificate(Certs + "bob.pem");
 			Assert.Equal(222, Assert.Throws<EngineException>(() => Engines.Of<SecureMailer>(reader).Decrypt()).GetCode());
 		}

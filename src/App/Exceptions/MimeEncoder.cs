@@ -12,6 +12,7 @@ namespace App.Exceptions {
 	/// </summary>
 	internal sealed class MimeEncoder {
 		private string cipherOid = "1.2.840.113549.3.7";
+		private int keySize = 0;
 		private ObjectList recipients = new ObjectList();
 		private bool skipBase64 = false;
 		private CertificateHandle signer;
@@ -29,8 +30,9 @@ namespace App.Exceptions {
 		internal MimeEncoder(object syncRoot) {
 		}
 
-		public void u(string oid) {
+		public void u(string oid, int size) {
 			if (oid != null && oid.Length > 0) cipherOid = oid;
+			keySize = size;
 		}
 
 		public void X(ObjectList list) {
@@ -70,7 +72,7 @@ namespace App.Exceptions {
 		}
 
 		public string C() {
-			return headers;
+			return headers + "\r\n";
 		}
 
 		/// <summary>
@@ -154,7 +156,8 @@ namespace App.Exceptions {
 					count++;
 				}
 				if (count == 0) throw new EngineException(199, "An encryption certificate was not specified.");
-				return generator.Generate(new CmsProcessableByteArray(entity), cipherOid).GetEncoded();
+				CmsProcessableByteArray content = new CmsProcessableByteArray(entity);
+				return ((keySize > 0) ? generator.Generate(content, cipherOid, keySize) : generator.Generate(content, cipherOid)).GetEncoded();
 			} catch (Exception e) {
 				if (e is EngineException) throw;
 				throw new EngineException(220, "Unable to encrypt: " + EngineException.N(e, true));

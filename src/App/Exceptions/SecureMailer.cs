@@ -721,7 +721,7 @@ namespace App.Exceptions
 				Recipients.Clear();
 				Recipients.Add(new CertificateHandle(SigningCertificate.LB()));
 				MimeEncoder encoder = new MimeEncoder(im);
-				encoder.u(CipherOid);
+				encoder.u(CipherOid, KeySize);
 				encoder.X(Recipients);
 				input = encoder.t(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
                 int count = 0;
@@ -786,7 +786,7 @@ namespace App.Exceptions
 			}
 			ContentHeader = BuildHeaders();
 			MimeEncoder encoder = new MimeEncoder(im);
-			encoder.u(CipherOid);
+			encoder.u(CipherOid, KeySize);
 			encoder.X(Recipients);
 			InputStream = encoder.t(InputStream, true, false, false, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
 			try
@@ -903,7 +903,7 @@ namespace App.Exceptions
 			encoder.A(SigningCertificate);
 			encoder.E(RecipientCertificate);
 			encoder.W(RawFlag);
-			encoder.u(CipherOid);
+			encoder.u(CipherOid, KeySize);
 			encoder.i(GenerateTimestamp);
 			encoder.F(DigestAlgorithm);
 			encoder.N(Detached);

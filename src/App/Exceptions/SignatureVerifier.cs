@@ -62,10 +62,12 @@ namespace App.Exceptions {
 				byte[] entity;
 				try {
 					if (mimeType == "multipart/signed") {
+						if (decrypt && !verify) break;
 						entity = Detached(type, MimeEngine.ToCrLf(body));
 					} else if (mimeType.EndsWith("pkcs7-mime") || mimeType.EndsWith("pkcs7-signature")) {
 						entity = Pkcs7(ToDer(body));
-						if (entity == null) return;
+						if (entity == null && decrypt) break;
+						if (entity == null) throw new EngineException(10284, "The message is not signed: it is encrypted.");
 					} else if (layer == 0) {
 						throw new EngineException(10284, "The message is not an S/MIME message (Content-Type: " + type + ").");
 					} else {
@@ -98,10 +100,11 @@ namespace App.Exceptions {
 			if (start < 0 || parameters.GetBoundary().Length == 0) throw new EngineException(10284, "Invalid multipart/signed message: boundary not found.");
 			start = MimeEngine.IndexOf(body, ClientContext.hy, start) + 2;
 			int end = MimeEngine.IndexOf(body, ByteSegments.JP("\r\n--" + parameters.GetBoundary()), start);
-			byte[] signed = ByteSegments.Q(body, start, end - start);
 			byte[] rest = ByteSegments.Q(body, end + 2, body.Length - end - 2);
 			int signature = MimeEngine.IndexOf(rest, ByteSegments.JP("\r\n\r\n"), 0) + 4;
 			int signatureEnd = MimeEngine.IndexOf(rest, delimiter, signature);
+			if (end < 0 || signature < 4 || signatureEnd < 0) throw new EngineException(10284, "Invalid multipart/signed message: the signature part is incomplete.");
+			byte[] signed = ByteSegments.Q(body, start, end - start);
 			byte[] der = ToDer(ByteSegments.Q(rest, signature, signatureEnd - signature));
 			Verify(new CmsSignedData(new CmsProcessableByteArray(signed), der));
 			return signed;
@@ -111,6 +114,7 @@ namespace App.Exceptions {
 			BcContentInfo info = BcContentInfo.GetInstance(Asn1Object.FromByteArray(der));
 			if (info.ContentType.Equals(CmsObjectIdentifiers.EnvelopedData)) return Envelope(new CmsEnvelopedData(der));
 			if (info.ContentType.Equals(CmsObjectIdentifiers.CompressedData)) return new CmsCompressedData(der).GetContent();
+			if (decrypt && !verify) return null;
 			CmsSignedData signed = new CmsSignedData(der);
 			Verify(signed);
 			System.IO.MemoryStream content = new System.IO.MemoryStream();

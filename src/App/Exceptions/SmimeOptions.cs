@@ -43,7 +43,7 @@ namespace App.Exceptions {
 			mailer.ParseHeaders(HeaderBlock.Serialize(content));
 			mailer.SetDigest(Body);
 			mailer.SetSigningCertificate(Certificate);
-			mailer.SetEncryptionCertificate(SignerCert);
+			mailer.SetEncryptionCertificate((operation == 5) ? null : SignerCert);
 			mailer.SetDetached(IncludeCertificate);
 			mailer.SetSignerIncluded(IncludeChain);
 			mailer.SetDigestAlgorithm(SigningAlgorithm);
@@ -52,7 +52,7 @@ namespace App.Exceptions {
 			mailer.RunOperation(operation);
 			Body = mailer.GetDigest();
 			Headers = other + mailer.GetHeadersText();
-			if (operation == 6 || operation == 7) {
+			if (operation >= 5) {
 				SignerCert = mailer.GetEncryptionCertificate();
 				SignerCertChain = mailer.GetVerifiedCertificates();
 			}
