@@ -56,6 +56,9 @@ namespace ValroNix.Tests {
 				Choose(form, user, "CN=bob");
 				return DialogResult.OK;
 			};
+			foreach (Type mailer in new[] {typeof(Sfilemailer), typeof(Shtmlmailer)})
+				foreach (string name in new[] {"SSLAcceptServerCert", "SSLCert"})
+					Assert.IsType<CertificateUITypeEditor>(TypeDescriptor.GetProperties(mailer)[name].GetEditor(typeof(System.Drawing.Design.UITypeEditor)));
 			Certificate chosen = (Certificate)new CertificateUITypeEditor().EditValue(null, designer, old);
 			Assert.Contains("CN=bob", chosen.Subject);
 

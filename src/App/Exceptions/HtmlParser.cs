@@ -123,7 +123,7 @@ namespace App.Exceptions {
 			if (!empty && (string.Equals(name, "script", StringComparison.OrdinalIgnoreCase) || string.Equals(name, "style", StringComparison.OrdinalIgnoreCase))) {
 				int end = s.IndexOf("</" + name, i, StringComparison.OrdinalIgnoreCase);
 				if (end < 0) end = s.Length;
-				if (end > i) handler.AppendEncodedText(CharsetCodec.GetEncoding(GetCharset()).GetBytes(s.Substring(i, end - i)));
+				if (end > i) handler.AppendText(s.Substring(i, end - i));
 				i = end;
 			}
 			return i;

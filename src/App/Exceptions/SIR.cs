@@ -668,7 +668,7 @@ namespace App.Exceptions {
         case '\u0004':
           plainText.Append(' ');
           lastWasSpace = true;
-          htmlText.Append("");
+          htmlText.Append("&nbsp;");
           break;
         case '\u0005':
           plainText.Append('"');
@@ -763,7 +763,7 @@ namespace App.Exceptions {
               htmlText.Append("&amp;");
               break;
             case '\u0004':
-              htmlText.Append("");
+              htmlText.Append("&nbsp;");
               break;
             case '\u0005':
               htmlText.Append("&quot;");

@@ -636,6 +636,7 @@ namespace nsoftware.ValroNix {
 
     [Category("SFILEMAILER")]
     [Description("")]
+    [Editor(typeof(CertificateUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
     public Certificate SSLAcceptServerCert {
         get {
             try {
@@ -655,6 +656,7 @@ namespace nsoftware.ValroNix {
 
     [Category("SFILEMAILER")]
     [Description("")]
+    [Editor(typeof(CertificateUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
     public Certificate SSLCert {
         get {
             try {

@@ -694,6 +694,7 @@ namespace nsoftware.ValroNix {
 
     [Category("SHTMLMAILER")]
     [Description("")]
+    [Editor(typeof(CertificateUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
     public Certificate SSLAcceptServerCert {
         get {
             try {
@@ -713,6 +714,7 @@ namespace nsoftware.ValroNix {
 
     [Category("SHTMLMAILER")]
     [Description("")]
+    [Editor(typeof(CertificateUITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
     public Certificate SSLCert {
         get {
             try {
