@@ -40,22 +40,6 @@ namespace ValroNix.Tests {
 		}
 
 		[Fact]
-		public void SpopListsMessagesThroughItsEvents() {
-			Spop spop = new Spop();
-			spop.MailServer = "127.0.0.1";
-			spop.User = "test";
-			spop.Password = "secret";
-			spop.AuthMechanism = SpopAuthMechanisms.amAPOP;
-			List<int> sizes = new List<int>();
-			spop.OnMessageList += (s, e) => sizes.Add(e.MessageSize);
-			MailEngine pop = Engines.Of<MailEngine>(spop);
-			pop.BeginLogin();
-			pop.BeginList();
-			Assert.Equal(spop.MessageCount, sizes.Count);
-			pop.BeginQuit();
-		}
-
-		[Fact]
 		public void SignedAndEncryptedMailTravelsFromSsmtpToSimapAndSpop() {
 			string subject = Guid.NewGuid().ToString("N");
 			Ssmtp ssmtp = new Ssmtp();

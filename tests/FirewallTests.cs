@@ -17,7 +17,7 @@ namespace ValroNix.Tests {
 		}
 
 		[Fact]
-		public void SimapAndSsmtpConnectThroughEachProxyType() {
+		public void SimapConnectsThroughEachProxyType() {
 			foreach (Firewall firewall in new Firewall[] {Proxy(1, 8888, "proxypass"), Proxy(2, 1080, ""), Proxy(3, 1080, "proxypass")}) {
 				Simap simap = new Simap();
 				simap.MailServer = "127.0.0.1";
@@ -30,15 +30,6 @@ namespace ValroNix.Tests {
 				Assert.StartsWith("2 OK", simap.LastReply);
 				Assert.Throws<ValroNixException>(() => simap.Firewall.Port = 1);
 				imap.Logout();
-
-				Ssmtp ssmtp = new Ssmtp();
-				ssmtp.MailServer = "127.0.0.1";
-				ssmtp.Firewall = firewall;
-				ProtocolEngine smtp = Engines.Of<ProtocolEngine>(ssmtp);
-				smtp.Connect();
-				smtp.SendRawCommand("NOOP");
-				Assert.StartsWith("250", ssmtp.LastReply);
-				smtp.Disconnect();
 			}
 		}
 

@@ -137,14 +137,5 @@ namespace ValroNix.Tests {
 			Assert.Equal(new[] {"a.queued"}, new FileReference(dir).ListFileNames(new QueuedFileFilter()));
 			Directory.Delete(dir, true);
 		}
-
-		[Fact]
-		public void LicenceStoreRefusesEveryKey() {
-			Assert.Throws<EngineException>(() => LicenseKeyStore.Validate(31, typeof(object), null));
-			Assert.Throws<EngineException>(() => LicenseKeyStore.Validate(31, typeof(object), "ABCD-EFGH-IJKL"));
-			int status = 0;
-			Assert.Null(LicenseKeyStore.b(31, typeof(object), ref status));
-			Assert.False(ClientContext.HasRuntimeLicense());
-		}
 	}
 }

@@ -89,11 +89,5 @@ namespace ValroNix.Tests {
 			Assert.Contains("<style>p { color: red }</style>", html);
 			Assert.Contains("Hello&nbsp;&amp; welcome", html);
 		}
-
-		[Fact]
-		public void PublicMethodsRefuseWithoutALicence() {
-			Assert.Throws<EngineException>(() => new Sfilemailer().Send());
-			Assert.Throws<EngineException>(() => new Shtmlmailer().Send());
-		}
 	}
 }

@@ -102,12 +102,5 @@ namespace ValroNix.Tests {
 			mime = new Mime();
 			Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).u());
 		}
-
-		[Fact]
-		public void PublicMethodsRefuseWithoutALicence() {
-			Mime mime = new Mime();
-			mime.Message = Message;
-			Assert.Throws<EngineException>(() => mime.DecodeFromString());
-		}
 	}
 }

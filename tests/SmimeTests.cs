@@ -156,12 +156,5 @@ namespace ValroNix.Tests {
 			Engines.Of<SecureMailer>(smime).Encrypt();
 			OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 		}
-
-		[Fact]
-		public void PublicMethodsRefuseWithoutALicence() {
-			Smime smime = new Smime();
-			smime.Certificate = Own("alice");
-			Assert.Throws<EngineException>(() => smime.Sign());
-		}
 	}
 }

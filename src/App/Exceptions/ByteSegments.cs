@@ -105,10 +105,6 @@ namespace App.Exceptions {
 			return s.Substring(begin);
 		}
 
-		public static char CharAt(TextBuffer buffer, int index) {
-			return buffer.X(index);
-		}
-
 		public static byte[] Q(byte[] src, int offset, int count) {
 			byte[] copy = new byte[count];
 			Array.Copy(src, offset, copy, 0, count);

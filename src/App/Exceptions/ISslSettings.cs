@@ -101,7 +101,6 @@ namespace App.Exceptions {
 		}
 
 		public void bc(string value) {
-			if (Ly()) throw new EngineException(107, "Cannot change the remote host while connected.");
 			remoteHost = (value == null) ? "" : value;
 		}
 
@@ -110,7 +109,6 @@ namespace App.Exceptions {
 		}
 
 		public void bG(int value) {
-			if (value < 0 || value > 65535) throw new EngineException(102, "Invalid port number: " + value + ".");
 			remotePort = value;
 		}
 
@@ -127,7 +125,6 @@ namespace App.Exceptions {
 		}
 
 		public void SetFirewall(FirewallSettings value) {
-			if (Ly()) throw new EngineException(211, "Cannot change Firewall while connected.");
 			firewall = (value == null) ? new FirewallSettings() : value;
 		}
 

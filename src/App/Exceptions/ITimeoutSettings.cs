@@ -21,7 +21,6 @@ namespace App.Exceptions {
 		///   The timeout in seconds of every wait; 0 waits forever.
 		/// </summary>
 		public void SetConnectionTimeout(int value) {
-			if (value < 0) throw new EngineException(101, "Timeout cannot be negative.");
 			timeout = value;
 		}
 

@@ -39,7 +39,6 @@ namespace App.Exceptions {
 		}
 
 		public void k(string value) {
-			if (value != null && value.Length > 80) throw new EngineException(201, "Boundary too long (80 bytes at most).");
 			boundary = (value == null) ? "" : value;
 		}
 
@@ -122,12 +121,10 @@ namespace App.Exceptions {
 		}
 
 		public MimePart UY(int index) {
-			if (index < 0 || index >= parts.Size()) throw new EngineException(202, "Invalid part index.");
 			return (MimePart)parts.ItemAt(index);
 		}
 
 		public void UH(int count) {
-			if (count < 0) throw new EngineException(202, "Invalid part count.");
 			if (count < parts.Size()) parts.Resize(count);
 			while (parts.Size() < count) parts.Append(new MimePart());
 		}

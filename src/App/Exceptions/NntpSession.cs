@@ -574,7 +574,7 @@ namespace App.Exceptions
 		{
 			if (action == 0)
 			{
-				Interrupt();
+				DoEvents();
 			}
 			else if (currentAction != 0)
 			{

@@ -626,7 +626,7 @@ namespace App.Exceptions {
   public void AppendEncodedText(byte[] data) {
     bool lastWasSpace = false;
     if (plainText.GetLength() > 0) {
-      char last = ByteSegments.CharAt(plainText, plainText.GetLength() - 1);
+      char last = plainText.X(plainText.GetLength() - 1);
       if (last == ' ' || last == '\n') {
         lastWasSpace = true;
       }
@@ -690,7 +690,7 @@ namespace App.Exceptions {
 
   public void AppendText(string text) {
     if (plainText.GetLength() > 0) {
-      char last = ByteSegments.CharAt(plainText, plainText.GetLength() - 1);
+      char last = plainText.X(plainText.GetLength() - 1);
       if (last != ' ' && last != '\n') plainText.Append(' ');
     }
     htmlText.Append(text);
