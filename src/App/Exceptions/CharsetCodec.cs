@@ -62,16 +62,16 @@ namespace App.Exceptions {
 			charset = (value == null || value.Length == 0) ? "utf-8" : value;
 		}
 
-		// a run of words (or quoted strings) that hold text other than printable ASCII
-		private static readonly Regex EncodedRun = new Regex(@"(""[^""]*[^\t\x20-\x7e][^""]*""|[^\s""<>]*[^\t\x20-\x7e][^\s""<>]*)(\s+(""[^""]*[^\t\x20-\x7e][^""]*""|[^\s""<>]*[^\t\x20-\x7e][^\s""<>]*))*");
+		// a word or quoted string that holds text other than printable ASCII, and a run of them
+		private const string EncodedWordText = @"(""[^""]*[^\t\x20-\x7e][^""]*""|[^\s""<>]*[^\t\x20-\x7e][^\s""<>]*)";
+		private static readonly Regex EncodedRun = new Regex(EncodedWordText + @"(\s+" + EncodedWordText + ")*");
 
 		/// <summary>
 		///   Folds a header, with each run of words that hold non-ASCII text as one encoded word (RFC 2047).
 		/// </summary>
 		public string S(string prefix, string value, int width) {
-			string name = (charset.Length > 0) ? charset : "utf-8";
 			return FoldHeader(prefix + EncodedRun.Replace(value, delegate (Match match) {
-				return "=?" + name + "?B?" + Convert.ToBase64String(GetEncoding(name).GetBytes(match.Value.Replace("\"", ""))) + "?=";
+				return "=?" + charset + "?B?" + Convert.ToBase64String(GetEncoding(charset).GetBytes(match.Value.Replace("\"", ""))) + "?=";
 			}), width);
 		}
 

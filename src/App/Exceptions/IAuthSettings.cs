@@ -154,11 +154,8 @@ namespace App.Exceptions {
 
 		public long y() {
 			if (oc == null) return (M.Length > 0) ? new FileReference(M).GetLength() : 0;
-			MemoryStream copy = new MemoryStream();
-			((Stream)oc).CopyTo(copy);
-			copy.Position = 0;
-			oc = copy;
-			return copy.Length;
+			oc = new MemoryStream(MimeEngine.ReadAll(oc));
+			return ((Stream)oc).Length;
 		}
 
 		public void g(MessageStreamAdapter source) {
@@ -189,9 +186,7 @@ namespace App.Exceptions {
 		public void C(string file, int dataType, int mode, bool appendCrLf, MessageStreamAdapter spool) {
 			byte[] data;
 			try {
-				MemoryStream copy = new MemoryStream();
-				if (oc != null) ((Stream)oc).CopyTo(copy);
-				data = (oc != null) ? copy.ToArray() : File.ReadAllBytes(file);
+				data = (oc != null) ? MimeEngine.ReadAll(oc) : File.ReadAllBytes(file);
 			} catch (Exception e) {
 				throw new EngineException(e, 305, "Cannot read file " + file + ": " + e.Message);
 			}
