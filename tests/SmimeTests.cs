@@ -32,7 +32,7 @@ namespace ValroNix.Tests {
 		}
 
 		internal static string Run(string program, string arguments) {
-			Process process = Process.Start(new ProcessStartInfo(program, arguments) {RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false});
+			Process process = Process.Start(new ProcessStartInfo(program, arguments) {RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false, StandardOutputEncoding = System.Text.Encoding.GetEncoding("iso-8859-1")});
 			string output = process.StandardOutput.ReadToEnd();
 			string error = process.StandardError.ReadToEnd();
 			process.WaitForExit();
@@ -80,6 +80,11 @@ namespace ValroNix.Tests {
 				smime.Message = "Secret " + cipher + ".\r\n";
 				Engines.Of<SecureMailer>(smime).Sign();
 				Assert.True(smime.MessageEncrypted);
+				Smime report = Received(smime.MessageHeadersString, smime.Message, null);
+				int reported = 0;
+				report.OnRecipientInfo += (s, e) => reported++;
+				Engines.Of<SecureMailer>(report).Report();
+				Assert.Equal(2, reported);
 				foreach (string user in new string[] {"alice", "bob"}) {
 					List<string> recipients = new List<string>();
 					Smime reader = Received(smime.MessageHeadersString, smime.Message, user);
@@ -97,19 +102,20 @@ namespace ValroNix.Tests {
 			Smime smime = new Smime();
 			smime.Certificate = Own("alice");
 			smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
-			smime.Message = "Both.\r\n";
+			smime.Message = "Both, café.\r\n";
 			Engines.Of<SecureMailer>(smime).SignAndEncrypt();
 			Smime reader = Received(smime.MessageHeadersString, smime.Message, "bob");
 			Engines.Of<SecureMailer>(reader).Decrypt();
-			Assert.Equal("Both.\r\n", reader.Message);
+			Assert.Equal("Both, café.\r\n", reader.Message);
 			Assert.Contains("CN=alice", reader.SignerCert.Subject);
 			reader = Received(smime.MessageHeadersString, smime.Message, "bob");
 			Engines.Of<SecureMailer>(reader).Verify();
 			Assert.True(reader.MessageSigned);
-			reader = Received(reader.MessageHeadersString, reader.Message.Replace("Both.", "Bath."), null);
+			reader = Received(reader.MessageHeadersString, reader.Message.Replace("Both,", "Bath,"), null);
 			Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
 			string decrypted = OpenSsl("smime -decrypt -recip " + Certs + "bob.pem -inkey " + Certs + "bob.key", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 			Assert.Contains("multipart/signed", decrypted);
+			Assert.Contains("charset=\"iso-8859-1\"\r\nContent-Transfer-Encoding: 7bit\r\n\r\nBoth, café.", decrypted);
 		}
 
 		[Fact]

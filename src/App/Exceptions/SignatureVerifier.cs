@@ -66,7 +66,7 @@ namespace App.Exceptions {
 						entity = Detached(type, MimeEngine.ToCrLf(body));
 					} else if (mimeType.EndsWith("pkcs7-mime") || mimeType.EndsWith("pkcs7-signature")) {
 						entity = Pkcs7(ToDer(body));
-						if (entity == null && decrypt) break;
+						if (entity == null && (decrypt || !verify)) break;
 						if (entity == null) throw new EngineException(10284, "The message is not signed: it is encrypted.");
 					} else if (layer == 0) {
 						throw new EngineException(10284, "The message is not an S/MIME message (Content-Type: " + type + ").");

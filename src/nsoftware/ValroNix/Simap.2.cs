@@ -81,6 +81,7 @@ namespace nsoftware.ValroNix {
         obj.SetSignerIncluded(false);
         obj.ParseHeaders("");
         obj.SetDigestAlgorithm("SHA1");
+        obj.SetCharset("iso-8859-1");
 
       } catch (EngineException) {}
       
