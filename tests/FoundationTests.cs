@@ -25,6 +25,8 @@ namespace ValroNix.Tests {
 			string text = ByteSegments.Js(output.ToArray());
 			Assert.Equal(76, text.IndexOf("\r\n"));
 			Assert.Equal(data, Convert.FromBase64String(text.Replace("\r\n", "")));
+			MessageStreamAdapter twice = new Base64EncodingStream(new Base64EncodingStream(new ByteArrayStream(ByteSegments.JP("abcd"))));
+			Assert.Equal("WVdKalpBPT0=", ByteSegments.Js(MimeEngine.ReadAll(twice)));
 		}
 
 		[Fact]
@@ -32,6 +34,7 @@ namespace ValroNix.Tests {
 			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", ByteSegments.x(8, ByteSegments.x(6, "abc")));
 			Assert.Equal("AGEAYgA=", ByteSegments.Js(ByteSegments.EncodeBytes(1, ByteSegments.JP("\0a\0b\0"))).Substring(0, 8));
 			Assert.Equal(new byte[] {0xfe, 0x01}, ByteSegments.DecodeBytes(8, ByteSegments.JP("fe01")));
+			Assert.Equal(System.Text.Encoding.UTF8.GetBytes("café au lait"), ByteSegments.DecodeBytes(3, ByteSegments.JP("caf%C3%A9+au%20lait")));
 			Assert.Throws<EngineException>(() => ByteSegments.DecodeBytes(1, ByteSegments.JP("ab$$")));
 			ByteEncoder imap = new ByteEncoder(null, null);
 			imap.d(true);
@@ -112,6 +115,10 @@ namespace ValroNix.Tests {
 			HeaderAccessor.O(recipients, "bob@example.com", 0);
 			Assert.Equal("bob@example.com", HeaderAccessor.R(recipients, 0));
 			Assert.Equal("cc@example.com", HeaderAccessor.R(recipients, 1));
+			ObjectList grown = new ObjectList();
+			grown.Append("a");
+			grown.Resize(2);
+			Assert.Equal("[a, ]", grown.ToString());
 		}
 
 		[Fact]

@@ -67,7 +67,7 @@ namespace ValroNix.Tests {
 			mailer.From = "ann@example.com";
 			mailer.SendTo = "bob@example.com";
 			mailer.Subject = subject;
-			mailer.MessageHTML = "<html><head><style>p { color: red }</style></head><body><p>Hello&nbsp;&amp; welcome</p><img src=\"" + image + "\"></body></html>";
+			mailer.MessageHTML = "<html><head><style>p { color: red }</style></head><body><p>Hello&nbsp;&amp; welcome</p><p>Fish & chips &amp; peas &#xD800;</p><img src=\"" + image + "\"></body></html>";
 			SYPairAdapter engine = Engines.Of<SYPairAdapter>(mailer);
 			engine.Send();
 
@@ -83,6 +83,7 @@ namespace ValroNix.Tests {
 			inner.p();
 			Assert.Equal("multipart/alternative", inner.Z());
 			Assert.Contains("Hello & welcome", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
+			Assert.Contains("Fish & chips & peas &#xD800;", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
 			Assert.DoesNotContain("color", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
 			string html = Encoding.UTF8.GetString(inner.UY(1).GetContentBytes());
 			Assert.Contains("<img src=\"cid:" + contentId + "\"", html);

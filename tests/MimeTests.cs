@@ -53,6 +53,7 @@ namespace ValroNix.Tests {
 			Mime mime = new Mime();
 			MimeEngine engine = Engines.Of<MimeEngine>(mime);
 			MIMEPart text = new MIMEPart();
+			text.DecodedFile = file;
 			text.DecodedString = "Hello, world.";
 			mime.Parts.Add(text);
 			MIMEPart attachment = new MIMEPart();
@@ -101,6 +102,9 @@ namespace ValroNix.Tests {
 			Assert.Equal(204, e1.GetCode());
 			mime = new Mime();
 			Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).u());
+			MIMEPart part = new MIMEPart();
+			part.Headers = ": note\r\nContent-Type: text/html";
+			Assert.Equal("text/html", part.ContentType);
 		}
 	}
 }

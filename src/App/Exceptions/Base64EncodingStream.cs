@@ -99,7 +99,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
     ArrayCopier.F(this.remainder, 0, bTmp, 0, this.remainder.Length);
 
     // Read next buffer
-    int readLength = source.ReadBlock(bTmp, this.remainder.Length, bTmp.Length - this.remainder.Length);
+    int readLength = System.Math.Max(0, source.ReadBlock(bTmp, this.remainder.Length, bTmp.Length - this.remainder.Length));
     int currentLength = readLength + this.remainder.Length;
     this.position = length = 0;
     int iCount = currentLength / 3;

@@ -86,7 +86,7 @@ namespace App.Exceptions {
 						break;
 					}
 					case 2: decoded = new QuotedPrintableDecoder().DecodeBlock(encoded, 0, encoded.Length); break;
-					case 3: decoded = ByteSegments.JP(Uri.UnescapeDataString(text.Replace('+', ' '))); break;
+					case 3: decoded = System.Net.WebUtility.UrlDecodeToBytes(encoded, 0, encoded.Length); break;
 					case 8: {
 						text = text.Trim();
 						decoded = new byte[text.Length / 2];

@@ -88,7 +88,7 @@ namespace App.Exceptions {
 				String name = ByteSegments.B(header, 0, index++).Trim();
 				while (index < header.Length && IsWhitespace(header[index])) index++;
 				String value = ByteSegments.O(header, index).Trim();
-				if (name.Length == 0)
+				if (name.Length == 0 && list.Size() > 0)
 					((HeaderValue)list.Last()).AppendValue(value);
 				else
 					list.Append(new HeaderValue(name, value));

@@ -146,11 +146,16 @@ namespace App.Exceptions {
 			while (i < text.Length) {
 				int amp = text.IndexOf('&', i);
 				int semicolon = (amp < 0) ? -1 : text.IndexOf(';', amp);
-				if (amp < 0 || semicolon < 0 || semicolon - amp > 10) {
+				if (amp < 0 || semicolon < 0) {
 					result.Append(text, i, text.Length - i);
 					break;
 				}
 				result.Append(text, i, amp - i);
+				if (semicolon - amp > 10 || text.IndexOf('&', amp + 1, semicolon - amp - 1) >= 0) {
+					result.Append('&');
+					i = amp + 1;
+					continue;
+				}
 				string name = text.Substring(amp + 1, semicolon - amp - 1);
 				string[] mapped = {Decode(name)};
 				handler.MapEntity(name, mapped);
@@ -171,8 +176,11 @@ namespace App.Exceptions {
 				case "copy": return "\u00a9";
 			}
 			int code;
-			if (name.StartsWith("#x") && int.TryParse(name.Substring(2), NumberStyles.HexNumber, null, out code)) return char.ConvertFromUtf32(code);
-			if (name.StartsWith("#") && int.TryParse(name.Substring(1), out code)) return char.ConvertFromUtf32(code);
+			try {
+				if (name.StartsWith("#x") && int.TryParse(name.Substring(2), NumberStyles.HexNumber, null, out code)) return char.ConvertFromUtf32(code);
+				if (name.StartsWith("#") && int.TryParse(name.Substring(1), out code)) return char.ConvertFromUtf32(code);
+			} catch (ArgumentOutOfRangeException) {
+			}
 			return "&" + name + ";";
 		}
 

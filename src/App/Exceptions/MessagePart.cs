@@ -459,6 +459,7 @@ namespace App.Exceptions
 			Content = ((content != null) ? content : ClientContext.f);
 			bool keep = FilePath.Length == 0;
 			if (!keep) {
+				FilePath = "";
 				SetName("");
 				SetDisposition("");
 				SetFileName("");

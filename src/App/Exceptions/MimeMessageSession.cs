@@ -777,7 +777,7 @@ internal sealed class ContentParameter
             switch (state)
             {
                 case 0: // Pre-FIELD
-                	if (c == ';') {
+                	if (c == separator) {
                 		state_from = state_to + 1;
                 	} else if (c == '=') {
                 	    attribute = Extract(chars, state_from, state_to, true, false);

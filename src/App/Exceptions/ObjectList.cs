@@ -80,7 +80,7 @@ internal sealed class ObjectList : System.Collections.ArrayList {
       if (i > 0) {
         stringbuffer.Append(", ");
       }
-      stringbuffer.Append(this[i].ToString());
+      stringbuffer.Append(this[i]);
     }
     stringbuffer.Append(']');
     return stringbuffer.ToString();

@@ -111,7 +111,7 @@ namespace App.Exceptions {
         SetMessageFile(plainText.GetText());
         SetOtherHeadersRaw(GetOtherHeaders());
       } else {
-        message.Config("MaxParts=" + partCount + 3);
+        message.Config("MaxParts=" + (partCount + 3));
         message.mJ().Clear();
         for (int i = 0; i < partCount; i++) {
           message.mJ().Add(new MimePart());
@@ -173,7 +173,7 @@ namespace App.Exceptions {
             byte[] imageData = GetImage(i).GetData();
             if (imageData != null && imageData.Length > 0) {
               message.SetPartData(part, ((ImageResource)images.ItemAt(i)).GetData());
-              message.SetPartContentType(part, "image/bmp");
+              message.SetPartContentType(part, GetImage(i).GetMimeType());
             } else {
               EnsureFileExists(imagePath);
               message.SetPartFile(part, imagePath);
@@ -730,7 +730,7 @@ namespace App.Exceptions {
       }
       bool isRemote = value.IndexOf("://") >= 0;
       if (!isRemote && !ByteSegments.Jr(baseUrl) && !value.StartsWith("data:")) isRemote = baseUrl.IndexOf("://") >= 0;
-      char quote = value.IndexOf("\"") > 0 ? '\'' : '"';
+      char quote = value.IndexOf("\"") >= 0 ? '\'' : '"';
       htmlText.Append("=" + quote);
       if (isImage && !isRemote && ByteSegments.Z(name, "SRC")) {
         if (value.StartsWith("data:")) {
