@@ -60,8 +60,13 @@ namespace ValroNix.Tests {
 				ssmtp.OnConnectionStatus += (s, e) => trail += e.Description + "\n";
 				Engines.Of<ProtocolEngine>(ssmtp).SendRawCommand("NOOP");
 				Assert.Contains("Connected to the firewall 127.0.0.1:8888.", trail);
+				settings.SetValue("ProxyOverride", "mail.longer-than-the-host.example*;127.0.0.*");
+				trail = "";
+				Engines.Of<ProtocolEngine>(ssmtp).SendRawCommand("NOOP");
+				Assert.DoesNotContain("firewall", trail);
 			} finally {
 				settings.SetValue("ProxyEnable", 0);
+				settings.DeleteValue("ProxyOverride", false);
 			}
 		}
 	}

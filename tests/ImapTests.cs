@@ -102,6 +102,11 @@ namespace ValroNix.Tests {
 			imap.SetFetchPartsEnabled(true);
 			imap.Fetch("2");
 			Assert.Equal(new byte[] {0, 1, 2, 3}, imap.GetMessageBytes());
+			imap.SetFetchPartsEnabled(false);
+			imap.SetPartOffset(3);
+			imap.Fetch("2");
+			Assert.Equal("ECAw==", System.Text.Encoding.ASCII.GetString(imap.GetMessageBytes()).Trim());
+			imap.SetPartOffset(0);
 
 			imap.Search("SUBJECT " + subject);
 			Assert.Equal(1, imap.GetMessageInfoCount());
@@ -146,6 +151,9 @@ namespace ValroNix.Tests {
 				imap.Connect();
 				imap.Logout();
 			}
+			DigestAuth digest = new DigestAuth();
+			digest.ParseChallenge("realm=\"example\",nonce=\"abc\",qop=\"auth\",algorithm=md5-sess");
+			Assert.EndsWith(",charset=utf-8", digest.BuildCredential("test", "secret", ""));
 			ImapSink sink = new ImapSink();
 			SimapEngine idle = Connect(sink);
 			idle.Config("EnableIMAPIDLE=true");

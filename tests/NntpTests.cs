@@ -90,6 +90,19 @@ namespace ValroNix.Tests {
 			news.SetXpatPattern("*" + subject.Substring(5) + "*");
 			news.GetXpatHeaders();
 			Assert.Equal(new[] {number + " " + subject}, sink.Found);
+			news.SetCurrentGroup("local.test");
+			news.SetFrom("Ann <ann@example.com>");
+			news.SetSubject(subject);
+			news.SetBodyText(".Dot first.\r\n");
+			news.Post();
+			news.SetCurrentGroup("local.test");
+			NntpSink fresh = new NntpSink();
+			NntpEngine reader = Server(fresh);
+			reader.SetCurrentGroup("local.test");
+			reader.SetArticleId(news.GetLastArticle().ToString());
+			reader.GetBody();
+			Assert.Equal(".Dot first.\r\n\r\n", fresh.Body);
+			reader.Disconnect();
 			news.Disconnect();
 		}
 

@@ -105,6 +105,8 @@ namespace ValroNix.Tests {
 			string[] subjects = {Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N")};
 			foreach (string subject in subjects) {
 				ProtocolEngine smtp = Server(new SmtpSink());
+				smtp.SetMessageBytes(ByteSegments.JP("An earlier message\r\n"));
+				smtp.Reset();
 				smtp.SetFromAddress("ann@example.com");
 				smtp.SetToAddress("bob@example.com");
 				smtp.SetSubject(subject);

@@ -2288,7 +2288,7 @@ namespace App.Exceptions
                     break;
                 case 50:
                     RequireSelected();
-                    if (fpartId.Length == 0 || fpartLimit < fpartOffset)
+                    if (fpartId.Length == 0 || (fpartLimit > 0 && fpartLimit < fpartOffset))
                     {
                         throw new EngineException(315, "A valid PartId is required for this Action.");
                     }
@@ -2297,7 +2297,7 @@ namespace App.Exceptions
                     break;
                 case 22:
                     RequireSelected();
-                    if (fpartId.Length == 0 || fpartLimit < fpartOffset)
+                    if (fpartId.Length == 0 || (fpartLimit > 0 && fpartLimit < fpartOffset))
                     {
                         throw new EngineException(315, "A valid PartId is required for this Action.");
                     }
@@ -2305,7 +2305,7 @@ namespace App.Exceptions
 
                     if (fpartOffset > 0 || fpartLimit > 0)
                     {
-                        command = command + "<" + ((fpartOffset == 0) ? 0 : fpartOffset - 1) + "." + ((fpartLimit > 0) ? fpartLimit - fpartOffset + 1 : 0) + ">";
+                        command = command + "<" + ((fpartOffset == 0) ? 0 : fpartOffset - 1) + ((fpartLimit > 0) ? "." + (fpartLimit - fpartOffset + 1) : "") + ">";
                     }
                     sendIMAPCommand(fuseUid ? "UID FETCH" : "FETCH", fmessageSet, command);
                     break;

@@ -654,6 +654,7 @@ namespace App.Exceptions
       generatedMessageId = generatedDate = returnPath = returnReceiptTo = dispositionNotificationTo = M = messageText = otherHeaders = subject = replyTo = fromAddress = "";
       messageId = dateHeader = "*";
       priority = importance = sensitivity = 0;
+      messageBytes = null;
       recipients.Clear();
     }
     
@@ -745,7 +746,7 @@ namespace App.Exceptions
                 string details = ByteSegments.O(V, 4);
                 details = details.Trim();
                 details = ByteSegments.Js(ByteSegments.A(details));
-                SendRawLine("\r\n");
+                SendRawLine("");
                 throw new EngineException(161, "SMTP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
               }
               break;

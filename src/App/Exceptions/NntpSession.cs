@@ -1088,6 +1088,7 @@ namespace App.Exceptions
 					{
 						OnStartTransfer(1);
 						receiveState = 3;
+						lineStart = true;
 						bodyLineCount = 0;
 						if (data.Length == 0)
 							return;

@@ -113,7 +113,8 @@ namespace App.Exceptions {
 			}
 			ObjectList parameters = ContentParameter.SplitParameters(challenge, ',');
 			if (step == 1) {
-				this.charset = ContentParameter.FindValue(parameters, "charset");
+				string offered = ContentParameter.FindValue(parameters, "charset");
+				if (offered.Length > 0) this.charset = offered;
 				qop = ContentParameter.FindValue(parameters, "qop");
 				algorithm = ContentParameter.FindValue(parameters, "algorithm");
 				if (algorithm.Length == 0) {

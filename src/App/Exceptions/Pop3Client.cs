@@ -1051,7 +1051,7 @@ namespace App.Exceptions
 			}
 			lineComplete = true;
 			receiveState = 2;
-			OnStartTransfer(1);
+			if (!includeHeaders) OnStartTransfer(1);
 			lastHeaderIndex = -1;
 			lastOriginalValue = "";
 		}
@@ -1370,7 +1370,7 @@ namespace App.Exceptions
 
 			HeaderValue sb;
 
-			if ((Field.Length == 0) && ((maxHeaders == -1) || (headers.Size() <= maxHeaders)))
+			if ((Field.Length == 0) && (headers.Size() > 0) && ((maxHeaders == -1) || (headers.Size() <= maxHeaders)))
 			{
 				// only use this in spec-violating situations.
 				sb = (HeaderValue) headers.Last();

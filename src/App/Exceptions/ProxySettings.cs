@@ -177,7 +177,7 @@ namespace App.Exceptions
 										break;
 									}
 
-									if (!(subject.Substring(0, star).Equals(pattern.Substring(0, star))))
+									if (star > subject.Length || !(subject.Substring(0, star).Equals(pattern.Substring(0, star))))
 									{
 										break;
 									}

@@ -507,6 +507,7 @@ namespace App.Exceptions
         isReading = false;
         CompleteHandshake(new CodedException(276, errorString));
         Cleanup();
+        return false;
       }
 
       // Move any "extra" bytes to the front
