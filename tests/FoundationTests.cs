@@ -27,6 +27,11 @@ namespace ValroNix.Tests {
 			Assert.Equal(data, Convert.FromBase64String(text.Replace("\r\n", "")));
 			MessageStreamAdapter twice = new Base64EncodingStream(new Base64EncodingStream(new ByteArrayStream(ByteSegments.JP("abcd"))));
 			Assert.Equal("WVdKalpBPT0=", ByteSegments.Js(MimeEngine.ReadAll(twice)));
+			byte[] whole = MimeEngine.ReadAll(new SignedContentStream(new ByteArrayStream(data), ""));
+			SignedContentStream bytes = new SignedContentStream(new ByteArrayStream(data), "");
+			MemoryStream each = new MemoryStream();
+			for (int b; (b = bytes.ReadByte()) != -1; ) each.WriteByte((byte)b);
+			Assert.Equal(whole, each.ToArray());
 		}
 
 		[Fact]

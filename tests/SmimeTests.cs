@@ -95,6 +95,13 @@ namespace ValroNix.Tests {
 					Assert.Contains(reader.Certificate.SerialNumber + " " + cipher, recipients);
 				}
 			}
+			Smime binary = new Smime();
+			binary.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
+			binary.Message = "Secret in DER.\r\n";
+			Engines.Of<SecureMailer>(binary).Config("ApplyB64Encoding=false");
+			Engines.Of<SecureMailer>(binary).Sign();
+			Assert.Contains("Content-Transfer-Encoding: binary", binary.MessageHeadersString);
+			Assert.Equal(0x30, binary.MessageB[0]);
 		}
 
 		[Fact]
@@ -149,6 +156,17 @@ namespace ValroNix.Tests {
 			Assert.Contains("not signed", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque()).Message);
 			reader.Certificate = new Certificate(Certs + "bob.pem");
 			Assert.Equal(222, Assert.Throws<EngineException>(() => Engines.Of<SecureMailer>(reader).Decrypt()).GetCode());
+		}
+
+		[Fact]
+		public void PicksTheExactSubjectBeforeAPartialMatch() {
+			string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			foreach (string subject in new string[] {"/CN=carol/O=Other", "/CN=carol"}) {
+				Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 1 -subj " + subject + " -keyout " + dir + "/k.pem -out " + dir + "/c.pem");
+				File.AppendAllText(dir + "/both.pem", File.ReadAllText(dir + "/c.pem"));
+			}
+			Assert.Equal("CN=carol", new Certificate(6, dir + "/both.pem", "", "CN=carol").Subject);
 		}
 
 		[Fact]

@@ -106,7 +106,8 @@ namespace App.Exceptions {
 			}
 			List<string> aliases = new List<string>();
 			foreach (string alias in pfx.Aliases) aliases.Add(alias);
-			aliases.Sort((x, y) => pfx.IsKeyEntry(y).CompareTo(pfx.IsKeyEntry(x)));
+			Func<string, bool> exact = a => pfx.GetCertificate(a) != null && Exact(pfx.GetCertificate(a).Certificate, subject);
+			aliases.Sort((x, y) => (exact(x) == exact(y)) ? pfx.IsKeyEntry(y).CompareTo(pfx.IsKeyEntry(x)) : exact(y).CompareTo(exact(x)));
 			foreach (string alias in aliases) {
 				X509CertificateEntry entry = pfx.GetCertificate(alias);
 				if (entry == null || !Matches(entry.Certificate, subject)) continue;
@@ -132,7 +133,7 @@ namespace App.Exceptions {
 			} catch (Exception e) {
 				throw new EngineException(e, 10282, "Cannot read the PEM store: " + e.Message);
 			}
-			certificate = certificates.Find(c => Matches(c, subject));
+			certificate = certificates.Find(c => Exact(c, subject)) ?? certificates.Find(c => Matches(c, subject));
 			if (certificate == null) throw new EngineException(10283, "No certificate matching \"" + subject + "\" in the store.");
 			chain = certificates.ToArray();
 		}
@@ -144,7 +145,8 @@ namespace App.Exceptions {
 				X509Certificate2 found = null;
 				foreach (X509Certificate2 c in system.Certificates) {
 					if (!Matches(DotNetUtilities.FromX509Certificate(c), subject)) continue;
-					if (found == null || (!found.HasPrivateKey && c.HasPrivateKey)) found = c;
+					bool exact = Exact(DotNetUtilities.FromX509Certificate(c), subject), foundExact = found != null && Exact(DotNetUtilities.FromX509Certificate(found), subject);
+					if (found == null || (exact && !foundExact) || (exact == foundExact && !found.HasPrivateKey && c.HasPrivateKey)) found = c;
 				}
 				if (found == null) throw new EngineException(10283, "No certificate matching \"" + subject + "\" in the " + location + " store " + name + ".");
 				certificate = DotNetUtilities.FromX509Certificate(found);
@@ -166,6 +168,10 @@ namespace App.Exceptions {
 			if (subject == null || subject.Length == 0 || subject == "*") return true;
 			string dn = c.SubjectDN.ToString();
 			return dn.Equals(subject, StringComparison.OrdinalIgnoreCase) || dn.IndexOf(subject, StringComparison.OrdinalIgnoreCase) >= 0;
+		}
+
+		private static bool Exact(BcCertificate c, string subject) {
+			return c.SubjectDN.ToString().Equals(subject, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private sealed class Password : IPasswordFinder {

@@ -109,7 +109,7 @@ namespace App.Exceptions {
 			}
 			if (encrypt) {
 				headers = "MIME-Version: 1.0\r\n" + Pkcs7Headers("enveloped-data", "smime.p7m");
-				return Output(Envelope(entity.m()), !base64Output);
+				return Output(Envelope(entity.m()), skipBase64);
 			}
 			headers = "";
 			return new ByteArrayStream(entity.m());

@@ -678,9 +678,9 @@ namespace App.Exceptions
 			{
 				CheckDigitalId();
 				InputStream = new FileBackedStream(inputFile);
-				OutputStream = new FileOpener(outputFile);
 				try
 				{
+					OutputStream = new FileOpener(outputFile);
 					VerifySignature();
 				}
 				finally
@@ -693,6 +693,7 @@ namespace App.Exceptions
 					{
 						OutputStream.wx();
 					}
+					InputStream = OutputStream = null;
 				}
 			}
 			catch (System.IO.IOException ex)
@@ -721,6 +722,7 @@ namespace App.Exceptions
 				Recipients.Clear();
 				Recipients.Add(new CertificateHandle(SigningCertificate.LB()));
 				MimeEncoder encoder = new MimeEncoder(im);
+				encoder.m(SkipBase64Encoding);
 				encoder.u(CipherOid, KeySize);
 				encoder.X(Recipients);
 				input = encoder.t(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
@@ -786,6 +788,7 @@ namespace App.Exceptions
 			}
 			ContentHeader = BuildHeaders();
 			MimeEncoder encoder = new MimeEncoder(im);
+			encoder.m(SkipBase64Encoding);
 			encoder.u(CipherOid, KeySize);
 			encoder.X(Recipients);
 			InputStream = encoder.t(InputStream, true, false, false, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
@@ -1042,11 +1045,11 @@ namespace App.Exceptions
 					if (value == 10)
 					{
 						value = InputStream.ReadByte();
-						buffer.C((int) (System.Byte) value);
+						if (value > - 1) buffer.C((int) (System.Byte) value);
 						if (value == 13)
 						{
 							value = InputStream.ReadByte();
-							buffer.C((int) (System.Byte) value);
+							if (value > - 1) buffer.C((int) (System.Byte) value);
 							if (value == 10)
 								break;
 						}

@@ -154,7 +154,9 @@ namespace App.Exceptions {
 				if (!signer.Verify(certificate)) throw new EngineException(196, "Unable to verify signature: the signature does not match the content.");
 				signerCertificate = new CertificateHandle(certificate.GetEncoded());
 				chain = new ObjectList();
-				for (X509Certificate c = certificate; c != null; c = c.IssuerDN.Equivalent(c.SubjectDN) ? null : known.Find(k => k.SubjectDN.Equivalent(c.IssuerDN))) {
+				List<X509Certificate> seen = new List<X509Certificate>();
+				for (X509Certificate c = certificate; c != null && !seen.Contains(c); c = c.IssuerDN.Equivalent(c.SubjectDN) ? null : known.Find(k => k.SubjectDN.Equivalent(c.IssuerDN))) {
+					seen.Add(c);
 					chain.Add(new CertificateHandle(c.GetEncoded()));
 				}
 				Org.BouncyCastle.Asn1.Cms.Attribute attribute = (signer.SignedAttributes == null) ? null : signer.SignedAttributes[new DerObjectIdentifier("1.2.840.113549.1.9.15")];

@@ -46,10 +46,10 @@ internal sealed class SignedContentStream : MessageStreamAdapter
 
   public override int ReadByte()
   {
-    if (position >= length)
+    while (position >= length)
     {
       FillBuffer();
-      if (length == 0)
+      if (length < 0)
       {
         return -1;
       }
