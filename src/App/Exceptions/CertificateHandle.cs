@@ -106,8 +106,8 @@ namespace App.Exceptions {
 			}
 			List<string> aliases = new List<string>();
 			foreach (string alias in pfx.Aliases) aliases.Add(alias);
-			Func<string, bool> exact = a => pfx.GetCertificate(a) != null && Exact(pfx.GetCertificate(a).Certificate, subject);
-			aliases.Sort((x, y) => (exact(x) == exact(y)) ? pfx.IsKeyEntry(y).CompareTo(pfx.IsKeyEntry(x)) : exact(y).CompareTo(exact(x)));
+			Func<string, int> rank = a => (Exact(pfx.GetCertificate(a)?.Certificate, subject) ? 2 : 0) + (pfx.IsKeyEntry(a) ? 1 : 0);
+			aliases.Sort((x, y) => rank(y).CompareTo(rank(x)));
 			foreach (string alias in aliases) {
 				X509CertificateEntry entry = pfx.GetCertificate(alias);
 				if (entry == null || !Matches(entry.Certificate, subject)) continue;
@@ -143,10 +143,15 @@ namespace App.Exceptions {
 			try {
 				system.Open(OpenFlags.ReadOnly);
 				X509Certificate2 found = null;
+				bool foundExact = false;
 				foreach (X509Certificate2 c in system.Certificates) {
-					if (!Matches(DotNetUtilities.FromX509Certificate(c), subject)) continue;
-					bool exact = Exact(DotNetUtilities.FromX509Certificate(c), subject), foundExact = found != null && Exact(DotNetUtilities.FromX509Certificate(found), subject);
-					if (found == null || (exact && !foundExact) || (exact == foundExact && !found.HasPrivateKey && c.HasPrivateKey)) found = c;
+					BcCertificate candidate = DotNetUtilities.FromX509Certificate(c);
+					if (!Matches(candidate, subject)) continue;
+					bool exact = Exact(candidate, subject);
+					if (found == null || (exact && !foundExact) || (exact == foundExact && !found.HasPrivateKey && c.HasPrivateKey)) {
+						found = c;
+						foundExact = exact;
+					}
 				}
 				if (found == null) throw new EngineException(10283, "No certificate matching \"" + subject + "\" in the " + location + " store " + name + ".");
 				certificate = DotNetUtilities.FromX509Certificate(found);
@@ -171,7 +176,7 @@ namespace App.Exceptions {
 		}
 
 		private static bool Exact(BcCertificate c, string subject) {
-			return c.SubjectDN.ToString().Equals(subject, StringComparison.OrdinalIgnoreCase);
+			return c != null && c.SubjectDN.ToString().Equals(subject, StringComparison.OrdinalIgnoreCase);
 		}
 
 		private sealed class Password : IPasswordFinder {
