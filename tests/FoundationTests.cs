@@ -7,9 +7,9 @@ namespace ValroNix.Tests {
 	public class FoundationTests {
 		[Fact]
 		public void QuotedPrintableDecodesSoftBreaksAndHexAndRejectsBadEscapes() {
-			byte[] data = ByteSegments.JP("caf=C3=A9 =\r\nend=3d");
-			Assert.Equal("café end=", ByteSegments.MM(new QuotedPrintableDecoder().DecodeBlock(data, 0, data.Length), "utf-8"));
-			byte[] bad = ByteSegments.JP("a=ZZb");
+			byte[] data = ByteSegments.Latin1Bytes("caf=C3=A9 =\r\nend=3d");
+			Assert.Equal("café end=", ByteSegments.Decode(new QuotedPrintableDecoder().DecodeBlock(data, 0, data.Length), "utf-8"));
+			byte[] bad = ByteSegments.Latin1Bytes("a=ZZb");
 			Assert.Throws<EngineException>(() => new QuotedPrintableDecoder().DecodeBlock(bad, 0, bad.Length));
 		}
 
@@ -22,11 +22,11 @@ namespace ValroNix.Tests {
 			byte[] buffer = new byte[30];
 			int read;
 			while ((read = stream.Read(buffer)) > 0) output.Write(buffer, 0, read);
-			string text = ByteSegments.Js(output.ToArray());
+			string text = ByteSegments.Latin1String(output.ToArray());
 			Assert.Equal(76, text.IndexOf("\r\n"));
 			Assert.Equal(data, Convert.FromBase64String(text.Replace("\r\n", "")));
-			MessageStreamAdapter twice = new Base64EncodingStream(new Base64EncodingStream(new ByteArrayStream(ByteSegments.JP("abcd"))));
-			Assert.Equal("WVdKalpBPT0=", ByteSegments.Js(MimeEngine.ReadAll(twice)));
+			MessageStreamAdapter twice = new Base64EncodingStream(new Base64EncodingStream(new ByteArrayStream(ByteSegments.Latin1Bytes("abcd"))));
+			Assert.Equal("WVdKalpBPT0=", ByteSegments.Latin1String(MimeEngine.ReadAll(twice)));
 			byte[] whole = MimeEngine.ReadAll(new SignedContentStream(new ByteArrayStream(data), ""));
 			SignedContentStream bytes = new SignedContentStream(new ByteArrayStream(data), "");
 			MemoryStream each = new MemoryStream();
@@ -36,11 +36,11 @@ namespace ValroNix.Tests {
 
 		[Fact]
 		public void ByteEncoderFormats() {
-			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", ByteSegments.x(8, ByteSegments.x(6, "abc")));
-			Assert.Equal("AGEAYgA=", ByteSegments.Js(ByteSegments.EncodeBytes(1, ByteSegments.JP("\0a\0b\0"))).Substring(0, 8));
-			Assert.Equal(new byte[] {0xfe, 0x01}, ByteSegments.DecodeBytes(8, ByteSegments.JP("fe01")));
-			Assert.Equal(System.Text.Encoding.UTF8.GetBytes("café au lait"), ByteSegments.DecodeBytes(3, ByteSegments.JP("caf%C3%A9+au%20lait")));
-			Assert.Throws<EngineException>(() => ByteSegments.DecodeBytes(1, ByteSegments.JP("ab$$")));
+			Assert.Equal("900150983cd24fb0d6963f7d28e17f72", ByteSegments.EncodeText(8, ByteSegments.EncodeText(6, "abc")));
+			Assert.Equal("AGEAYgA=", ByteSegments.Latin1String(ByteSegments.EncodeBytes(1, ByteSegments.Latin1Bytes("\0a\0b\0"))).Substring(0, 8));
+			Assert.Equal(new byte[] {0xfe, 0x01}, ByteSegments.DecodeBytes(8, ByteSegments.Latin1Bytes("fe01")));
+			Assert.Equal(System.Text.Encoding.UTF8.GetBytes("café au lait"), ByteSegments.DecodeBytes(3, ByteSegments.Latin1Bytes("caf%C3%A9+au%20lait")));
+			Assert.Throws<EngineException>(() => ByteSegments.DecodeBytes(1, ByteSegments.Latin1Bytes("ab$$")));
 			ByteEncoder imap = new ByteEncoder(null, null);
 			imap.d(true);
 			Assert.Equal("Entw&APw-rfe &- Ordner", imap.eq("Entwürfe & Ordner"));
@@ -50,53 +50,53 @@ namespace ValroNix.Tests {
 		[Fact]
 		public void CommandArgsParsesNamesIndexesAndValues() {
 			CommandArgs set = new CommandArgs("AttachmentType[2]= text/plain ");
-			Assert.True(set.b("attachmenttype"));
-			Assert.False(set.i());
+			Assert.True(set.NameIs("attachmenttype"));
+			Assert.False(set.IsQuery());
 			Assert.Equal(2, set.GetIndex());
-			Assert.Equal("text/plain", set.N());
-			Assert.Equal(" text/plain ", set.C());
-			Assert.True(new CommandArgs("MaxHeaders").i());
-			Assert.True(new CommandArgs("X=True").H());
-			Assert.False(new CommandArgs("X=0").H());
-			Assert.Equal(42, new CommandArgs("X=42").j());
-			Assert.Throws<EngineException>(() => new CommandArgs("X=maybe").H());
-			Assert.Throws<EngineException>(() => new CommandArgs("X=ten").j());
+			Assert.Equal("text/plain", set.GetValue());
+			Assert.Equal(" text/plain ", set.GetRawValue());
+			Assert.True(new CommandArgs("MaxHeaders").IsQuery());
+			Assert.True(new CommandArgs("X=True").GetBool());
+			Assert.False(new CommandArgs("X=0").GetBool());
+			Assert.Equal(42, new CommandArgs("X=42").GetInt());
+			Assert.Throws<EngineException>(() => new CommandArgs("X=maybe").GetBool());
+			Assert.Throws<EngineException>(() => new CommandArgs("X=ten").GetInt());
 		}
 
 		[Fact]
 		public void TokenReaderReadsQuotedStringsGroupsAndBracketedAtoms() {
 			TokenReader reader = new TokenReader("* LIST (\\HasNoChildren) \"/\" \"Sent \\\"Items\\\"\"");
-			Assert.Equal("*", reader.W());
-			Assert.Equal("LIST", reader.W());
-			Assert.Equal("(\\HasNoChildren)", reader.W());
-			Assert.Equal("/", reader.W());
-			Assert.Equal("Sent \"Items\"", reader.W());
-			Assert.False(reader.E());
-			Assert.Equal("", reader.W());
+			Assert.Equal("*", reader.Next());
+			Assert.Equal("LIST", reader.Next());
+			Assert.Equal("(\\HasNoChildren)", reader.Next());
+			Assert.Equal("/", reader.Next());
+			Assert.Equal("Sent \"Items\"", reader.Next());
+			Assert.False(reader.HasMore());
+			Assert.Equal("", reader.Next());
 
 			TokenReader fetch = new TokenReader("(UID 7 BODY[HEADER.FIELDS (SUBJECT)] {12} (\"a\" \"b)\"))", true);
-			Assert.Equal("UID", fetch.W());
-			Assert.Equal("7", fetch.W());
-			Assert.Equal("BODY[HEADER.FIELDS (SUBJECT)]", fetch.W());
-			Assert.Equal("{12}", fetch.W());
-			Assert.Equal("(\"a\" \"b)\")", fetch.N(false));
-			Assert.Equal("\"MIXED\"", new TokenReader("\"MIXED\" x").N(true));
+			Assert.Equal("UID", fetch.Next());
+			Assert.Equal("7", fetch.Next());
+			Assert.Equal("BODY[HEADER.FIELDS (SUBJECT)]", fetch.Next());
+			Assert.Equal("{12}", fetch.Next());
+			Assert.Equal("(\"a\" \"b)\")", fetch.Next(false));
+			Assert.Equal("\"MIXED\"", new TokenReader("\"MIXED\" x").Next(true));
 			TokenReader literal = new TokenReader("* 1 FETCH (BODY[HEADER] {13}\r\nSubject: )(\r\n UID 4)");
-			literal.W();
-			literal.W();
-			literal.W();
-			TokenReader items = new TokenReader(literal.W(), true);
-			Assert.Equal("BODY[HEADER]", items.W());
-			Assert.Equal("Subject: )(\r\n", items.W());
-			Assert.Equal("UID", items.W());
+			literal.Next();
+			literal.Next();
+			literal.Next();
+			TokenReader items = new TokenReader(literal.Next(), true);
+			Assert.Equal("BODY[HEADER]", items.Next());
+			Assert.Equal("Subject: )(\r\n", items.Next());
+			Assert.Equal("UID", items.Next());
 
 			TextBuffer subtype = new TextBuffer();
-			TokenReader.b("\"MIXED\"", 0, subtype);
+			TokenReader.ReadToken("\"MIXED\"", 0, subtype);
 			Assert.Equal("MIXED", subtype.GetText());
-			Assert.Equal("hello world", new TokenReader("* 1 FETCH (BODY[TEXT] \"hello world\")").j());
-			Assert.Equal("INBOX", TokenReader.K("INBOX", true));
-			Assert.Equal("\"my \\\"box\\\"\"", TokenReader.K("my \"box\"", true));
-			Assert.Equal("\"secret\"", TokenReader.K("secret", false));
+			Assert.Equal("hello world", new TokenReader("* 1 FETCH (BODY[TEXT] \"hello world\")").LastToken());
+			Assert.Equal("INBOX", TokenReader.ToAString("INBOX", true));
+			Assert.Equal("\"my \\\"box\\\"\"", TokenReader.ToAString("my \"box\"", true));
+			Assert.Equal("\"secret\"", TokenReader.ToAString("secret", false));
 		}
 
 		[Fact]
@@ -130,13 +130,13 @@ namespace ValroNix.Tests {
 		public void MessageStreamAdapterConvertsToAndFromStreams() {
 			MemoryStream user = new MemoryStream();
 			MessageStreamAdapter adapter = user;
-			adapter.wP(ByteSegments.JP("abc"));
-			Assert.Equal("abc", ByteSegments.Js(user.ToArray()));
+			adapter.Write(ByteSegments.Latin1Bytes("abc"));
+			Assert.Equal("abc", ByteSegments.Latin1String(user.ToArray()));
 			MemoryOutputStream memory = new MemoryOutputStream();
 			Stream view = memory;
-			view.Write(ByteSegments.JP("xyz"), 0, 3);
+			view.Write(ByteSegments.Latin1Bytes("xyz"), 0, 3);
 			view.Close();
-			Assert.Equal("xyz", ByteSegments.Js(memory.y()));
+			Assert.Equal("xyz", ByteSegments.Latin1String(memory.ToArray()));
 			Assert.Same(memory, (MessageStreamAdapter)view);
 		}
 

@@ -105,13 +105,13 @@ namespace ValroNix.Tests {
 			string[] subjects = {Guid.NewGuid().ToString("N"), Guid.NewGuid().ToString("N")};
 			foreach (string subject in subjects) {
 				ProtocolEngine smtp = Server(new SmtpSink());
-				smtp.SetMessageBytes(ByteSegments.JP("An earlier message\r\n"));
+				smtp.SetMessageBytes(ByteSegments.Latin1Bytes("An earlier message\r\n"));
 				smtp.Reset();
 				smtp.SetFromAddress("ann@example.com");
 				smtp.SetToAddress("bob@example.com");
 				smtp.SetSubject(subject);
 				if (subject == subjects[0]) smtp.SetMessageFile("Queued " + subject + "\r\n");
-				else smtp.AttachStream(new MemoryStream(ByteSegments.JP("Queued " + subject + "\r\n")));
+				else smtp.AttachStream(new MemoryStream(ByteSegments.Latin1Bytes("Queued " + subject + "\r\n")));
 				Assert.EndsWith(".queued", smtp.EnqueueMessage(queue));
 			}
 			Assert.Equal(2, Directory.GetFiles(queue, "*.queued").Length);

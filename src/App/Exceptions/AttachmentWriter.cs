@@ -44,7 +44,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     bool bDupFile = false;
     string strRawDispoFilename, strDispoFilename;
     strRawDispoFilename = GetDispositionFileName(SecureMailer.ExtractText(hdrList, "Content-Disposition"));
-    bNullDispo = ByteSegments.Jr(strRawDispoFilename);
+    bNullDispo = ByteSegments.IsEmpty(strRawDispoFilename);
     strDispoFilename = strRawDispoFilename;
     strRawDispoFilename = SanitizeFileName(strRawDispoFilename);
     if (!bNullDispo)
@@ -83,8 +83,8 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
       int index = 0;
       if ((index = strRawDispoFilename.IndexOf(".")) != -1)
       {
-        baseFile = Path.Combine(strSaveDir, ByteSegments.B(strRawDispoFilename, 0, index));
-        extension = ByteSegments.O(strRawDispoFilename, index);
+        baseFile = Path.Combine(strSaveDir, ByteSegments.Slice(strRawDispoFilename, 0, index));
+        extension = ByteSegments.Slice(strRawDispoFilename, index);
       }
       else
       {
@@ -124,7 +124,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
       }
       catch (Exception e)
       {
-        throw new EngineException(304, EngineException.Q(e));
+        throw new EngineException(304, EngineException.MessageOf(e));
       }
     }
     else
@@ -143,7 +143,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
         }
         catch (Exception e)
         {
-          throw new EngineException(304, EngineException.Q(e));
+          throw new EngineException(304, EngineException.MessageOf(e));
         }
       }
 
@@ -156,19 +156,19 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     {
       try
       {
-        output.wx();
+        output.Close();
       }
       catch (IOException ex) { }
       try
       {
         if (captureStream != null)
-          captureStream.wx();
+          captureStream.Close();
       }
       catch (IOException e2) { }
 
       try
       {
-        if (!ByteSegments.Jr(savedFileName))
+        if (!ByteSegments.IsEmpty(savedFileName))
         {
           FileReference file = new FileReference(savedFileName);
           if (file.Exists())
@@ -190,7 +190,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     buffer[count++] = (byte)d;
   }
 
-  public override void wP(byte[] d)
+  public override void Write(byte[] d)
   {
     Write(d, 0, d.Length);
   }
@@ -206,7 +206,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
       }
 
       int c = System.Math.Min(buffer.Length - count, l - i);
-      ArrayCopier.F(b, o, buffer, count, c);
+      ArrayCopier.Copy(b, o, buffer, count, c);
       count += c;
       o += c;
       i += c;
@@ -223,11 +223,11 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
     if (base64Decoder != null)
     {
-      output.wP(base64Decoder.k(buffer, 0, count));
+      output.Write(base64Decoder.k(buffer, 0, count));
     }
     else if (quotedPrintableDecoder != null)
     {
-      output.wP(quotedPrintableDecoder.DecodeBlock(buffer, 0, count));
+      output.Write(quotedPrintableDecoder.DecodeBlock(buffer, 0, count));
     }
     else
     {
@@ -248,7 +248,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     output.Flush();
   }
 
-  public override void wx()
+  public override void Close()
   {
     try
     {
@@ -260,15 +260,15 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
     if (output is MemoryOutputStream)
     {
-      data = ((MemoryOutputStream)output).y();
+      data = ((MemoryOutputStream)output).ToArray();
     }
 
     if (captureStream != null)
     {
-      captureStream.wx();
+      captureStream.Close();
     }
 
-    output.wx();
+    output.Close();
   }
 
   private string GetDispositionFileName(string s)
@@ -276,7 +276,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     int index = s.IndexOf(";");
     if (index > 0)
     {
-      s = ByteSegments.O(s, index + 1);
+      s = ByteSegments.Slice(s, index + 1);
     }
 
     ObjectList hdrs = ContentParameter.ParseParameters(s);
@@ -306,23 +306,23 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
   private string SanitizeFileName(string strIn)
   {
     StringBuilderWrapper buf = new StringBuilderWrapper();
-    buf.L(strIn);
-    int a = buf.W('\\');
-    int b = buf.W('/');
+    buf.Append(strIn);
+    int a = buf.LastIndexOf('\\');
+    int b = buf.LastIndexOf('/');
 
     int index = a > b ? a : b;
     if (index >= 0)
-      buf.b(index + 1);
+      buf.RemoveFirst(index + 1);
 
-    buf.N("?", "");
-    buf.N("<", "");
-    buf.N(">", "");
-    buf.N(":", "");
-    buf.N("*", "");
-    buf.N("|", "");
-    buf.N("\"", "");
+    buf.Replace("?", "");
+    buf.Replace("<", "");
+    buf.Replace(">", "");
+    buf.Replace(":", "");
+    buf.Replace("*", "");
+    buf.Replace("|", "");
+    buf.Replace("\"", "");
 
-    return buf.N();
+    return buf.GetText();
   }
 }
 }

@@ -14,10 +14,10 @@ namespace App.Exceptions {
 			for (int i = offset; i < offset + count; i++) {
 				int value = Value(buffer[i]);
 				if (buffer[i] == '=') {
-					if (carryCount == 2) output.C(carry >> 4);
+					if (carryCount == 2) output.AppendByte(carry >> 4);
 					if (carryCount == 3) {
-						output.C(carry >> 10);
-						output.C(carry >> 2);
+						output.AppendByte(carry >> 10);
+						output.AppendByte(carry >> 2);
 					}
 					carry = carryCount = 0;
 					continue;
@@ -25,13 +25,13 @@ namespace App.Exceptions {
 				if (value < 0) continue;
 				carry = (carry << 6) | value;
 				if (++carryCount == 4) {
-					output.C(carry >> 16);
-					output.C(carry >> 8);
-					output.C(carry);
+					output.AppendByte(carry >> 16);
+					output.AppendByte(carry >> 8);
+					output.AppendByte(carry);
 					carry = carryCount = 0;
 				}
 			}
-			return output.m();
+			return output.ToArray();
 		}
 
 		private static int Value(byte ch) {

@@ -86,9 +86,9 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
     return output[this.position++];
   }
 
-  public override void wx()
+  public override void Close()
   {
-    source.wx();
+    source.Close();
   }
 
   private void FillBuffer()
@@ -96,7 +96,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
     byte[] bTmp = new byte[196608];
 
     // Copy any leftover bytes into current buffer
-    ArrayCopier.F(this.remainder, 0, bTmp, 0, this.remainder.Length);
+    ArrayCopier.Copy(this.remainder, 0, bTmp, 0, this.remainder.Length);
 
     // Read next buffer
     int readLength = System.Math.Max(0, source.ReadBlock(bTmp, this.remainder.Length, bTmp.Length - this.remainder.Length));
@@ -106,7 +106,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
 
     // Save any remainder
     this.remainder = new byte[currentLength % 3];
-    ArrayCopier.F(bTmp, currentLength - this.remainder.Length, this.remainder, 0, this.remainder.Length);
+    ArrayCopier.Copy(bTmp, currentLength - this.remainder.Length, this.remainder, 0, this.remainder.Length);
 
     for (int i = 0; i < iCount; i++)
     {

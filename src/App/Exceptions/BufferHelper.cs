@@ -5,23 +5,23 @@ namespace App.Exceptions {
 		/// <summary>
 		///   A message body for DATA/POST: bare CR and LF become CRLF.
 		/// </summary>
-		public static ByteBuffer A(ByteBuffer body) {
-			byte[] data = body.m();
+		public static ByteBuffer NormalizeLineBreaks(ByteBuffer body) {
+			byte[] data = body.ToArray();
 			ByteBuffer result = new ByteBuffer();
 			for (int i = 0; i < data.Length; i++) {
 				if (data[i] == 13) {
-					result.H(ClientContext.hy);
+					result.Append(ClientContext.hy);
 					if (i + 1 < data.Length && data[i + 1] == 10) i++;
 				} else if (data[i] == 10) {
-					result.H(ClientContext.hy);
+					result.Append(ClientContext.hy);
 				} else {
-					result.C(data[i]);
+					result.AppendByte(data[i]);
 				}
 			}
 			return result;
 		}
 
-		public static string u(string value) {
+		public static string TrimmedOrEmpty(string value) {
 			return (value == null) ? "" : value.Trim();
 		}
 	}

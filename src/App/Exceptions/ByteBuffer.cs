@@ -9,34 +9,34 @@ namespace App.Exceptions {
 		private MemoryStream data = new MemoryStream();
 		private string charset = "";
 
-		public ByteBuffer s(string text) {
-			return H(CharsetCodec.GetEncoding(charset).GetBytes(text));
+		public ByteBuffer AppendText(string text) {
+			return Append(CharsetCodec.GetEncoding(charset).GetBytes(text));
 		}
 
-		public ByteBuffer H(byte[] bytes) {
+		public ByteBuffer Append(byte[] bytes) {
 			data.Write(bytes, 0, bytes.Length);
 			return this;
 		}
 
-		public void C(int value) {
+		public void AppendByte(int value) {
 			data.WriteByte((byte)value);
 		}
 
-		public ByteBuffer T(byte[] bytes) {
+		public ByteBuffer SetBytes(byte[] bytes) {
 			Clear();
-			return H(bytes);
+			return Append(bytes);
 		}
 
-		public void E(string text) {
+		public void SetText(string text) {
 			Clear();
-			s(text);
+			AppendText(text);
 		}
 
-		public void O(string value) {
+		public void SetCharset(string value) {
 			charset = (value == null) ? "" : value;
 		}
 
-		public byte[] m() {
+		public byte[] ToArray() {
 			return data.ToArray();
 		}
 
@@ -52,12 +52,12 @@ namespace App.Exceptions {
 			data.SetLength(0);
 		}
 
-		public string d() {
+		public string Decode() {
 			return CharsetCodec.GetEncoding(charset).GetString(data.GetBuffer(), 0, Length());
 		}
 
-		public string Q() {
-			return ByteSegments.Js(m());
+		public string ToLatin1String() {
+			return ByteSegments.Latin1String(ToArray());
 		}
 	}
 }

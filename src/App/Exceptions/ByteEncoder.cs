@@ -59,13 +59,13 @@ namespace App.Exceptions {
 
 		public void g() {
 			switch (w) {
-				case 1: encoded = ByteSegments.a(decoded, 0, decoded.Length, wrapLines); break;
+				case 1: encoded = ByteSegments.ToBase64(decoded, 0, decoded.Length, wrapLines); break;
 				case 6: encoded = MD5.Create().ComputeHash(decoded); break;
 				case 7: encoded = SHA1.Create().ComputeHash(decoded); break;
 				case 8: {
 					StringBuilder hex = new StringBuilder();
 					foreach (byte value in decoded) hex.Append(value.ToString("x2"));
-					encoded = ByteSegments.JP(hex.ToString());
+					encoded = ByteSegments.Latin1Bytes(hex.ToString());
 					break;
 				}
 				default: throw new EngineException(104, "Unsupported encoding format: " + w);
@@ -73,7 +73,7 @@ namespace App.Exceptions {
 		}
 
 		public void H() {
-			string text = ByteSegments.Js(encoded);
+			string text = ByteSegments.Latin1String(encoded);
 			try {
 				switch (w) {
 					case 1: {
@@ -104,7 +104,7 @@ namespace App.Exceptions {
 		///   Two hex digits at raw[pos] to a byte.
 		/// </summary>
 		public static byte M(byte[] raw, int pos) {
-			return Convert.ToByte(ByteSegments.Js(new byte[] {raw[pos], raw[pos + 1]}), 16);
+			return Convert.ToByte(ByteSegments.Latin1String(new byte[] {raw[pos], raw[pos + 1]}), 16);
 		}
 
 		/// <summary>

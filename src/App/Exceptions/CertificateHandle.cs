@@ -35,18 +35,18 @@ namespace App.Exceptions {
 
 		internal CertificateHandle(string certificateFile) {
 			storeType = 8;
-			store = ByteSegments.JP(certificateFile);
+			store = ByteSegments.Latin1Bytes(certificateFile);
 			certificate = ReadCertificates(ReadFile(certificateFile))[0];
 		}
 
-		internal CertificateHandle(int storeType, string store, string storePassword, string subject) : this(storeType, ByteSegments.JP(store), storePassword, subject) {
+		internal CertificateHandle(int storeType, string store, string storePassword, string subject) : this(storeType, ByteSegments.Latin1Bytes(store), storePassword, subject) {
 		}
 
 		internal CertificateHandle(int storeType, byte[] store, string storePassword, string subject) {
 			this.storeType = storeType;
 			this.store = (store == null) ? ClientContext.f : store;
 			this.storePassword = (storePassword == null) ? "" : storePassword;
-			string path = ByteSegments.Js(this.store);
+			string path = ByteSegments.Latin1String(this.store);
 			switch (storeType) {
 				case 0:
 				case 1: LoadSystemStore(path, storeType == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine, subject); break;
@@ -234,7 +234,7 @@ namespace App.Exceptions {
 		///   The certificate as PEM text bytes.
 		/// </summary>
 		public byte[] LK() {
-			return ByteSegments.W(LB(), "CERTIFICATE");
+			return ByteSegments.ToPem(LB(), "CERTIFICATE");
 		}
 
 		public byte[] LB() {

@@ -1112,7 +1112,7 @@ namespace App.Exceptions {
 							SelectCertificate(systemCertificatesList, value);
 							break;
 						case EntryPfxFile:
-							pfxPathText.Text=ByteSegments.Js(value.O());
+							pfxPathText.Text=ByteSegments.Latin1String(value.O());
 							pfxPasswordText.Text=value.m();
 							OpenStore(2, pfxPathText.Text, pfxPasswordText.Text);
 							LoadCertificates(pfxCertificatesList);
@@ -1183,7 +1183,7 @@ namespace App.Exceptions {
 		private void OpenStore(int storeLocation, string store, string password) {
 			session.k(storeLocation);
 			session.O(password);
-			session.d(ByteSegments.JP(store));
+			session.d(ByteSegments.Latin1Bytes(store));
 		}
 
 		private void OnUserStoreChanged(object sender, System.EventArgs e) {
@@ -1235,7 +1235,7 @@ namespace App.Exceptions {
             list.Focus();
             foreach (ListViewItem item in list.Items) {
 				CertificateHandle cert = (CertificateHandle)item.Tag;
-				if (ByteSegments.Z(certSel.Lu(), cert.Lu())) {
+				if (ByteSegments.EqualsIgnoreCase(certSel.Lu(), cert.Lu())) {
 					item.Selected = true;
 					item.Focused = true;
 					selectedCertificate = cert;
@@ -1303,20 +1303,20 @@ namespace App.Exceptions {
 		}
 
 		private void ShowPemKey(CertificateHandle cert) {
-			pemPathText.Text = ByteSegments.Js(cert.O());
+			pemPathText.Text = ByteSegments.Latin1String(cert.O());
 			pemPasswordText.Text = cert.m();
 			pemKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Js(cert.LK());
+			string privBlob = ByteSegments.Latin1String(cert.LK());
 			if (privBlob.Length > 0)
 				pemKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
 			clearButton.Enabled = okButton.Enabled = true;
 		}
 		private void ShowPpkKey(CertificateHandle cert) {
-			ppkPathText.Text = ByteSegments.Js(cert.O());
+			ppkPathText.Text = ByteSegments.Latin1String(cert.O());
 			ppkPasswordText.Text = cert.m();
 			ppkKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Js(cert.LK());
+			string privBlob = ByteSegments.Latin1String(cert.LK());
 			if (privBlob.Length > 0)
 				ppkKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
@@ -1331,7 +1331,7 @@ namespace App.Exceptions {
 					if (cert.Length == 0)
 						ShowPublicKey(null);
 					else
-						ShowPublicKey(new CertificateHandle(ByteSegments.JP(cert)));
+						ShowPublicKey(new CertificateHandle(ByteSegments.Latin1Bytes(cert)));
 				}catch (Exception ex) {
 					MessageBox.Show(this, ex.Message, "Error Parsing Public Key Data", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
@@ -1341,11 +1341,11 @@ namespace App.Exceptions {
 		private void ShowPublicKey(CertificateHandle cert) {
 			if (cert != null) {
 				if (cert.X() == EntryPublicKeyFile) {
-					publicKeyPathText.Text = ByteSegments.Js(cert.O());
-					publicKeyDataText.Text = ByteSegments.Js(cert.LK());
+					publicKeyPathText.Text = ByteSegments.Latin1String(cert.O());
+					publicKeyDataText.Text = ByteSegments.Latin1String(cert.LK());
 				} else {
 					publicKeyPathText.Text = "";
-					publicKeyDataText.Text = ByteSegments.Js(cert.O());
+					publicKeyDataText.Text = ByteSegments.Latin1String(cert.O());
 				}
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
@@ -1363,7 +1363,7 @@ namespace App.Exceptions {
 					if (pub.Length == 0)
 						ShowSshPublicKey(null);
 					else
-						ShowSshPublicKey(new CertificateHandle(EntrySshPublicKeyBlob, ByteSegments.JP(pub), "", "*"));
+						ShowSshPublicKey(new CertificateHandle(EntrySshPublicKeyBlob, ByteSegments.Latin1Bytes(pub), "", "*"));
 				}catch (Exception ex) {
 					MessageBox.Show(this, ex.Message, "Error Parsing SSH Public Key Data", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
@@ -1372,7 +1372,7 @@ namespace App.Exceptions {
 
 		private void ShowSshPublicKey(CertificateHandle sshpub) {
 			if (sshpub != null) {
-				sshKeyText.Text = ByteSegments.Js(sshpub.LK());
+				sshKeyText.Text = ByteSegments.Latin1String(sshpub.LK());
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
 				clearButton.Enabled = okButton.Enabled = false;

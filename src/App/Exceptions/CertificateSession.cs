@@ -48,7 +48,7 @@ namespace App.Exceptions {
 		///   The certificates of the current store; a PFX with a wrong password throws.
 		/// </summary>
 		public void wp() {
-			string path = ByteSegments.Js(store);
+			string path = ByteSegments.Latin1String(store);
 			if (storeType == 0 || storeType == 1) {
 				X509Store system = new X509Store(path, storeType == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
 				system.Open(OpenFlags.ReadOnly);

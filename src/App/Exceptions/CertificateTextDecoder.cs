@@ -7,12 +7,12 @@ namespace App.Exceptions {
 	internal static class CertificateTextDecoder {
 		public static string b(byte[] data, string charset) {
 			if (data == null) return "";
-			return (charset == null || charset.Length == 0) ? ByteSegments.Js(data) : ByteSegments.MM(data, charset);
+			return (charset == null || charset.Length == 0) ? ByteSegments.Latin1String(data) : ByteSegments.Decode(data, charset);
 		}
 
 		public static byte[] i(string text, string charset) {
 			if (text == null) return ClientContext.f;
-			return (charset == null || charset.Length == 0) ? ByteSegments.JP(text) : ByteSegments.Mn(text, charset);
+			return (charset == null || charset.Length == 0) ? ByteSegments.Latin1Bytes(text) : ByteSegments.Encode(text, charset);
 		}
 	}
 }

@@ -98,7 +98,7 @@ namespace App.Exceptions {
 					if (match.Groups[2].Value.ToUpper() == "B") {
 						bytes = Convert.FromBase64String(data);
 					} else {
-						bytes = new QuotedPrintableDecoder().DecodeBlock(ByteSegments.JP(data.Replace('_', ' ')), 0, data.Length);
+						bytes = new QuotedPrintableDecoder().DecodeBlock(ByteSegments.Latin1Bytes(data.Replace('_', ' ')), 0, data.Length);
 					}
 					return GetEncoding(match.Groups[1].Value).GetString(bytes);
 				} catch (Exception) {

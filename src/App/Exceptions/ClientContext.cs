@@ -61,9 +61,9 @@ namespace App.Exceptions {
 		}
 
 		protected internal virtual string ReadSetting(CommandArgs args) {
-			if (args.b("Charset") || args.b("Encoding")) {
-				if (args.i()) return a.wo();
-				a.p(args.C());
+			if (args.NameIs("Charset") || args.NameIs("Encoding")) {
+				if (args.IsQuery()) return a.wo();
+				a.p(args.GetRawValue());
 				return "";
 			}
 			throw new EngineException(101, "Unknown configuration setting.");

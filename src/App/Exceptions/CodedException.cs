@@ -12,7 +12,7 @@ namespace App.Exceptions {
 		internal CodedException(Exception inner, int code, string message) : base(inner, code, message) {
 		}
 
-		internal CodedException(Exception inner) : base(inner, (inner is EngineException) ? ((EngineException)inner).GetCode() : (inner is nsoftware.Sys.Internal.Public.NSSystemException) ? 273 : 280, Q(inner)) {
+		internal CodedException(Exception inner) : base(inner, (inner is EngineException) ? ((EngineException)inner).GetCode() : (inner is nsoftware.Sys.Internal.Public.NSSystemException) ? 273 : 280, MessageOf(inner)) {
 		}
 
 		internal CodedException(string message) : base(280, message) {

@@ -23,24 +23,24 @@ namespace App.Exceptions {
 			}
 		}
 
-		public bool b(string settingName) {
+		public bool NameIs(string settingName) {
 			return string.Equals(name, settingName, StringComparison.OrdinalIgnoreCase);
 		}
 
-		public bool i() {
+		public bool IsQuery() {
 			return query;
 		}
 
-		public bool H() {
-			string v = N().ToLower();
+		public bool GetBool() {
+			string v = GetValue().ToLower();
 			if (v == "true" || v == "1") return true;
 			if (v == "false" || v == "0") return false;
 			throw new EngineException(102, "Invalid boolean value: " + value);
 		}
 
-		public int j() {
+		public int GetInt() {
 			try {
-				return int.Parse(N());
+				return int.Parse(GetValue());
 			} catch (FormatException) {
 				throw new EngineException(102, "Invalid integer value: " + value);
 			} catch (OverflowException) {
@@ -48,9 +48,9 @@ namespace App.Exceptions {
 			}
 		}
 
-		public long b() {
+		public long GetLong() {
 			try {
-				return long.Parse(N());
+				return long.Parse(GetValue());
 			} catch (FormatException) {
 				throw new EngineException(102, "Invalid integer value: " + value);
 			} catch (OverflowException) {
@@ -62,11 +62,11 @@ namespace App.Exceptions {
 			return index;
 		}
 
-		public string N() {
+		public string GetValue() {
 			return value.Trim();
 		}
 
-		public string C() {
+		public string GetRawValue() {
 			return value;
 		}
 	}

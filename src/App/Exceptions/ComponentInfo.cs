@@ -6,7 +6,7 @@ namespace App.Exceptions {
 		///   An identifier of this machine, reported by Config("NodeID").
 		/// </summary>
 		public static string GetNodeId() {
-			byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(ByteSegments.JP(Environment.MachineName.ToUpper()));
+			byte[] hash = System.Security.Cryptography.SHA1.Create().ComputeHash(ByteSegments.Latin1Bytes(Environment.MachineName.ToUpper()));
 			return BitConverter.ToString(hash, 0, 8).Replace("-", "");
 		}
 	}

@@ -58,7 +58,7 @@ internal sealed class CryptProvider
 
   public static uint ParseProviderName(ref String strCSP)
   {
-    if (ByteSegments.Jr(strCSP))
+    if (ByteSegments.IsEmpty(strCSP))
     {
       return WinSSL.PROV_RSA_FULL;
     }

@@ -16,7 +16,7 @@ namespace App.Exceptions {
 			this.code = code;
 		}
 
-		internal EngineException(Exception inner) : base(Q(inner), inner) {
+		internal EngineException(Exception inner) : base(MessageOf(inner), inner) {
 			this.code = (inner is EngineException) ? ((EngineException)inner).code : -1;
 		}
 
@@ -28,15 +28,15 @@ namespace App.Exceptions {
 			return Message;
 		}
 
-		internal static string Q(Exception e) {
+		internal static string MessageOf(Exception e) {
 			return (e == null || e.Message == null) ? "" : e.Message;
 		}
 
-		internal static string N(Exception e, bool detailed) {
-			string text = Q(e);
+		internal static string Describe(Exception e, bool detailed) {
+			string text = MessageOf(e);
 			if (!detailed) return text;
 			for (Exception inner = e.InnerException; inner != null; inner = inner.InnerException) {
-				text += ": " + Q(inner);
+				text += ": " + MessageOf(inner);
 			}
 			return e.GetType().Name + ": " + text;
 		}

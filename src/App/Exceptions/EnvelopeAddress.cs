@@ -14,9 +14,9 @@ namespace App.Exceptions {
 		}
 
 		internal EnvelopeAddress(string name, string address, string options, int kind) {
-			this.name = ByteSegments.v(name);
-			this.address = ByteSegments.v(address);
-			this.options = ByteSegments.v(options);
+			this.name = ByteSegments.EmptyIfNull(name);
+			this.address = ByteSegments.EmptyIfNull(address);
+			this.options = ByteSegments.EmptyIfNull(options);
 			this.kind = kind;
 		}
 
@@ -25,7 +25,7 @@ namespace App.Exceptions {
 		}
 
 		public void SetAddress(string value) {
-			address = ByteSegments.v(value);
+			address = ByteSegments.EmptyIfNull(value);
 		}
 
 		public string GetName() {
@@ -33,11 +33,11 @@ namespace App.Exceptions {
 		}
 
 		public void SetName(string value) {
-			name = ByteSegments.v(value);
+			name = ByteSegments.EmptyIfNull(value);
 		}
 
 		public void SetOptions(string value) {
-			options = ByteSegments.v(value);
+			options = ByteSegments.EmptyIfNull(value);
 		}
 
 		public string g() {

@@ -32,7 +32,7 @@ namespace App.Exceptions
 		{
 			try
 			{
-				c = FileReference.OpenStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+				stream = FileReference.OpenStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 			}
 			catch (IOException)
 			{

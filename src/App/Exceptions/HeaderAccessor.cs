@@ -15,7 +15,7 @@ namespace App.Exceptions {
 			}
 			bool quoted = false;
 			int start = 0;
-			addressList = ByteSegments.v(addressList);
+			addressList = ByteSegments.EmptyIfNull(addressList);
 			for (int i = 0; i <= addressList.Length; i++) {
 				if (i < addressList.Length && addressList[i] == '"') quoted = !quoted;
 				if (i < addressList.Length && (quoted || addressList[i] != ',')) continue;

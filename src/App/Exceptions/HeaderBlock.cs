@@ -41,15 +41,15 @@ namespace App.Exceptions {
 			if (line == null || line.Length == 0 || IsWhitespace(line[0])) return "";
 			int end = line.IndexOf(':');
 			if (end == -1) end = line.Length;
-			return ByteSegments.B(line, 0, end);
+			return ByteSegments.Slice(line, 0, end);
 		}
 		
 		internal static string ParseValue(string line) {
-			if (line == null || line.Length == 0 || IsWhitespace(line[0])) return ByteSegments.O(line, 0);
+			if (line == null || line.Length == 0 || IsWhitespace(line[0])) return ByteSegments.Slice(line, 0);
 			int index = line.IndexOf(": ");
-			if (index != -1) return ByteSegments.O(line, index + 2);
+			if (index != -1) return ByteSegments.Slice(line, index + 2);
 			index = line.IndexOf(':');
-			return (index == -1) ? "" : ByteSegments.O(line, index + 1);
+			return (index == -1) ? "" : ByteSegments.Slice(line, index + 1);
 		}
 
 		public static void ParseHeaders(ObjectList list, string data) {
@@ -65,10 +65,10 @@ namespace App.Exceptions {
 					if (end == -1) {
 						int start = position;
 						position = data.Length;
-						header += ByteSegments.O(data, start); 
+						header += ByteSegments.Slice(data, start); 
 						break;
 					}
-					header += ByteSegments.B(data, position, end);
+					header += ByteSegments.Slice(data, position, end);
 					position = end + 2;
 					if (position == data.Length || !IsWhitespace(data[position])) break; //Next part of header is not a header continuation.
 					header += "\r\n";
@@ -85,9 +85,9 @@ namespace App.Exceptions {
 				if (index >= header.Length) {
 					continue;
 				}
-				String name = ByteSegments.B(header, 0, index++).Trim();
+				String name = ByteSegments.Slice(header, 0, index++).Trim();
 				while (index < header.Length && IsWhitespace(header[index])) index++;
-				String value = ByteSegments.O(header, index).Trim();
+				String value = ByteSegments.Slice(header, index).Trim();
 				if (name.Length == 0 && list.Size() > 0)
 					((HeaderValue)list.Last()).AppendValue(value);
 				else
@@ -140,11 +140,11 @@ namespace App.Exceptions {
 			while (position < data.Length) {
 				int end = data.IndexOf("\r\n", position);
 				if (end < 0) {
-					result += ByteSegments.O(data, position);
+					result += ByteSegments.Slice(data, position);
 					position = data.Length;
 				}
 				else {
-					result += ByteSegments.B(data, position, end);
+					result += ByteSegments.Slice(data, position, end);
 					position = end + 2;
 					if (position < data.Length && !IsWhitespace(data[position])) {
 						result += "\r\n";

@@ -19,9 +19,9 @@ namespace App.Exceptions {
 		}
 
 		protected internal override string ReadSetting(CommandArgs args) {
-			if (!args.b("HTMLComments")) return base.ReadSetting(args);
-			if (args.i()) return comments ? "True" : "False";
-			comments = args.H();
+			if (!args.NameIs("HTMLComments")) return base.ReadSetting(args);
+			if (args.IsQuery()) return comments ? "True" : "False";
+			comments = args.GetBool();
 			return "";
 		}
 

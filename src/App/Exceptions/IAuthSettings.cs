@@ -74,8 +74,8 @@ namespace App.Exceptions {
 		///   The CRAM-MD5 response to a base64 challenge: base64 of the user, a space and the hex HMAC-MD5.
 		/// </summary>
 		public byte[] Q(byte[] challenge, string user, string password) {
-			byte[] digest = new HMACMD5(Encoding.UTF8.GetBytes(password)).ComputeHash(ByteSegments.A(ByteSegments.Js(challenge)));
-			string response = user + " " + ByteSegments.Js(ByteSegments.EncodeBytes(8, digest));
+			byte[] digest = new HMACMD5(Encoding.UTF8.GetBytes(password)).ComputeHash(ByteSegments.FromBase64(ByteSegments.Latin1String(challenge)));
+			string response = user + " " + ByteSegments.Latin1String(ByteSegments.EncodeBytes(8, digest));
 			return ByteSegments.EncodeBytes(1, Encoding.UTF8.GetBytes(response));
 		}
 
@@ -171,7 +171,7 @@ namespace App.Exceptions {
 		public void f(byte[] data, int dataType, MessageStreamAdapter spool) {
 			data = DotStuff(data);
 			if (spool != null) {
-				spool.wP(data);
+				spool.Write(data);
 			} else {
 				Send(data, 0, data.Length);
 			}
@@ -190,8 +190,8 @@ namespace App.Exceptions {
 			} catch (Exception e) {
 				throw new EngineException(e, 305, "Cannot read file " + file + ": " + e.Message);
 			}
-			if (mode == 1) data = BufferHelper.A(new ByteBuffer().T(data)).m();
-			if (appendCrLf) data = new ByteBuffer().T(data).H(ClientContext.hy).m();
+			if (mode == 1) data = BufferHelper.NormalizeLineBreaks(new ByteBuffer().SetBytes(data)).ToArray();
+			if (appendCrLf) data = new ByteBuffer().SetBytes(data).Append(ClientContext.hy).ToArray();
 			f(data, dataType, spool);
 		}
 
@@ -200,7 +200,7 @@ namespace App.Exceptions {
 		/// </summary>
 		public void C(string text, MessageStreamAdapter spool) {
 			byte[] data = a.m(text);
-			if (spool != null) spool.wP(data);
+			if (spool != null) spool.Write(data);
 			else Send(data, 0, data.Length);
 		}
 
@@ -210,18 +210,18 @@ namespace App.Exceptions {
 		public void e(byte[] buffer, int offset, int count, int dataType) {
 			Send(buffer, offset, count);
 			h += count;
-			if (dataType == 2) HandleTransfer(0, h, ByteSegments.Q(buffer, offset, count));
+			if (dataType == 2) HandleTransfer(0, h, ByteSegments.SubArray(buffer, offset, count));
 		}
 
 		private static byte[] DotStuff(byte[] data) {
 			ByteBuffer result = new ByteBuffer();
 			bool lineStart = true;
 			foreach (byte value in data) {
-				if (lineStart && value == '.') result.C('.');
-				result.C(value);
+				if (lineStart && value == '.') result.AppendByte('.');
+				result.AppendByte(value);
 				lineStart = (value == 10);
 			}
-			return result.m();
+			return result.ToArray();
 		}
 
 		/// <summary>

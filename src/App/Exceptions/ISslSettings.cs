@@ -76,7 +76,7 @@ namespace App.Exceptions {
 		}
 
 		protected internal virtual string ReadBytes(byte[] buffer, int index, int count) {
-			return ByteSegments.Js(ByteSegments.Q(buffer, index, count));
+			return ByteSegments.Latin1String(ByteSegments.SubArray(buffer, index, count));
 		}
 
 		protected internal virtual int GetAvailableBytes() {
@@ -249,7 +249,7 @@ namespace App.Exceptions {
 			if (type == 1) {
 				string request = "CONNECT " + remoteHost + ":" + remotePort + " HTTP/1.1\r\nHost: " + remoteHost + ":" + remotePort + "\r\n";
 				if (firewall.GetAuthorization().Length > 0) request += "Proxy-Authorization: Basic " + firewall.GetAuthorization() + "\r\n";
-				Write(ByteSegments.JP(request + "\r\n"));
+				Write(ByteSegments.Latin1Bytes(request + "\r\n"));
 				string status = ProxyLine();
 				while (ProxyLine().Length > 0) {
 				}
@@ -257,22 +257,22 @@ namespace App.Exceptions {
 				if (words.Length < 2 || words[1] != "200") throw new EngineException(212, "Firewall error: " + status);
 			} else if (type == 2) {
 				IPAddress address = Array.Find(Dns.GetHostAddresses(remoteHost), ip => ip.AddressFamily == AddressFamily.InterNetwork);
-				ByteBuffer request = new ByteBuffer().H(new byte[] {4, 1, (byte)(remotePort >> 8), (byte)remotePort}).H(address.GetAddressBytes());
-				Write(request.H(ByteSegments.JP(user)).H(new byte[] {0}).m());
+				ByteBuffer request = new ByteBuffer().Append(new byte[] {4, 1, (byte)(remotePort >> 8), (byte)remotePort}).Append(address.GetAddressBytes());
+				Write(request.Append(ByteSegments.Latin1Bytes(user)).Append(new byte[] {0}).ToArray());
 				byte[] reply = ProxyRead(8);
 				if (reply[1] != 90) throw new EngineException(212, "Firewall error: the SOCKS4 server refused the connection (code " + reply[1] + ").");
 			} else {
 				Write(user.Length > 0 ? new byte[] {5, 2, 0, 2} : new byte[] {5, 1, 0});
 				byte[] method = ProxyRead(2);
 				if (method[1] == 2) {
-					byte[] name = ByteSegments.JP(user), password = ByteSegments.JP(firewall.GetPassword());
-					Write(new ByteBuffer().H(new byte[] {1, (byte)name.Length}).H(name).H(new byte[] {(byte)password.Length}).H(password).m());
+					byte[] name = ByteSegments.Latin1Bytes(user), password = ByteSegments.Latin1Bytes(firewall.GetPassword());
+					Write(new ByteBuffer().Append(new byte[] {1, (byte)name.Length}).Append(name).Append(new byte[] {(byte)password.Length}).Append(password).ToArray());
 					if (ProxyRead(2)[1] != 0) throw new EngineException(212, "Firewall error: the SOCKS5 server refused the user name or password.");
 				} else if (method[1] != 0) {
 					throw new EngineException(212, "Firewall error: the SOCKS5 server accepts none of the offered authentication methods.");
 				}
-				byte[] target = ByteSegments.JP(remoteHost);
-				Write(new ByteBuffer().H(new byte[] {5, 1, 0, 3, (byte)target.Length}).H(target).H(new byte[] {(byte)(remotePort >> 8), (byte)remotePort}).m());
+				byte[] target = ByteSegments.Latin1Bytes(remoteHost);
+				Write(new ByteBuffer().Append(new byte[] {5, 1, 0, 3, (byte)target.Length}).Append(target).Append(new byte[] {(byte)(remotePort >> 8), (byte)remotePort}).ToArray());
 				byte[] reply = ProxyRead(4);
 				if (reply[1] != 0) throw new EngineException(212, "Firewall error: the SOCKS5 server refused the connection (code " + reply[1] + ").");
 				ProxyRead(reply[3] == 1 ? 6 : reply[3] == 4 ? 18 : ProxyRead(1)[0] + 2);
@@ -296,9 +296,9 @@ namespace App.Exceptions {
 		private string ProxyLine() {
 			ByteBuffer line = new ByteBuffer();
 			for (byte[] one = ProxyRead(1); one[0] != 10; one = ProxyRead(1)) {
-				if (one[0] != 13) line.C(one[0]);
+				if (one[0] != 13) line.AppendByte(one[0]);
 			}
-			return line.Q();
+			return line.ToLatin1String();
 		}
 
 		/// <summary>
@@ -534,12 +534,12 @@ namespace App.Exceptions {
 			int end = IndexOf(lineEnd);
 			if (end < 0) {
 				if (receivedLength < lineLimit) return false;
-				byte[] piece = ByteSegments.Q(received, 0, lineLimit);
+				byte[] piece = ByteSegments.SubArray(received, 0, lineLimit);
 				Consume(lineLimit);
 				OnDataReceived(piece, false);
 				return true;
 			}
-			byte[] line = ByteSegments.Q(received, 0, end);
+			byte[] line = ByteSegments.SubArray(received, 0, end);
 			Consume(end + lineEnd.Length);
 			OnDataReceived(line, true);
 			return true;

@@ -128,139 +128,139 @@ namespace App.Exceptions
 
      protected internal override string ReadSetting(CommandArgs pending)
      {
-         if (pending.b("AlwaysReturnUIDs"))
+         if (pending.NameIs("AlwaysReturnUIDs"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + falwaysReturnUids;
              else
-                 falwaysReturnUids = pending.H();
+                 falwaysReturnUids = pending.GetBool();
          }
-         else if (pending.b("PrivateSimpleSearch"))
+         else if (pending.NameIs("PrivateSimpleSearch"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return simpleSearch();
          }
-         else if (pending.b("FetchOption"))
+         else if (pending.NameIs("FetchOption"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return ffetchOption;
              else
-                 ffetchOption = pending.N();
+                 ffetchOption = pending.GetValue();
          }
-         else if (pending.b("EnableIMAPIDLE"))
+         else if (pending.NameIs("EnableIMAPIDLE"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fenableIdle;
              else
-                 fenableIdle = pending.H();
+                 fenableIdle = pending.GetBool();
          }
-         else if (pending.b("MessagePartLimit"))
+         else if (pending.NameIs("MessagePartLimit"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fmessagePartLimit;
              else
-                 fmessagePartLimit = pending.j();
+                 fmessagePartLimit = pending.GetInt();
          }
-         else if (pending.b("MessageInfoLimit"))
+         else if (pending.NameIs("MessageInfoLimit"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fmessageInfoLimit;
              else
-                 fmessageInfoLimit = pending.j();
+                 fmessageInfoLimit = pending.GetInt();
          }
-         else if (pending.b("MailboxLimit"))
+         else if (pending.NameIs("MailboxLimit"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fmailboxLimit;
              else
-                 fmailboxLimit = pending.j();
+                 fmailboxLimit = pending.GetInt();
          }
-         else if (pending.b("HeaderLimit"))
+         else if (pending.NameIs("HeaderLimit"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fheaderLimit;
              else
-                 fheaderLimit = pending.j();
+                 fheaderLimit = pending.GetInt();
          }
-         else if (pending.b("IgnoreEmptyHeaderFields"))
+         else if (pending.NameIs("IgnoreEmptyHeaderFields"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fignoreEmptyHeaderFields;
              else
-                 fignoreEmptyHeaderFields = pending.H();
+                 fignoreEmptyHeaderFields = pending.GetBool();
          }
-         else if (pending.b("AuthorizationIdentity"))
+         else if (pending.NameIs("AuthorizationIdentity"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fauthorizationIdentity;
              else
-                 fauthorizationIdentity = pending.N();
+                 fauthorizationIdentity = pending.GetValue();
          }
-         else if (pending.b("AutoDecodeHeaders"))
+         else if (pending.NameIs("AutoDecodeHeaders"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + GetDecodeHeaders();
              else
-                 SetDecodeHeaders(pending.H());
+                 SetDecodeHeaders(pending.GetBool());
          }
-         else if (pending.b("FetchAfterSearch"))
+         else if (pending.NameIs("FetchAfterSearch"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + !fskipFetchAfterSearch;
              else
-                 fskipFetchAfterSearch = !pending.H();
+                 fskipFetchAfterSearch = !pending.GetBool();
          }
-         else if (pending.b("MessageSizeLong"))
+         else if (pending.NameIs("MessageSizeLong"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fsizeLong;
              else
-                 fsizeLong = pending.b();
+                 fsizeLong = pending.GetLong();
          }
-         else if (pending.b("FetchMessageMIMEPartHeaders"))
+         else if (pending.NameIs("FetchMessageMIMEPartHeaders"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "";
              else
              {
-                 FetchPart(pending.C());
+                 FetchPart(pending.GetRawValue());
                  return fmimePartHeaders;
              }
          }
-         else if (pending.b("UTF7MailboxNames"))
+         else if (pending.NameIs("UTF7MailboxNames"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + futf7MailboxNames;
              else
-                 futf7MailboxNames = pending.H();
+                 futf7MailboxNames = pending.GetBool();
          }
-         else if (pending.b("AppendToMailboxDateTime"))
+         else if (pending.NameIs("AppendToMailboxDateTime"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return fappendToMailboxDateTime;
              else
-                 fappendToMailboxDateTime = pending.N();
+                 fappendToMailboxDateTime = pending.GetValue();
          }
-         else if (pending.b("UseAttachmentNameParam"))
+         else if (pending.NameIs("UseAttachmentNameParam"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fuseAttachmentNameParam;
              else
-                 fuseAttachmentNameParam = pending.H();
+                 fuseAttachmentNameParam = pending.GetBool();
          }
-         else if (pending.b("AuthMechanism"))
+         else if (pending.NameIs("AuthMechanism"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + base.GetAuthMechanism();
              else
-                 HandleCode(pending.j());
+                 HandleCode(pending.GetInt());
          }
-         else if (pending.b("IncludeHeaders"))
+         else if (pending.NameIs("IncludeHeaders"))
          {
-             if (pending.i())
+             if (pending.IsQuery())
                  return "" + fincludeHeaders;
              else 
-                 fincludeHeaders = pending.H();
+                 fincludeHeaders = pending.GetBool();
          }
          else
              return base.ReadSetting(pending);
@@ -340,7 +340,7 @@ namespace App.Exceptions
               if (sp3 == -1)
                   return "";
 
-              return ByteSegments.O(fsearchResponse, sp3 + 1);
+              return ByteSegments.Slice(fsearchResponse, sp3 + 1);
           }
           finally
           {
@@ -559,7 +559,7 @@ namespace App.Exceptions
       public void StartIdle(string command)
       {
          frawCommand = (command != null) ? command : "";
-         if (fenableIdle && ByteSegments.Z(command, "IDLE"))
+         if (fenableIdle && ByteSegments.EqualsIgnoreCase(command, "IDLE"))
             RunCommand(52);
          else
             RunCommand(28);
@@ -738,15 +738,15 @@ namespace App.Exceptions
       public string GetMessageBody()
       {
          if (fmessageCharset.Length > 0)
-            return ByteSegments.MM(fmessageData.m(), fmessageCharset);
+            return ByteSegments.Decode(fmessageData.ToArray(), fmessageCharset);
          else
-            return ((ClientContext)this).a.W(fmessageData.m());
+            return ((ClientContext)this).a.W(fmessageData.ToArray());
       }
 
       public void SetMessageBody(string value)
       {
          string text = (value != null) ? value : "";
-         fmessageData.T(((ClientContext)this).a.m(text));
+         fmessageData.SetBytes(((ClientContext)this).a.m(text));
          fmessageCharset = "";
       }
 
@@ -814,7 +814,7 @@ namespace App.Exceptions
             int end = value.Length;
             if (value[end - 1] == ')')
                end--;
-            value = ByteSegments.B(value, 1, end);
+            value = ByteSegments.Slice(value, 1, end);
          }
          fsortCriteria = value;
       }
@@ -876,10 +876,10 @@ namespace App.Exceptions
                     if (!V.EndsWith("}")) break;
 
                     int literalStart = V.LastIndexOf("{") + 1;
-                    int numBytes = int.Parse(ByteSegments.B(V, literalStart, V.Length - 1));
+                    int numBytes = int.Parse(ByteSegments.Slice(V, literalStart, V.Length - 1));
                     sb.Append("\r\n");
 
-                    oi[1].f = numBytes;
+                    oi[1].total = numBytes;
                     if (numBytes > 0)
                     {
                         if (fcurrentAction != 19) OnStartTransfer(1);
@@ -941,11 +941,11 @@ namespace App.Exceptions
       private string getParameterValue(string data, string field) {
          TokenReader pp = new TokenReader(data, true);
 
-         while (pp.E()) {
-             string item = pp.W();
-             if (!pp.E()) return "";
-             string value = pp.W();
-             if (ByteSegments.Z(item, field))
+         while (pp.HasMore()) {
+             string item = pp.Next();
+             if (!pp.HasMore()) return "";
+             string value = pp.Next();
+             if (ByteSegments.EqualsIgnoreCase(item, field))
                  return decodeHeaderValue(value);
          }
          return "";
@@ -956,12 +956,12 @@ namespace App.Exceptions
          TextBuffer subtype = new TextBuffer();
          TokenReader reader = new TokenReader(body, true);
 
-         while (reader.E() && ((next == null) || (next.StartsWith("(")))) {
-            next = reader.N(false);
+         while (reader.HasMore() && ((next == null) || (next.StartsWith("(")))) {
+            next = reader.Next(false);
          }
 
          if (next != null)
-            TokenReader.b(next, 0, subtype);
+            TokenReader.ReadToken(next, 0, subtype);
 
          return subtype.GetText();
       }
@@ -970,22 +970,22 @@ namespace App.Exceptions
      {
          TokenReader st = new TokenReader(V);
 
-         st.W(); //*
-         string second = st.W();
-         string third = st.W();
-         if (ByteSegments.Z(second, "FLAGS"))
+         st.Next(); //*
+         string second = st.Next();
+         string third = st.Next();
+         if (ByteSegments.EqualsIgnoreCase(second, "FLAGS"))
          {
              fmailboxFlags = third;
          }
-         else if (ByteSegments.Z(third, "EXISTS"))
+         else if (ByteSegments.EqualsIgnoreCase(third, "EXISTS"))
          {
              fmessageCount = ParseIntOrZero(second);
          }
-         else if (ByteSegments.Z(third, "RECENT"))
+         else if (ByteSegments.EqualsIgnoreCase(third, "RECENT"))
          {
              frecent = ParseIntOrZero(second);
          }
-         else if (ByteSegments.Z(second, "OK"))
+         else if (ByteSegments.EqualsIgnoreCase(second, "OK"))
          {
              int bracketStart = V.ToLower().IndexOf("uidvalidity");
              if (bracketStart == -1)
@@ -996,7 +996,7 @@ namespace App.Exceptions
              if (bracketEnd == -1)
                  return;
 
-             fuidValidity = ByteSegments.B(V, bracketStart, bracketEnd).Trim();
+             fuidValidity = ByteSegments.Slice(V, bracketStart, bracketEnd).Trim();
          }
      }
 
@@ -1007,11 +1007,11 @@ namespace App.Exceptions
 
          TokenReader st = new TokenReader(V);
 
-         st.W(); //*
-         st.W(); //LIST or LSUB
-         string attributes = st.W();
-         string delimiter = st.W();
-         string name = decodeMailbox(st.W());
+         st.Next(); //*
+         st.Next(); //LIST or LSUB
+         string attributes = st.Next();
+         string delimiter = st.Next();
+         string name = decodeMailbox(st.Next());
          OnMailboxList(name, delimiter, attributes);
      }
 
@@ -1020,12 +1020,12 @@ namespace App.Exceptions
      {
          TokenReader st = new TokenReader(data, true);
 
-         string canonicalName = st.W();
+         string canonicalName = st.Next();
          string name = decodeHeaderValue(canonicalName);
 
-         st.W();
+         st.Next();
 
-         string mailbox = st.W() + "@" + st.W();
+         string mailbox = st.Next() + "@" + st.Next();
          
          return new EnvelopeAddress(name, mailbox, "", 0);
      }
@@ -1038,9 +1038,9 @@ namespace App.Exceptions
              return "";
 
          TokenReader st = new TokenReader(parenLine, true);
-         string email = st.N(false);
+         string email = st.Next(false);
          TextBuffer sb = new TextBuffer(this.parseAddress(email).W());
-         while ((email = st.N(false)).Length > 0)
+         while ((email = st.Next(false)).Length > 0)
              sb.Append(", ").Append(this.parseAddress(email).W());
          return sb.GetText();
      }
@@ -1055,10 +1055,10 @@ namespace App.Exceptions
              return idList;
 
          TokenReader st = new TokenReader(parenLine, true);
-         string email = st.N(false);
+         string email = st.Next(false);
 
          idList.Append(this.parseAddress(email));
-         while ((email = st.N(false)).Length > 0)
+         while ((email = st.Next(false)).Length > 0)
          {
              idList.Append(this.parseAddress(email));
          }
@@ -1069,12 +1069,12 @@ namespace App.Exceptions
      private void parseEnvelope(string line)
      {
          TokenReader se = new TokenReader(line, true);
-         fdate = this.convertNil(se.W());
-         fsubject = this.decodeHeaderValue(se.W());
-         ffrom = this.formatAddressList(se.N(false));
-         fsender = this.formatAddressList(se.N(false));
-         freplyTo = this.formatAddressList(se.N(false));
-         ObjectList toList = this.parseAddressList(se.N(false));
+         fdate = this.convertNil(se.Next());
+         fsubject = this.decodeHeaderValue(se.Next());
+         ffrom = this.formatAddressList(se.Next(false));
+         fsender = this.formatAddressList(se.Next(false));
+         freplyTo = this.formatAddressList(se.Next(false));
+         ObjectList toList = this.parseAddressList(se.Next(false));
          int i = 0;
          while (i < toList.Size())
          {
@@ -1083,7 +1083,7 @@ namespace App.Exceptions
              faddresses.Add((object)val);
              i++;
          }
-         ObjectList ccList = this.parseAddressList(se.N(false));
+         ObjectList ccList = this.parseAddressList(se.Next(false));
          i = 0;
          while (i < ccList.Size())
          {
@@ -1092,7 +1092,7 @@ namespace App.Exceptions
              faddresses.Add((object)val);
              i++;
          }
-         ObjectList bccList = this.parseAddressList(se.N(false));
+         ObjectList bccList = this.parseAddressList(se.Next(false));
          i = 0;
          while (i < bccList.Size())
          {
@@ -1101,8 +1101,8 @@ namespace App.Exceptions
              faddresses.Add((object)val);
              i++;
          }
-         finReplyTo = this.convertNil(se.W());
-         fmessageId = convertNil(se.W());
+         finReplyTo = this.convertNil(se.Next());
+         fmessageId = convertNil(se.Next());
      }
 
       private bool isStatusUpdate()
@@ -1114,24 +1114,24 @@ namespace App.Exceptions
       private bool isStatusUpdate(string ignored)
       {
         TokenReader mr = new TokenReader(V);
-        mr.W();
-        string number = mr.W();
-        string derivedEvent = mr.W();
+        mr.Next();
+        string number = mr.Next();
+        string derivedEvent = mr.Next();
 
-        if (ByteSegments.Z(derivedEvent, "EXISTS"))
+        if (ByteSegments.EqualsIgnoreCase(derivedEvent, "EXISTS"))
         {
             fmessageCount = ParseIntOrZero(number);
             return true;
         }
-        if (ByteSegments.Z(derivedEvent, "RECENT"))
+        if (ByteSegments.EqualsIgnoreCase(derivedEvent, "RECENT"))
         {
             frecent = ParseIntOrZero(number);
             return true;
         }
-        if (ByteSegments.Z(derivedEvent, "EXPUNGE"))
+        if (ByteSegments.EqualsIgnoreCase(derivedEvent, "EXPUNGE"))
             return true;
 
-        if (!ByteSegments.Jr(ignored))
+        if (!ByteSegments.IsEmpty(ignored))
         {
             if (ignored.IndexOf(derivedEvent) >= 0)
                 return true;
@@ -1143,7 +1143,7 @@ namespace App.Exceptions
       {
           TokenReader reader = new TokenReader(body, true);
           fmessageParts.Clear();
-          string first = reader.N(false);
+          string first = reader.Next(false);
           if (first.StartsWith("("))
           {
               string subtype = this.getMultipartSubtype(body);
@@ -1152,17 +1152,17 @@ namespace App.Exceptions
               while (first.StartsWith("("))
               {
                   parseBodyPart(first, "" + partNumber++, subtype);
-                  first = reader.N(false);
+                  first = reader.Next(false);
               }
           }
           else
           {
-              fcontentType = first + "/" + reader.W();
-              fbodyCharset = getParameterValue(reader.W(), "CHARSET");
-              reader.W();
-              reader.W();
-              fbodyEncoding = reader.W();
-              first = reader.W();
+              fcontentType = first + "/" + reader.Next();
+              fbodyCharset = getParameterValue(reader.Next(), "CHARSET");
+              reader.Next();
+              reader.Next();
+              fbodyEncoding = reader.Next();
+              first = reader.Next();
               fsize = fsizeLong = ParseLongOrZero(first);
           }
       }
@@ -1170,7 +1170,7 @@ namespace App.Exceptions
       private void parseBodyPart(string part, string partId, string multipartType)
       {
           TokenReader reader = new TokenReader(part, true);
-          string first = reader.N(false);
+          string first = reader.Next(false);
           if (first.StartsWith("("))
           {
               string subtype = this.getMultipartSubtype(part);
@@ -1179,25 +1179,25 @@ namespace App.Exceptions
               {
                   string prefix = partId.Length != 0 ? partId + "." : partId;
                   parseBodyPart(first, prefix + index++, subtype);
-                  first = reader.N(false);
+                  first = reader.Next(false);
               }
           }
           else
           {
-              string contentType = first.ToLower() + '/' + reader.W().ToLower();
-              string parameters = reader.W();
-              string contentId = convertNil(reader.W());
-              reader.W();
-              string encoding = reader.W();
-              long size = ParseLongOrZero(reader.W());
+              string contentType = first.ToLower() + '/' + reader.Next().ToLower();
+              string parameters = reader.Next();
+              string contentId = convertNil(reader.Next());
+              reader.Next();
+              string encoding = reader.Next();
+              long size = ParseLongOrZero(reader.Next());
               string disposition = "";
-              if (ByteSegments.Z(contentType, "message/rfc822"))
+              if (ByteSegments.EqualsIgnoreCase(contentType, "message/rfc822"))
               {
-                  reader.W();
-                  string innerBody = reader.N(false);
-                  reader.W();
-                  if (reader.E()) reader.W();
-                  if (reader.E()) disposition = convertNil(reader.W());
+                  reader.Next();
+                  string innerBody = reader.Next(false);
+                  reader.Next();
+                  if (reader.HasMore()) reader.Next();
+                  if (reader.HasMore()) disposition = convertNil(reader.Next());
                   OnMessagePart(partId, size, contentType, "", encoding, parameters, multipartType, contentId, disposition);
                   if (innerBody.Length == 0)
                       return;
@@ -1213,12 +1213,12 @@ namespace App.Exceptions
                   string parameterList = "";
                   try
                   {
-                      parameterList = ByteSegments.B(parameters, 1, parameters.Length - 1);
+                      parameterList = ByteSegments.Slice(parameters, 1, parameters.Length - 1);
                   }
                   catch (Exception) { }
-                  if (contentType.StartsWith("text/")) reader.W();
-                  if (reader.E()) reader.W();
-                  if (reader.E()) disposition = convertNil(reader.W());
+                  if (contentType.StartsWith("text/")) reader.Next();
+                  if (reader.HasMore()) reader.Next();
+                  if (reader.HasMore()) disposition = convertNil(reader.Next());
                   string fileName = getParameterValue(parameterList, "NAME");
                   if (!fuseAttachmentNameParam || fileName.Length == 0 && disposition.Length > 0)
                   {
@@ -1227,8 +1227,8 @@ namespace App.Exceptions
                       while (true)
                       {
                           TokenReader dispositionReader = new TokenReader(disposition, true);
-                          while (dispositionReader.E() && dispositionName.Length == 0)
-                              dispositionName = getParameterValue(dispositionReader.W(), "FILENAME" + (extended ? "*" : ""));
+                          while (dispositionReader.HasMore() && dispositionName.Length == 0)
+                              dispositionName = getParameterValue(dispositionReader.Next(), "FILENAME" + (extended ? "*" : ""));
                           if (dispositionName.Length > 0)
                           {
                               if (extended && fautoDecodeHeaders)
@@ -1250,34 +1250,34 @@ namespace App.Exceptions
       //Decodes a charset'language'percent-encoded parameter value
       private string decodeExtendedValue(string value)
       {
-          if (ByteSegments.Jr(value))
+          if (ByteSegments.IsEmpty(value))
               return value;
           int firstQuote = value.IndexOf("'");
           int lastQuote = value.LastIndexOf("'");
           string charset = "";
           if (firstQuote != lastQuote && firstQuote != -1 && lastQuote != -1)
           {
-              charset = ByteSegments.B(value, 0, firstQuote);
-              value = ByteSegments.O(value, lastQuote + 1);
+              charset = ByteSegments.Slice(value, 0, firstQuote);
+              value = ByteSegments.Slice(value, lastQuote + 1);
           }
-          if (ByteSegments.Jr(value))
+          if (ByteSegments.IsEmpty(value))
               return value;
-          byte[] bytes = ByteSegments.Mn(value, ((ClientContext)this).a.wr());
+          byte[] bytes = ByteSegments.Encode(value, ((ClientContext)this).a.wr());
           ByteBuffer decoded = new ByteBuffer();
           for (int i = 0; i < bytes.Length; i++)
           {
               byte current = bytes[i];
               if (current == '%' && i + 2 < bytes.Length)
               {
-                  decoded.C((byte)(ByteSegments.Je(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
+                  decoded.AppendByte((byte)(ByteSegments.ParseHex(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
                   i += 2;
               }
               else
               {
-                  decoded.C(current);
+                  decoded.AppendByte(current);
               }
           }
-          return ByteSegments.MM(decoded.m(), charset);
+          return ByteSegments.Decode(decoded.ToArray(), charset);
       }
 
       private void processFetchResponse()
@@ -1286,10 +1286,10 @@ namespace App.Exceptions
               return;
 
           TokenReader st = new TokenReader(V);
-          st.W();
-          string messageNumber = st.W();
-          st.W();
-          TokenReader items = new TokenReader(st.N(false), true);
+          st.Next();
+          string messageNumber = st.Next();
+          st.Next();
+          TokenReader items = new TokenReader(st.Next(false), true);
           if (fcurrentAction == 50)
           {
               this.processPartMimeHeaders(items);
@@ -1305,20 +1305,20 @@ namespace App.Exceptions
       private void processPartMimeHeaders(TokenReader items)
       {
           string name;
-          while ((name = items.W()).Length > 0)
+          while ((name = items.Next()).Length > 0)
           {
-              string value = items.N(false);
-              if (ffetchPartsEnabled && ByteSegments.Z(name, "BODY[" + fpartId + ".MIME]"))
+              string value = items.Next(false);
+              if (ffetchPartsEnabled && ByteSegments.EqualsIgnoreCase(name, "BODY[" + fpartId + ".MIME]"))
               {
                   HeaderBlock headers = new HeaderBlock(value);
                   for (int i = 0; i < headers.Count(); i++)
                   {
                       string headerName = headers.GetName(i);
-                      if (ByteSegments.Z(headerName, "Content-Transfer-Encoding"))
+                      if (ByteSegments.EqualsIgnoreCase(headerName, "Content-Transfer-Encoding"))
                       {
                           fpartTransferEncoding = headers.GetValue(i);
                       }
-                      else if (ByteSegments.Z(headerName, "Content-Type"))
+                      else if (ByteSegments.EqualsIgnoreCase(headerName, "Content-Type"))
                       {
                           ObjectList parameters = ContentParameter.ParseParameters(headers.GetValue(i));
                           for (int j = 0; j < parameters.Size(); j++)
@@ -1337,16 +1337,16 @@ namespace App.Exceptions
       {
           fheaders.Clear();
           TokenReader st = new TokenReader(V);
-          st.W();
-          st.W();
-          st.W();
-          TokenReader items = new TokenReader(st.N(false), true);
+          st.Next();
+          st.Next();
+          st.Next();
+          TokenReader items = new TokenReader(st.Next(false), true);
           string name;
-          while ((name = items.W()).Length > 0)
+          while ((name = items.Next()).Length > 0)
           {
               if (name.StartsWith("BODY"))
               {
-                  string value = items.N(false);
+                  string value = items.Next(false);
                   fmimePartHeaders = value.Trim();
                   parseHeaderLines(fmimePartHeaders);
                   return;
@@ -1378,26 +1378,26 @@ namespace App.Exceptions
           faddresses = new ObjectList();
 
           string name;
-          while ((name = items.W()).Length > 0)
+          while ((name = items.Next()).Length > 0)
           {
-              string value = items.N(false);
-              if (ByteSegments.Z(name, "UID"))
+              string value = items.Next(false);
+              if (ByteSegments.EqualsIgnoreCase(name, "UID"))
                   fuid = value;
-              else if (ByteSegments.Z(name, "FLAGS"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "FLAGS"))
                   fflags = convertNil(value);
-              else if (ByteSegments.Z(name, "INTERNALDATE"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "INTERNALDATE"))
                   finternalDate = convertNil(value);
-              else if (ByteSegments.Z(name, "RFC822.SIZE"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "RFC822.SIZE"))
                   fsize = fsizeLong = ParseLongOrZero(value);
-              else if (ByteSegments.Z(name, "ENVELOPE"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "ENVELOPE"))
                   this.parseEnvelope(value);
-              else if (ByteSegments.Z(name, "BODY") || ByteSegments.Z(name, "BODYSTRUCTURE"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "BODY") || ByteSegments.EqualsIgnoreCase(name, "BODYSTRUCTURE"))
                   this.parseBodyStructure(value);
-              else if (ByteSegments.Z(name, "X-GM-THRID"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "X-GM-THRID"))
                   fgmailThreadId = convertNil(value);
-              else if (ByteSegments.Z(name, "X-GM-MSGID"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "X-GM-MSGID"))
                   fgmailMessageId = convertNil(value);
-              else if (ByteSegments.Z(name, "X-GM-LABELS"))
+              else if (ByteSegments.EqualsIgnoreCase(name, "X-GM-LABELS"))
                   fgmailLabels = decodeMailbox(convertNil(value));
           }
           this.OnMessageInfo(fuid, fsubject, fdate, ffrom, fflags, fsize, fgmailMessageId, fgmailThreadId, fgmailLabels);
@@ -1410,15 +1410,15 @@ namespace App.Exceptions
 
           fheaders.Clear();
           TokenReader st = new TokenReader(V);
-          st.W();
-          st.W();
-          st.W();
-          st = new TokenReader(st.N(false), true);
+          st.Next();
+          st.Next();
+          st.Next();
+          st = new TokenReader(st.Next(false), true);
 
           string name;
-          while ((name = st.W().ToUpper()).Length > 0)
+          while ((name = st.Next().ToUpper()).Length > 0)
           {
-              string value = st.N(false);
+              string value = st.Next(false);
               if (name.Equals("UID"))
               {
                   fuid = value;
@@ -1435,18 +1435,18 @@ namespace App.Exceptions
           int sofarCount = 0;
           if (fincludeHeaders && u())
           {
-              oi[1].f = headerText.Length + 4;
+              oi[1].total = headerText.Length + 4;
               OnStartTransfer(1);
           }
           string unfolded = HeaderBlock.Unfold(headerText);
-          string[] lines = ByteSegments.d(unfolded, "\r\n");
+          string[] lines = ByteSegments.Split(unfolded, "\r\n");
 
           for (int j = 0; j < lines.Length; j++)
           {
               if (fincludeHeaders && u())
               {
                   try {
-                     b(ByteSegments.Mn(lines[j], ((ClientContext)this).a.wr()), ClientContext.hy);
+                     b(ByteSegments.Encode(lines[j], ((ClientContext)this).a.wr()), ClientContext.hy);
                   } catch (EngineException ge) {
                      ((ClientContext)this).ReportException((Exception)ge);
                      this.C(ge);
@@ -1465,12 +1465,12 @@ namespace App.Exceptions
 
                   if (colpos > 0)
                   {
-                      field = ByteSegments.B(line, 0, colpos);
-                      line = ByteSegments.O(line, colpos + 1);
+                      field = ByteSegments.Slice(line, 0, colpos);
+                      line = ByteSegments.Slice(line, colpos + 1);
                   }
                   else if ((colpos == 0) && (fignoreEmptyHeaderFields))
                   {
-                      field = ByteSegments.O(line, colpos + 1).Trim();
+                      field = ByteSegments.Slice(line, colpos + 1).Trim();
                       line = "";
                   }
               }
@@ -1496,7 +1496,7 @@ namespace App.Exceptions
       {
           if (encoding == 1)
           {
-              return ByteSegments.A(line);
+              return ByteSegments.FromBase64(line);
           }
           else
           {
@@ -1532,17 +1532,17 @@ namespace App.Exceptions
 
           if ((encoding != null) && (encoding.Length > 0))
           {
-              if (ByteSegments.Z(encoding, "quoted-printable"))
+              if (ByteSegments.EqualsIgnoreCase(encoding, "quoted-printable"))
               {
                   data = getDecodedData(2, line);
                   crlf = !line.EndsWith("=");
               }
-              else if (ByteSegments.Z(encoding, "base64"))
+              else if (ByteSegments.EqualsIgnoreCase(encoding, "base64"))
               {
                   data = getDecodedData(1, line);
                   crlf = false;
               }
-              else if (!(ByteSegments.Z(encoding, "7bit") || ByteSegments.Z(encoding, "8bit") || ByteSegments.Z(encoding, "binary")))
+              else if (!(ByteSegments.EqualsIgnoreCase(encoding, "7bit") || ByteSegments.EqualsIgnoreCase(encoding, "8bit") || ByteSegments.EqualsIgnoreCase(encoding, "binary")))
               {
                   FireError(317, "Unknown content encoding \"" + encoding + "\".");
               }
@@ -1562,8 +1562,8 @@ namespace App.Exceptions
       if (crlf)
       {
           byte[] bytes = new byte[data.Length + 2];
-          ArrayCopier.F(data, 0, bytes, 0, data.Length);
-          ArrayCopier.F(ClientContext.hy, 0, bytes, data.Length, 2);
+          ArrayCopier.Copy(data, 0, bytes, 0, data.Length);
+          ArrayCopier.Copy(ClientContext.hy, 0, bytes, data.Length, 2);
           data = bytes;
           line += "\r\n";
       }
@@ -1580,7 +1580,7 @@ namespace App.Exceptions
       //else accumulate data in memory
       else
       {
-         fmessageData.H(data);
+         fmessageData.Append(data);
       }
 
       OnTransfer(1, messageSofarCount, line);
@@ -1597,7 +1597,7 @@ namespace App.Exceptions
          //Check to see if we have a literal to retrieve
          if (V.EndsWith("}"))
          {
-            literalLength = int.Parse(ByteSegments.B(V, V.LastIndexOf("{") + 1, V.Length - 1));
+            literalLength = int.Parse(ByteSegments.Slice(V, V.LastIndexOf("{") + 1, V.Length - 1));
          }
          else
          {
@@ -1618,10 +1618,10 @@ namespace App.Exceptions
             }
 
             TokenReader x = new TokenReader(V);
-            string rest = x.j();
+            string rest = x.LastToken();
             if (depth == 0)
             {
-               if (ByteSegments.Jr(rest))
+               if (ByteSegments.IsEmpty(rest))
                   return;
                int position = V.LastIndexOf(rest);
                if (position > 0 && V[position - 1] == '"')
@@ -1645,7 +1645,7 @@ namespace App.Exceptions
                this.C(gke);
             }
          }
-         oi[1].f = literalLength;
+         oi[1].total = literalLength;
          OnStartTransfer(1);
          
          if (literalLength < 0)
@@ -1660,7 +1660,7 @@ namespace App.Exceptions
 
                if (messageSofarCount + V.Length > literalLength)
                {
-                  V = ByteSegments.B(V, 0, literalLength - messageSofarCount);
+                  V = ByteSegments.Slice(V, 0, literalLength - messageSofarCount);
                }
 
                messageSofarCount += (V.Length + 2);
@@ -1690,16 +1690,16 @@ namespace App.Exceptions
 
         TokenReader s = new TokenReader(V);
 
-        s.W();
-        s.W();
-        string mailbox = decodeMailbox(s.W());
+        s.Next();
+        s.Next();
+        string mailbox = decodeMailbox(s.Next());
         string identifier = "";
         string rights = "";
 
-        while (s.E())
+        while (s.HasMore())
         {
-            identifier = s.W();
-            rights = s.W();
+            identifier = s.Next();
+            rights = s.Next();
             OnMailboxAcl(mailbox, identifier, rights);
         }
     }
@@ -1719,7 +1719,7 @@ namespace App.Exceptions
     private void sendIMAPCommand(string command, string arg1, string arg2, string literal)
     {
         TextBuffer sb = new TextBuffer();
-        string tag = ByteSegments.JU(ftagCounter = ftagCounter + 1);
+        string tag = ByteSegments.IntToString(ftagCounter = ftagCounter + 1);
         sb.Append(tag).Append(' ');
         sb.Append(command);
         if (arg1 != null)
@@ -1753,7 +1753,7 @@ namespace App.Exceptions
                     if (fcurrentAction == 9)
                         fsearchResponse = V;
                     else
-                        SetMessageSet(V.StartsWith("* SORT ") ? ByteSegments.O(V, 7).Replace(' ', ',') : "");
+                        SetMessageSet(V.StartsWith("* SORT ") ? ByteSegments.Slice(V, 7).Replace(' ', ',') : "");
                 }
                 else
                 {
@@ -1863,7 +1863,7 @@ namespace App.Exceptions
 
         string option = ffetchOption;
         if (option.EndsWith(")"))
-            option = ByteSegments.B(option, 0, option.Length - 1);
+            option = ByteSegments.Slice(option, 0, option.Length - 1);
         option += " UID)";
 
         return option;
@@ -1990,20 +1990,20 @@ namespace App.Exceptions
                     {
                         case 0:
                             //login
-                            sendIMAPCommand("LOGIN", TokenReader.K(fuser, true), TokenReader.K(fpassword, false));
+                            sendIMAPCommand("LOGIN", TokenReader.ToAString(fuser, true), TokenReader.ToAString(fpassword, false));
                             break;
                         case 1:
                             //cram md5
                             sendIMAPCommand("AUTHENTICATE CRAM-MD5");
-                            string cramMd5Challenge = ByteSegments.O(V, V.IndexOf(" ") + 1);
-                            string cramMd5Response = ByteSegments.Js(Q(ByteSegments.JP(cramMd5Challenge), fuser, fpassword));
+                            string cramMd5Challenge = ByteSegments.Slice(V, V.IndexOf(" ") + 1);
+                            string cramMd5Response = ByteSegments.Latin1String(Q(ByteSegments.Latin1Bytes(cramMd5Challenge), fuser, fpassword));
                             sendLine(cramMd5Response, true);
                             break;
                         case 2:
                             //NTLM
                             sendIMAPCommand("AUTHENTICATE NTLM");
                             sendLine(this.M("NTLM", fuser, fpassword, Lw(), ""), false);
-                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ByteSegments.O(V, V.IndexOf(" "))), true);
+                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ByteSegments.Slice(V, V.IndexOf(" "))), true);
                             break;
                         case 3:
                         case 4:
@@ -2021,9 +2021,9 @@ namespace App.Exceptions
 
                             if (V.StartsWith("+ "))
                             {
-                                string credsRetVal = ByteSegments.O(V, 2);
+                                string credsRetVal = ByteSegments.Slice(V, 2);
                                 credsRetVal = credsRetVal.Trim();
-                                credsRetVal = ByteSegments.Js(ByteSegments.A(credsRetVal));
+                                credsRetVal = ByteSegments.Latin1String(ByteSegments.FromBase64(credsRetVal));
 
                                 sendLine("\r\n", false); //final response
 
@@ -2038,7 +2038,7 @@ namespace App.Exceptions
                             daa.SetUri("imap/" + GetLocalUserName());
 
                             sendIMAPCommand("AUTHENTICATE DIGEST-MD5");
-                            daa.ParseChallenge(ByteSegments.O(V, V.IndexOf(" ") + 1));
+                            daa.ParseChallenge(ByteSegments.Slice(V, V.IndexOf(" ") + 1));
 
                             string digestCredential = daa.BuildCredential(fuser, fpassword, fauthorizationIdentity);
                             sendLine(digestCredential.Replace("\r\n", ""), false);
@@ -2055,7 +2055,7 @@ namespace App.Exceptions
                                 service = "IMAP4/" + Lw();
 
                             sendLine(this.M("Kerberos", fuser, fpassword, service, ""), false);
-                            sendLine(L(ByteSegments.O(V, V.IndexOf(" ") + 1), fuser), true);
+                            sendLine(L(ByteSegments.Slice(V, V.IndexOf(" ") + 1), fuser), true);
                             break;
                     }
                     break;
@@ -2134,9 +2134,9 @@ namespace App.Exceptions
                         fheaders.Clear();
                         faddresses.Clear();
                         splitVals = new TokenReader(fsearchResponse);
-                        splitVals.W();
-                        splitVals.W();
-                        while ((uid = splitVals.W()).Length > 0)
+                        splitVals.Next();
+                        splitVals.Next();
+                        while ((uid = splitVals.Next()).Length > 0)
                         {
                             fuid = uid;
                             this.OnMessageInfo(fuid, "", "", "", "", 0, "", "", "");
@@ -2146,12 +2146,12 @@ namespace App.Exceptions
                     else
                     {
                         splitVals = new TokenReader(fsearchResponse);
-                        splitVals.W();
-                        splitVals.W();
+                        splitVals.Next();
+                        splitVals.Next();
                         fresponseMode = 29;
 
                         string fetchCommand = (fuseUid || falwaysReturnUids) ? "UID FETCH" : "FETCH";
-                        while ((uid = splitVals.W()).Length > 0)
+                        while ((uid = splitVals.Next()).Length > 0)
                         {
                             sendIMAPCommand(fetchCommand, uid, ffetchOption);
                         }
@@ -2413,7 +2413,7 @@ namespace App.Exceptions
 
     private string quoteMailbox(string astring)
     {
-        astring = TokenReader.K(astring, true);
+        astring = TokenReader.ToAString(astring, true);
 
         if (futf7MailboxNames)
         {
@@ -2506,14 +2506,14 @@ namespace App.Exceptions
 
     public void AppendMessageBytes(byte[] data, bool reset)
     {
-        fmessageData.T(data);
+        fmessageData.SetBytes(data);
         if (reset)
             fmessageCharset = "";
     }
 
     public byte[] GetMessageBytes()
     {
-        return fmessageData.m();
+        return fmessageData.ToArray();
     }
 
     public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string extra)
@@ -2616,12 +2616,12 @@ namespace App.Exceptions
       public virtual void OnTransfer(int dir, int count, string str)
       {
             if (fsink != null)
-                fsink.FireTransfer(dir, count, oi[dir].g(count), str);
+                fsink.FireTransfer(dir, count, oi[dir].Percent(count), str);
       }
 
       private string convertNil(string val)
       {
-         if ((val == null) || (ByteSegments.Z(val, "NIL")))
+         if ((val == null) || (ByteSegments.EqualsIgnoreCase(val, "NIL")))
             return "";
          else
             return val;

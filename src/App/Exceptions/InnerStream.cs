@@ -2,7 +2,7 @@ using System;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   Passes a MIME entity through and hashes what was read; Q() is the digest so far.
+	///   Passes a MIME entity through and hashes what was read; GetDigest() is the digest so far.
 	/// </summary>
 	internal sealed class InnerStream : MessageStreamAdapter {
 		private MessageStreamAdapter source;
@@ -28,11 +28,11 @@ namespace App.Exceptions {
 			return source.Available();
 		}
 
-		public override void wx() {
-			source.wx();
+		public override void Close() {
+			source.Close();
 		}
 
-		public byte[] Q() {
+		public byte[] GetDigest() {
 			return hash.GetHash();
 		}
 	}

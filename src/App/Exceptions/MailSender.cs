@@ -70,108 +70,108 @@ namespace App.Exceptions
     }
     
     protected internal override string ReadSetting(CommandArgs args) {
-      if (args.b("KeepQueue")) {
-        if (args.i()) {
+      if (args.NameIs("KeepQueue")) {
+        if (args.IsQuery()) {
           return "" + keepQueue;
         }
         else {
-          keepQueue = args.H();
+          keepQueue = args.GetBool();
         }
       }
-      else if (args.b("MaxHeaderLength")) {
-        if (args.i()) {
+      else if (args.NameIs("MaxHeaderLength")) {
+        if (args.IsQuery()) {
           return "" + GetMaxHeaderLength();
         }
         else {
-          SetMaxHeaderLength(args.j());
+          SetMaxHeaderLength(args.GetInt());
         }
       }
-      else if (args.b("AllowEmptyTo")) {
-        if (args.i()) {
+      else if (args.NameIs("AllowEmptyTo")) {
+        if (args.IsQuery()) {
           return "" + GetAllowEmptyTo();
         }
         else {
-          SetAllowEmptyTo(args.H());
+          SetAllowEmptyTo(args.GetBool());
         }
       }
-      else if (args.b("Hello")) {
-        if (args.i()) {
+      else if (args.NameIs("Hello")) {
+        if (args.IsQuery()) {
           return "" + GetHelloName();
         }
         else {
-          SetHelloName(args.N());
+          SetHelloName(args.GetValue());
         }
       }
-      else if (args.b("StopOnBccErrors")) {
-        if (args.i()) {
+      else if (args.NameIs("StopOnBccErrors")) {
+        if (args.IsQuery()) {
           return "" + stopOnBccErrors;
         }
         else {
-          stopOnBccErrors = args.H();
+          stopOnBccErrors = args.GetBool();
         }
       }
-      else if (args.b("StopOnToErrors")) {
-        if (args.i()) {
+      else if (args.NameIs("StopOnToErrors")) {
+        if (args.IsQuery()) {
           return "" + stopOnToErrors;
         }
         else {
-          stopOnToErrors = args.H();
+          stopOnToErrors = args.GetBool();
         }
       }
-      else if (args.b("StopOnCcErrors")) {
-        if (args.i()) {
+      else if (args.NameIs("StopOnCcErrors")) {
+        if (args.IsQuery()) {
           return "" + stopOnCcErrors;
         }
         else {
-          stopOnCcErrors = args.H();
+          stopOnCcErrors = args.GetBool();
         }
       }
-      else if (args.b("OtherHeaders")) {
-        if (args.i()) {
+      else if (args.NameIs("OtherHeaders")) {
+        if (args.IsQuery()) {
           return GetOtherHeaders();
         }
         else {
-          SetOtherHeaders(args.C());
+          SetOtherHeaders(args.GetRawValue());
         }
       }
-      else if (args.b("ReturnPath")) {
-        if (args.i()) {
+      else if (args.NameIs("ReturnPath")) {
+        if (args.IsQuery()) {
           return GetReturnPath();
         }
         else {
-          SetReturnPath(args.C());
+          SetReturnPath(args.GetRawValue());
         }
       }
-      else if (args.b("FoldHeaders")) {
-        if (args.i()) {
+      else if (args.NameIs("FoldHeaders")) {
+        if (args.IsQuery()) {
           return "" + foldHeaders;
         }
         else {
-          foldHeaders = args.H();
+          foldHeaders = args.GetBool();
         }
       }
-      else if (args.b("AuthorizationIdentity")) {
-        if (args.i()) {
+      else if (args.NameIs("AuthorizationIdentity")) {
+        if (args.IsQuery()) {
           return "" + authorizationIdentity;
         }
         else {
-          authorizationIdentity = args.N();
+          authorizationIdentity = args.GetValue();
         }
       }
-      else if (args.b("MessageIdAlgorithm")) {
-        if (args.i()) {
+      else if (args.NameIs("MessageIdAlgorithm")) {
+        if (args.IsQuery()) {
           return messageIdAlgorithm;
         }
         else {
-          messageIdAlgorithm = args.N();
+          messageIdAlgorithm = args.GetValue();
         }
       }
-      else if (args.b("SendRSET")) {
-        if (args.i()) {
+      else if (args.NameIs("SendRSET")) {
+        if (args.IsQuery()) {
           return "" + sendReset;
         }
         else {
-          sendReset = args.H();
+          sendReset = args.GetBool();
         }
       }
       else {
@@ -232,7 +232,7 @@ namespace App.Exceptions
         queueDir = queueDir + FileReference.GetDirectorySeparator();
       }
       string filePath = queueDir + fileName;
-      string baseName = ByteSegments.B(filePath, 0, filePath.LastIndexOf("."));
+      string baseName = ByteSegments.Slice(filePath, 0, filePath.LastIndexOf("."));
       bool sent = false;
       
       try {
@@ -298,11 +298,11 @@ namespace App.Exceptions
         CloseSpoolFile();
       }
       
-      string baseName = ByteSegments.B(path, 0, path.LastIndexOf("."));
+      string baseName = ByteSegments.Slice(path, 0, path.LastIndexOf("."));
       
       int i = 0;
       while (!file.MoveTo(new FileReference(baseName + ".queued")) && i < 10000) {
-        baseName = ByteSegments.B(path, 0, path.LastIndexOf(".")) + "_" + (i++).ToString();
+        baseName = ByteSegments.Slice(path, 0, path.LastIndexOf(".")) + "_" + (i++).ToString();
       }
       return file.GetPath();
     }
@@ -365,7 +365,7 @@ namespace App.Exceptions
       if (command != null) LogTrail(0, command);
       if (stream != null) {
         try {
-          stream.wP(ByteSegments.JP(command + "\r\n"));
+          stream.Write(ByteSegments.Latin1Bytes(command + "\r\n"));
         }
         catch (System.IO.IOException ex) { throw new EngineException(304, ex.Message); }
       }
@@ -382,7 +382,7 @@ namespace App.Exceptions
               case '2':
                 if (length > 3) {
                   if (currentAction == 5) {
-                    HandleExpand(ByteSegments.O(V, 4));
+                    HandleExpand(ByteSegments.Slice(V, 4));
                   }
                   if (V[3] == '-') {
                     break;
@@ -419,7 +419,7 @@ namespace App.Exceptions
         end = start + 256;
       }
       
-      return ByteSegments.B(address, start, end);
+      return ByteSegments.Slice(address, start, end);
     }
 
     private ObjectList ParseHeaderList(string text)
@@ -500,7 +500,7 @@ namespace App.Exceptions
         string id = "";
         if (messageId.Equals("*")) {
           if (generate) {
-            generatedMessageId = "<" + MessageIdGenerator.b(MessageIdGenerator.i(this, ByteSegments.Z("md5", messageIdAlgorithm) ? 6 : 7), fromAddress) + ">";
+            generatedMessageId = "<" + MessageIdGenerator.b(MessageIdGenerator.i(this, ByteSegments.EqualsIgnoreCase("md5", messageIdAlgorithm) ? 6 : 7), fromAddress) + ">";
           }
           if (generatedMessageId.Length > 0) {
             id = generatedMessageId;
@@ -614,11 +614,11 @@ namespace App.Exceptions
       long attachedLength = base.y();
       long total = attachedLength + body.Length;
       if (total != 0) {
-        oi[0].f = total;
+        oi[0].total = total;
         base.h = 0;
         OnStartTransfer(0);
-        ByteBuffer buffer = new ByteBuffer().T(body);
-        f(BufferHelper.A(buffer).m(), 2, spoolStream);
+        ByteBuffer buffer = new ByteBuffer().SetBytes(body);
+        f(BufferHelper.NormalizeLineBreaks(buffer).ToArray(), 2, spoolStream);
         if (attachedLength != 0) C(M, 2, 1, false, spoolStream);
         OnEndTransfer(0);
       }
@@ -668,7 +668,7 @@ namespace App.Exceptions
       if (!base.Ly()) {
         string hello = helloName;
         if (helloName.Length == 0) {
-          hello = ThreadWaiter.m();
+          hello = ThreadWaiter.GetHostName();
         }
         LogTrail(2, "Connecting to mail server.");
         
@@ -710,32 +710,32 @@ namespace App.Exceptions
             case 0: {
               if ((userName.Length > 0 && password.Length > 0)) {
                 SendCommand("AUTH LOGIN");
-                encoder.A(ByteSegments.JP(userName));
+                encoder.A(ByteSegments.Latin1Bytes(userName));
                 encoder.i(2);
-                SendCommand(ByteSegments.Js(encoder.E()));
-                encoder.A(ByteSegments.JP(password));
+                SendCommand(ByteSegments.Latin1String(encoder.E()));
+                encoder.A(ByteSegments.Latin1Bytes(password));
                 encoder.i(2);
-                SendCommand(ByteSegments.Js(encoder.E()));
+                SendCommand(ByteSegments.Latin1String(encoder.E()));
               }
               break;
             }
             case 1: {
               SendCommand("AUTH CRAM-MD5");
-              string challenge = ByteSegments.O(V, V.IndexOf(" ") + 1);
-              string response = ByteSegments.Js(Q(ByteSegments.JP(challenge), userName, password));
+              string challenge = ByteSegments.Slice(V, V.IndexOf(" ") + 1);
+              string response = ByteSegments.Latin1String(Q(ByteSegments.Latin1Bytes(challenge), userName, password));
               SendCommand(response);
               break;
             }
             case 2: {
               SendCommand("AUTH NTLM " + M("NTLM", userName, password, base.Lw(), ""));
-              SendCommand(M("NTLM", userName, password, base.Lw(), ByteSegments.O(V, V.IndexOf(" "))));
+              SendCommand(M("NTLM", userName, password, base.Lw(), ByteSegments.Slice(V, V.IndexOf(" "))));
               break;
             }
             case 6: {
               string servicePrincipal = ((ISslSettings) this).g();
               if ((servicePrincipal == null || servicePrincipal.Length == 0)) servicePrincipal = "SMTP/" + base.Lw();
               SendCommand("AUTH GSSAPI " + M("Kerberos", userName, password, servicePrincipal, ""));
-              SendCommand(L(ByteSegments.O(V, V.IndexOf(" ") + 1), userName));
+              SendCommand(L(ByteSegments.Slice(V, V.IndexOf(" ") + 1), userName));
               break;
             }
             case 7: {
@@ -743,9 +743,9 @@ namespace App.Exceptions
               bearer.SetVariant(1);
               SendCommand("AUTH XOAUTH2 " + bearer.BuildCredential(userName, password, authorizationIdentity));
               if (V.StartsWith("334 ")) {
-                string details = ByteSegments.O(V, 4);
+                string details = ByteSegments.Slice(V, 4);
                 details = details.Trim();
-                details = ByteSegments.Js(ByteSegments.A(details));
+                details = ByteSegments.Latin1String(ByteSegments.FromBase64(details));
                 SendRawLine("");
                 throw new EngineException(161, "SMTP protocol error.  Invalid SASL XOAUTH2 credentials. " + details + ".");
               }
@@ -956,7 +956,7 @@ namespace App.Exceptions
     }
     public void SetReturnPath(string value)
     {
-      returnPath = ByteSegments.v(value);
+      returnPath = ByteSegments.EmptyIfNull(value);
     }
     public string GetReplyTo()
     {
@@ -1022,10 +1022,10 @@ namespace App.Exceptions
     {
       if (messageBytes != null) {
         try {
-          return ByteSegments.MM(messageBytes, a.wo());
+          return ByteSegments.Decode(messageBytes, a.wo());
         }
         catch (EngineException) {
-          return ByteSegments.Js(messageBytes);
+          return ByteSegments.Latin1String(messageBytes);
         }
       }
       else {
@@ -1090,7 +1090,7 @@ namespace App.Exceptions
       lock (im) {
         if (spoolStream != null) {
           try {
-            spoolStream.wx();
+            spoolStream.Close();
           }
           catch (System.IO.IOException) { }
           finally {
@@ -1122,7 +1122,7 @@ namespace App.Exceptions
     }
     public void SetReturnReceiptTo(string value)
     {
-      returnReceiptTo = ByteSegments.v(value);
+      returnReceiptTo = ByteSegments.EmptyIfNull(value);
     }
     public int GetImportance()
     {
@@ -1151,7 +1151,7 @@ namespace App.Exceptions
         while (end > start && value[end - 1] == '>') {
           end--;
         }
-        value = ByteSegments.B(value, start, end);
+        value = ByteSegments.Slice(value, start, end);
         value = "<" + MessageIdGenerator.b(value, fromAddress) + ">";
       }
       
@@ -1163,7 +1163,7 @@ namespace App.Exceptions
     }
     public void SetDispositionNotificationTo(string value)
     {
-      dispositionNotificationTo = ByteSegments.v(value);
+      dispositionNotificationTo = ByteSegments.EmptyIfNull(value);
     }
     
     // -- Event Handlers --
@@ -1195,7 +1195,7 @@ namespace App.Exceptions
     }
     public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
     {
-      if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred));
+      if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
     }
     public override void OnEndTransfer(int direction)
     {
@@ -1214,9 +1214,9 @@ namespace App.Exceptions
       if (eventSink != null) eventSink.FireExpand(address);
     }
 
-    protected internal static byte[] greetingCodeBytes = ByteSegments.JP("220");
-    protected internal static byte[] okCodeBytes = ByteSegments.JP("250");
-    protected internal static byte[] emptyBytes = ByteSegments.JP("");
+    protected internal static byte[] greetingCodeBytes = ByteSegments.Latin1Bytes("220");
+    protected internal static byte[] okCodeBytes = ByteSegments.Latin1Bytes("250");
+    protected internal static byte[] emptyBytes = ByteSegments.Latin1Bytes("");
 
   } // MailSender
 } // App.Exceptions

@@ -9,8 +9,8 @@ namespace App.Exceptions {
 		internal MemoryOutputStream() : base(new MemoryStream()) {
 		}
 
-		public byte[] y() {
-			return ((MemoryStream)c).ToArray();
+		public byte[] ToArray() {
+			return ((MemoryStream)stream).ToArray();
 		}
 	}
 }

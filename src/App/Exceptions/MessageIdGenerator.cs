@@ -10,15 +10,15 @@ namespace App.Exceptions {
 		/// </summary>
 		public static string i(object seed, int hashFormat) {
 			string text = seed + "." + DateTime.Now.Ticks + "." + Interlocked.Increment(ref counter) + "." + Environment.MachineName;
-			return ByteSegments.x(8, ByteSegments.x(hashFormat, text));
+			return ByteSegments.EncodeText(8, ByteSegments.EncodeText(hashFormat, text));
 		}
 
 		public static string b(string idLeft, string fromAddress) {
 			if (idLeft.IndexOf('@') >= 0) return idLeft;
-			string domain = ByteSegments.v(fromAddress);
+			string domain = ByteSegments.EmptyIfNull(fromAddress);
 			int at = domain.LastIndexOf('@');
 			domain = (at >= 0) ? domain.Substring(at + 1).Trim().TrimEnd('>') : "";
-			if (domain.Length == 0) domain = ThreadWaiter.m();
+			if (domain.Length == 0) domain = ThreadWaiter.GetHostName();
 			return idLeft + "@" + domain;
 		}
 	}

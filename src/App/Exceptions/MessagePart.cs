@@ -85,7 +85,7 @@ namespace App.Exceptions
 		}
 
 		private static void AddExtension(string extension, string mimeType, int encodingIndex) {
-			ThreadWaiter.N(extensionTypes, extension, new string[] { mimeType, encodingNames[encodingIndex] });
+			ThreadWaiter.Put(extensionTypes, extension, new string[] { mimeType, encodingNames[encodingIndex] });
 		}
 
 		public MimePart(string path) {
@@ -144,8 +144,8 @@ namespace App.Exceptions
 		public void SetDisposition(string value) {
 			int separator = value.IndexOf(";");
 			if (separator > 0) {
-				DispositionType = ByteSegments.B(value, 0, separator);
-				ParseDisposition(ByteSegments.O(value, separator + 1));
+				DispositionType = ByteSegments.Slice(value, 0, separator);
+				ParseDisposition(ByteSegments.Slice(value, separator + 1));
 			}
 			else {
 				DispositionType = value;
@@ -191,7 +191,7 @@ namespace App.Exceptions
 		public static string SanitizeFileName(string fileName) {
 			TextBuffer buffer = new TextBuffer(fileName);
 			for (int index = 0; index < buffer.GetLength(); index++) {
-				char ch = buffer.X(index);
+				char ch = buffer.CharAt(index);
 				bool replace = false;
 				bool check = ch < '\0' || ch > '\u001f';
 				if (!check) {
@@ -209,7 +209,7 @@ namespace App.Exceptions
 				}
 				check = !replace;
 				if (!check) {
-					buffer.X(index, '_');
+					buffer.SetCharAt(index, '_');
 				}
 			}
 			return buffer.GetText();
@@ -230,8 +230,8 @@ namespace App.Exceptions
 		public void SetContentType(string value) {
 			int separator = value.IndexOf(";");
 			if (separator > 0) {
-				MimeType = ByteSegments.B(value, 0, separator);
-				ParseContentType(ByteSegments.O(value, separator + 1));
+				MimeType = ByteSegments.Slice(value, 0, separator);
+				ParseContentType(ByteSegments.Slice(value, separator + 1));
 			}
 			else {
 				MimeType = value;
@@ -288,7 +288,7 @@ namespace App.Exceptions
 			TransferEncoding = value;
 			EncodingIndex = -1;
 			for (int index = 0; index < encodingNames.Length; index++) {
-				bool other = !ByteSegments.Z(encodingNames[index], value);
+				bool other = !ByteSegments.EqualsIgnoreCase(encodingNames[index], value);
 				if (!other) {
 					EncodingIndex = index;
 					break;
@@ -310,8 +310,8 @@ namespace App.Exceptions
 			bool skip = MimeType.Length != 0 || !(dot > -1);
 			if (!skip) {
 				try {
-					string extension = ByteSegments.O(fileName, dot + 1).ToLower();
-					string[] entry = (string[])ThreadWaiter.L(extensionTypes, extension);
+					string extension = ByteSegments.Slice(fileName, dot + 1).ToLower();
+					string[] entry = (string[])ThreadWaiter.Get(extensionTypes, extension);
 					if (entry != null) {
 						SetContentType(entry[0]);
 						SetEncodingName(entry[1]);
@@ -452,7 +452,7 @@ namespace App.Exceptions
 		}
 
 		public void SetContentSegment(byte[] buffer, int offset, int count) {
-			SetContentBytes(ByteSegments.Q(buffer, offset, count));
+			SetContentBytes(ByteSegments.SubArray(buffer, offset, count));
 		}
 
 		public void SetContentBytes(byte[] content) {
@@ -499,7 +499,7 @@ namespace App.Exceptions
 			if (!loaded) {
 				engine.H(this, pathOnly);
 				IsLoaded = true;
-				loaded = !ByteSegments.Jr(Charset);
+				loaded = !ByteSegments.IsEmpty(Charset);
 				if (!loaded) {
 					Charset = ((ClientContext)engine).GetCharset();
 				}
@@ -559,9 +559,9 @@ namespace App.Exceptions
 		public void SaveTo(MessageStreamAdapter destination) {
 			Destination = destination;
 			try {
-				destination.wP(GetContentBytes());
+				destination.Write(GetContentBytes());
 			} catch (IOException ex) {
-				throw new EngineException(304, "Cannot write to file: " + EngineException.Q(ex));
+				throw new EngineException(304, "Cannot write to file: " + EngineException.MessageOf(ex));
 			}
 		}
 
@@ -657,12 +657,12 @@ namespace App.Exceptions
 		}
 
 		public override string GetContentText() {
-			bool useCharset = !ByteSegments.Jr(Charset) || !IsMarked();
+			bool useCharset = !ByteSegments.IsEmpty(Charset) || !IsMarked();
 			if (!useCharset) {
 				byte[] content = GetContentBytes();
 				useCharset = (content == null || !(content.Length > 0));
 				if (!useCharset) {
-					return ByteSegments.T(content);
+					return ByteSegments.DetectCharset(content);
 				}
 			}
 			return Charset;

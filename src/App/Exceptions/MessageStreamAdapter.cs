@@ -6,17 +6,17 @@ namespace App.Exceptions {
 	///   A Java-style input/output stream over a .NET Stream; it converts to and from System.IO.Stream.
 	/// </summary>
 	internal abstract class MessageStreamAdapter {
-		protected internal Stream c;
+		protected internal Stream stream;
 
 		protected MessageStreamAdapter() {
 		}
 
 		protected MessageStreamAdapter(Stream stream) {
-			c = stream;
+			this.stream = stream;
 		}
 
 		public virtual int ReadByte() {
-			return c.ReadByte();
+			return stream.ReadByte();
 		}
 
 		public virtual int Read(byte[] b) {
@@ -24,31 +24,31 @@ namespace App.Exceptions {
 		}
 
 		public virtual int ReadBlock(byte[] b, int offset, int count) {
-			return c.Read(b, offset, count);
+			return stream.Read(b, offset, count);
 		}
 
 		public virtual int Available() {
-			return c.CanSeek ? (int)(c.Length - c.Position) : 0;
+			return stream.CanSeek ? (int)(stream.Length - stream.Position) : 0;
 		}
 
-		public virtual void wx() {
-			if (c != null) c.Close();
+		public virtual void Close() {
+			if (stream != null) stream.Close();
 		}
 
 		public virtual void WriteByte(int value) {
-			c.WriteByte((byte)value);
+			stream.WriteByte((byte)value);
 		}
 
-		public virtual void wP(byte[] b) {
+		public virtual void Write(byte[] b) {
 			Write(b, 0, b.Length);
 		}
 
 		public virtual void Write(byte[] b, int offset, int count) {
-			c.Write(b, offset, count);
+			stream.Write(b, offset, count);
 		}
 
 		public virtual void Flush() {
-			c.Flush();
+			stream.Flush();
 		}
 
 		public static implicit operator MessageStreamAdapter(Stream stream) {
@@ -59,7 +59,7 @@ namespace App.Exceptions {
 
 		public static implicit operator Stream(MessageStreamAdapter adapter) {
 			if (adapter == null) return null;
-			return (adapter is Wrapper) ? adapter.c : new View(adapter);
+			return (adapter is Wrapper) ? adapter.stream : new View(adapter);
 		}
 
 		private sealed class Wrapper : MessageStreamAdapter {
@@ -77,9 +77,9 @@ namespace App.Exceptions {
 				this.adapter = adapter;
 			}
 
-			public override bool CanRead { get { return adapter.c == null || adapter.c.CanRead; } }
+			public override bool CanRead { get { return adapter.stream == null || adapter.stream.CanRead; } }
 			public override bool CanSeek { get { return false; } }
-			public override bool CanWrite { get { return adapter.c == null || adapter.c.CanWrite; } }
+			public override bool CanWrite { get { return adapter.stream == null || adapter.stream.CanWrite; } }
 			public override long Length { get { throw new NotSupportedException(); } }
 			public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
 
@@ -97,7 +97,7 @@ namespace App.Exceptions {
 			}
 
 			public override void Close() {
-				adapter.wx();
+				adapter.Close();
 				base.Close();
 			}
 

@@ -79,11 +79,11 @@ namespace App.Exceptions {
 		///   The body of the S/MIME message made from the internal headers, a blank line and the input body.
 		/// </summary>
 		public MessageStreamAdapter t(MessageStreamAdapter input, bool encrypt, bool compress, bool sign, string internalHeaders, bool base64Output, int flags) {
-			ByteBuffer entity = new ByteBuffer().H(ByteSegments.JP(internalHeaders + "\r\n"));
-			entity.H(BufferHelper.A(new ByteBuffer().T(MimeEngine.ReadAll(input))).m());
+			ByteBuffer entity = new ByteBuffer().Append(ByteSegments.Latin1Bytes(internalHeaders + "\r\n"));
+			entity.Append(BufferHelper.NormalizeLineBreaks(new ByteBuffer().SetBytes(MimeEngine.ReadAll(input))).ToArray());
 			if (compress) {
 				headers = "MIME-Version: 1.0\r\n" + Pkcs7Headers("compressed-data", "smime.p7z");
-				MessageStreamAdapter compressed = new SignedContentStream(new ByteArrayStream(entity.m()), "");
+				MessageStreamAdapter compressed = new SignedContentStream(new ByteArrayStream(entity.ToArray()), "");
 				return skipBase64 ? compressed : new Base64EncodingStream(compressed);
 			}
 			if (sign) {
@@ -94,25 +94,25 @@ namespace App.Exceptions {
 				string signedType;
 				if (detached) {
 					string boundary = "----=_Part_" + Guid.NewGuid().ToString("N");
-					InnerStream inner = new InnerStream(new ByteArrayStream(entity.m()), DigestNames[code - 1]);
+					InnerStream inner = new InnerStream(new ByteArrayStream(entity.ToArray()), DigestNames[code - 1]);
 					signedBody = new SignatureMimePartStream(inner, boundary, skipBase64, signedAttributes, includeCertificate, includeChain, code, signer, secondSigner);
 					signedType = "Content-Type: multipart/signed; protocol=\"application/pkcs7-signature\"; micalg=" + DigestNames[code - 1] + "; boundary=\"" + boundary + "\"\r\n";
 				} else {
-					signedBody = Output(SignOpaque(entity.m()), skipBase64 || !base64Output);
+					signedBody = Output(SignOpaque(entity.ToArray()), skipBase64 || !base64Output);
 					signedType = Pkcs7Headers("signed-data", "smime.p7m");
 				}
 				if (!encrypt) {
 					headers = "MIME-Version: 1.0\r\n" + signedType;
 					return signedBody;
 				}
-				entity = new ByteBuffer().H(ByteSegments.JP(signedType + "\r\n")).H(MimeEngine.ReadAll(signedBody));
+				entity = new ByteBuffer().Append(ByteSegments.Latin1Bytes(signedType + "\r\n")).Append(MimeEngine.ReadAll(signedBody));
 			}
 			if (encrypt) {
 				headers = "MIME-Version: 1.0\r\n" + Pkcs7Headers("enveloped-data", "smime.p7m");
-				return Output(Envelope(entity.m()), skipBase64);
+				return Output(Envelope(entity.ToArray()), skipBase64);
 			}
 			headers = "";
-			return new ByteArrayStream(entity.m());
+			return new ByteArrayStream(entity.ToArray());
 		}
 
 		private string Pkcs7Headers(string smimeType, string fileName) {
@@ -122,7 +122,7 @@ namespace App.Exceptions {
 		}
 
 		private static MessageStreamAdapter Output(byte[] der, bool binary) {
-			return new ByteArrayStream(binary ? der : ByteSegments.a(der, 0, der.Length, true));
+			return new ByteArrayStream(binary ? der : ByteSegments.ToBase64(der, 0, der.Length, true));
 		}
 
 		private byte[] SignOpaque(byte[] entity) {
@@ -142,7 +142,7 @@ namespace App.Exceptions {
 				return generator.Generate(new CmsProcessableByteArray(entity), true).GetEncoded();
 			} catch (Exception e) {
 				if (e is EngineException) throw;
-				throw new EngineException(220, "Unable to sign: " + EngineException.N(e, true));
+				throw new EngineException(220, "Unable to sign: " + EngineException.Describe(e, true));
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace App.Exceptions {
 				return ((keySize > 0) ? generator.Generate(content, cipherOid, keySize) : generator.Generate(content, cipherOid)).GetEncoded();
 			} catch (Exception e) {
 				if (e is EngineException) throw;
-				throw new EngineException(220, "Unable to encrypt: " + EngineException.N(e, true));
+				throw new EngineException(220, "Unable to encrypt: " + EngineException.Describe(e, true));
 			}
 		}
 	}

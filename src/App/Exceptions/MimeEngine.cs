@@ -23,15 +23,15 @@ namespace App.Exceptions {
 		}
 
 		protected internal override string ReadSetting(CommandArgs args) {
-			if (args.b("MaxParts")) {
-				if (args.i()) return "" + maxParts;
-				s(args.j());
-			} else if (args.b("IncludeHeaders")) {
-				if (args.i()) return "" + includeHeaders;
-				includeHeaders = args.H();
-			} else if (args.b("SanitizeFilename")) {
-				if (args.i()) return "" + sanitizeFilename;
-				sanitizeFilename = args.H();
+			if (args.NameIs("MaxParts")) {
+				if (args.IsQuery()) return "" + maxParts;
+				s(args.GetInt());
+			} else if (args.NameIs("IncludeHeaders")) {
+				if (args.IsQuery()) return "" + includeHeaders;
+				includeHeaders = args.GetBool();
+			} else if (args.NameIs("SanitizeFilename")) {
+				if (args.IsQuery()) return "" + sanitizeFilename;
+				sanitizeFilename = args.GetBool();
 			} else {
 				return base.ReadSetting(args);
 			}
@@ -211,14 +211,14 @@ namespace App.Exceptions {
 			try {
 				EncodeTo(output);
 			} finally {
-				output.wx();
+				output.Close();
 			}
 		}
 
 		public void EncodeTo(MessageStreamAdapter output) {
 			byte[] body = Encode();
 			try {
-				output.wP(body);
+				output.Write(body);
 				output.Flush();
 			} catch (IOException e) {
 				throw new EngineException(e, 304, "Cannot write the output: " + e.Message);
@@ -266,7 +266,7 @@ namespace App.Exceptions {
 		}
 
 		private static void Write(MemoryStream output, string text) {
-			byte[] data = ByteSegments.JP(text);
+			byte[] data = ByteSegments.Latin1Bytes(text);
 			output.Write(data, 0, data.Length);
 		}
 
@@ -280,7 +280,7 @@ namespace App.Exceptions {
 				throw new EngineException(e, 305, "Cannot read the part data: " + e.Message);
 			}
 			switch (part.GetEncodingCode()) {
-				case 2: return ByteSegments.a(content, 0, content.Length, true);
+				case 2: return ByteSegments.ToBase64(content, 0, content.Length, true);
 				case 1: return QuotedPrintable(content);
 				default: return content;
 			}
@@ -303,7 +303,7 @@ namespace App.Exceptions {
 			for (int i = 0; i < data.Length; i++) {
 				byte value = data[i];
 				if (value == 13 && i + 1 < data.Length && data[i + 1] == 10) {
-					output.H(ClientContext.hy);
+					output.Append(ClientContext.hy);
 					column = 0;
 					i++;
 					continue;
@@ -311,13 +311,13 @@ namespace App.Exceptions {
 				bool lineEnds = (i + 1 == data.Length) || (data[i + 1] == 13);
 				string text = ((value >= 33 && value <= 126 && value != '=') || ((value == 32 || value == 9) && !lineEnds)) ? ((char)value).ToString() : "=" + value.ToString("X2");
 				if (column + text.Length > 75) {
-					output.s("=\r\n");
+					output.AppendText("=\r\n");
 					column = 0;
 				}
-				output.s(text);
+				output.AppendText(text);
 				column += text.Length;
 			}
-			return output.m();
+			return output.ToArray();
 		}
 
 		/// <summary>
@@ -327,8 +327,8 @@ namespace App.Exceptions {
 			data = ToCrLf(data);
 			int bodyStart = 0;
 			if (headers.Size() == 0) {
-				int end = IndexOf(data, ByteSegments.JP("\r\n\r\n"), 0);
-				string headerText = (end < 0) ? ByteSegments.Js(data) : ByteSegments.Js(ByteSegments.Q(data, 0, end + 2));
+				int end = IndexOf(data, ByteSegments.Latin1Bytes("\r\n\r\n"), 0);
+				string headerText = (end < 0) ? ByteSegments.Latin1String(data) : ByteSegments.Latin1String(ByteSegments.SubArray(data, 0, end + 2));
 				if (end >= 0 && headerText.IndexOf(':') < 0) throw new EngineException(204, "Invalid MIME message: no headers.");
 				HeaderBlock.ParseHeaders(headers, headerText);
 				bodyStart = (end < 0) ? data.Length : end + 4;
@@ -348,7 +348,7 @@ namespace App.Exceptions {
 				AddPart(partHeaders, bodyStart, data.Length - bodyStart);
 			} else {
 				if (boundary.Length == 0) throw new EngineException(204, "Invalid MIME message: no boundary.");
-				byte[] delimiter = ByteSegments.JP("--" + boundary);
+				byte[] delimiter = ByteSegments.Latin1Bytes("--" + boundary);
 				int position = IndexOf(data, delimiter, bodyStart);
 				if (position < 0) throw new EngineException(204, "Invalid MIME message: boundary not found.");
 				while (position >= 0 && parts.Size() < maxParts) {
@@ -357,13 +357,13 @@ namespace App.Exceptions {
 					start = IndexOf(data, ClientContext.hy, start);
 					if (start < 0) break;
 					start += 2;
-					int next = IndexOf(data, ByteSegments.JP("\r\n--" + boundary), start - 2);
+					int next = IndexOf(data, ByteSegments.Latin1Bytes("\r\n--" + boundary), start - 2);
 					int end = (next < 0) ? data.Length : next;
-					int split = IndexOf(data, ByteSegments.JP("\r\n\r\n"), start - 2);
+					int split = IndexOf(data, ByteSegments.Latin1Bytes("\r\n\r\n"), start - 2);
 					ObjectList partHeaders = new ObjectList();
 					int contentStart = start;
 					if (split >= 0 && split < end) {
-						if (split >= start) HeaderBlock.ParseHeaders(partHeaders, ByteSegments.Js(ByteSegments.Q(data, start, split - start + 2)));
+						if (split >= start) HeaderBlock.ParseHeaders(partHeaders, ByteSegments.Latin1String(ByteSegments.SubArray(data, start, split - start + 2)));
 						contentStart = split + 4;
 					}
 					AddPart(partHeaders, contentStart, Math.Max(0, end - contentStart));
@@ -389,7 +389,7 @@ namespace App.Exceptions {
 		///   Decodes a part's content from the decoded message, and writes it to a file when asked for a path.
 		/// </summary>
 		public void H(MimePart part, bool pathOnly) {
-			byte[] raw = ByteSegments.Q(source, (int)part.StreamOffset, (int)part.KnownLength);
+			byte[] raw = ByteSegments.SubArray(source, (int)part.StreamOffset, (int)part.KnownLength);
 			string encoding = part.GetTransferEncoding().ToLower();
 			if (encoding == "base64") {
 				part.Content = new Base64Encoder().k(raw, 0, raw.Length);
@@ -426,7 +426,7 @@ namespace App.Exceptions {
 
 		internal static byte[] ToCrLf(byte[] data) {
 			for (int i = 0; i < data.Length; i++) {
-				if (data[i] == 10 && (i == 0 || data[i - 1] != 13)) return BufferHelper.A(new ByteBuffer().T(data)).m();
+				if (data[i] == 10 && (i == 0 || data[i - 1] != 13)) return BufferHelper.NormalizeLineBreaks(new ByteBuffer().SetBytes(data)).ToArray();
 			}
 			return data;
 		}

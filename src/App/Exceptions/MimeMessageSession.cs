@@ -55,50 +55,50 @@ internal class MimeMessageSession : MailSender
 	protected internal override string ReadSetting(CommandArgs a)
 	{
 		int i;
-		if (a.b("MessageTextEncoding"))
+		if (a.NameIs("MessageTextEncoding"))
 		{
-		    if (a.i())
+		    if (a.IsQuery())
 		    {
 		        return Convert.ToString(messageTextEncoding);
 		    }
 		    else
 		    {
-		        messageTextEncoding = a.j();
+		        messageTextEncoding = a.GetInt();
 		    }
 		}
-		else if (a.b("OverrideFilename"))
+		else if (a.NameIs("OverrideFilename"))
 		{
-		    if (a.i())
+		    if (a.IsQuery())
 		    {
 		        return Convert.ToString(Connect());
 		    }
 		    else
 		    {
-		        SetOverrideFilename(a.H());
+		        SetOverrideFilename(a.GetBool());
 		    }
 		}
-		else if (a.b("AttachmentType"))
+		else if (a.NameIs("AttachmentType"))
 		{
 		    i = a.GetIndex();
-		    if (a.i())
+		    if (a.IsQuery())
 		    {
 		        return ((AttachmentPart)messageParts.ElementAt(i)).GetContentType();
 		    }
 		    else
 		    {
-		        ((AttachmentPart)messageParts.ElementAt(i)).SetContentType(a.N());
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetContentType(a.GetValue());
 		    }
 		}
-		else if (a.b("AttachmentEncoding"))
+		else if (a.NameIs("AttachmentEncoding"))
 		{
 		    i = a.GetIndex();
-		    if (a.i())
+		    if (a.IsQuery())
 		    {
 		        return Convert.ToString(((AttachmentPart)messageParts.ElementAt(i)).GetEncodingCode());
 		    }
 		    else
 		    {
-		        ((AttachmentPart)messageParts.ElementAt(i)).SetEncodingIndex(a.j());
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetEncodingIndex(a.GetInt());
 		    }
 		}
 		else
@@ -192,7 +192,7 @@ internal class MimeMessageSession : MailSender
 		    if (asRFC)
 		    {
 		        temporaryFile = FileReference.CreateTempFile("ipw", "tmp");
-		        smimeMessage.UU(ByteSegments.JP(temporaryFile.GetPath()));
+		        smimeMessage.UU(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
 		        smimeMessage.Un(3);
 		        this.messageBody = smimeMessage.mn();
 		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
@@ -202,7 +202,7 @@ internal class MimeMessageSession : MailSender
 		    {
 		        smimeMessage.u();
 		        messageBody = smimeMessage.mn();
-		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.MM(smimeMessage.mm(), ((ClientContext)this).a.wo()));
+		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(smimeMessage.mm(), ((ClientContext)this).a.wo()));
 		    }
 		}
 		else
@@ -311,7 +311,7 @@ internal class MimeMessageSession : MailSender
     {
         try
         {
-            return ByteSegments.MM(smimeMessage.Us(0), ((ClientContext)this).a.wo());
+            return ByteSegments.Decode(smimeMessage.Us(0), ((ClientContext)this).a.wo());
         }
         catch (EngineException)
         {
@@ -330,7 +330,7 @@ internal class MimeMessageSession : MailSender
             throw new EngineException(166, "Busy performing current action.");
         }
         j = "ISO-2022-JP";
-        if (ByteSegments.Z(j, ((ClientContext)this).a.wo()))
+        if (ByteSegments.EqualsIgnoreCase(j, ((ClientContext)this).a.wo()))
         {
             smimeMessage.SetPartEncoding(0, 0);
             smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
@@ -367,7 +367,7 @@ internal class MimeMessageSession : MailSender
 
 	public override void HandleTransfer(int a, long b, byte[] c)
 	{
-		if (parent != null) parent.FireTransfer(a, b, oi[a].g(b));
+		if (parent != null) parent.FireTransfer(a, b, oi[a].Percent(b));
 	}
 
 	public override void OnEndTransfer(int a)
@@ -569,7 +569,7 @@ internal sealed class FirewallSettings : SettingsBase
 
 		ByteEncoder c = new ByteEncoder(null, new Object());
 		c.w = 1;
-		c.A(ByteSegments.JP(firewallUser + ":" + firewallPassword));
+		c.A(ByteSegments.Latin1Bytes(firewallUser + ":" + firewallPassword));
 		try
 		{
 		    c.i(2);
@@ -577,7 +577,7 @@ internal sealed class FirewallSettings : SettingsBase
 		catch (EngineException)
 		{
 		}
-		firewallAuth = ByteSegments.Js(c.E());
+		firewallAuth = ByteSegments.Latin1String(c.E());
 	}
 
 	public void SetConnected( bool a)
@@ -690,7 +690,7 @@ internal sealed class HeaderValue: SettingsBase
 
     public bool HasName(string pki)
     {
-        return ByteSegments.Z(pki, theme);
+        return ByteSegments.EqualsIgnoreCase(pki, theme);
     }
 
 }
@@ -732,10 +732,10 @@ internal sealed class ContentParameter
      */
     private static String DecodePercent(string rawvalue, string encoding, string language)
     {
-        byte[] raw = ByteSegments.JP(rawvalue);
+        byte[] raw = ByteSegments.Latin1Bytes(rawvalue);
         ByteBuffer result =
          new ByteBuffer();
-        result.O(encoding);
+        result.SetCharset(encoding);
         for (int from = 0;
              from < raw.Length;)
         {
@@ -745,9 +745,9 @@ internal sealed class ContentParameter
                 b = ByteEncoder.M(raw, from);
                 from += 2;
             }
-            result.C((int)b);
+            result.AppendByte((int)b);
         }
-        return result.d();
+        return result.Decode();
     }
 
     /**
@@ -817,20 +817,20 @@ internal sealed class ContentParameter
 
             int loc = attribute.IndexOf("*0");
             if (loc > 0) {
-                rfc2231    = ByteSegments.B(attribute, 0, loc + 1);
+                rfc2231    = ByteSegments.Slice(attribute, 0, loc + 1);
                 aggre      = anything;
-                anything.SetName(ByteSegments.B(attribute, 0, loc));
+                anything.SetName(ByteSegments.Slice(attribute, 0, loc));
             }
             if (attribute.EndsWith("*")) {
                 if (loc < 0) {
-                    anything.SetName(ByteSegments.B(attribute, 0, attribute.Length - 1));
+                    anything.SetName(ByteSegments.Slice(attribute, 0, attribute.Length - 1));
                 }
                 int p1 = value.IndexOf('\'', 0);
                 int p2 = value.IndexOf('\'', p1 + 1);
                 if (p1 > 0 && p2 > p1) {
-                    rfc2231enc  = ByteSegments.B(value, 0, p1);
-                    rfc2231lang = ByteSegments.B(value, p1 + 1, p2);
-                    value       = ByteSegments.O(value, p2 + 1);
+                    rfc2231enc  = ByteSegments.Slice(value, 0, p1);
+                    rfc2231lang = ByteSegments.Slice(value, p1 + 1, p2);
+                    value       = ByteSegments.Slice(value, p2 + 1);
                     anything.encoding = rfc2231enc;
                     anything.encodingLanguage = rfc2231lang;
                 }
@@ -902,7 +902,7 @@ internal sealed class ContentParameter
 
     public bool MatchesName(string item)
     {
-    	return ByteSegments.Z(item, attr);
+    	return ByteSegments.EqualsIgnoreCase(item, attr);
     }
 
     public override string ToString()

@@ -122,63 +122,63 @@ namespace App.Exceptions
 
 		protected internal override String ReadSetting(CommandArgs args)
 		{
-			if (args.b("MaxHeaderLength"))
+			if (args.NameIs("MaxHeaderLength"))
 			{
-				if (args.i())
+				if (args.IsQuery())
 					return "" + GetLineWidth();
-				SetLineWidth(args.j());
+				SetLineWidth(args.GetInt());
 			}
-			else if (args.b("ArticleInfoLimit"))
+			else if (args.NameIs("ArticleInfoLimit"))
 			{
-				if (args.i())
+				if (args.IsQuery())
 					return "" + articleInfoLimit;
-				articleInfoLimit = args.j();
+				articleInfoLimit = args.GetInt();
 			}
-			else if (args.b("GroupInfoLimit"))
+			else if (args.NameIs("GroupInfoLimit"))
 			{
-				if (args.i())
+				if (args.IsQuery())
 					return "" + groupInfoLimit;
-				groupInfoLimit = args.j();
+				groupInfoLimit = args.GetInt();
 			}
-			else if (args.b("HeaderLimit"))
+			else if (args.NameIs("HeaderLimit"))
 			{
-				if (args.i())
+				if (args.IsQuery())
 					return "" + headerLimit;
-				headerLimit = args.j();
+				headerLimit = args.GetInt();
 			}
-			else if (args.b("ArticleCount"))
+			else if (args.NameIs("ArticleCount"))
 			{
 				return "" + articleCount;
 			}
-			else if (args.b("FirstArticle"))
+			else if (args.NameIs("FirstArticle"))
 			{
 				return "" + firstArticle;
 			}
-			else if (args.b("LastArticle"))
+			else if (args.NameIs("LastArticle"))
 			{
 				return "" + lastArticle;
 			}
-			else if (args.b("GroupListFirstArticle"))
+			else if (args.NameIs("GroupListFirstArticle"))
 			{
 				return "" + groupListFirstArticle;
 			}
-			else if (args.b("GroupListLastArticle"))
+			else if (args.NameIs("GroupListLastArticle"))
 			{
 				return "" + groupListLastArticle;
 			}
-			else if (args.b("GroupOverviewArticleNumber"))
+			else if (args.NameIs("GroupOverviewArticleNumber"))
 			{
 				return "" + overviewArticleNumber;
 			}
-			else if (args.b("GroupOverviewArticleSize"))
+			else if (args.NameIs("GroupOverviewArticleSize"))
 			{
 				return "" + overviewArticleSize;
 			}
-			else if (args.b("GroupOverviewArticleLines"))
+			else if (args.NameIs("GroupOverviewArticleLines"))
 			{
 				return "" + overviewArticleLines;
 			}
-			else if (args.b("GroupSearchArticleNumber"))
+			else if (args.NameIs("GroupSearchArticleNumber"))
 			{
 				return "" + searchArticleNumber;
 			}
@@ -415,11 +415,11 @@ namespace App.Exceptions
 				total += bodyBuffer.Length();
 			if (total != 0)
 			{
-				oi[0].f = total;
+				oi[0].total = total;
 				h = 0;
 				OnStartTransfer(0);
 				if (bodyBuffer != null)
-					f(BufferHelper.A(bodyBuffer).m(), 2, null);
+					f(BufferHelper.NormalizeLineBreaks(bodyBuffer).ToArray(), 2, null);
 				if (fileSize != 0)
 					C(M, 2, 1, false, null);
 				OnEndTransfer(0);
@@ -473,7 +473,7 @@ namespace App.Exceptions
 			String name = fields.Next();
 			String last = fields.Next();
 			String first = fields.Next();
-			Boolean canPost = ByteSegments.Z(fields.Next(), "Y");
+			Boolean canPost = ByteSegments.EqualsIgnoreCase(fields.Next(), "Y");
 			int firstNumber = 0;
 			int lastNumber = 0;
 			try
@@ -801,7 +801,7 @@ namespace App.Exceptions
 
 		public String GetBodyText()
 		{
-			return (bodyBuffer != null) ? bodyBuffer.d() : "";
+			return (bodyBuffer != null) ? bodyBuffer.Decode() : "";
 		}
 
 		internal void SetPostText(String value)
@@ -816,12 +816,12 @@ namespace App.Exceptions
 
 		internal void SetBodyBytes(byte[] value)
 		{
-			bodyBuffer = new ByteBuffer().T(value);
+			bodyBuffer = new ByteBuffer().SetBytes(value);
 		}
 
 		internal byte[] GetBodyBytes()
 		{
-			return (bodyBuffer == null) ? ClientContext.f : bodyBuffer.m();
+			return (bodyBuffer == null) ? ClientContext.f : bodyBuffer.ToArray();
 		}
 
 		public void SetBodyText(String value)
@@ -832,8 +832,8 @@ namespace App.Exceptions
 			}
 			else
 			{
-				bodyBuffer = new ByteBuffer().H(a.m(value));
-				bodyBuffer.O(a.wo());
+				bodyBuffer = new ByteBuffer().Append(a.m(value));
+				bodyBuffer.SetCharset(a.wo());
 			}
 		}
 
@@ -1040,7 +1040,7 @@ namespace App.Exceptions
 						}
 						else
 						{
-							String line = ByteSegments.Js(data);
+							String line = ByteSegments.Latin1String(data);
 							String name = HeaderBlock.ParseName(line);
 							String value = HeaderBlock.ParseValue(line);
 							AddHeader(name, value);
@@ -1052,31 +1052,31 @@ namespace App.Exceptions
 									articleText.Append(name).Append(":");
 								articleText.Append(" ").Append(value).Append("\r\n");
 							}
-							if (ByteSegments.Z(lastHeaderName, "Content-Type"))
+							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
 								a.d(value);
 								if (bodyBuffer != null)
-									bodyBuffer.O(a.wr());
+									bodyBuffer.SetCharset(a.wr());
 							}
-							else if (ByteSegments.Z(lastHeaderName, "Subject") || ByteSegments.Z(lastHeaderName, "From") || ByteSegments.Z(lastHeaderName, "Reply-To"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Subject") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "From") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "Reply-To"))
 							{
 								value = a.DecodeHeader(value);
 							}
-							if (ByteSegments.Z(lastHeaderName, "from"))
+							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "from"))
 								from += value;
-							else if (ByteSegments.Z(lastHeaderName, "reply-to"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "reply-to"))
 								replyTo += value;
-							else if (ByteSegments.Z(lastHeaderName, "newsgroups"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "newsgroups"))
 								newsgroups += value;
-							else if (ByteSegments.Z(lastHeaderName, "references"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "references"))
 								references += value;
-							else if (ByteSegments.Z(lastHeaderName, "organization"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "organization"))
 								organization += value;
-							else if (ByteSegments.Z(lastHeaderName, "subject"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "subject"))
 								subject += value;
-							else if (ByteSegments.Z(lastHeaderName, "message-id"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "message-id"))
 								messageId += value;
-							else if (ByteSegments.Z(lastHeaderName, "date"))
+							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "date"))
 								date += value;
 						}
 					}
@@ -1102,7 +1102,7 @@ namespace App.Exceptions
 							receiveState = 0;
 							return;
 						}
-						data = ByteSegments.Q(data, 1, data.Length - 1);
+						data = ByteSegments.SubArray(data, 1, data.Length - 1);
 					}
 					lineStart = lineEnd;
 					try
@@ -1118,16 +1118,16 @@ namespace App.Exceptions
 						bodyLineCount++;
 					if (bodyBuffer != null && !(bodyLineLimit != 0 && bodyLineCount > bodyLineLimit))
 					{
-						bodyBuffer.H(data);
+						bodyBuffer.Append(data);
 						if (lineEnd)
-							bodyBuffer.H(ClientContext.hy);
+							bodyBuffer.Append(ClientContext.hy);
 					}
 					bytesReceived += data.Length + (lineEnd ? 2 : 0);
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
 					return;
 
 				default:
-					lineBuffer.H(data);
+					lineBuffer.Append(data);
 					if (lineBuffer.Length() == 0 || (lineBuffer.Length() == 1 && lineBuffer.GetBuffer()[0] == 46))
 					{
 						receiveState = 0;
@@ -1139,13 +1139,13 @@ namespace App.Exceptions
 							switch (receiveState)
 							{
 								case 4:
-									ParseGroupLine(lineBuffer.Q());
+									ParseGroupLine(lineBuffer.ToLatin1String());
 									break;
 								case 5:
-									ParseOverviewLine(lineBuffer.Q());
+									ParseOverviewLine(lineBuffer.ToLatin1String());
 									break;
 								case 6:
-									ParseSearchLine(lineBuffer.Q());
+									ParseSearchLine(lineBuffer.ToLatin1String());
 									break;
 							}
 						}
@@ -1174,13 +1174,13 @@ namespace App.Exceptions
 		public void RaiseTransfer(int direction, int bytes, byte[] data, Boolean lineEnd)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, oi[direction].g(bytes), data, lineEnd);
+				eventSink.FireTransfer(direction, bytes, oi[direction].Percent(bytes), data, lineEnd);
 		}
 
 		public override void HandleTransfer(int direction, long bytes, byte[] data)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, oi[direction].g(bytes), data, false);
+				eventSink.FireTransfer(direction, bytes, oi[direction].Percent(bytes), data, false);
 		}
 
 		public override void FireError(int code, String description)

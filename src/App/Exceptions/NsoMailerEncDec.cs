@@ -16,7 +16,7 @@ namespace App.Exceptions {
 			string credential = authorization + '\x0000' + user + '\x0000' +  password;
 			if (this.Variant != -1)
 			{
-				credential = ByteSegments.x(Variant, credential);
+				credential = ByteSegments.EncodeText(Variant, credential);
 			}
 			return credential;
 		}
@@ -29,7 +29,7 @@ namespace App.Exceptions {
 				"auth=" + token + '\x0001' + '\x0001';
 			if (this.Variant != -1)
 			{
-				credential = ByteSegments.Js(ByteSegments.a(ByteSegments.JP(credential), 0, credential.Length, false));
+				credential = ByteSegments.Latin1String(ByteSegments.ToBase64(ByteSegments.Latin1Bytes(credential), 0, credential.Length, false));
 			}
 			return credential;
 		}
@@ -56,13 +56,13 @@ namespace App.Exceptions {
 			encoder = new ByteEncoder(null, new object());
 		}
 		static string DecodeString(int encoding, string data, string textCharset) {
-			byte[] bytes = ByteSegments.Mn(data, textCharset);
+			byte[] bytes = ByteSegments.Encode(data, textCharset);
 			return DecodeToString(encoding, bytes, textCharset);
 		}
 
 		private static string DecodeToString(int encoding, byte[] data, string textCharset) {
 			data = Decode(encoding, data);
-			return ByteSegments.MM(data, textCharset);
+			return ByteSegments.Decode(data, textCharset);
 		}
 		
 		private static byte[] Decode(int encoding, byte[] data) {
@@ -76,7 +76,7 @@ namespace App.Exceptions {
 		
 		private static string EncodeToString(int encoding, byte[] data, string textCharset) {
 			data = Encode(encoding, data);
-			return ByteSegments.MM(data, textCharset);
+			return ByteSegments.Decode(data, textCharset);
 		}
 		
 		private static byte[] Encode(int encoding, byte[] data) {
@@ -124,7 +124,7 @@ namespace App.Exceptions {
 				this.nonce = ContentParameter.FindValue(parameters, "nonce");
 				opaque = ContentParameter.FindValue(parameters, "opaque");
 				if (qop.Length > 0) {
-					string[] options = ByteSegments.k(qop, ",", true);
+					string[] options = ByteSegments.SplitOnAny(qop, ",", true);
 					qop = "";
 					for (int i = 0; i < options.Length; i++) {
 						if (options[i].Equals("auth") || options[i].Equals("auth-int")) {
@@ -135,14 +135,14 @@ namespace App.Exceptions {
 				}
 				if (qop.Length > 0 && !cnonce.StartsWith("*")) {
 					ByteBuffer buffer = new ByteBuffer();
-					buffer.O(charset);
-					buffer.s(qop);
-					buffer.s(algorithm);
-					buffer.s(realm);
-					buffer.s(nonce);
-					buffer.s(opaque);
-					buffer.H(ArrayCopier.W());
-					SetNonce(EncodeToString(1, Hash(6, buffer.m()), charset));
+					buffer.SetCharset(charset);
+					buffer.AppendText(qop);
+					buffer.AppendText(algorithm);
+					buffer.AppendText(realm);
+					buffer.AppendText(nonce);
+					buffer.AppendText(opaque);
+					buffer.Append(ArrayCopier.RandomBytes());
+					SetNonce(EncodeToString(1, Hash(6, buffer.ToArray()), charset));
 				}
 			} else if (step == 2) {
 				this.responseAuth = ContentParameter.FindValue(parameters, "rspauth");
@@ -153,74 +153,74 @@ namespace App.Exceptions {
 		public override string BuildCredential(string user, string password, string authorization) {
 			String clientNonce = this.cnonce;
 			if (clientNonce.StartsWith("*")) {
-				clientNonce = ByteSegments.O(clientNonce, 1);
+				clientNonce = ByteSegments.Slice(clientNonce, 1);
 			}
-			byte[] count = Encode(8, ByteSegments.MQ((nonceCount++), 4));
+			byte[] count = Encode(8, ByteSegments.ToBigEndian((nonceCount++), 4));
 			int hashAlgorithm = -1;
 			if (algorithm.ToUpper().StartsWith("MD5")) {
 				hashAlgorithm = 6;
 			}
 			ByteBuffer buffer = new ByteBuffer();
-			buffer.O(charset);
-			buffer.s(user);
-			buffer.H(colon);
-			buffer.s(realm);
-			buffer.H(colon);
-			buffer.s(password);
-			if (ByteSegments.Z(algorithm, "md5-sess")) {
-				buffer.T(Hash(hashAlgorithm, buffer.m()));
-				buffer.H(colon);
-				buffer.s(this.nonce);
-				buffer.H(colon);
-				buffer.s(clientNonce);
+			buffer.SetCharset(charset);
+			buffer.AppendText(user);
+			buffer.Append(colon);
+			buffer.AppendText(realm);
+			buffer.Append(colon);
+			buffer.AppendText(password);
+			if (ByteSegments.EqualsIgnoreCase(algorithm, "md5-sess")) {
+				buffer.SetBytes(Hash(hashAlgorithm, buffer.ToArray()));
+				buffer.Append(colon);
+				buffer.AppendText(this.nonce);
+				buffer.Append(colon);
+				buffer.AppendText(clientNonce);
 				if (authorization != null && authorization.Length > 0) {
-					buffer.H(colon);
-					buffer.s(authorization);
+					buffer.Append(colon);
+					buffer.AppendText(authorization);
 				}
 			}
-			byte[] userData = buffer.m();
+			byte[] userData = buffer.ToArray();
 
-			buffer.E(method);
-			buffer.H(colon);
-			buffer.s(uri);
-			if (ByteSegments.Z(qop, "auth-int") || ByteSegments.Z(qop, "auth-conf")) {
-				buffer.H(colon);
-				buffer.s(emptyHash);
+			buffer.SetText(method);
+			buffer.Append(colon);
+			buffer.AppendText(uri);
+			if (ByteSegments.EqualsIgnoreCase(qop, "auth-int") || ByteSegments.EqualsIgnoreCase(qop, "auth-conf")) {
+				buffer.Append(colon);
+				buffer.AppendText(emptyHash);
 			}
-			byte[] methodData = buffer.m();
+			byte[] methodData = buffer.ToArray();
 
-			buffer.T(ToHex(Hash(hashAlgorithm, userData)));
-			buffer.H(colon);
-			buffer.s(nonce);
-			buffer.H(colon);
-			buffer.H(count);
-			buffer.H(colon);
-			buffer.s(clientNonce);
-			buffer.H(colon);
-			buffer.s(qop);
-			buffer.H(colon);
-			buffer.H(ToHex(Hash(hashAlgorithm, methodData)));
+			buffer.SetBytes(ToHex(Hash(hashAlgorithm, userData)));
+			buffer.Append(colon);
+			buffer.AppendText(nonce);
+			buffer.Append(colon);
+			buffer.Append(count);
+			buffer.Append(colon);
+			buffer.AppendText(clientNonce);
+			buffer.Append(colon);
+			buffer.AppendText(qop);
+			buffer.Append(colon);
+			buffer.Append(ToHex(Hash(hashAlgorithm, methodData)));
 			
-			byte[] response = ToHex(Hash(hashAlgorithm, buffer.m())); //final response
+			byte[] response = ToHex(Hash(hashAlgorithm, buffer.ToArray())); //final response
 
-			buffer.E(("username=\"" + user + "\""));
-			buffer.s((",realm=\"" + this.realm + "\""));
-			buffer.s((",nonce=\"" + this.nonce + "\""));
-			buffer.s((",cnonce=\"" + clientNonce + "\""));
-			buffer.s(",nc=").H(count);
+			buffer.SetText(("username=\"" + user + "\""));
+			buffer.AppendText((",realm=\"" + this.realm + "\""));
+			buffer.AppendText((",nonce=\"" + this.nonce + "\""));
+			buffer.AppendText((",cnonce=\"" + clientNonce + "\""));
+			buffer.AppendText(",nc=").Append(count);
 			if (this.qop.Length > 0) {
-				buffer.s((",qop=" + this.qop));
+				buffer.AppendText((",qop=" + this.qop));
 			}
 			if (this.uri.Length > 0) {
-				buffer.s((",digest-uri=\"" + this.uri + "\""));
+				buffer.AppendText((",digest-uri=\"" + this.uri + "\""));
 			}
-			buffer.s(",response=").H(response);
-			buffer.s((",charset=" + this.charset));
+			buffer.AppendText(",response=").Append(response);
+			buffer.AppendText((",charset=" + this.charset));
 			if (this.Variant != -1)
 			{
-				buffer.T(Encode(Variant, buffer.m()));
+				buffer.SetBytes(Encode(Variant, buffer.ToArray()));
 			}
-			string result = buffer.Q();
+			string result = buffer.ToLatin1String();
 			return result;
 		}
 

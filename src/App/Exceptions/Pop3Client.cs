@@ -49,9 +49,9 @@ namespace App.Exceptions
 		private IEventRaiser eventSink = null;
 		private bool populateMessageText = true;
 
-		protected internal static byte[] PlusOkBytes = ByteSegments.JP("+");
+		protected internal static byte[] PlusOkBytes = ByteSegments.Latin1Bytes("+");
 
-		protected internal static byte[] StlsBytes = ByteSegments.JP("STLS\x000D\x000A");
+		protected internal static byte[] StlsBytes = ByteSegments.Latin1Bytes("STLS\x000D\x000A");
 
 		public Pop3Client(object pop, object ps) : base(pop, ps)
 		{
@@ -92,86 +92,86 @@ namespace App.Exceptions
 		protected internal override string ReadSetting(CommandArgs option)
 		{
 			// attempt to find a match among the list of properties		
-			if (option.b("MaxHeaders"))
+			if (option.NameIs("MaxHeaders"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + maxHeaders;
 				}
 				else
 				{
-					maxHeaders = option.j();
+					maxHeaders = option.GetInt();
 				}
 			}
-			else if (option.b("IncludeHeaders"))
+			else if (option.NameIs("IncludeHeaders"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + includeHeaders;
 				}
 				else
 				{
-					includeHeaders = option.H();
+					includeHeaders = option.GetBool();
 				}
 			}
-			else if (option.b("GetMessageSize"))
+			else if (option.NameIs("GetMessageSize"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + getMessageSize;
 				}
 				else
 				{
-					getMessageSize = option.H();
+					getMessageSize = option.GetBool();
 				}
 			}
-			else if (option.b("AuthorizationIdentity"))
+			else if (option.NameIs("AuthorizationIdentity"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + authorizationIdentity;
 				}
 				else
 				{
-					authorizationIdentity = option.N();
+					authorizationIdentity = option.GetValue();
 				}
 			}
-			else if (option.b("AutoDecodeHeaders"))
+			else if (option.NameIs("AutoDecodeHeaders"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + GetAutoDecode();
 				}
 				else
 				{
-					SetAutoDecode(option.H());
+					SetAutoDecode(option.GetBool());
 				}
 			}
-			else if (option.b("PopulateMessageText"))
+			else if (option.NameIs("PopulateMessageText"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + populateMessageText;
 				}
 				else
 				{
-					populateMessageText = option.H();
+					populateMessageText = option.GetBool();
 				}
 			}
-			else if (option.b("charset") || option.b("encoding"))
+			else if (option.NameIs("charset") || option.NameIs("encoding"))
 			{
-				if (!option.i()) { charset = option.C(); }
+				if (!option.IsQuery()) { charset = option.GetRawValue(); }
 				return base.ReadSetting(option);
 			}
-			else if (option.b("AllowTerminationOctetInBody"))
+			else if (option.NameIs("AllowTerminationOctetInBody"))
 			{
-				if (option.i())
+				if (option.IsQuery())
 				{
 					return "" + allowTerminationOctetInBody;
 				}
 				else
 				{
-					allowTerminationOctetInBody = option.H();
+					allowTerminationOctetInBody = option.GetBool();
 				}
 			}
 			else
@@ -236,7 +236,7 @@ namespace App.Exceptions
 		/// </remarks>
 		public void BeginRetrieve()
 		{
-			oi[1].f = getMessageSize ? GetLineCount() : 0;
+			oi[1].total = getMessageSize ? GetLineCount() : 0;
 			StartAction(3);
 		}
 
@@ -370,11 +370,11 @@ namespace App.Exceptions
 			SendCommand("STAT");
 			
 			int pos = base.V.IndexOf(' ', 5);
-			string num = ByteSegments.B(base.V, 4, pos);
+			string num = ByteSegments.Slice(base.V, 4, pos);
 
 			messageCount = System.Int32.Parse(num);
 
-			num = ByteSegments.O(base.V, pos + 1);
+			num = ByteSegments.Slice(base.V, pos + 1);
 
 			mailboxSize = System.Int64.Parse(num);
 		}
@@ -445,14 +445,14 @@ namespace App.Exceptions
 
 							case 1: // cram md5
 								SendCommand("AUTH CRAM-MD5");
-								response = ByteSegments.O(base.V, base.V.IndexOf(" ") + 1);
-								bytes = Q(ByteSegments.JP(response), userName, password);
-								SendCommand(ByteSegments.Js(bytes));
+								response = ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1);
+								bytes = Q(ByteSegments.Latin1Bytes(response), userName, password);
+								SendCommand(ByteSegments.Latin1String(bytes));
 								break;
                             case 2: // ntlm
                                 SendCommand("AUTH NTLM");
                                 SendCommand(M("NTLM", userName, password, Lw(), ""));
-                                SendCommand(M("NTLM", userName, password, Lw(), ByteSegments.O(base.V, base.V.IndexOf(" ") + 1)));
+                                SendCommand(M("NTLM", userName, password, Lw(), ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1)));
 								break;
 							case 3: // apop
 								CheckCommandArgument(userName);
@@ -468,7 +468,7 @@ namespace App.Exceptions
 								digest.SetVariant(1);
 								digest.SetUri("pop/" + GetHostName());
 								SendCommand("AUTH DIGEST-MD5");
-								digest.ParseChallenge(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1));
+								digest.ParseChallenge(ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1));
 								challenge = digest.BuildCredential(userName, password, authorizationIdentity);
 								SendCommand(challenge.Replace("\x000D\x000A", ""));
 								SendCommand("");
@@ -478,7 +478,7 @@ namespace App.Exceptions
                                 if (host == null || host.Length == 0) host = "POP3/" + Lw();
 								SendCommand("AUTH GSSAPI");
                                 SendCommand(M("Kerberos", userName, password, host, ""));
-								SendCommand(L(ByteSegments.O(base.V, base.V.IndexOf(" ") + 1), userName));
+								SendCommand(L(ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1), userName));
 								break;
 						}
 						ReadStat();
@@ -652,7 +652,7 @@ namespace App.Exceptions
 			int epos = base.V.IndexOf("<");
 			if (epos > -1)
 			{
-				apopTimestamp = ByteSegments.O(base.V, epos);
+				apopTimestamp = ByteSegments.Slice(base.V, epos);
 			}
 		}
 
@@ -662,7 +662,7 @@ namespace App.Exceptions
 			{
 				throw new EngineException(10000, "APOP timestamp not found.");
 			}
-			return ByteSegments.x(8, ByteSegments.x(6, apopTimestamp + password));
+			return ByteSegments.EncodeText(8, ByteSegments.EncodeText(6, apopTimestamp + password));
 		}
 
 		/// <summary>
@@ -738,7 +738,7 @@ namespace App.Exceptions
 				try
 				{
 					PerformAction(11);
-					messageUid = ByteSegments.O(base.V, base.V.IndexOf(' ', 4) + 1);
+					messageUid = ByteSegments.Slice(base.V, base.V.IndexOf(' ', 4) + 1);
 				}
 				catch (System.Exception e)
 				{
@@ -819,7 +819,7 @@ namespace App.Exceptions
 				try
 				{
 					PerformAction(10);
-					messageSize = System.Int32.Parse(ByteSegments.O(base.V, base.V.IndexOf(' ', 4) + 1));
+					messageSize = System.Int32.Parse(ByteSegments.Slice(base.V, base.V.IndexOf(' ', 4) + 1));
 				}
 				catch (System.Exception e)
 				{
@@ -890,11 +890,11 @@ namespace App.Exceptions
 
 				try
 				{
-					return messageBody.d();
+					return messageBody.Decode();
 				}
 				catch (EngineException)
 				{
-					return messageBody.Q();
+					return messageBody.ToLatin1String();
 				}
 			}
 		}
@@ -927,10 +927,10 @@ namespace App.Exceptions
 				messageBody = new ByteBuffer(); 
 			}
 
-			messageBody.T(data);
+			messageBody.SetBytes(data);
 		}
 
-		public byte[] GetBodyBytes() { return messageBody == null ? ClientContext.f : messageBody.m(); }
+		public byte[] GetBodyBytes() { return messageBody == null ? ClientContext.f : messageBody.ToArray(); }
 
 		/// <summary>
 		///   This property contains the subject of the last message.
@@ -1097,7 +1097,7 @@ namespace App.Exceptions
 						{
 							if (populateMessageText)
 							{
-								messageBody.H(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+								messageBody.Append(data).Append(lineEnd ? ClientContext.hy : ClientContext.f);
 							}
 						}
 					}
@@ -1106,13 +1106,13 @@ namespace App.Exceptions
 					{
 						if (data.Length == 0)
 						{
-							if (oi[1].f >= base.Lx().Length) { oi[1].f -= base.Lx().Length; }
+							if (oi[1].total >= base.Lx().Length) { oi[1].total -= base.Lx().Length; }
 							BeginBody();
 						}
 						else
 						{
-							if (oi[1].f >= data.Length + base.Lx().Length) { oi[1].f -= data.Length + base.Lx().Length; }
-							String tab = ByteSegments.Js(data);
+							if (oi[1].total >= data.Length + base.Lx().Length) { oi[1].total -= data.Length + base.Lx().Length; }
+							String tab = ByteSegments.Latin1String(data);
 							String header_name = HeaderBlock.ParseName(tab); 
 							String header_value = HeaderBlock.ParseValue(tab);
 							String orig_header_value = header_value;
@@ -1125,11 +1125,11 @@ namespace App.Exceptions
 
 							if (header_name.Length > 0)
 							{
-								if (ByteSegments.Z(header_name, "TO"))
+								if (ByteSegments.EqualsIgnoreCase(header_name, "TO"))
 								{
 									HeaderAccessor.O(recipients, header_value,0);
 								} 
-								else if (ByteSegments.Z(header_name, "CC"))
+								else if (ByteSegments.EqualsIgnoreCase(header_name, "CC"))
 								{
 									HeaderAccessor.O(recipients, header_value, 1);
 								}
@@ -1139,11 +1139,11 @@ namespace App.Exceptions
 								try
 								{
 									HeaderValue SbTemp = (HeaderValue) headers.ItemAt(lastHeaderIndex);
-									if (ByteSegments.Z("TO", SbTemp.GetName()))
+									if (ByteSegments.EqualsIgnoreCase("TO", SbTemp.GetName()))
 									{
 										HeaderAccessor.O(recipients, SbTemp.GetValue(), 0);
 									}
-									else if (ByteSegments.Z("CC", SbTemp.GetName()))
+									else if (ByteSegments.EqualsIgnoreCase("CC", SbTemp.GetName()))
 									{
 										HeaderAccessor.O(recipients, SbTemp.GetValue(), 1);
 									}
@@ -1157,13 +1157,13 @@ namespace App.Exceptions
 
 							if (header_name.Length > 0) lastHeaderName = header_name;
 
-							if (ByteSegments.Z(lastHeaderName, "Content-Type"))
+							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
 								( (ClientContext) this ) .a.d(header_value);
 
 								if (messageBody != null)
 								{
-									messageBody.O(((ClientContext) this) .a.wr());
+									messageBody.SetCharset(((ClientContext) this) .a.wr());
 								}
 							}
 						}
@@ -1184,7 +1184,7 @@ namespace App.Exceptions
 							g();
 							OnEndTransfer(1);
 							receiveState = 0;
-							ThreadWaiter.d(im);
+							ThreadWaiter.NotifyAll(im);
 							break;
 						}
 
@@ -1192,7 +1192,7 @@ namespace App.Exceptions
 						{
 							byte[] tmparray = data;
 							data = new byte[len];
-							ArrayCopier.F(tmparray, 1, data, 0, len);
+							ArrayCopier.Copy(tmparray, 1, data, 0, len);
 						}
 					}
 
@@ -1215,13 +1215,13 @@ namespace App.Exceptions
 					{
 						if (populateMessageText)
 						{
-							messageBody.H(data).H(lineEnd ? ClientContext.hy : ClientContext.f);
+							messageBody.Append(data).Append(lineEnd ? ClientContext.hy : ClientContext.f);
 						}
 					}
 
 					if (((ClientContext) this) .a.wr().Length > 0)
 					{
-						data = ByteSegments.JP( ((ClientContext)this) .a.W(data));
+						data = ByteSegments.Latin1Bytes( ((ClientContext)this) .a.W(data));
 					}
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
 					break;
@@ -1232,8 +1232,8 @@ namespace App.Exceptions
 
 					try
 					{
-						int count = System.Int32.Parse(ByteSegments.B(cmd, 0, pos));
-						int size = System.Int32.Parse(ByteSegments.O(cmd, pos + 1));
+						int count = System.Int32.Parse(ByteSegments.Slice(cmd, 0, pos));
+						int size = System.Int32.Parse(ByteSegments.Slice(cmd, pos + 1));
 						RaiseMessageCount(count, size);
 					}
 					catch (System.Exception)
@@ -1248,8 +1248,8 @@ namespace App.Exceptions
 
 					try
 					{
-						int count = System.Int32.Parse(ByteSegments.B(cmd, 0, pos));
-						string size = ByteSegments.O(cmd, pos + 1);
+						int count = System.Int32.Parse(ByteSegments.Slice(cmd, 0, pos));
+						string size = ByteSegments.Slice(cmd, pos + 1);
 
 						RaiseMessageList(count, size);
 					}
@@ -1286,7 +1286,7 @@ namespace App.Exceptions
 		{
 			if (eventSink != null)
 			{
-				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred), text, lineEnd);
+				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred), text, lineEnd);
 			}
 		}
 
@@ -1300,7 +1300,7 @@ namespace App.Exceptions
 		{
 			if (eventSink != null)
 			{
-				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred), text, false);
+				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred), text, false);
 			}
 		}
 

@@ -11,8 +11,8 @@ internal sealed class QuotedPrintableDecoder
   public byte[] DecodeBlock(byte[] bData, int iOffset, int iCount)
   {
     byte[] data = new byte[this.carry.Length + iCount];
-    ArrayCopier.F(this.carry, 0, data, 0, this.carry.Length);
-    ArrayCopier.F(bData, iOffset, data, this.carry.Length, iCount);
+    ArrayCopier.Copy(this.carry, 0, data, 0, this.carry.Length);
+    ArrayCopier.Copy(bData, iOffset, data, this.carry.Length, iCount);
 
     ByteBuffer baos = new ByteBuffer();
 
@@ -76,7 +76,7 @@ internal sealed class QuotedPrintableDecoder
                 & 0xf) << 4) | (buf[1] - ((buf[1] > '`') ? 'W' : ((buf[1] > '@') ? '7' : '0'))
                 & 0xf);
 
-          baos.C((byte)ch);
+          baos.AppendByte((byte)ch);
         }
         else
         {
@@ -85,14 +85,14 @@ internal sealed class QuotedPrintableDecoder
       }
       else
       {
-        baos.C((byte)ch);
+        baos.AppendByte((byte)ch);
       }
 
       start = pos;
     }
 
-    this.carry = ByteSegments.Q(data, start, data.Length - start);
-    return baos.m();
+    this.carry = ByteSegments.SubArray(data, start, data.Length - start);
+    return baos.ToArray();
   }
 }
 }

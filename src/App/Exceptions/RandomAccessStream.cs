@@ -52,9 +52,9 @@ namespace App.Exceptions {
 				else if (value == (int)'\n') {
 					break;
 				}
-				line.C((byte)value);
+				line.AppendByte((byte)value);
 			}
-			return ByteSegments.Js(line.m());
+			return ByteSegments.Latin1String(line.ToArray());
 		}
 
 		public void Seek(long position) {

@@ -69,7 +69,7 @@ namespace App.Exceptions {
   }
 
   public void VerifyAddress(string path) {
-    tempFilePath = ByteSegments.v(path);
+    tempFilePath = ByteSegments.EmptyIfNull(path);
   }
 
   public string SendSamlMail() {
@@ -202,7 +202,7 @@ namespace App.Exceptions {
             message.SetPartEncoding(part, 2);
             string extension = "";
             if (fileName.LastIndexOf(".") >= 0) {
-              extension = ByteSegments.O(fileName, fileName.LastIndexOf("."));
+              extension = ByteSegments.Slice(fileName, fileName.LastIndexOf("."));
             }
             if (extension.Equals(".css")) {
               message.SetPartEncoding(part, 1);
@@ -222,13 +222,13 @@ namespace App.Exceptions {
         }
       }
       if (!ShouldUseTempFile()) {
-        SetMessageFile(GetMessageText() + ByteSegments.Js(((MemoryOutputStream)output).y()));
+        SetMessageFile(GetMessageText() + ByteSegments.Latin1String(((MemoryOutputStream)output).ToArray()));
       }
       messageBuilt = true;
     } finally {
       if (output != null) {
         try {
-          output.wx();
+          output.Close();
         } catch (System.IO.IOException) {}
       }
     }
@@ -280,64 +280,64 @@ namespace App.Exceptions {
 
   protected internal override string ReadSetting(CommandArgs setting) {
     int index;
-    if (setting.b("CurrentDirectory")) {
-      if (setting.i()) {
+    if (setting.NameIs("CurrentDirectory")) {
+      if (setting.IsQuery()) {
         return GetServerDomain();
       }
-      SetCurrentDirectory(setting.N());
-    } else if (setting.b("TempFilePath")) {
-      if (setting.i()) {
+      SetCurrentDirectory(setting.GetValue());
+    } else if (setting.NameIs("TempFilePath")) {
+      if (setting.IsQuery()) {
         return SendSomlMail();
       }
-      VerifyAddress(setting.N());
-    } else if (setting.b("OuterMimeContentType")) {
-      if (setting.i()) {
+      VerifyAddress(setting.GetValue());
+    } else if (setting.NameIs("OuterMimeContentType")) {
+      if (setting.IsQuery()) {
         return SendSamlMail();
       }
-      SetOuterMimeType(setting.N());
-    } else if (setting.b("OverrideFilename")) {
-      if (setting.i()) {
+      SetOuterMimeType(setting.GetValue());
+    } else if (setting.NameIs("OverrideFilename")) {
+      if (setting.IsQuery()) {
         return "" + GetHeaderText();
       }
-      SetOverrideFilenames(setting.H());
-    } else if (setting.b("AttachmentType")) {
+      SetOverrideFilenames(setting.GetBool());
+    } else if (setting.NameIs("AttachmentType")) {
       index = setting.GetIndex();
-      if (setting.i()) {
+      if (setting.IsQuery()) {
         return ((AttachmentPart)attachments.ElementAt(index)).GetContentType();
       }
-      ((AttachmentPart)attachments.ElementAt(index)).SetContentType(setting.N());
-    } else if (setting.b("MessageTextEncoding")) {
-      if (setting.i()) {
+      ((AttachmentPart)attachments.ElementAt(index)).SetContentType(setting.GetValue());
+    } else if (setting.NameIs("MessageTextEncoding")) {
+      if (setting.IsQuery()) {
         return "" + textEncoding;
       }
-      textEncoding = setting.j();
+      textEncoding = setting.GetInt();
     } else {
-      if (setting.b("MessageHeadersString") && setting.i()) {
+      if (setting.NameIs("MessageHeadersString") && setting.IsQuery()) {
         return base.GetHeaderText();
       }
-      if (setting.b("TransferText") && setting.i()) {
-        return ByteSegments.Js(transferText);
+      if (setting.NameIs("TransferText") && setting.IsQuery()) {
+        return ByteSegments.Latin1String(transferText);
       }
-      if (setting.b("HTMLComments")) {
+      if (setting.NameIs("HTMLComments")) {
         return htmlParser.ReadSetting(setting);
       }
-      if (setting.b("UseTempFile")) {
-        if (setting.i()) {
+      if (setting.NameIs("UseTempFile")) {
+        if (setting.IsQuery()) {
           return "" + GetUseTempFile();
         }
-        SetUseTempFile(setting.H());
-      } else if (setting.b("AttachmentEncoding")) {
+        SetUseTempFile(setting.GetBool());
+      } else if (setting.NameIs("AttachmentEncoding")) {
         index = setting.GetIndex();
-        if (setting.i()) {
+        if (setting.IsQuery()) {
           return "" + ((AttachmentPart)attachments.ElementAt(index)).GetEncodingCode();
         }
-        ((AttachmentPart)attachments.ElementAt(index)).SetEncodingIndex(setting.j());
-      } else if (setting.b("ImageData")) {
+        ((AttachmentPart)attachments.ElementAt(index)).SetEncodingIndex(setting.GetInt());
+      } else if (setting.NameIs("ImageData")) {
         index = setting.GetIndex();
-        if (setting.i()) {
+        if (setting.IsQuery()) {
           return "" + GetImageDataText(index);
         }
-        SetImageDataText(index, setting.C());
+        SetImageDataText(index, setting.GetRawValue());
       } else {
         return base.ReadSetting(setting);
       }
@@ -440,7 +440,7 @@ namespace App.Exceptions {
           }
         } finally {
           try {
-            if (templateStream != null) templateStream.wx();
+            if (templateStream != null) templateStream.Close();
           } catch (System.Exception) {}
         }
       }
@@ -499,10 +499,10 @@ namespace App.Exceptions {
   }
 
   public void SetTemplateFilePath(string path) {
-    templateFilePath = ByteSegments.v(path);
+    templateFilePath = ByteSegments.EmptyIfNull(path);
     LoadHtml();
     if (templateFilePath.Length > 0) {
-      SetCurrentDirectory(ByteSegments.B(templateFilePath, 0, templateFilePath.LastIndexOf(FileReference.GetDirectorySeparator()) + 1));
+      SetCurrentDirectory(ByteSegments.Slice(templateFilePath, 0, templateFilePath.LastIndexOf(FileReference.GetDirectorySeparator()) + 1));
     }
   }
 
@@ -527,17 +527,17 @@ namespace App.Exceptions {
   }
 
   private string RegisterResource(int index, ObjectList list, string name) {
-    name = ByteSegments.Normalize(3, name);
+    name = ByteSegments.DecodeText(3, name);
     string extension;
     string contentId;
     if (index == -1 || index >= list.Size()) {
       index = FindResource(name, list);
     }
     if (index == -1) {
-      extension = name.LastIndexOf(".") >= 0 ? ByteSegments.O(name, name.LastIndexOf(".")) : "";
-      if (ByteSegments.Z(extension, ".GIF")) {
+      extension = name.LastIndexOf(".") >= 0 ? ByteSegments.Slice(name, name.LastIndexOf(".")) : "";
+      if (ByteSegments.EqualsIgnoreCase(extension, ".GIF")) {
         list.Add(new ImageResource(name, MakeContentId(name), "image/gif"));
-      } else if (ByteSegments.Z(extension, ".JPG") || ByteSegments.Z(extension, ".JPEG")) {
+      } else if (ByteSegments.EqualsIgnoreCase(extension, ".JPG") || ByteSegments.EqualsIgnoreCase(extension, ".JPEG")) {
         list.Add(new ImageResource(name, MakeContentId(name), "image/jpeg"));
       } else {
         list.Add(new ImageResource(name, MakeContentId(name), "application/binary"));
@@ -583,16 +583,16 @@ namespace App.Exceptions {
   }
 
   private static string CombineUrl(string baseUrl, string url) {
-    if (ByteSegments.Jr(baseUrl)) return url;
-    if (ByteSegments.Jr(url)) return baseUrl;
+    if (ByteSegments.IsEmpty(baseUrl)) return url;
+    if (ByteSegments.IsEmpty(url)) return baseUrl;
     if (url.Length > 1 && url[1] == ':') {
       return url;
     }
     if (url.StartsWith("/") || url.StartsWith("\\")) {
       int slash = baseUrl.IndexOf("/");
       if (slash < 0) slash = baseUrl.IndexOf("\\");
-      if (slash >= 0) baseUrl = ByteSegments.B(baseUrl, 0, slash + 1);
-      url = ByteSegments.O(url, 1);
+      if (slash >= 0) baseUrl = ByteSegments.Slice(baseUrl, 0, slash + 1);
+      url = ByteSegments.Slice(url, 1);
     }
     if (!baseUrl.EndsWith("/") && !baseUrl.EndsWith("\\")) baseUrl += "/";
     return baseUrl + url;
@@ -612,7 +612,7 @@ namespace App.Exceptions {
 
   public override void HandleTransfer(int direction, long bytesTransferred, byte[] text) {
     transferText = text;
-    if (mailSettings != null) mailSettings.FireTransfer(direction, bytesTransferred, oi[direction].g(bytesTransferred));
+    if (mailSettings != null) mailSettings.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
   }
 
   public override void OnEndTransfer(int direction) {
@@ -626,12 +626,12 @@ namespace App.Exceptions {
   public void AppendEncodedText(byte[] data) {
     bool lastWasSpace = false;
     if (plainText.GetLength() > 0) {
-      char last = plainText.X(plainText.GetLength() - 1);
+      char last = plainText.CharAt(plainText.GetLength() - 1);
       if (last == ' ' || last == '\n') {
         lastWasSpace = true;
       }
     }
-    string text = ByteSegments.MM(data, GetCharset());
+    string text = ByteSegments.Decode(data, GetCharset());
     for (int i = 0; i < text.Length; i++) {
       char c = text[i];
       switch (c) {
@@ -690,63 +690,63 @@ namespace App.Exceptions {
 
   public void AppendText(string text) {
     if (plainText.GetLength() > 0) {
-      char last = plainText.X(plainText.GetLength() - 1);
+      char last = plainText.CharAt(plainText.GetLength() - 1);
       if (last != ' ' && last != '\n') plainText.Append(' ');
     }
     htmlText.Append(text);
   }
 
   public void MapEntity(string entity, string[] result) {
-    if (ByteSegments.Z(entity, "lt")) {
+    if (ByteSegments.EqualsIgnoreCase(entity, "lt")) {
       result[0] = "" + '\u0001';
-    } else if (ByteSegments.Z(entity, "gt")) {
+    } else if (ByteSegments.EqualsIgnoreCase(entity, "gt")) {
       result[0] = "" + '\u0002';
-    } else if (ByteSegments.Z(entity, "amp")) {
+    } else if (ByteSegments.EqualsIgnoreCase(entity, "amp")) {
       result[0] = "" + '\u0003';
-    } else if (ByteSegments.Z(entity, "nbsp")) {
+    } else if (ByteSegments.EqualsIgnoreCase(entity, "nbsp")) {
       result[0] = "" + '\u0004';
-    } else if (ByteSegments.Z(entity, "quot")) {
+    } else if (ByteSegments.EqualsIgnoreCase(entity, "quot")) {
       result[0] = "" + '\u0005';
     }
   }
 
   public void AppendStartTag(string prefix, string namespaceUri, string tagName, bool isEmpty) {
     htmlText.Append("<").Append(tagName);
-    bool isImage = ByteSegments.Z(tagName, "IMG");
-    bool isLink = ByteSegments.Z(tagName, "LINK");
-    bool isBody = ByteSegments.Z(tagName, "BODY");
-    bool isBase = ByteSegments.Z(tagName, "BASE");
-    if (ByteSegments.Z(tagName, "PRE")) inPre = true;
+    bool isImage = ByteSegments.EqualsIgnoreCase(tagName, "IMG");
+    bool isLink = ByteSegments.EqualsIgnoreCase(tagName, "LINK");
+    bool isBody = ByteSegments.EqualsIgnoreCase(tagName, "BODY");
+    bool isBase = ByteSegments.EqualsIgnoreCase(tagName, "BASE");
+    if (ByteSegments.EqualsIgnoreCase(tagName, "PRE")) inPre = true;
     for (int i = 0; i < htmlParser.Attributes.Size(); i++) {
       HtmlAttribute attribute = (HtmlAttribute)htmlParser.Attributes.ItemAt(i);
       string name = attribute.GetName();
       string value = attribute.GetValue();
       if (value.ToLower().StartsWith("file:///")) {
-        value = ByteSegments.O(value, 8);
+        value = ByteSegments.Slice(value, 8);
       }
       htmlText.Append(" " + name);
       if (value.Length <= 0) {
         continue;
       }
       bool isRemote = value.IndexOf("://") >= 0;
-      if (!isRemote && !ByteSegments.Jr(baseUrl) && !value.StartsWith("data:")) isRemote = baseUrl.IndexOf("://") >= 0;
+      if (!isRemote && !ByteSegments.IsEmpty(baseUrl) && !value.StartsWith("data:")) isRemote = baseUrl.IndexOf("://") >= 0;
       char quote = value.IndexOf("\"") >= 0 ? '\'' : '"';
       htmlText.Append("=" + quote);
-      if (isImage && !isRemote && ByteSegments.Z(name, "SRC")) {
+      if (isImage && !isRemote && ByteSegments.EqualsIgnoreCase(name, "SRC")) {
         if (value.StartsWith("data:")) {
           htmlText.Append(value);
         } else {
           htmlText.Append("cid:" + RegisterImage(-1, CombineUrl(baseUrl, value)));
         }
-      } else if (isLink && !isRemote && ByteSegments.Z(name, "HREF") && value[0] != '/') {
+      } else if (isLink && !isRemote && ByteSegments.EqualsIgnoreCase(name, "HREF") && value[0] != '/') {
         htmlText.Append("cid:" + RegisterLinkedFile(-1, CombineUrl(baseUrl, value)));
-      } else if (isBody && !isRemote && ByteSegments.Z(name, "BACKGROUND")) {
+      } else if (isBody && !isRemote && ByteSegments.EqualsIgnoreCase(name, "BACKGROUND")) {
         if (IsImageFile(value)) {
           htmlText.Append("cid:" + RegisterImage(-1, CombineUrl(baseUrl, value)));
         } else {
           htmlText.Append("cid:" + RegisterLinkedFile(-1, CombineUrl(baseUrl, value)));
         }
-      } else if (isBase && ByteSegments.Z(name, "HREF")) {
+      } else if (isBase && ByteSegments.EqualsIgnoreCase(name, "HREF")) {
         baseUrl = value;
         htmlText.Append(value);
       } else {
@@ -777,18 +777,18 @@ namespace App.Exceptions {
       htmlText.Append(quote);
     }
     htmlText.Append(">");
-    if (ByteSegments.Z(tagName, "P")) {
+    if (ByteSegments.EqualsIgnoreCase(tagName, "P")) {
       plainText.Append("\r\n\r\n");
-    } else if (ByteSegments.Z(tagName, "BR") || ByteSegments.Z(tagName, "LI") || ByteSegments.Z(tagName, "DT") || ByteSegments.Z(tagName, "DD") || ByteSegments.Z(tagName, "UL") || ByteSegments.Z(tagName, "H1") || ByteSegments.Z(tagName, "H2") || ByteSegments.Z(tagName, "H3") || ByteSegments.Z(tagName, "H4") || ByteSegments.Z(tagName, "H5") || ByteSegments.Z(tagName, "H6") || ByteSegments.Z(tagName, "H7") || ByteSegments.Z(tagName, "H8") || ByteSegments.Z(tagName, "H9") || ByteSegments.Z(tagName, "DIV") || ByteSegments.Z(tagName, "OL") || ByteSegments.Z(tagName, "TR")) {
+    } else if (ByteSegments.EqualsIgnoreCase(tagName, "BR") || ByteSegments.EqualsIgnoreCase(tagName, "LI") || ByteSegments.EqualsIgnoreCase(tagName, "DT") || ByteSegments.EqualsIgnoreCase(tagName, "DD") || ByteSegments.EqualsIgnoreCase(tagName, "UL") || ByteSegments.EqualsIgnoreCase(tagName, "H1") || ByteSegments.EqualsIgnoreCase(tagName, "H2") || ByteSegments.EqualsIgnoreCase(tagName, "H3") || ByteSegments.EqualsIgnoreCase(tagName, "H4") || ByteSegments.EqualsIgnoreCase(tagName, "H5") || ByteSegments.EqualsIgnoreCase(tagName, "H6") || ByteSegments.EqualsIgnoreCase(tagName, "H7") || ByteSegments.EqualsIgnoreCase(tagName, "H8") || ByteSegments.EqualsIgnoreCase(tagName, "H9") || ByteSegments.EqualsIgnoreCase(tagName, "DIV") || ByteSegments.EqualsIgnoreCase(tagName, "OL") || ByteSegments.EqualsIgnoreCase(tagName, "TR")) {
       plainText.Append("\r\n");
     }
-    if (ByteSegments.Z(tagName, "TD") || ByteSegments.Z(tagName, "TH") || ByteSegments.Z(tagName, "LI") || ByteSegments.Z(tagName, "DT") || ByteSegments.Z(tagName, "DD")) {
+    if (ByteSegments.EqualsIgnoreCase(tagName, "TD") || ByteSegments.EqualsIgnoreCase(tagName, "TH") || ByteSegments.EqualsIgnoreCase(tagName, "LI") || ByteSegments.EqualsIgnoreCase(tagName, "DT") || ByteSegments.EqualsIgnoreCase(tagName, "DD")) {
       plainText.Append("  ");
     }
   }
 
   public void AppendEndTag(string prefix, string namespaceUri, string tagName, bool isEmpty) {
-    if (ByteSegments.Z(tagName, "PRE")) {
+    if (ByteSegments.EqualsIgnoreCase(tagName, "PRE")) {
       inPre = false;
     }
     if (!isEmpty) {
@@ -805,7 +805,7 @@ namespace App.Exceptions {
   }
 
   public void AppendConditionalComment(string condition, string content) {
-    if (condition.ToLower().StartsWith("if") || ByteSegments.Z(condition, "endif")) {
+    if (condition.ToLower().StartsWith("if") || ByteSegments.EqualsIgnoreCase(condition, "endif")) {
       htmlText.Append("<![" + condition + "]>");
     } else {
       htmlText.Append("<![ " + condition + " [" + content + "]]>");
@@ -818,12 +818,12 @@ namespace App.Exceptions {
 
   private string GetImageDataText(int index) {
     ImageResource image = GetImage(index);
-    return ByteSegments.MM(ByteSegments.EncodeBytes(8, image.GetData()), null);
+    return ByteSegments.Decode(ByteSegments.EncodeBytes(8, image.GetData()), null);
   }
 
   private void SetImageDataText(int index, string text) {
     ImageResource image = GetImage(index);
-    image.SetData(ByteSegments.DecodeBytes(8, ByteSegments.Mn(text, null)));
+    image.SetData(ByteSegments.DecodeBytes(8, ByteSegments.Encode(text, null)));
   }
 
   private bool IsImageFile(string path) {
@@ -906,7 +906,7 @@ namespace App.Exceptions {
   }
 
   public void SetData(byte[] data) {
-    Data = ByteSegments.y(data);
+    Data = ByteSegments.CopyOf(data);
   }
 
   public override object Clone() {

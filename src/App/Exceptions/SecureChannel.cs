@@ -542,7 +542,7 @@ namespace App.Exceptions
             }
 
             bool[] oTrusted = new bool[] { (status == 0) };
-            mySocket.FireSSLServerAuthentication(ByteSegments.JP(chainBase64), subject64, issuer64, statusText, oTrusted);
+            mySocket.FireSSLServerAuthentication(ByteSegments.Latin1Bytes(chainBase64), subject64, issuer64, statusText, oTrusted);
             if (oTrusted[0] != (true))
             {
               mySocket.FireSSLStatus(tmpString + " certificate verification failed. Aborting connection...");
@@ -585,8 +585,8 @@ namespace App.Exceptions
       {
         throw new Exception();
       }
-      byte[] array = ByteSegments.W(ByteSegments.y(buffer), "CERTIFICATE");
-      return ByteSegments.Js(array);
+      byte[] array = ByteSegments.ToPem(ByteSegments.CopyOf(buffer), "CERTIFICATE");
+      return ByteSegments.Latin1String(array);
     }
 
     private bool DecryptReceived()

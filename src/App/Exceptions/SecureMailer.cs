@@ -104,16 +104,16 @@ namespace App.Exceptions
 			MimeTree = new MimeEngine(null, context);
 			Reset();
 			
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "1.2.840.113549.1.9.1", (System.Object) "E"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.3", (System.Object) "CN"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.6", (System.Object) "C"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.7", (System.Object) "L"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.8", (System.Object) "S"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.9", (System.Object) "STREET"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.10", (System.Object) "O"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.11", (System.Object) "OU"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.12", (System.Object) "T"); 
-			ThreadWaiter.N((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.17", (System.Object) "PostalCode"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "1.2.840.113549.1.9.1", (System.Object) "E"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.3", (System.Object) "CN"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.6", (System.Object) "C"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.7", (System.Object) "L"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.8", (System.Object) "S"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.9", (System.Object) "STREET"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.10", (System.Object) "O"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.11", (System.Object) "OU"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.12", (System.Object) "T"); 
+			ThreadWaiter.Put((System.Collections.IDictionary) DnNames, (System.Object) "2.5.4.17", (System.Object) "PostalCode"); 
 		}
 		
 		public System.String GetSetting(CommandArgs option)
@@ -124,15 +124,15 @@ namespace App.Exceptions
 		protected internal override System.String ReadSetting(CommandArgs option)
 		{
 			{
-				if (option.b("GenerateSignatureTimestamp"))
+				if (option.NameIs("GenerateSignatureTimestamp"))
 				{
 					if (UseCryptoApi)
 					{
 						throw new EngineException(204, "Generating timestamps is not configurable when using the Crypto API.");
 					}
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						this.GenerateTimestamp = option.H();
+						this.GenerateTimestamp = option.GetBool();
 						return "";
 					}
 					else
@@ -140,11 +140,11 @@ namespace App.Exceptions
 						return "" + this.GenerateTimestamp;
 					}
 				}
-				if (option.b("IncludeHeaders"))
+				if (option.NameIs("IncludeHeaders"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						IncludeHeaders = option.H();
+						IncludeHeaders = option.GetBool();
 						return "";
 					}
 					else
@@ -152,11 +152,11 @@ namespace App.Exceptions
 						return this.IncludeHeaders ? "True" : "False";
 					}
 				}
-				if (option.b("RecipientCert"))
+				if (option.NameIs("RecipientCert"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						RecipientCert = option.C();
+						RecipientCert = option.GetRawValue();
 						return "";
 					}
 					else
@@ -164,11 +164,11 @@ namespace App.Exceptions
 						return this.RecipientCert;
 					}
 				}
-				if (option.b("RecipientCertFile"))
+				if (option.NameIs("RecipientCertFile"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						RecipientCertFile = option.C();
+						RecipientCertFile = option.GetRawValue();
 						return "";
 					}
 					else
@@ -176,11 +176,11 @@ namespace App.Exceptions
 						return this.RecipientCertFile;
 					}
 				}
-				if (option.b("ApplyB64Encoding"))
+				if (option.NameIs("ApplyB64Encoding"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						this.ApplyBase64Encoding = option.H();
+						this.ApplyBase64Encoding = option.GetBool();
 						this.SkipBase64Encoding = !this.ApplyBase64Encoding;
 						return "";
 					}
@@ -189,11 +189,11 @@ namespace App.Exceptions
 						return "" + this.ApplyBase64Encoding;
 					}
 				}
-				if (option.b("ParseInternalHeaders"))
+				if (option.NameIs("ParseInternalHeaders"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						ParseInternalHeaders = option.H();
+						ParseInternalHeaders = option.GetBool();
 						return "";
 					}
 					else
@@ -201,11 +201,11 @@ namespace App.Exceptions
 						return this.ParseInternalHeaders ? "True" : "False";
 					}
 				}
-				if (option.b("IncludeInternalHeaders"))
+				if (option.NameIs("IncludeInternalHeaders"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						this.IncludeInternalHeaders = option.H();
+						this.IncludeInternalHeaders = option.GetBool();
 						return "";
 					}
 					else
@@ -213,18 +213,18 @@ namespace App.Exceptions
 						return "" + this.IncludeInternalHeaders;
 					}
 				}
-				 if (option.b("SMIMECapabilities"))
+				 if (option.NameIs("SMIMECapabilities"))
 				{
-					if (option.i())
+					if (option.IsQuery())
 					{
 						return this.SmimeCapabilities;
 					}
 				}
-				if (option.b("UseCryptoAPI"))
+				if (option.NameIs("UseCryptoAPI"))
 				{
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						this.UseCryptoApi = option.H();
+						this.UseCryptoApi = option.GetBool();
 						return "";
 					}
 					else
@@ -232,15 +232,15 @@ namespace App.Exceptions
 						return "" + this.UseCryptoApi;
 					}
 				}
-				if (option.b("CSP"))
+				if (option.NameIs("CSP"))
 				{
 					if (!UseCryptoApi)
 					{
 						throw new EngineException(204, "Getting the CSP is not available when not using the Crypto API.");
 					}
-					if (!option.i())
+					if (!option.IsQuery())
 					{
-						SetCsp(option.N());
+						SetCsp(option.GetValue());
 						return "";
 					}
 					else
@@ -336,7 +336,7 @@ namespace App.Exceptions
 		public void  SetAlgorithm(System.String  algorithm)
 		{
 			algorithm = algorithm.ToUpper();
-			CipherOid = ByteSegments.v(algorithm);
+			CipherOid = ByteSegments.EmptyIfNull(algorithm);
 			if (CipherOid.Equals("RC2CBC40"))
 			{
 				KeySize = 40;
@@ -389,7 +389,7 @@ namespace App.Exceptions
 		
 		public void  SetContentHeader(System.String  header)
 		{
-			ContentHeader = ByteSegments.v(header);
+			ContentHeader = ByteSegments.EmptyIfNull(header);
 		}
 		
 		public System.String GetContentHeader()
@@ -404,7 +404,7 @@ namespace App.Exceptions
 		
 		public void  SetDigest(byte[] data)
 		{
-			Digest = ByteSegments.y(data);
+			Digest = ByteSegments.CopyOf(data);
 		}
 		
 		public void  SetSignerIncluded(bool value)
@@ -485,7 +485,7 @@ namespace App.Exceptions
         public void SetDigestAlgorithm(string algorithm)
 		{
 			algorithm = algorithm.ToUpper();
-			DigestAlgorithm = AlgorithmOid.ToOid(ByteSegments.v(algorithm));
+			DigestAlgorithm = AlgorithmOid.ToOid(ByteSegments.EmptyIfNull(algorithm));
 		}
 
         protected internal string GetCsp()
@@ -648,12 +648,12 @@ namespace App.Exceptions
 					{
 						if (OwnsInputStream)
 						{
-							InputStream.wx();
+							InputStream.Close();
 							InputStream = null;
 						}
 						if (OwnsOutputStream)
 						{
-							OutputStream.wx();
+							OutputStream.Close();
 							OutputStream = null;
 						}
 					}
@@ -687,18 +687,18 @@ namespace App.Exceptions
 				{
 					if (InputStream != null)
 					{
-						InputStream.wx();
+						InputStream.Close();
 					}
 					if (OutputStream != null)
 					{
-						OutputStream.wx();
+						OutputStream.Close();
 					}
 					InputStream = OutputStream = null;
 				}
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.Q(ex));
+				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.MessageOf(ex));
 			}
 		}
 		
@@ -735,7 +735,7 @@ namespace App.Exceptions
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.Q(ex));
+				throw new EngineException(303, "An I/O exception has occurred: " + EngineException.MessageOf(ex));
 			}
 			finally
 			{
@@ -743,7 +743,7 @@ namespace App.Exceptions
 				{
 					try
 					{
-						output.wx();
+						output.Close();
 					}
 					catch (System.IO.IOException)
 					{
@@ -753,7 +753,7 @@ namespace App.Exceptions
 				{
 					try
 					{
-						input.wx();
+						input.Close();
 					}
 					catch (System.IO.IOException)
 					{
@@ -796,7 +796,7 @@ namespace App.Exceptions
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
 					HeaderList.Clear();
 				}
 				else
@@ -809,12 +809,12 @@ namespace App.Exceptions
 				{
 					OutputStream.Write(buffer, 0, count);
 				}
-				InputStream.wx();
-				OutputStream.wx();
+				InputStream.Close();
+				OutputStream.Close();
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.Describe(ex, true) + ").");
 			}
 		}
 		
@@ -857,7 +857,7 @@ namespace App.Exceptions
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
 					HeaderList.Clear();
 				}
 				else
@@ -870,12 +870,12 @@ namespace App.Exceptions
 				{
 					OutputStream.Write(buffer, 0, count);
 				}
-				InputStream.wx();
-				OutputStream.wx();
+				InputStream.Close();
+				OutputStream.Close();
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.Describe(ex, true) + ").");
 			}
 		}
 		
@@ -917,7 +917,7 @@ namespace App.Exceptions
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.wP(ByteSegments.JP(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
 					HeaderList.Clear();
 				}
 				else
@@ -930,12 +930,12 @@ namespace App.Exceptions
 				{
 					OutputStream.Write(buffer, 0, count);
 				}
-				InputStream.wx();
-				OutputStream.wx();
+				InputStream.Close();
+				OutputStream.Close();
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.N(ex, true) + ").");
+				throw new EngineException(220, "Unable to encrypt stream (" + EngineException.Describe(ex, true) + ").");
 			}
 		}
 		
@@ -990,11 +990,11 @@ namespace App.Exceptions
 				int code = ex.GetCode();
 				if (code != 201)
 					code = 196;
-				throw new LookupException(ex, code, "Unable to verify signature: " + EngineException.Q(ex));
+				throw new LookupException(ex, code, "Unable to verify signature: " + EngineException.MessageOf(ex));
 			}
 			catch (System.Exception ex)
 			{
-				throw new LookupException(ex, 196, "Unable to verify signature: " + EngineException.Q(ex));
+				throw new LookupException(ex, 196, "Unable to verify signature: " + EngineException.MessageOf(ex));
 			}
 		}
 		
@@ -1041,15 +1041,15 @@ namespace App.Exceptions
 				int value = 0;
 				while ((value = InputStream.ReadByte()) > - 1)
 				{
-					buffer.C((int) (System.Byte) value);
+					buffer.AppendByte((int) (System.Byte) value);
 					if (value == 10)
 					{
 						value = InputStream.ReadByte();
-						if (value > - 1) buffer.C((int) (System.Byte) value);
+						if (value > - 1) buffer.AppendByte((int) (System.Byte) value);
 						if (value == 13)
 						{
 							value = InputStream.ReadByte();
-							if (value > - 1) buffer.C((int) (System.Byte) value);
+							if (value > - 1) buffer.AppendByte((int) (System.Byte) value);
 							if (value == 10)
 								break;
 						}
@@ -1059,11 +1059,11 @@ namespace App.Exceptions
 						}
 					}
 				}
-				ParseHeaders(buffer.d());
+				ParseHeaders(buffer.Decode());
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(0, "Error reading data:" + EngineException.Q(ex));
+				throw new EngineException(0, "Error reading data:" + EngineException.MessageOf(ex));
 			}
 		}
 		
@@ -1098,22 +1098,22 @@ namespace App.Exceptions
 			{
 				if (OwnsInputStream)
 				{
-					InputStream.wx();
+					InputStream.Close();
 					InputStream = null;
 				}
 				if (OwnsOutputStream)
 				{
 					if (Operation != 8)
 					{
-						Digest = ((MemoryOutputStream) OutputStream).y();
+						Digest = ((MemoryOutputStream) OutputStream).ToArray();
 					}
-					OutputStream.wx();
+					OutputStream.Close();
 					OutputStream = null;
 				}
 			}
 			catch (System.IO.IOException ex)
 			{
-				throw new EngineException(0, "Error writing data (" + EngineException.N(ex, true) + ").");
+				throw new EngineException(0, "Error writing data (" + EngineException.Describe(ex, true) + ").");
 			}
 		}
 		
@@ -1167,7 +1167,7 @@ namespace App.Exceptions
 		
 		public static System.String  ExtractText(ObjectList headers, System.String  name)
 		{
-			return BufferHelper.u(HeaderBlock.Unfold(HeaderBlock.GetValueOf(headers, name)));
+			return BufferHelper.TrimmedOrEmpty(HeaderBlock.Unfold(HeaderBlock.GetValueOf(headers, name)));
 		}
 	}
 }

@@ -82,7 +82,7 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
       }
 
       h = System.Math.Min(len - i, length - position);
-      ArrayCopier.F(buffer, position, d, e + i, h);
+      ArrayCopier.Copy(buffer, position, d, e + i, h);
       i += h;
       position += h;
     }
@@ -96,9 +96,9 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
     return dataLeft > 0 ? dataLeft : 0;
   }
 
-  public override void wx()
+  public override void Close()
   {
-    this.source.wx();
+    this.source.Close();
   }
 
   private void FillBuffer()
@@ -109,7 +109,7 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     case 0:
     {
-      buffer = ByteSegments.JP(boundary + "\r\n");
+      buffer = ByteSegments.Latin1Bytes(boundary + "\r\n");
       length = buffer.Length;
       state = 1;
       return;
@@ -138,35 +138,35 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     ByteBuffer part = new ByteBuffer();
 
-    part.H(ClientContext.hy);
-    part.s(boundary);
-    part.H(ClientContext.hy);
+    part.Append(ClientContext.hy);
+    part.AppendText(boundary);
+    part.Append(ClientContext.hy);
 
-    part.s("Content-Type: application/pkcs7-signature; " +
+    part.AppendText("Content-Type: application/pkcs7-signature; " +
         " \tname=\"smime.p7s\"\r\n");
-    part.s("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
+    part.AppendText("Content-Disposition: attachment; filename=\"smime.p7s\"\r\n");
     if (binaryEncoding)
     {
-      part.s("Content-Transfer-Encoding: binary\r\n\r\n");
+      part.AppendText("Content-Transfer-Encoding: binary\r\n\r\n");
     }
     else
     {
-      part.s("Content-Transfer-Encoding: base64\r\n\r\n");
+      part.AppendText("Content-Transfer-Encoding: base64\r\n\r\n");
     }
 
     // Encode & sign as ".p7s" attachment
     byte[] bSignedData = null;
     if (hashAlgorithm != 0)
     {
-      bSignedData = this.source.Q();
+      bSignedData = this.source.GetDigest();
     }
 
     byte[] bSig = SignData(bSignedData);
-    part.H(binaryEncoding ? bSig : ByteSegments.a(bSig, 0, bSig.Length, true));
-    part.H(ClientContext.hy);
-    part.s(boundary + "--");
-    part.H(ClientContext.hy);
-    buffer = part.m();
+    part.Append(binaryEncoding ? bSig : ByteSegments.ToBase64(bSig, 0, bSig.Length, true));
+    part.Append(ClientContext.hy);
+    part.AppendText(boundary + "--");
+    part.Append(ClientContext.hy);
+    buffer = part.ToArray();
     length = buffer.Length;
     state = 4;
   }
@@ -224,7 +224,7 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
         throw (EngineException)e;
       }
 
-      throw new EngineException(220, "Unable to prepare signature: " + EngineException.Q(e));
+      throw new EngineException(220, "Unable to prepare signature: " + EngineException.MessageOf(e));
     }
   }
 

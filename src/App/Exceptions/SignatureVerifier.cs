@@ -38,8 +38,8 @@ namespace App.Exceptions {
 		public void O(bool value) { verify = value; }
 		public void H(CertificateHandle certificate) { own = certificate; }
 		public void g(CertificateHandle certificate) { verifyCertificate = certificate; }
-		public void C(string value) { recipientCert = ByteSegments.v(value); }
-		public void l(string value) { recipientCertFile = ByteSegments.v(value); }
+		public void C(string value) { recipientCert = ByteSegments.EmptyIfNull(value); }
+		public void l(string value) { recipientCertFile = ByteSegments.EmptyIfNull(value); }
 		public void E(bool value) { parseInternalHeaders = value; }
 		public void p(ObjectList certificates) { candidates = certificates; }
 		public string Q() { return entityHeaders; }
@@ -78,34 +78,34 @@ namespace App.Exceptions {
 				} catch (ArgumentException e) {
 					throw new EngineException(e, 10284, "Invalid S/MIME data: " + e.Message);
 				}
-				int split = MimeEngine.IndexOf(entity, ByteSegments.JP("\r\n\r\n"), 0);
-				headers = (split < 0) ? "" : ByteSegments.Js(ByteSegments.Q(entity, 0, split + 2));
-				body = (split < 0) ? entity : ByteSegments.Q(entity, split + 4, entity.Length - split - 4);
+				int split = MimeEngine.IndexOf(entity, ByteSegments.Latin1Bytes("\r\n\r\n"), 0);
+				headers = (split < 0) ? "" : ByteSegments.Latin1String(ByteSegments.SubArray(entity, 0, split + 2));
+				body = (split < 0) ? entity : ByteSegments.SubArray(entity, split + 4, entity.Length - split - 4);
 				if (!parseInternalHeaders) body = entity;
 			}
 			entityHeaders = headers;
-			if (output != null) output.wP(body);
+			if (output != null) output.Write(body);
 		}
 
 		private static byte[] ToDer(byte[] body) {
 			if (body.Length > 0 && body[0] == 0x30) return body;
-			return Convert.FromBase64String(ByteSegments.Js(body).Replace("\r", "").Replace("\n", "").Trim());
+			return Convert.FromBase64String(ByteSegments.Latin1String(body).Replace("\r", "").Replace("\n", "").Trim());
 		}
 
 		private byte[] Detached(string type, byte[] body) {
 			MimePart parameters = new MimePart(true, null);
 			parameters.SetContentType(type);
-			byte[] delimiter = ByteSegments.JP("--" + parameters.GetBoundary());
+			byte[] delimiter = ByteSegments.Latin1Bytes("--" + parameters.GetBoundary());
 			int start = MimeEngine.IndexOf(body, delimiter, 0);
 			if (start < 0 || parameters.GetBoundary().Length == 0) throw new EngineException(10284, "Invalid multipart/signed message: boundary not found.");
 			start = MimeEngine.IndexOf(body, ClientContext.hy, start) + 2;
-			int end = MimeEngine.IndexOf(body, ByteSegments.JP("\r\n--" + parameters.GetBoundary()), start);
-			byte[] rest = ByteSegments.Q(body, end + 2, body.Length - end - 2);
-			int signature = MimeEngine.IndexOf(rest, ByteSegments.JP("\r\n\r\n"), 0) + 4;
+			int end = MimeEngine.IndexOf(body, ByteSegments.Latin1Bytes("\r\n--" + parameters.GetBoundary()), start);
+			byte[] rest = ByteSegments.SubArray(body, end + 2, body.Length - end - 2);
+			int signature = MimeEngine.IndexOf(rest, ByteSegments.Latin1Bytes("\r\n\r\n"), 0) + 4;
 			int signatureEnd = MimeEngine.IndexOf(rest, delimiter, signature);
 			if (end < 0 || signature < 4 || signatureEnd < 0) throw new EngineException(10284, "Invalid multipart/signed message: the signature part is incomplete.");
-			byte[] signed = ByteSegments.Q(body, start, end - start);
-			byte[] der = ToDer(ByteSegments.Q(rest, signature, signatureEnd - signature));
+			byte[] signed = ByteSegments.SubArray(body, start, end - start);
+			byte[] der = ToDer(ByteSegments.SubArray(rest, signature, signatureEnd - signature));
 			Verify(new CmsSignedData(new CmsProcessableByteArray(signed), der));
 			return signed;
 		}
@@ -125,7 +125,7 @@ namespace App.Exceptions {
 		private byte[] Envelope(CmsEnvelopedData enveloped) {
 			algorithm = AlgorithmName(enveloped.EncryptionAlgOid, enveloped.EncryptionAlgorithmID.Parameters);
 			X509Certificate match = null;
-			if (recipientCert.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(ByteSegments.JP(recipientCert)).LB());
+			if (recipientCert.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(ByteSegments.Latin1Bytes(recipientCert)).LB());
 			else if (recipientCertFile.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(recipientCertFile).LB());
 			else if (own != null) match = new X509CertificateParser().ReadCertificate(own.LB());
 			RecipientInformation chosen = null;

@@ -37,8 +37,8 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     cms.b.b = obj;
     cms.f.T = "1.2.840.113549.1.9.16.1.9";
     EncodedData bytes = cms.u();
-    prefix = ByteSegments.Q(bytes.Q, 0, bytes.f);
-    suffix = ByteSegments.Q(bytes.Q, bytes.f, bytes.Q.Length - bytes.f);
+    prefix = ByteSegments.SubArray(bytes.Q, 0, bytes.f);
+    suffix = ByteSegments.SubArray(bytes.Q, bytes.f, bytes.Q.Length - bytes.f);
     digester = new Digester();
   }
 
@@ -81,7 +81,7 @@ internal sealed class SignedContentStream : MessageStreamAdapter
       }
 
       i = System.Math.Min(g - h, length - position);
-      ArrayCopier.F(buffer, position, b, d + h, i);
+      ArrayCopier.Copy(buffer, position, b, d + h, i);
       h += i;
       this.position += i;
     }
@@ -95,9 +95,9 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     return dataLeft > 0 ? dataLeft : 0;
   }
 
-  public override void wx()
+  public override void Close()
   {
-    source.wx();
+    source.Close();
   }
 
   private void FillBuffer()
@@ -108,7 +108,7 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     {
     case 0:
       {
-        buffer = ByteSegments.y(prefix);
+        buffer = ByteSegments.CopyOf(prefix);
         length = buffer.Length;
 
         if (contentType.Length > 0)
@@ -126,12 +126,12 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     case 1:
       {
         state = 2;
-        byte[] chunk = digester.k(ByteSegments.JP(contentType));
+        byte[] chunk = digester.k(ByteSegments.Latin1Bytes(contentType));
         if (chunk.Length > 0)
         {
           buffer = new byte[chunk.Length + 6];
           int j = WriteOctetStringHeader(buffer, chunk.Length);
-          ArrayCopier.F(chunk, 0, buffer, j, chunk.Length);
+          ArrayCopier.Copy(chunk, 0, buffer, j, chunk.Length);
           length = chunk.Length + j;
         }
 
@@ -157,7 +157,7 @@ internal sealed class SignedContentStream : MessageStreamAdapter
         {
           buffer = new byte[chunk.Length + 6];
           int j = WriteOctetStringHeader(buffer, chunk.Length);
-          ArrayCopier.F(chunk, 0, buffer, j, chunk.Length);
+          ArrayCopier.Copy(chunk, 0, buffer, j, chunk.Length);
           length = chunk.Length + j;
         }
 
@@ -165,7 +165,7 @@ internal sealed class SignedContentStream : MessageStreamAdapter
       }
     case 3:
       {
-        buffer = ByteSegments.y(this.suffix);
+        buffer = ByteSegments.CopyOf(this.suffix);
         length = buffer.Length;
         state = 4;
         break;

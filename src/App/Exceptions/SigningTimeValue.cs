@@ -14,7 +14,7 @@ namespace App.Exceptions {
 		}
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			WritePrimitive(output, 0x17, ByteSegments.JP(time.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"));
+			WritePrimitive(output, 0x17, ByteSegments.Latin1Bytes(time.ToString("yyMMddHHmmss", CultureInfo.InvariantCulture) + "Z"));
 		}
 	}
 }

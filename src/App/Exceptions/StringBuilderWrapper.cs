@@ -8,23 +8,23 @@ namespace App.Exceptions {
 	internal sealed class StringBuilderWrapper {
 		private StringBuilder text = new StringBuilder();
 
-		public void L(string value) {
+		public void Append(string value) {
 			text.Append(value);
 		}
 
-		public int W(char value) {
+		public int LastIndexOf(char value) {
 			return text.ToString().LastIndexOf(value);
 		}
 
-		public void b(int count) {
+		public void RemoveFirst(int count) {
 			text.Remove(0, count);
 		}
 
-		public void N(string oldValue, string newValue) {
+		public void Replace(string oldValue, string newValue) {
 			text.Replace(oldValue, newValue);
 		}
 
-		public string N() {
+		public string GetText() {
 			return text.ToString();
 		}
 	}

@@ -47,11 +47,11 @@ namespace App.Exceptions {
 			text.Length = length;
 		}
 
-		public char X(int index) {
+		public char CharAt(int index) {
 			return text[index];
 		}
 
-		public void X(int index, char value) {
+		public void SetCharAt(int index, char value) {
 			text[index] = value;
 		}
 	}

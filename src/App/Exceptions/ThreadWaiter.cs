@@ -11,19 +11,19 @@ namespace App.Exceptions {
 			lock (sync) Monitor.Wait(sync, ms);
 		}
 
-		public static void d(object sync) {
+		public static void NotifyAll(object sync) {
 			lock (sync) Monitor.PulseAll(sync);
 		}
 
-		public static string m() {
+		public static string GetHostName() {
 			return System.Net.Dns.GetHostName();
 		}
 
-		public static void N(IDictionary d, object key, object value) {
+		public static void Put(IDictionary d, object key, object value) {
 			d[key] = value;
 		}
 
-		public static object L(IDictionary d, object key) {
+		public static object Get(IDictionary d, object key) {
 			return d.Contains(key) ? d[key] : null;
 		}
 	}

@@ -23,7 +23,7 @@ namespace App.Exceptions {
 			while (pos < s.Length && char.IsWhiteSpace(s[pos])) pos++;
 		}
 
-		public bool E() {
+		public bool HasMore() {
 			SkipSpaces();
 			return pos < s.Length;
 		}
@@ -31,14 +31,14 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The next token, a quoted string without its quotes; "" at the end.
 		/// </summary>
-		public string W() {
-			return N(false);
+		public string Next() {
+			return Next(false);
 		}
 
 		/// <summary>
 		///   The next token; a quoted string keeps its quotes only when asked.
 		/// </summary>
-		public string N(bool keepQuotes) {
+		public string Next(bool keepQuotes) {
 			SkipSpaces();
 			if (pos >= s.Length) return "";
 			int start = pos;
@@ -89,7 +89,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The last token of the rest of the line, looking into parenthesised groups, unquoted.
 		/// </summary>
-		public string j() {
+		public string LastToken() {
 			string last = "";
 			while (true) {
 				while (pos < s.Length && (char.IsWhiteSpace(s[pos]) || s[pos] == '(' || s[pos] == ')')) pos++;
@@ -135,7 +135,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   An IMAP astring: left as an atom when allowed and possible, else quoted.
 		/// </summary>
-		public static string K(string s, bool allowAtom) {
+		public static string ToAString(string s, bool allowAtom) {
 			bool atom = allowAtom && s.Length > 0;
 			foreach (char ch in s) {
 				if (ch <= ' ' || ch >= 127 || "(){%*\"\\]".IndexOf(ch) >= 0) atom = false;
@@ -146,7 +146,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Reads one token at start into output, unquoted; returns the position after it.
 		/// </summary>
-		public static int b(string s, int start, TextBuffer output) {
+		public static int ReadToken(string s, int start, TextBuffer output) {
 			int end = (start < s.Length && s[start] == '"') ? SkipQuoted(s, start) : SkipAtom(s, start);
 			output.Append(Unquote(s.Substring(start, end - start)));
 			return end;

@@ -29,6 +29,6 @@ namespace nsoftware.ValroNix {
     /// <summary>
     /// Overriden to return the ValroNix About box
     /// </summary>
-    public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) { return T(42, context, provider, value);}	}
+    public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) { return ShowAbout(42, context, provider, value);}	}
   #endregion
 }

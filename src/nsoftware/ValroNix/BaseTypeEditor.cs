@@ -15,7 +15,7 @@ namespace nsoftware.ValroNix {
 			return UITypeEditorEditStyle.Modal;
 		}
 
-		protected object T(int productId, ITypeDescriptorContext context, IServiceProvider provider, object value) {
+		protected object ShowAbout(int productId, ITypeDescriptorContext context, IServiceProvider provider, object value) {
 			string component = (context != null && context.Instance != null) ? context.Instance.GetType().Name : "ValroNix";
 			using (Form about = new Form()) {
 				about.Text = "About " + component;

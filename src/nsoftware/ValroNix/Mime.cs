@@ -450,7 +450,7 @@ namespace nsoftware.ValroNix {
 		
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.UU(ByteSegments.Q(value, offset, length));
+				obj.UU(ByteSegments.SubArray(value, offset, length));
 			} catch (EngineException e) {
 				throw new ValroNixMimeException(e);
 			}
@@ -645,7 +645,7 @@ namespace nsoftware.ValroNix {
 	[ComVisible(false)]
 	public class AboutMimeTypeEditor : BaseTypeEditor {
 		public override object EditValue(System.ComponentModel.ITypeDescriptorContext context, System.IServiceProvider provider, object value) {
-			return T(28, context, provider, value);
+			return ShowAbout(28, context, provider, value);
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
   [ComVisible(false)]
   public class AboutSfilemailerTypeEditor : BaseTypeEditor {
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-      return T(41, context, provider, value);
+      return ShowAbout(41, context, provider, value);
     }
   }
 

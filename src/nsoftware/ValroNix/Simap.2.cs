@@ -509,7 +509,7 @@ namespace nsoftware.ValroNix {
     }
 
     public void SetMessage(byte[] value, int offset, int length) {
-        try {obj.SetDigest(ByteSegments.Q(value, offset, length));}
+        try {obj.SetDigest(ByteSegments.SubArray(value, offset, length));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
 

@@ -1350,7 +1350,7 @@ namespace nsoftware.ValroNix {
 		}
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.SetMessageBytes(App.Exceptions.ByteSegments.Q(value, offset, length));
+				obj.SetMessageBytes(App.Exceptions.ByteSegments.SubArray(value, offset, length));
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);

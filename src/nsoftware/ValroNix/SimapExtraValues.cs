@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
   [ComVisible(false)]
   public class AboutSimapTypeEditor : BaseTypeEditor {
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-      return T(31, context, provider, value);
+      return ShowAbout(31, context, provider, value);
     }
   }
 

@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
   [ComVisible(false)]
   public class AboutSmimeTypeEditor : BaseTypeEditor {
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-      return T(79, context, provider, value);
+      return ShowAbout(79, context, provider, value);
     }
   }
 

@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
   [ComVisible(false)]
   public class AboutSnntpTypeEditor : BaseTypeEditor {
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-      return T(25, context, provider, value);
+      return ShowAbout(25, context, provider, value);
     }
   }
 

@@ -48,7 +48,7 @@ namespace nsoftware.ValroNix {
   [ComVisible(false)]
   public class AboutSpopTypeEditor : BaseTypeEditor {
     public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
-      return T(24, context, provider, value);
+      return ShowAbout(24, context, provider, value);
     }
   }
 

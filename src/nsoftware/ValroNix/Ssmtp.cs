@@ -1190,7 +1190,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 		}
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.SetMessageBytes(ByteSegments.Q(value,offset,length));
+				obj.SetMessageBytes(ByteSegments.SubArray(value,offset,length));
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
