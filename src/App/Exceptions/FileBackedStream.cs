@@ -40,8 +40,7 @@ namespace App.Exceptions
 			}
 			catch (Exception e)
 			{
-				IOException e1 = new IOException(e.Message, e);
-				throw e1;
+				throw new IOException(e.Message, e);
 			}
 		}	
 	}

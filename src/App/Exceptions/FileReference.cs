@@ -9,29 +9,29 @@ internal sealed class FileReference {
   
   private System.IO.FileNotFoundException notFoundException = null;
   
-  internal FileReference(string a) {
-    path = a;
-    if (a.Equals(""))
+  internal FileReference(string path) {
+    this.path = path;
+    if (path.Equals(""))
       file = null;
     else {
       try {
-        file = new System.IO.FileInfo(a);
+        file = new System.IO.FileInfo(path);
       } catch (Exception) {
         file = null;
       }
     }
-    notFoundException = new System.IO.FileNotFoundException("File " + a + " not found.");
+    notFoundException = new System.IO.FileNotFoundException("File " + path + " not found.");
   }
   
-  internal FileReference(string a, string c) : this(Combine(a, c)) {
+  internal FileReference(string directory, string name) : this(Combine(directory, name)) {
   }
   
-  private static string Combine(string a, string c)
+  private static string Combine(string directory, string name)
   {
-  if (a.Equals("") && c.Equals(""))
+  if (directory.Equals("") && name.Equals(""))
     return "";
   else
-    return System.IO.Path.Combine(a, c);
+    return System.IO.Path.Combine(directory, name);
   }
   
   internal string GetFileName() {
@@ -72,18 +72,18 @@ internal sealed class FileReference {
     return System.IO.Path.GetTempFileName();
   }
   
-  internal static FileReference CreateTempFile(string a, string c) {
+  internal static FileReference CreateTempFile(string prefix, string suffix) {
     return new FileReference(NewTempFileName());
   }
   
-  internal static FileReference CreateInDirectory(string a) {
-    string c = null;
-    if (a == null || a.Equals("")) {
-      c = System.IO.Path.GetTempFileName();
+  internal static FileReference CreateInDirectory(string directory) {
+    string path = null;
+    if (directory == null || directory.Equals("")) {
+      path = System.IO.Path.GetTempFileName();
     } else {
-      c = System.IO.Path.Combine(a, System.IO.Path.GetRandomFileName());
+      path = System.IO.Path.Combine(directory, System.IO.Path.GetRandomFileName());
     }
-    return new FileReference(c);
+    return new FileReference(path);
   }
 
   public static string GetDirectorySeparator() {
@@ -91,8 +91,7 @@ internal sealed class FileReference {
   }
 
   internal bool CreateFile() {
-    bool f = !file.Exists;
-    if (!f)
+    if (file.Exists)
       return false;
     try {
       System.IO.FileStream createNewFile = new System.IO.FileStream(file.FullName, System.IO.FileMode.CreateNew);
@@ -100,16 +99,15 @@ internal sealed class FileReference {
       return true;
     } catch (System.IO.IOException e) {
       file.Refresh();
-      f = !file.Exists;
-      if (!f)
+      if (file.Exists)
         return false;
       throw e;
     }
   }
 
-  internal bool MoveTo(FileReference a) {
+  internal bool MoveTo(FileReference target) {
     try {
-      file.MoveTo(a.GetFullPath());
+      file.MoveTo(target.GetFullPath());
     } catch (Exception) {
       return false;
     }
@@ -149,23 +147,21 @@ internal sealed class FileReference {
     return true;
   }
 
-  internal string[] ListFileNames(FileFilterBase a) {
+  internal string[] ListFileNames(FileFilterBase filter) {
     try {
-      string[] l = System.IO.Directory.GetFileSystemEntries(file.FullName);
-      System.Collections.ArrayList j = new System.Collections.ArrayList();
-      for (int _i = 0; _i < l.Length; ++_i) {
-        string k = ByteSegments.NormalizePath(l[_i]);
-        int i = k.LastIndexOf('/');
-        k = k.Substring(i + 1);
-        int i2 = k.LastIndexOf('\\');
-        k = k.Substring(i2 + 1);
+      string[] entries = System.IO.Directory.GetFileSystemEntries(file.FullName);
+      System.Collections.ArrayList accepted = new System.Collections.ArrayList();
+      for (int i = 0; i < entries.Length; ++i) {
+        string name = ByteSegments.NormalizePath(entries[i]);
+        name = name.Substring(name.LastIndexOf('/') + 1);
+        name = name.Substring(name.LastIndexOf('\\') + 1);
 
-        if (a.Accept(this, k))
-          j.Add(k);
+        if (filter.Accept(this, name))
+          accepted.Add(name);
       }
-      string[] names = new string[j.Count];
-      for (int _i = 0; _i < names.Length; ++_i) {
-        names[_i] = (string)j[_i];
+      string[] names = new string[accepted.Count];
+      for (int i = 0; i < names.Length; ++i) {
+        names[i] = (string)accepted[i];
       }
       return names;
     } catch (Exception) {
@@ -173,8 +169,8 @@ internal sealed class FileReference {
     }
   }
   
-  internal static System.IO.Stream OpenStream(string a, System.IO.FileMode c, System.IO.FileAccess f, System.IO.FileShare h) {
-    return new System.IO.FileStream(a, c, f, h);
+  internal static System.IO.Stream OpenStream(string path, System.IO.FileMode mode, System.IO.FileAccess access, System.IO.FileShare share) {
+    return new System.IO.FileStream(path, mode, access, share);
   }
 }
 }

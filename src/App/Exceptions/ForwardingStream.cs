@@ -6,8 +6,8 @@ internal sealed class ForwardingStream : Stream {
 
   private Stream inner;
 
-  public ForwardingStream(Stream inputstream) {
-    inner = inputstream;
+  public ForwardingStream(Stream stream) {
+    inner = stream;
   }
 
   public override bool CanRead  {
@@ -47,20 +47,20 @@ internal sealed class ForwardingStream : Stream {
     }
   }
 
-  public override int Read(byte[] abyte0, int i, int j) {
-    return inner.Read(abyte0, i, j);
+  public override int Read(byte[] buffer, int offset, int count) {
+    return inner.Read(buffer, offset, count);
   }
 
-  public override long Seek(long l, SeekOrigin seekorigin) {
-    return  inner.Seek(l, seekorigin);
+  public override long Seek(long offset, SeekOrigin origin) {
+    return  inner.Seek(offset, origin);
   }
 
-  public override void SetLength(long k) {
-    inner.SetLength(k);
+  public override void SetLength(long length) {
+    inner.SetLength(length);
   }
 
-  public override void Write(byte[] abyte0, int i, int j) {
-    inner.Write(abyte0, i, j);
+  public override void Write(byte[] buffer, int offset, int count) {
+    inner.Write(buffer, offset, count);
   }
 
   public override void Close() {

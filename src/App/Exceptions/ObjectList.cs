@@ -7,39 +7,39 @@ internal sealed class ObjectList : System.Collections.ArrayList {
   public ObjectList() {
   }
 
-  public ObjectList(System.Collections.ICollection ae) : base(ae) {
+  public ObjectList(System.Collections.ICollection items) : base(items) {
   }
 
   internal int Size() {
     return Count;
   }
 
-  internal void Resize(int i) {
-    if (i < Count) {
-      RemoveRange(i, Count - i);
+  internal void Resize(int size) {
+    if (size < Count) {
+      RemoveRange(size, Count - size);
     } else {
-      for (;i > Count; Add(null));
+      while (size > Count) Add(null);
     }
   }
 
-  internal void InsertAt(object ai, int i) {
-    Insert(i, ai);
+  internal void InsertAt(object item, int index) {
+    Insert(index, item);
   }
 
-  internal void Append(object ai) {
-    Add(ai);
+  internal void Append(object item) {
+    Add(item);
   }
 
-  internal void AppendAll(System.Collections.ICollection ae) {
-    AddRange(ae);
+  internal void AppendAll(System.Collections.ICollection items) {
+    AddRange(items);
   }
 
-  internal void InsertItem(int i, object ai) {
-    InsertAt(ai, i);
+  internal void InsertItem(int index, object item) {
+    InsertAt(item, index);
   }
 
-  internal void Replace(object ai, int i) {
-    this[i] = ai;
+  internal void Replace(object item, int index) {
+    this[index] = item;
   }
 
   internal object Last() {
@@ -53,37 +53,37 @@ internal sealed class ObjectList : System.Collections.ArrayList {
     return(Count == 0);
   }
 
-  internal object ItemAt(int i) {
-    return this[i];
+  internal object ItemAt(int index) {
+    return this[index];
   }
 
-  internal object ElementAt(int i) {
-    return this[i];
+  internal object ElementAt(int index) {
+    return this[index];
   }
 
-  internal bool RemoveItem(object ai) {
-    bool flag = (IndexOf(ai) != -1);
-    if (flag) {
-      RemoveAt(IndexOf(ai));
+  internal bool RemoveItem(object item) {
+    int index = IndexOf(item);
+    if (index != -1) {
+      RemoveAt(index);
     }
-    return flag;
+    return index != -1;
   }
 
-  internal void RemoveItemAt(int i) {
-    RemoveAt(i);
+  internal void RemoveItemAt(int index) {
+    RemoveAt(index);
   }
 
   public override string ToString() {
-    System.Text.StringBuilder stringbuffer = new System.Text.StringBuilder();
-    stringbuffer.Append('[');
+    System.Text.StringBuilder text = new System.Text.StringBuilder();
+    text.Append('[');
     for (int i = 0; i < Count; i++) {
       if (i > 0) {
-        stringbuffer.Append(", ");
+        text.Append(", ");
       }
-      stringbuffer.Append(this[i]);
+      text.Append(this[i]);
     }
-    stringbuffer.Append(']');
-    return stringbuffer.ToString();
+    text.Append(']');
+    return text.ToString();
   }
 
   public override object Clone() {

@@ -7,8 +7,8 @@ internal sealed class PassthroughStream : Stream {
   private Stream inner;
   internal static char[] delimiterChars;
 
-  public PassthroughStream(Stream inputstream) {
-    inner = inputstream;
+  public PassthroughStream(Stream stream) {
+    inner = stream;
   }
 
   public override bool CanRead {
@@ -48,20 +48,20 @@ internal sealed class PassthroughStream : Stream {
     }
   }
 
-  public override int Read(byte[] abyte0, int i, int j) {
-    return inner.Read(abyte0, i, j);
+  public override int Read(byte[] buffer, int offset, int count) {
+    return inner.Read(buffer, offset, count);
   }
 
-  public override long Seek(long l, SeekOrigin seekorigin) {
-    return inner.Seek(l, seekorigin);
+  public override long Seek(long offset, SeekOrigin origin) {
+    return inner.Seek(offset, origin);
   }
 
-  public override void SetLength(long l) {
-    inner.SetLength(l);
+  public override void SetLength(long length) {
+    inner.SetLength(length);
   }
 
-  public override void Write(byte[] abyte0, int i, int j) {
-    inner.Write(abyte0, i, j);
+  public override void Write(byte[] buffer, int offset, int count) {
+    inner.Write(buffer, offset, count);
   }
 
   public override void Close() {

@@ -42,17 +42,17 @@ namespace App.Exceptions {
 
 		public string ReadLine() {
 			ByteBuffer line = new ByteBuffer();
-			int value = -1;
+			int value;
 			while ((value = stream.ReadByte()) != -1) {
-				if (value == (int)'\r') {
+				if (value == '\r') {
 					value = stream.ReadByte();
-					if (value != (int)'\n' && value != -1) stream.Position -= 1;
+					if (value != '\n' && value != -1) stream.Position -= 1;
 					break;
 				}
-				else if (value == (int)'\n') {
+				else if (value == '\n') {
 					break;
 				}
-				line.AppendByte((byte)value);
+				line.AppendByte(value);
 			}
 			return ByteSegments.Latin1String(line.ToArray());
 		}

@@ -29,50 +29,50 @@ internal sealed class StringTokenizer : ElementEnumerator {
     maxDelimChar = c;
   }
 
-  internal StringTokenizer(string s, string s1, bool flag) {
+  internal StringTokenizer(string text, string delimiters, bool returnDelimiters) {
     currentPosition = 0;
     newPosition = -1;
     delimsChanged = false;
-    if (s == null) {
-      s = "";
+    if (text == null) {
+      text = "";
     }
-    str = s;
-    maxPosition = s.Length;
-    delimiters = s1;
-    retDelims = flag;
+    str = text;
+    maxPosition = text.Length;
+    this.delimiters = delimiters;
+    retDelims = returnDelimiters;
     ComputeMaxDelimiter();
   }
 
-  internal StringTokenizer(string s, string s1) : this(s, s1, false) {
+  internal StringTokenizer(string text, string delimiters) : this(text, delimiters, false) {
   }
 
-  internal StringTokenizer(string s) : this(s, " \t\n\r\f", false) {
+  internal StringTokenizer(string text) : this(text, " \t\n\r\f", false) {
   }
 
-  private int SkipDelimiters(int i) {
+  private int SkipDelimiters(int position) {
     if (delimiters == null) {
       throw new NullReferenceException();
     }
-    while (!retDelims && i < maxPosition) {
-      char c = str[i];
+    while (!retDelims && position < maxPosition) {
+      char c = str[position];
       if (c <= maxDelimChar && delimiters.IndexOf(c) >= 0) {
-        i++;
+        position++;
       } else {
         break;
       }
     }
-    return i;
+    return position;
   }
 
-  private int ScanToken(int i) {
-    int position = i;
+  private int ScanToken(int start) {
+    int position = start;
     for (; position < maxPosition; position++) {
       char c = str[position];
       if (c <= maxDelimChar && delimiters.IndexOf(c) >= 0) {
         break;
       }
     }
-    if (retDelims && i == position) {
+    if (retDelims && start == position) {
       char c = str[position];
       if (c <= maxDelimChar && delimiters.IndexOf(c) >= 0) {
         position++;

@@ -22,17 +22,11 @@ internal class ElementEnumerator {
     if (items == null || (index >= items.Count)) {
       throw new EndOfElementsException();
     }
-    System.Collections.ArrayList list = items;
-    int i;
-    index = (i = index) + 1;
-    return list[i];
+    return items[index++];
   }
 
   public virtual bool HasNext() {
-    if (items != null && index < items.Count) {
-      return true;
-    }
-    return false;
+    return items != null && index < items.Count;
   }
 }
 }
