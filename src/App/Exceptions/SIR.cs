@@ -429,7 +429,7 @@ namespace App.Exceptions {
       if (templateFilePath.Length > 0) {
         MessageStreamAdapter templateStream = null;
         try {
-          templateStream = new ForwardingStream(new FileBackedStream(templateFilePath));
+          templateStream = new PassthroughStream(new FileBackedStream(templateFilePath));
           reader = new System.IO.StreamReader(templateStream);
           while ((count = reader.Read(buffer, 0, buffer.Length)) > 0) {
             if (parseHtml) {
