@@ -42,9 +42,9 @@ namespace ValroNix.Tests {
 			Assert.Equal(System.Text.Encoding.UTF8.GetBytes("café au lait"), ByteSegments.DecodeBytes(3, ByteSegments.Latin1Bytes("caf%C3%A9+au%20lait")));
 			Assert.Throws<EngineException>(() => ByteSegments.DecodeBytes(1, ByteSegments.Latin1Bytes("ab$$")));
 			ByteEncoder imap = new ByteEncoder(null, null);
-			imap.d(true);
-			Assert.Equal("Entw&APw-rfe &- Ordner", imap.eq("Entwürfe & Ordner"));
-			Assert.Equal("Entwürfe & Ordner", imap.ep("Entw&APw-rfe &- Ordner"));
+			imap.SetModifiedUtf7(true);
+			Assert.Equal("Entw&APw-rfe &- Ordner", imap.EncodeUtf7("Entwürfe & Ordner"));
+			Assert.Equal("Entwürfe & Ordner", imap.DecodeUtf7("Entw&APw-rfe &- Ordner"));
 		}
 
 		[Fact]
@@ -111,15 +111,15 @@ namespace ValroNix.Tests {
 		[Fact]
 		public void HeadersEncodeFoldAndDecode() {
 			CharsetCodec codec = new CharsetCodec();
-			Assert.Equal("Subject: =?utf-8?B?w6l0w6k=?=", codec.S("Subject: ", "été", 76));
+			Assert.Equal("Subject: =?utf-8?B?w6l0w6k=?=", codec.EncodeHeader("Subject: ", "été", 76));
 			Assert.Equal("été et hiver", codec.DecodeHeader("=?utf-8?B?w6l0w6k=?= =?iso-8859-1?Q?_et?= hiver"));
 			Assert.Equal("To: a@example.com,\r\n b@example.com", codec.FoldHeader("To: a@example.com, b@example.com", 20));
 			ObjectList recipients = new ObjectList();
-			HeaderAccessor.O(recipients, "\"Doe, Jane\" <jane@example.com>, bob@example.com", 0);
-			HeaderAccessor.O(recipients, "cc@example.com", 1);
-			HeaderAccessor.O(recipients, "bob@example.com", 0);
-			Assert.Equal("bob@example.com", HeaderAccessor.R(recipients, 0));
-			Assert.Equal("cc@example.com", HeaderAccessor.R(recipients, 1));
+			HeaderAccessor.SetRecipients(recipients, "\"Doe, Jane\" <jane@example.com>, bob@example.com", 0);
+			HeaderAccessor.SetRecipients(recipients, "cc@example.com", 1);
+			HeaderAccessor.SetRecipients(recipients, "bob@example.com", 0);
+			Assert.Equal("bob@example.com", HeaderAccessor.GetRecipients(recipients, 0));
+			Assert.Equal("cc@example.com", HeaderAccessor.GetRecipients(recipients, 1));
 			ObjectList grown = new ObjectList();
 			grown.Append("a");
 			grown.Resize(2);

@@ -14,8 +14,8 @@ namespace ValroNix.Tests {
 		static MimeEngine Decode(string marker) {
 			string message = SmtpTests.ReceivedWith(marker);
 			MimeEngine mime = new MimeEngine(null, null);
-			mime.UU(Encoding.UTF8.GetBytes(message));
-			mime.p();
+			mime.SetMessage(Encoding.UTF8.GetBytes(message));
+			mime.DecodeFromString();
 			return mime;
 		}
 
@@ -37,7 +37,7 @@ namespace ValroNix.Tests {
 			mailer.OnPITrail += (s, e) => trail.Add(e.Message);
 			int transfers = 0;
 			mailer.OnTransfer += (s, e) => transfers++;
-			OjPairAdapter engine = Engines.Of<OjPairAdapter>(mailer);
+			FileMailerEngine engine = Engines.Of<FileMailerEngine>(mailer);
 			engine.AddTextPart(text);
 			engine.AddTextPart(binary);
 			engine.Send();
@@ -45,12 +45,12 @@ namespace ValroNix.Tests {
 			Assert.True(transfers > 0);
 
 			MimeEngine received = Decode(subject);
-			Assert.Equal(3, received.mJ().Size());
-			Assert.Equal("See the files.", Encoding.UTF8.GetString(received.UY(0).GetContentBytes()).Trim());
-			Assert.Equal("notes.txt", received.UY(1).ReadFileName());
-			Assert.Equal("Some notes.\r\n", Encoding.UTF8.GetString(received.UY(1).GetContentBytes()));
-			Assert.Equal("data.bin", received.UY(2).ReadFileName());
-			Assert.Equal(data, received.UY(2).GetContentBytes());
+			Assert.Equal(3, received.GetParts().Size());
+			Assert.Equal("See the files.", Encoding.UTF8.GetString(received.GetPart(0).GetContentBytes()).Trim());
+			Assert.Equal("notes.txt", received.GetPart(1).ReadFileName());
+			Assert.Equal("Some notes.\r\n", Encoding.UTF8.GetString(received.GetPart(1).GetContentBytes()));
+			Assert.Equal("data.bin", received.GetPart(2).ReadFileName());
+			Assert.Equal(data, received.GetPart(2).GetContentBytes());
 
 			engine.AddTextPart(Path.Combine(Path.GetTempPath(), "missing.file"));
 			Assert.Throws<EngineException>(() => engine.Send());
@@ -68,24 +68,24 @@ namespace ValroNix.Tests {
 			mailer.SendTo = "bob@example.com";
 			mailer.Subject = subject;
 			mailer.MessageHTML = "<html><head><style>p { color: red }</style></head><body><p>Hello&nbsp;&amp; welcome</p><p>Fish & chips &amp; peas &#xD800;</p><img src=\"" + image + "\"></body></html>";
-			SYPairAdapter engine = Engines.Of<SYPairAdapter>(mailer);
+			HtmlMailerEngine engine = Engines.Of<HtmlMailerEngine>(mailer);
 			engine.Send();
 
 			MimeEngine received = Decode(subject);
-			Assert.Equal("multipart/related", received.Z());
-			MimePart alternative = received.UY(0), picture = received.UY(1);
+			Assert.Equal("multipart/related", received.GetContentType());
+			MimePart alternative = received.GetPart(0), picture = received.GetPart(1);
 			Assert.Equal(gif, picture.GetContentBytes());
 			string contentId = picture.GetContentId().Trim('<', '>');
 			Assert.NotEqual("", contentId);
 			MimeEngine inner = new MimeEngine(null, null);
-			inner.UT(alternative.GetHeaderText());
-			inner.UU(alternative.GetContentBytes());
-			inner.p();
-			Assert.Equal("multipart/alternative", inner.Z());
-			Assert.Contains("Hello & welcome", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
-			Assert.Contains("Fish & chips & peas &#xD800;", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
-			Assert.DoesNotContain("color", Encoding.UTF8.GetString(inner.UY(0).GetContentBytes()));
-			string html = Encoding.UTF8.GetString(inner.UY(1).GetContentBytes());
+			inner.SetHeaders(alternative.GetHeaderText());
+			inner.SetMessage(alternative.GetContentBytes());
+			inner.DecodeFromString();
+			Assert.Equal("multipart/alternative", inner.GetContentType());
+			Assert.Contains("Hello & welcome", Encoding.UTF8.GetString(inner.GetPart(0).GetContentBytes()));
+			Assert.Contains("Fish & chips & peas &#xD800;", Encoding.UTF8.GetString(inner.GetPart(0).GetContentBytes()));
+			Assert.DoesNotContain("color", Encoding.UTF8.GetString(inner.GetPart(0).GetContentBytes()));
+			string html = Encoding.UTF8.GetString(inner.GetPart(1).GetContentBytes());
 			Assert.Contains("<img src=\"cid:" + contentId + "\"", html);
 			Assert.Contains("<style>p { color: red }</style>", html);
 			Assert.Contains("Hello&nbsp;&amp; welcome", html);

@@ -28,18 +28,18 @@ namespace ValroNix.Tests {
 			Mime mime = new Mime();
 			MimeEngine engine = Engines.Of<MimeEngine>(mime);
 			mime.Message = Message;
-			engine.p();
+			engine.DecodeFromString();
 			AssertDecoded(mime);
 
 			string path = Path.GetTempFileName();
 			File.WriteAllText(path, Message.Replace("\r\n", "\n"));
 			mime = new Mime();
 			mime.Message = path;
-			Engines.Of<MimeEngine>(mime).y();
+			Engines.Of<MimeEngine>(mime).DecodeFromFile();
 			AssertDecoded(mime);
 
 			mime = new Mime();
-			Engines.Of<MimeEngine>(mime).H((MessageStreamAdapter)new MemoryStream(Encoding.ASCII.GetBytes(Message)));
+			Engines.Of<MimeEngine>(mime).DecodeFromStream((MessageStreamAdapter)new MemoryStream(Encoding.ASCII.GetBytes(Message)));
 			AssertDecoded(mime);
 		}
 
@@ -59,7 +59,7 @@ namespace ValroNix.Tests {
 			MIMEPart attachment = new MIMEPart();
 			attachment.DecodedFile = file;
 			mime.Parts.Add(attachment);
-			engine.u();
+			engine.EncodeToString();
 			string headers = mime.MessageHeadersString;
 			Assert.Contains("MIME-Version: 1.0\r\n", headers);
 			Assert.Contains("Content-Type: multipart/mixed; boundary=\"" + mime.Boundary + "\"", headers);
@@ -67,7 +67,7 @@ namespace ValroNix.Tests {
 			Mime back = new Mime();
 			back.MessageHeadersString = headers;
 			back.MessageB = mime.MessageB;
-			Engines.Of<MimeEngine>(back).p();
+			Engines.Of<MimeEngine>(back).DecodeFromString();
 			Assert.Equal(2, back.Parts.Count);
 			Assert.Equal("Hello, world.", back.Parts[0].DecodedString);
 			Assert.Equal(binary, back.Parts[1].DecodedStringB);
@@ -75,11 +75,11 @@ namespace ValroNix.Tests {
 
 			string output = Path.GetTempFileName();
 			mime.Message = output;
-			engine.H();
+			engine.EncodeToFile();
 			back = new Mime();
 			back.MessageHeadersString = headers;
 			back.Message = output;
-			Engines.Of<MimeEngine>(back).y();
+			Engines.Of<MimeEngine>(back).DecodeFromFile();
 			Assert.Equal(binary, back.Parts[1].DecodedStringB);
 		}
 
@@ -91,17 +91,17 @@ namespace ValroNix.Tests {
 			mime.OnHeader += (s, e) => headers.Add(e.PartIndex + " " + e.Field + ": " + e.Value);
 			mime.OnProgress += (s, e) => progress.Add(e.PercentDone);
 			mime.Message = Message;
-			Engines.Of<MimeEngine>(mime).p();
+			Engines.Of<MimeEngine>(mime).DecodeFromString();
 			Assert.Contains("-1 Subject: =?iso-8859-1?Q?R=E9sum=E9?=", headers);
 			Assert.Contains("1 Content-Disposition: attachment; filename=\"data.bin\"", headers);
 			Assert.Equal(3, progress.Count);
 
 			mime = new Mime();
 			mime.Message = "Subject: x\r\nContent-Type: multipart/mixed; boundary=\"none\"\r\n\r\nno parts here\r\n";
-			EngineException e1 = Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).p());
+			EngineException e1 = Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).DecodeFromString());
 			Assert.Equal(204, e1.GetCode());
 			mime = new Mime();
-			Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).u());
+			Assert.Throws<EngineException>(() => Engines.Of<MimeEngine>(mime).EncodeToString());
 			MIMEPart part = new MIMEPart();
 			part.Headers = ": note\r\nContent-Type: text/html";
 			Assert.Equal("text/html", part.ContentType);

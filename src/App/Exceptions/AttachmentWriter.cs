@@ -223,7 +223,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
     if (base64Decoder != null)
     {
-      output.Write(base64Decoder.k(buffer, 0, count));
+      output.Write(base64Decoder.Decode(buffer, 0, count));
     }
     else if (quotedPrintableDecoder != null)
     {

@@ -9,7 +9,7 @@ namespace App.Exceptions {
 		private int carry = 0;
 		private int carryCount = 0;
 
-		public byte[] k(byte[] buffer, int offset, int count) {
+		public byte[] Decode(byte[] buffer, int offset, int count) {
 			ByteBuffer output = new ByteBuffer();
 			for (int i = offset; i < offset + count; i++) {
 				int value = Value(buffer[i]);

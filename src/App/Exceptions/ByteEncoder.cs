@@ -10,7 +10,7 @@ namespace App.Exceptions {
 	///   and mailbox names in IMAP's modified UTF-7.
 	/// </summary>
 	internal class ByteEncoder {
-		internal int w = 1;
+		internal int format = 1;
 		private byte[] decoded = ClientContext.f;
 		private byte[] encoded = ClientContext.f;
 		private bool wrapLines = false;
@@ -20,45 +20,45 @@ namespace App.Exceptions {
 		internal ByteEncoder(object owner, object syncRoot) {
 		}
 
-		public void N(int format) {
-			w = format;
+		public void SetFormat(int format) {
+			this.format = format;
 		}
 
-		public void A(byte[] data) {
+		public void SetDecoded(byte[] data) {
 			decoded = data;
 		}
 
-		public void v(byte[] data) {
+		public void SetEncoded(byte[] data) {
 			encoded = data;
 		}
 
-		public byte[] E() {
+		public byte[] GetEncoded() {
 			return encoded;
 		}
 
-		public byte[] b() {
+		public byte[] GetDecoded() {
 			return decoded;
 		}
 
-		public void ew(bool value) {
+		public void SetWrapLines(bool value) {
 			wrapLines = value;
 		}
 
-		public void k(bool value) {
+		public void SetStrict(bool value) {
 			strict = value;
 		}
 
-		public void d(bool value) {
+		public void SetModifiedUtf7(bool value) {
 			modifiedUtf7 = value;
 		}
 
-		public void i(int action) {
-			if (action == 2) g();
-			else H();
+		public void DoAction(int action) {
+			if (action == 2) Encode();
+			else Decode();
 		}
 
-		public void g() {
-			switch (w) {
+		public void Encode() {
+			switch (format) {
 				case 1: encoded = ByteSegments.ToBase64(decoded, 0, decoded.Length, wrapLines); break;
 				case 6: encoded = MD5.Create().ComputeHash(decoded); break;
 				case 7: encoded = SHA1.Create().ComputeHash(decoded); break;
@@ -68,14 +68,14 @@ namespace App.Exceptions {
 					encoded = ByteSegments.Latin1Bytes(hex.ToString());
 					break;
 				}
-				default: throw new EngineException(104, "Unsupported encoding format: " + w);
+				default: throw new EngineException(104, "Unsupported encoding format: " + format);
 			}
 		}
 
-		public void H() {
+		public void Decode() {
 			string text = ByteSegments.Latin1String(encoded);
 			try {
-				switch (w) {
+				switch (format) {
 					case 1: {
 						StringBuilder clean = new StringBuilder();
 						foreach (char ch in text) {
@@ -93,7 +93,7 @@ namespace App.Exceptions {
 						for (int i = 0; i < decoded.Length; i++) decoded[i] = Convert.ToByte(text.Substring(i * 2, 2), 16);
 						break;
 					}
-					default: throw new EngineException(104, "Unsupported encoding format: " + w);
+					default: throw new EngineException(104, "Unsupported encoding format: " + format);
 				}
 			} catch (FormatException) {
 				throw new EngineException(105, "Invalid encoded data.");
@@ -103,14 +103,14 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Two hex digits at raw[pos] to a byte.
 		/// </summary>
-		public static byte M(byte[] raw, int pos) {
+		public static byte HexByte(byte[] raw, int pos) {
 			return Convert.ToByte(ByteSegments.Latin1String(new byte[] {raw[pos], raw[pos + 1]}), 16);
 		}
 
 		/// <summary>
 		///   Encodes a mailbox name in modified UTF-7 (RFC 3501 5.1.3), or UTF-7 (RFC 2152) unless set.
 		/// </summary>
-		public string eq(string name) {
+		public string EncodeUtf7(string name) {
 			char shift = modifiedUtf7 ? '&' : '+';
 			StringBuilder result = new StringBuilder();
 			int i = 0;
@@ -130,7 +130,7 @@ namespace App.Exceptions {
 			return result.ToString();
 		}
 
-		public string ep(string name) {
+		public string DecodeUtf7(string name) {
 			char shift = modifiedUtf7 ? '&' : '+';
 			StringBuilder result = new StringBuilder();
 			int i = 0;

@@ -63,18 +63,18 @@ namespace App.Exceptions {
 
 		public static byte[] EncodeBytes(int format, byte[] data) {
 			ByteEncoder encoder = new ByteEncoder(null, null);
-			encoder.N(format);
-			encoder.A(data);
-			encoder.g();
-			return encoder.E();
+			encoder.SetFormat(format);
+			encoder.SetDecoded(data);
+			encoder.Encode();
+			return encoder.GetEncoded();
 		}
 
 		public static byte[] DecodeBytes(int format, byte[] data) {
 			ByteEncoder encoder = new ByteEncoder(null, null);
-			encoder.N(format);
-			encoder.v(data);
-			encoder.H();
-			return encoder.b();
+			encoder.SetFormat(format);
+			encoder.SetEncoded(data);
+			encoder.Decode();
+			return encoder.GetDecoded();
 		}
 
 		/// <summary>

@@ -27,38 +27,38 @@ namespace App.Exceptions {
 			return codePageMode;
 		}
 
-		public byte[] m(string text) {
+		public byte[] Encode(string text) {
 			return GetEncoding(charset).GetBytes(text == null ? "" : text);
 		}
 
-		public string W(byte[] data) {
-			return x(data, 0, data.Length);
+		public string Decode(byte[] data) {
+			return Decode(data, 0, data.Length);
 		}
 
-		public string x(byte[] data, int offset, int count) {
+		public string Decode(byte[] data, int offset, int count) {
 			return GetEncoding(contentCharset.Length > 0 ? contentCharset : charset).GetString(data, offset, count);
 		}
 
-		public string wo() {
+		public string GetCharset() {
 			return charset;
 		}
 
-		public string wr() {
+		public string GetContentCharset() {
 			return contentCharset;
 		}
 
-		public void d(string contentType) {
+		public void ReadContentCharset(string contentType) {
 			foreach (string parameter in contentType.Split(';')) {
 				string p = parameter.Trim();
 				if (p.ToLower().StartsWith("charset=")) contentCharset = p.Substring(8).Trim().Trim('"');
 			}
 		}
 
-		public void wc() {
+		public void ClearContentCharset() {
 			contentCharset = "";
 		}
 
-		public void p(string value) {
+		public void SetCharset(string value) {
 			charset = (value == null || value.Length == 0) ? "utf-8" : value;
 		}
 
@@ -69,7 +69,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Folds a header, with each run of words that hold non-ASCII text as one encoded word (RFC 2047).
 		/// </summary>
-		public string S(string prefix, string value, int width) {
+		public string EncodeHeader(string prefix, string value, int width) {
 			return FoldHeader(prefix + EncodedRun.Replace(value, delegate (Match match) {
 				return "=?" + charset + "?B?" + Convert.ToBase64String(GetEncoding(charset).GetBytes(match.Value.Replace("\"", ""))) + "?=";
 			}), width);

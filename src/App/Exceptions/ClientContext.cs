@@ -42,11 +42,11 @@ namespace App.Exceptions {
 		}
 
 		public string GetCharset() {
-			return a.wo();
+			return a.GetCharset();
 		}
 
 		public void SetCharset(string value) {
-			a.p(value);
+			a.SetCharset(value);
 		}
 
 		/// <summary>
@@ -62,8 +62,8 @@ namespace App.Exceptions {
 
 		protected internal virtual string ReadSetting(CommandArgs args) {
 			if (args.NameIs("Charset") || args.NameIs("Encoding")) {
-				if (args.IsQuery()) return a.wo();
-				a.p(args.GetRawValue());
+				if (args.IsQuery()) return a.GetCharset();
+				a.SetCharset(args.GetRawValue());
 				return "";
 			}
 			throw new EngineException(101, "Unknown configuration setting.");

@@ -20,7 +20,7 @@ namespace App.Exceptions {
 			this.kind = kind;
 		}
 
-		public string A() {
+		public string GetAddress() {
 			return address;
 		}
 
@@ -40,19 +40,19 @@ namespace App.Exceptions {
 			options = ByteSegments.EmptyIfNull(value);
 		}
 
-		public string g() {
+		public string GetOptions() {
 			return options;
 		}
 
-		public int T() {
+		public int GetKind() {
 			return kind;
 		}
 
-		public void v(int kind) {
+		public void SetKind(int kind) {
 			this.kind = kind;
 		}
 
-		public string W() {
+		public string ToHeaderText() {
 			return (name.Length == 0) ? address : name + " <" + address + ">";
 		}
 	}

@@ -8,10 +8,10 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Replaces the recipients of a kind by the comma-separated address list.
 		/// </summary>
-		public static void O(ObjectList recipients, string addressList, int kind) {
+		public static void SetRecipients(ObjectList recipients, string addressList, int kind) {
 			for (int i = recipients.Size() - 1; i >= 0; i--) {
 				EnvelopeAddress old = recipients.ItemAt(i) as EnvelopeAddress;
-				if (old != null && old.T() == kind) recipients.RemoveItemAt(i);
+				if (old != null && old.GetKind() == kind) recipients.RemoveItemAt(i);
 			}
 			bool quoted = false;
 			int start = 0;
@@ -32,12 +32,12 @@ namespace App.Exceptions {
 			}
 		}
 
-		public static string R(ObjectList recipients, int kind) {
+		public static string GetRecipients(ObjectList recipients, int kind) {
 			string result = "";
 			for (int i = 0; i < recipients.Size(); i++) {
 				EnvelopeAddress recipient = recipients.ItemAt(i) as EnvelopeAddress;
-				if (recipient == null || recipient.T() != kind) continue;
-				result += ((result.Length > 0) ? ", " : "") + recipient.W();
+				if (recipient == null || recipient.GetKind() != kind) continue;
+				result += ((result.Length > 0) ? ", " : "") + recipient.ToHeaderText();
 			}
 			return result;
 		}

@@ -199,7 +199,7 @@ namespace App.Exceptions {
 		///   Sends text as it is, to the spool when one is given, else to the server.
 		/// </summary>
 		public void C(string text, MessageStreamAdapter spool) {
-			byte[] data = a.m(text);
+			byte[] data = a.Encode(text);
 			if (spool != null) spool.Write(data);
 			else Send(data, 0, data.Length);
 		}

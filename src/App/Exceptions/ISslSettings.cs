@@ -462,7 +462,7 @@ namespace App.Exceptions {
 		}
 
 		public void H(string text) {
-			m(a.m(text));
+			m(a.Encode(text));
 		}
 
 		public void m(byte[] data) {

@@ -88,7 +88,7 @@ namespace App.Exceptions
                fsink = (ImapEventSink) threadTarget;
             }
             bv(ClientContext.hy);
-            fencoder.d(true);
+            fencoder.SetModifiedUtf7(true);
             try {
                by(262144);
                bG(143);
@@ -119,10 +119,10 @@ namespace App.Exceptions
 			base.r(authMechanism);
 
 			if (authMechanism == 0) {
-				((ClientContext)this).a.p(null);
+				((ClientContext)this).a.SetCharset(null);
 			}
 			else if (authMechanism == 1) {
-				((ClientContext)this).a.p("ISO-2022-JP");
+				((ClientContext)this).a.SetCharset("ISO-2022-JP");
 			}
 		}
 
@@ -740,13 +740,13 @@ namespace App.Exceptions
          if (fmessageCharset.Length > 0)
             return ByteSegments.Decode(fmessageData.ToArray(), fmessageCharset);
          else
-            return ((ClientContext)this).a.W(fmessageData.ToArray());
+            return ((ClientContext)this).a.Decode(fmessageData.ToArray());
       }
 
       public void SetMessageBody(string value)
       {
          string text = (value != null) ? value : "";
-         fmessageData.SetBytes(((ClientContext)this).a.m(text));
+         fmessageData.SetBytes(((ClientContext)this).a.Encode(text));
          fmessageCharset = "";
       }
 
@@ -845,7 +845,7 @@ namespace App.Exceptions
       }
 
       protected internal override string ReadBytes(byte[] buffer, int index, int count) {
-        return ((ClientContext)this).a.x(buffer, index, count);
+        return ((ClientContext)this).a.Decode(buffer, index, count);
       }
 
       protected internal override int GetAvailableBytes() {
@@ -1039,9 +1039,9 @@ namespace App.Exceptions
 
          TokenReader st = new TokenReader(parenLine, true);
          string email = st.Next(false);
-         TextBuffer sb = new TextBuffer(this.parseAddress(email).W());
+         TextBuffer sb = new TextBuffer(this.parseAddress(email).ToHeaderText());
          while ((email = st.Next(false)).Length > 0)
-             sb.Append(", ").Append(this.parseAddress(email).W());
+             sb.Append(", ").Append(this.parseAddress(email).ToHeaderText());
          return sb.GetText();
      }
 
@@ -1079,7 +1079,7 @@ namespace App.Exceptions
          while (i < toList.Size())
          {
              EnvelopeAddress val = (EnvelopeAddress)toList.ItemAt(i);
-             val.v(0);
+             val.SetKind(0);
              faddresses.Add((object)val);
              i++;
          }
@@ -1088,7 +1088,7 @@ namespace App.Exceptions
          while (i < ccList.Size())
          {
              EnvelopeAddress val = (EnvelopeAddress)ccList.ItemAt(i);
-             val.v(1);
+             val.SetKind(1);
              faddresses.Add((object)val);
              i++;
          }
@@ -1097,7 +1097,7 @@ namespace App.Exceptions
          while (i < bccList.Size())
          {
              EnvelopeAddress val = (EnvelopeAddress)bccList.ItemAt(i);
-             val.v(2);
+             val.SetKind(2);
              faddresses.Add((object)val);
              i++;
          }
@@ -1262,14 +1262,14 @@ namespace App.Exceptions
           }
           if (ByteSegments.IsEmpty(value))
               return value;
-          byte[] bytes = ByteSegments.Encode(value, ((ClientContext)this).a.wr());
+          byte[] bytes = ByteSegments.Encode(value, ((ClientContext)this).a.GetContentCharset());
           ByteBuffer decoded = new ByteBuffer();
           for (int i = 0; i < bytes.Length; i++)
           {
               byte current = bytes[i];
               if (current == '%' && i + 2 < bytes.Length)
               {
-                  decoded.AppendByte((byte)(ByteSegments.ParseHex(((ClientContext)this).a.x(bytes, i + 1, 2)) & 255L));
+                  decoded.AppendByte((byte)(ByteSegments.ParseHex(((ClientContext)this).a.Decode(bytes, i + 1, 2)) & 255L));
                   i += 2;
               }
               else
@@ -1446,7 +1446,7 @@ namespace App.Exceptions
               if (fincludeHeaders && u())
               {
                   try {
-                     b(ByteSegments.Encode(lines[j], ((ClientContext)this).a.wr()), ClientContext.hy);
+                     b(ByteSegments.Encode(lines[j], ((ClientContext)this).a.GetContentCharset()), ClientContext.hy);
                   } catch (EngineException ge) {
                      ((ClientContext)this).ReportException((Exception)ge);
                      this.C(ge);
@@ -1500,17 +1500,17 @@ namespace App.Exceptions
           }
           else
           {
-             fencoder.k(false);
-             fencoder.v(((ClientContext)this).a.m(line));
-             fencoder.N(encoding);
+             fencoder.SetStrict(false);
+             fencoder.SetEncoded(((ClientContext)this).a.Encode(line));
+             fencoder.SetFormat(encoding);
               try
               {
-                  fencoder.H();
+                  fencoder.Decode();
               } catch (EngineException) {
                  return ClientContext.f;
               }
 
-              return fencoder.b();
+              return fencoder.GetDecoded();
           }
       }
 
@@ -1556,7 +1556,7 @@ namespace App.Exceptions
 
       if (data == null)
       {
-          data = ((ClientContext)this).a.m(line);
+          data = ((ClientContext)this).a.Encode(line);
       }
 
       if (crlf)
@@ -1728,7 +1728,7 @@ namespace App.Exceptions
             sb.Append(" ").Append(arg2.Length > 0 ? arg2 : "\"\"");
         if (literal != null)
         {
-            int literalLength = ((ClientContext)this).a.m(literal).Length;
+            int literalLength = ((ClientContext)this).a.Encode(literal).Length;
             sb.Append(" {").Append((object)literalLength).Append("}");
         }
         string commandLine = sb.GetText();
@@ -2419,7 +2419,7 @@ namespace App.Exceptions
         {
             try
             {
-                astring = fencoder.eq(astring);
+                astring = fencoder.EncodeUtf7(astring);
             }
             catch (IOException ioe)
             {
@@ -2436,7 +2436,7 @@ namespace App.Exceptions
         {
             try
             {
-                astring = fencoder.ep(astring);
+                astring = fencoder.DecodeUtf7(astring);
             }
             catch (IOException ioe)
             {
@@ -2477,7 +2477,7 @@ namespace App.Exceptions
 
             if (fold)
             {
-                retval = retval + ((ClientContext)this).a.S(y.GetName() + ": ", y.GetValue(), 72) + "\r\n";
+                retval = retval + ((ClientContext)this).a.EncodeHeader(y.GetName() + ": ", y.GetValue(), 72) + "\r\n";
             }
             else
             {
@@ -2606,7 +2606,7 @@ namespace App.Exceptions
       {
          if (fmessagePartLimit == -1 || (fmessagePartLimit > 0 && GetMessagePartCount() < fmessagePartLimit))
          {
-            fmessageParts.Append(new MessagePart2(partId, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition));
+            fmessageParts.Append(new MessagePartEntry(partId, size, contentType, fileName, encoding, parameters, multipartType, contentId, disposition));
          }
 
          if (fsink != null)

@@ -447,7 +447,7 @@ namespace App.Exceptions
     {
       int lineLength = foldHeaders ? maxHeaderLength : System.Int32.MaxValue;
       if (encode) {
-        return a.S(name, value, lineLength);
+        return a.EncodeHeader(name, value, lineLength);
       }
       else {
         return a.FoldHeader(name + value, lineLength);
@@ -470,10 +470,10 @@ namespace App.Exceptions
         if (fromAddress.Length > 0) {
           builder.Append(FormatHeader("From: ", fromAddress, true) + "\r\n");
         }
-        if (a.wo().Length > 0) {
+        if (a.GetCharset().Length > 0) {
           int index = GetOtherHeaders().ToLower().IndexOf("content-type:");
           if (!(index != -1 && (index <= 0 || GetOtherHeaders().LastIndexOf("\r\n", index) + 2 == index))) {
-            builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + a.wo(), false) + "\r\n");
+            builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + a.GetCharset(), false) + "\r\n");
           }
         }
         if (subject.Length > 0) {
@@ -500,7 +500,7 @@ namespace App.Exceptions
         string id = "";
         if (messageId.Equals("*")) {
           if (generate) {
-            generatedMessageId = "<" + MessageIdGenerator.b(MessageIdGenerator.i(this, ByteSegments.EqualsIgnoreCase("md5", messageIdAlgorithm) ? 6 : 7), fromAddress) + ">";
+            generatedMessageId = "<" + MessageIdGenerator.AddDomain(MessageIdGenerator.UniqueId(this, ByteSegments.EqualsIgnoreCase("md5", messageIdAlgorithm) ? 6 : 7), fromAddress) + ">";
           }
           if (generatedMessageId.Length > 0) {
             id = generatedMessageId;
@@ -572,7 +572,7 @@ namespace App.Exceptions
       }
       bool hasTo = false;
       for (int i = 0; i < recipients.Size(); i++) {
-        if (GetRecipient(i).T() == 0) {
+        if (GetRecipient(i).GetKind() == 0) {
           hasTo = true;
           break;
         }
@@ -590,15 +590,15 @@ namespace App.Exceptions
       
       for (int j = 0; j < recipients.Size(); j++) {
         EnvelopeAddress recipient = GetRecipient(j);
-        if (recipient.A().Length == 0) {
+        if (recipient.GetAddress().Length == 0) {
           continue;
         }
         try {
-          string parameters = recipient.g().Length > 0 ? " " + recipient.g() : "";
-          SendLine("RCPT TO: <" + recipient.A() + ">" + parameters, spoolStream);
+          string parameters = recipient.GetOptions().Length > 0 ? " " + recipient.GetOptions() : "";
+          SendLine("RCPT TO: <" + recipient.GetAddress() + ">" + parameters, spoolStream);
         }
         catch (EngineException ex) {
-          if ((recipient.T() == 0 && !stopOnToErrors) || (recipient.T() == 1 && !stopOnCcErrors) || (recipient.T() == 2 && !stopOnBccErrors)) {
+          if ((recipient.GetKind() == 0 && !stopOnToErrors) || (recipient.GetKind() == 1 && !stopOnCcErrors) || (recipient.GetKind() == 2 && !stopOnBccErrors)) {
             C(ex);
           }
           else {
@@ -639,12 +639,12 @@ namespace App.Exceptions
 
     private void Expand()
     {
-      SendCommand(a.S("EXPN ", GetToAddress(), maxHeaderLength));
+      SendCommand(a.EncodeHeader("EXPN ", GetToAddress(), maxHeaderLength));
     }
 
     private void Verify()
     {
-      SendCommand(a.S("VRFY ", GetToAddress(), maxHeaderLength));
+      SendCommand(a.EncodeHeader("VRFY ", GetToAddress(), maxHeaderLength));
       recipients.Clear();
       recipients.Add(new EnvelopeAddress("", V, "", 0));
     }
@@ -704,18 +704,18 @@ namespace App.Exceptions
           }
           
           ByteEncoder encoder = new ByteEncoder(null, im);
-          encoder.w = 1;
-          encoder.ew(false);
+          encoder.format = 1;
+          encoder.SetWrapLines(false);
           switch (oh) {
             case 0: {
               if ((userName.Length > 0 && password.Length > 0)) {
                 SendCommand("AUTH LOGIN");
-                encoder.A(ByteSegments.Latin1Bytes(userName));
-                encoder.i(2);
-                SendCommand(ByteSegments.Latin1String(encoder.E()));
-                encoder.A(ByteSegments.Latin1Bytes(password));
-                encoder.i(2);
-                SendCommand(ByteSegments.Latin1String(encoder.E()));
+                encoder.SetDecoded(ByteSegments.Latin1Bytes(userName));
+                encoder.DoAction(2);
+                SendCommand(ByteSegments.Latin1String(encoder.GetEncoded()));
+                encoder.SetDecoded(ByteSegments.Latin1Bytes(password));
+                encoder.DoAction(2);
+                SendCommand(ByteSegments.Latin1String(encoder.GetEncoded()));
               }
               break;
             }
@@ -928,27 +928,27 @@ namespace App.Exceptions
     }
     public void SetToAddress(string value)
     {
-      HeaderAccessor.O(recipients, value != null ? value : "", 0);
+      HeaderAccessor.SetRecipients(recipients, value != null ? value : "", 0);
     }
     public string GetToAddress()
     {
-      return HeaderAccessor.R(recipients, 0);
+      return HeaderAccessor.GetRecipients(recipients, 0);
     }
     public void SetCcAddress(string value)
     {
-      HeaderAccessor.O(recipients, value != null ? value : "", 1);
+      HeaderAccessor.SetRecipients(recipients, value != null ? value : "", 1);
     }
     public string GetCcAddress()
     {
-      return HeaderAccessor.R(recipients, 1);
+      return HeaderAccessor.GetRecipients(recipients, 1);
     }
     public void SetBccAddress(string value)
     {
-      HeaderAccessor.O(recipients, value != null ? value : "", 2);
+      HeaderAccessor.SetRecipients(recipients, value != null ? value : "", 2);
     }
     public string GetBccAddress()
     {
-      return HeaderAccessor.R(recipients, 2);
+      return HeaderAccessor.GetRecipients(recipients, 2);
     }
     public string GetReturnPath()
     {
@@ -1006,7 +1006,7 @@ namespace App.Exceptions
     {
       if (messageBytes == null) {
         try {
-          messageBytes = a.m(messageText);
+          messageBytes = a.Encode(messageText);
         }
         catch (EngineException) {
           messageBytes = ClientContext.f;
@@ -1022,7 +1022,7 @@ namespace App.Exceptions
     {
       if (messageBytes != null) {
         try {
-          return ByteSegments.Decode(messageBytes, a.wo());
+          return ByteSegments.Decode(messageBytes, a.GetCharset());
         }
         catch (EngineException) {
           return ByteSegments.Latin1String(messageBytes);
@@ -1152,7 +1152,7 @@ namespace App.Exceptions
           end--;
         }
         value = ByteSegments.Slice(value, start, end);
-        value = "<" + MessageIdGenerator.b(value, fromAddress) + ">";
+        value = "<" + MessageIdGenerator.AddDomain(value, fromAddress) + ">";
       }
       
       messageId = value;

@@ -8,12 +8,12 @@ namespace App.Exceptions {
 		/// <summary>
 		///   A unique left part: the hex hash (6 MD5, 7 SHA-1) of the seed, the time and a counter.
 		/// </summary>
-		public static string i(object seed, int hashFormat) {
+		public static string UniqueId(object seed, int hashFormat) {
 			string text = seed + "." + DateTime.Now.Ticks + "." + Interlocked.Increment(ref counter) + "." + Environment.MachineName;
 			return ByteSegments.EncodeText(8, ByteSegments.EncodeText(hashFormat, text));
 		}
 
-		public static string b(string idLeft, string fromAddress) {
+		public static string AddDomain(string idLeft, string fromAddress) {
 			if (idLeft.IndexOf('@') >= 0) return idLeft;
 			string domain = ByteSegments.EmptyIfNull(fromAddress);
 			int at = domain.LastIndexOf('@');

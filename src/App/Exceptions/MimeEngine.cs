@@ -25,7 +25,7 @@ namespace App.Exceptions {
 		protected internal override string ReadSetting(CommandArgs args) {
 			if (args.NameIs("MaxParts")) {
 				if (args.IsQuery()) return "" + maxParts;
-				s(args.GetInt());
+				SetMaxParts(args.GetInt());
 			} else if (args.NameIs("IncludeHeaders")) {
 				if (args.IsQuery()) return "" + includeHeaders;
 				includeHeaders = args.GetBool();
@@ -38,11 +38,11 @@ namespace App.Exceptions {
 			return "";
 		}
 
-		public void k(string value) {
+		public void SetBoundary(string value) {
 			boundary = (value == null) ? "" : value;
 		}
 
-		public string W() {
+		public string GetBoundary() {
 			return boundary;
 		}
 
@@ -50,87 +50,87 @@ namespace App.Exceptions {
 			contentType = (value == null) ? "" : value;
 		}
 
-		public string Z() {
+		public string GetContentType() {
 			return contentType;
 		}
 
-		public void UO(string value) {
+		public void SetContentTypeAttr(string value) {
 			contentTypeAttr = (value == null) ? "" : value;
 		}
 
-		public string ma() {
+		public string GetContentTypeAttr() {
 			return contentTypeAttr;
 		}
 
 		/// <summary>
 		///   Sets the message headers from text; its Content-Type gives the content type, attributes and boundary.
 		/// </summary>
-		public void UT(string text) {
+		public void SetHeaders(string text) {
 			HeaderBlock.ParseHeaders(headers, text);
 			ApplyContentType();
 		}
 
-		public string mn() {
+		public string GetHeaderText() {
 			return HeaderBlock.Serialize(headers);
 		}
 
-		public ObjectList mg() {
+		public ObjectList GetHeaders() {
 			return headers;
 		}
 
-		public ObjectList mJ() {
+		public ObjectList GetParts() {
 			return parts;
 		}
 
-		public byte[] mm() {
+		public byte[] GetMessage() {
 			return message;
 		}
 
-		public void UU(byte[] value) {
+		public void SetMessage(byte[] value) {
 			message = (value == null) ? ClientContext.f : value;
 		}
 
-		public bool g() {
+		public bool DetectsCharsets() {
 			return false;
 		}
 
-		public new bool C() {
+		public bool SanitizesFilenames() {
 			return sanitizeFilename;
 		}
 
-		public bool mF() {
+		public bool UnquotedBoundary() {
 			return false;
 		}
 
-		public void s(int value) {
+		public void SetMaxParts(int value) {
 			maxParts = value;
 		}
 
 		/// <summary>
 		///   Runs an action: 1 decode from file, 2 decode from string, 3 encode to file, 4 encode to string, 5 reset.
 		/// </summary>
-		public void Un(int action) {
+		public void DoAction(int action) {
 			switch (action) {
-				case 1: y(); break;
-				case 2: p(); break;
-				case 3: H(); break;
-				case 4: u(); break;
-				case 5: v(); break;
+				case 1: DecodeFromFile(); break;
+				case 2: DecodeFromString(); break;
+				case 3: EncodeToFile(); break;
+				case 4: EncodeToString(); break;
+				case 5: Reset(); break;
 				default: throw new EngineException(202, "Unknown action: " + action + ".");
 			}
 		}
 
-		public MimePart UY(int index) {
+		public MimePart GetPart(int index) {
 			return (MimePart)parts.ItemAt(index);
 		}
 
-		public void UH(int count) {
+		public void SetPartCount(int count) {
 			if (count < parts.Size()) parts.Resize(count);
 			while (parts.Size() < count) parts.Append(new MimePart());
 		}
 
-		public byte[] Us(int index) {
-			return UY(index).GetContentBytes();
+		public byte[] GetPartContent(int index) {
+			return GetPart(index).GetContentBytes();
 		}
 
 		public void SetPartEncoding(int index, int encoding) {
@@ -146,11 +146,11 @@ namespace App.Exceptions {
 		}
 
 		public void SetPartData(int index, object data) {
-			Changed(index).SetContentBytes((data is string) ? a.m((string)data) : (byte[])data);
+			Changed(index).SetContentBytes((data is string) ? a.Encode((string)data) : (byte[])data);
 		}
 
 		public void SetPartHeaders(int index, string text) {
-			UY(index).ParseHeaderText(text);
+			GetPart(index).ParseHeaderText(text);
 		}
 
 		public void SetPartFile(int index, string path) {
@@ -166,7 +166,7 @@ namespace App.Exceptions {
 		}
 
 		private MimePart Changed(int index) {
-			MimePart part = UY(index);
+			MimePart part = GetPart(index);
 			part.Headers.Clear();
 			return part;
 		}
@@ -174,7 +174,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Decodes the message in the file that Message names.
 		/// </summary>
-		public void y() {
+		public void DecodeFromFile() {
 			string path = CertificateTextDecoder.b(message, GetCharset());
 			try {
 				Decode(File.ReadAllBytes(path));
@@ -183,7 +183,7 @@ namespace App.Exceptions {
 			}
 		}
 
-		public void H(MessageStreamAdapter input) {
+		public void DecodeFromStream(MessageStreamAdapter input) {
 			byte[] data;
 			try {
 				data = ReadAll(input);
@@ -193,14 +193,14 @@ namespace App.Exceptions {
 			Decode(data);
 		}
 
-		public void p() {
+		public void DecodeFromString() {
 			Decode(message);
 		}
 
 		/// <summary>
 		///   Encodes the message into the file that Message names.
 		/// </summary>
-		public void H() {
+		public void EncodeToFile() {
 			string path = CertificateTextDecoder.b(message, GetCharset());
 			MessageStreamAdapter output;
 			try {
@@ -225,11 +225,11 @@ namespace App.Exceptions {
 			}
 		}
 
-		public void u() {
+		public void EncodeToString() {
 			message = Encode();
 		}
 
-		public void v() {
+		public void Reset() {
 			parts.Clear();
 			headers.Clear();
 			message = source = ClientContext.f;
@@ -252,7 +252,7 @@ namespace App.Exceptions {
 			headers.InsertAt(new HeaderValue("Content-Type", type), 1);
 
 			MemoryStream body = new MemoryStream();
-			if (includeHeaders) Write(body, mn() + "\r\n");
+			if (includeHeaders) Write(body, GetHeaderText() + "\r\n");
 			for (int i = 0; i < parts.Size(); i++) {
 				MimePart part = (MimePart)parts.ItemAt(i);
 				Write(body, "--" + boundary + "\r\n" + part.GetHeaderText() + "\r\n");
@@ -388,11 +388,11 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Decodes a part's content from the decoded message, and writes it to a file when asked for a path.
 		/// </summary>
-		public void H(MimePart part, bool pathOnly) {
+		public void DecodePart(MimePart part, bool pathOnly) {
 			byte[] raw = ByteSegments.SubArray(source, (int)part.StreamOffset, (int)part.KnownLength);
 			string encoding = part.GetTransferEncoding().ToLower();
 			if (encoding == "base64") {
-				part.Content = new Base64Encoder().k(raw, 0, raw.Length);
+				part.Content = new Base64Encoder().Decode(raw, 0, raw.Length);
 			} else if (encoding == "quoted-printable") {
 				try {
 					part.Content = new QuotedPrintableDecoder().DecodeBlock(raw, 0, raw.Length);

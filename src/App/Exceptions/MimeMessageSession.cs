@@ -36,9 +36,9 @@ internal class MimeMessageSession : MailSender
 
 		smimeMessage = new MimeEngine(null, syncObject);
 
-		smimeMessage.s(1000);
+		smimeMessage.SetMaxParts(1000);
 		try {
-			smimeMessage.mJ().Add((object)new MimePart());
+			smimeMessage.GetParts().Add((object)new MimePart());
 		} catch (EngineException) { }
 	}
 
@@ -174,9 +174,9 @@ internal class MimeMessageSession : MailSender
 		    throw new EngineException(166, "Busy performing current action.");
 		}
 
-		smimeMessage.UH(1);
+		smimeMessage.SetPartCount(1);
 
-		ObjectList atts = smimeMessage.mJ();
+		ObjectList atts = smimeMessage.GetParts();
 		for (i = 0; i < GetPartCount(); i++)
 		{
 		    att = (AttachmentPart)messageParts.ElementAt(i);
@@ -192,17 +192,17 @@ internal class MimeMessageSession : MailSender
 		    if (asRFC)
 		    {
 		        temporaryFile = FileReference.CreateTempFile("ipw", "tmp");
-		        smimeMessage.UU(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
-		        smimeMessage.Un(3);
-		        this.messageBody = smimeMessage.mn();
+		        smimeMessage.SetMessage(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
+		        smimeMessage.DoAction(3);
+		        this.messageBody = smimeMessage.GetHeaderText();
 		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 		        d(temporaryFile.GetPath());
 		    }
 		    else
 		    {
-		        smimeMessage.u();
-		        messageBody = smimeMessage.mn();
-		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(smimeMessage.mm(), ((ClientContext)this).a.wo()));
+		        smimeMessage.EncodeToString();
+		        messageBody = smimeMessage.GetHeaderText();
+		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(smimeMessage.GetMessage(), ((ClientContext)this).a.GetCharset()));
 		    }
 		}
 		else
@@ -311,7 +311,7 @@ internal class MimeMessageSession : MailSender
     {
         try
         {
-            return ByteSegments.Decode(smimeMessage.Us(0), ((ClientContext)this).a.wo());
+            return ByteSegments.Decode(smimeMessage.GetPartContent(0), ((ClientContext)this).a.GetCharset());
         }
         catch (EngineException)
         {
@@ -330,21 +330,21 @@ internal class MimeMessageSession : MailSender
             throw new EngineException(166, "Busy performing current action.");
         }
         j = "ISO-2022-JP";
-        if (ByteSegments.EqualsIgnoreCase(j, ((ClientContext)this).a.wo()))
+        if (ByteSegments.EqualsIgnoreCase(j, ((ClientContext)this).a.GetCharset()))
         {
             smimeMessage.SetPartEncoding(0, 0);
-            smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+            smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.GetCharset() + "\"");
         }
         else
         {
-            if (((ClientContext)this).a.wo().Length > 0)
+            if (((ClientContext)this).a.GetCharset().Length > 0)
             {
-                smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.wo() + "\"");
+                smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.GetCharset() + "\"");
             }            
             smimeMessage.SetPartEncoding(0, messageTextEncoding);
         }
         smimeMessage.SetPartContentType(0, "text/plain");
-        smimeMessage.SetPartData(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.m(a)));
+        smimeMessage.SetPartData(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.Encode(a)));
     }
 	#endregion
 
@@ -568,16 +568,16 @@ internal sealed class FirewallSettings : SettingsBase
 	    }
 
 		ByteEncoder c = new ByteEncoder(null, new Object());
-		c.w = 1;
-		c.A(ByteSegments.Latin1Bytes(firewallUser + ":" + firewallPassword));
+		c.format = 1;
+		c.SetDecoded(ByteSegments.Latin1Bytes(firewallUser + ":" + firewallPassword));
 		try
 		{
-		    c.i(2);
+		    c.DoAction(2);
 		}
 		catch (EngineException)
 		{
 		}
-		firewallAuth = ByteSegments.Latin1String(c.E());
+		firewallAuth = ByteSegments.Latin1String(c.GetEncoded());
 	}
 
 	public void SetConnected( bool a)
@@ -742,7 +742,7 @@ internal sealed class ContentParameter
             byte b = raw[from++];
             if ('%' == b)
             {
-                b = ByteEncoder.M(raw, from);
+                b = ByteEncoder.HexByte(raw, from);
                 from += 2;
             }
             result.AppendByte((int)b);

@@ -390,21 +390,21 @@ namespace App.Exceptions
 			String targetGroups = newsgroups.Length > 0 ? newsgroups : currentGroup;
 			SendCommand("POST");
 			TextBuffer header = new TextBuffer();
-			header.Append(a.S("From: ", from, lineWidth) + "\r\n");
-			header.Append(a.S("Subject: ", subject, lineWidth) + "\r\n");
+			header.Append(a.EncodeHeader("From: ", from, lineWidth) + "\r\n");
+			header.Append(a.EncodeHeader("Subject: ", subject, lineWidth) + "\r\n");
 			header.Append(a.FoldHeader("Newsgroups: " + targetGroups, lineWidth) + "\r\n");
-			if (a.wo().Length > 0)
+			if (a.GetCharset().Length > 0)
 			{
 				int index = extraHeaders.ToLower().IndexOf("content-type:");
 				if (!(index != -1 && (index <= 0 || extraHeaders.LastIndexOf("\r\n", index) + 2 == index)))
-					header.Append(a.FoldHeader("Content-Type: text/plain; charset=" + a.wo(), lineWidth) + "\r\n");
+					header.Append(a.FoldHeader("Content-Type: text/plain; charset=" + a.GetCharset(), lineWidth) + "\r\n");
 			}
 			if (replyTo.Length > 0)
-				header.Append(a.S("Reply-To: ", replyTo, lineWidth) + "\r\n");
+				header.Append(a.EncodeHeader("Reply-To: ", replyTo, lineWidth) + "\r\n");
 			if (references.Length > 0)
 				header.Append(a.FoldHeader("References: " + references, lineWidth) + "\r\n");
 			if (organization.Length > 0)
-				header.Append(a.S("Organization: ", organization, lineWidth) + "\r\n");
+				header.Append(a.EncodeHeader("Organization: ", organization, lineWidth) + "\r\n");
 			if (extraHeaders.Length > 0)
 				header.Append(extraHeaders);
 			header.Append("\r\n");
@@ -557,7 +557,7 @@ namespace App.Exceptions
 		internal void AbortSession()
 		{
 			C();
-			a.wc();
+			a.ClearContentCharset();
 		}
 
 		public Boolean IsIdle()
@@ -606,7 +606,7 @@ namespace App.Exceptions
 							break;
 
 						case 5: if (a.GetCodePageMode() == 1)
-								a.p("ISO-2022-JP");
+								a.SetCharset("ISO-2022-JP");
 							SendCommand("XOVER " + overviewRange);
 							ReceiveResponse(5);
 							break;
@@ -623,7 +623,7 @@ namespace App.Exceptions
 
 						case 8: PrepareArticle();
 							if (a.GetCodePageMode() == 1)
-								a.p("ISO-2022-JP");
+								a.SetCharset("ISO-2022-JP");
 							SendCommand("BODY " + articleId);
 							ReceiveResponse(2);
 							break;
@@ -832,8 +832,8 @@ namespace App.Exceptions
 			}
 			else
 			{
-				bodyBuffer = new ByteBuffer().Append(a.m(value));
-				bodyBuffer.SetCharset(a.wo());
+				bodyBuffer = new ByteBuffer().Append(a.Encode(value));
+				bodyBuffer.SetCharset(a.GetCharset());
 			}
 		}
 
@@ -1054,9 +1054,9 @@ namespace App.Exceptions
 							}
 							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
-								a.d(value);
+								a.ReadContentCharset(value);
 								if (bodyBuffer != null)
-									bodyBuffer.SetCharset(a.wr());
+									bodyBuffer.SetCharset(a.GetContentCharset());
 							}
 							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Subject") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "From") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "Reply-To"))
 							{

@@ -67,10 +67,10 @@ namespace App.Exceptions {
 		
 		private static byte[] Decode(int encoding, byte[] data) {
 			lock (encoder) {
-				encoder.N(encoding);
-				encoder.v(data);
-				encoder.H();
-				return encoder.b();
+				encoder.SetFormat(encoding);
+				encoder.SetEncoded(data);
+				encoder.Decode();
+				return encoder.GetDecoded();
 			}
 		}
 		
@@ -81,10 +81,10 @@ namespace App.Exceptions {
 		
 		private static byte[] Encode(int encoding, byte[] data) {
 			lock (encoder) {
-				encoder.N(encoding);
-				encoder.A(data);
-				encoder.g();
-				return encoder.E();
+				encoder.SetFormat(encoding);
+				encoder.SetDecoded(data);
+				encoder.Encode();
+				return encoder.GetEncoded();
 			}
 		}
 		

@@ -382,8 +382,8 @@ namespace App.Exceptions
 		internal void PrepareSession()
 		{
 			base.C();
-			( (ClientContext) this ) .a.wc();
-			( (ClientContext) this ) .a.p(charset);
+			( (ClientContext) this ) .a.ClearContentCharset();
+			( (ClientContext) this ) .a.SetCharset(charset);
 		}
 
 		/// <summary>
@@ -1127,11 +1127,11 @@ namespace App.Exceptions
 							{
 								if (ByteSegments.EqualsIgnoreCase(header_name, "TO"))
 								{
-									HeaderAccessor.O(recipients, header_value,0);
+									HeaderAccessor.SetRecipients(recipients, header_value,0);
 								} 
 								else if (ByteSegments.EqualsIgnoreCase(header_name, "CC"))
 								{
-									HeaderAccessor.O(recipients, header_value, 1);
+									HeaderAccessor.SetRecipients(recipients, header_value, 1);
 								}
 							} 
 							else if ((header_value.Length > 0) && (lastHeaderIndex > -1))
@@ -1141,11 +1141,11 @@ namespace App.Exceptions
 									HeaderValue SbTemp = (HeaderValue) headers.ItemAt(lastHeaderIndex);
 									if (ByteSegments.EqualsIgnoreCase("TO", SbTemp.GetName()))
 									{
-										HeaderAccessor.O(recipients, SbTemp.GetValue(), 0);
+										HeaderAccessor.SetRecipients(recipients, SbTemp.GetValue(), 0);
 									}
 									else if (ByteSegments.EqualsIgnoreCase("CC", SbTemp.GetName()))
 									{
-										HeaderAccessor.O(recipients, SbTemp.GetValue(), 1);
+										HeaderAccessor.SetRecipients(recipients, SbTemp.GetValue(), 1);
 									}
 								}
 								catch (EngineException e)
@@ -1159,11 +1159,11 @@ namespace App.Exceptions
 
 							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
-								( (ClientContext) this ) .a.d(header_value);
+								( (ClientContext) this ) .a.ReadContentCharset(header_value);
 
 								if (messageBody != null)
 								{
-									messageBody.SetCharset(((ClientContext) this) .a.wr());
+									messageBody.SetCharset(((ClientContext) this) .a.GetContentCharset());
 								}
 							}
 						}
@@ -1219,15 +1219,15 @@ namespace App.Exceptions
 						}
 					}
 
-					if (((ClientContext) this) .a.wr().Length > 0)
+					if (((ClientContext) this) .a.GetContentCharset().Length > 0)
 					{
-						data = ByteSegments.Latin1Bytes( ((ClientContext)this) .a.W(data));
+						data = ByteSegments.Latin1Bytes( ((ClientContext)this) .a.Decode(data));
 					}
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
 					break;
 
 				case 3:	// list
-					cmd = ((ClientContext) this) .a.W(data);
+					cmd = ((ClientContext) this) .a.Decode(data);
 					int pos = cmd.IndexOf(' ');
 
 					try
@@ -1243,7 +1243,7 @@ namespace App.Exceptions
 					break;
 
 				case 4:	// uidl
-					cmd = ((ClientContext) this) .a.W(data);
+					cmd = ((ClientContext) this) .a.Decode(data);
 					pos = cmd.IndexOf(' ');
 
 					try

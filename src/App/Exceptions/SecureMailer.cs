@@ -826,22 +826,22 @@ namespace App.Exceptions
 				return ;
 			}
 			CheckDigitalId();
-			MimeTree.Un(5);
-			MimeTree.k("");
-			MimeTree.mJ().Add(new MimePart());
-			MimeTree.mJ().Add(new MimePart());
+			MimeTree.DoAction(5);
+			MimeTree.SetBoundary("");
+			MimeTree.GetParts().Add(new MimePart());
+			MimeTree.GetParts().Add(new MimePart());
 			if (HeaderList.Size() == 0)
 			{
-				MimeTree.UY(0).SetEncodingIndex(0);
-				MimeTree.UY(0).SetContentType("text/plain");
-				MimeTree.UY(0).ParseContentType("charset=\"iso-8859-1\"");
+				MimeTree.GetPart(0).SetEncodingIndex(0);
+				MimeTree.GetPart(0).SetContentType("text/plain");
+				MimeTree.GetPart(0).ParseContentType("charset=\"iso-8859-1\"");
 			}
 			else
 			{
-				MimeTree.UY(0).SetEncodingIndex(3);
-				MimeTree.UY(0).ParseHeaderText(BuildHeaders());
+				MimeTree.GetPart(0).SetEncodingIndex(3);
+				MimeTree.GetPart(0).ParseHeaderText(BuildHeaders());
 			}
-			ContentHeader = MimeTree.UY(0).GetHeaderText();
+			ContentHeader = MimeTree.GetPart(0).GetHeaderText();
 			HashAlgorithmCode = 0;
 			MimeEncoder encoder = new MimeEncoder(im);
 			encoder.m(SkipBase64Encoding);

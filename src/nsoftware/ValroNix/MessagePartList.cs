@@ -98,11 +98,11 @@ namespace nsoftware.ValroNix {
     private static object Wrap(object o) {
       if(o is MessagePart)
         return o;
-      return new MessagePart((MessagePart2)o);
+      return new MessagePart((MessagePartEntry)o);
     }
 
     private static object Unwrap(object o) {
-      if(o is MessagePart2)
+      if(o is MessagePartEntry)
         return o;
       return ((MessagePart)o).Unwrap();
     }

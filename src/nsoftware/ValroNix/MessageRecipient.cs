@@ -28,7 +28,7 @@ namespace nsoftware.ValroNix {
 		}
 
 		public string Address {
-			get {return obj.A();}
+			get {return obj.GetAddress();}
 			set {obj.SetAddress(value);}
 		}
 
@@ -38,13 +38,13 @@ namespace nsoftware.ValroNix {
 		}
 
 		public string Options {
-			get {return obj.g();}
+			get {return obj.GetOptions();}
 			set {obj.SetOptions(value);}
 		}
 
 		public int RecipientType {
-			get {return obj.T();}
-			set {obj.v(value);}
+			get {return obj.GetKind();}
+			set {obj.SetKind(value);}
 		}
 
 		public object Clone() {return new MessageRecipient((EnvelopeAddress)obj.Clone());}

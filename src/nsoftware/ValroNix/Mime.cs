@@ -50,7 +50,7 @@ namespace nsoftware.ValroNix {
 			try {
 				syncObj = new object();
 				obj = new MimeEngine(this, syncObj);
-				obj.k(""); obj.SetContentType(""); obj.UO(""); obj.UT("");
+				obj.SetBoundary(""); obj.SetContentType(""); obj.SetContentTypeAttr(""); obj.SetHeaders("");
 			} catch (EngineException) {
 			}
 
@@ -301,7 +301,7 @@ namespace nsoftware.ValroNix {
 		public HeaderList MessageHeaders {
 			get {
 				try {
-					return new HeaderList(obj.mg(), false);
+					return new HeaderList(obj.GetHeaders(), false);
 				}
 				catch (EngineException _ex) {
 					throw new ValroNixException(_ex);
@@ -319,7 +319,7 @@ namespace nsoftware.ValroNix {
 		public MIMEPartList Parts {
 			get {
 				try {
-					return new MIMEPartList(obj.mJ(), false);
+					return new MIMEPartList(obj.GetParts(), false);
 				}
 				catch (EngineException _ex) {
 					throw new ValroNixException(_ex);
@@ -337,14 +337,14 @@ namespace nsoftware.ValroNix {
 		public string Boundary {
 			get {
 		 		
-				try { return obj.W();
+				try { return obj.GetBoundary();
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.k(value);
+				try { obj.SetBoundary(value);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -361,7 +361,7 @@ namespace nsoftware.ValroNix {
 		public string ContentType {
 			get {
 		 		
-				try { return obj.Z();
+				try { return obj.GetContentType();
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -385,14 +385,14 @@ namespace nsoftware.ValroNix {
 		public string ContentTypeAttr {
 			get {
 		 		
-				try { return obj.ma();
+				try { return obj.GetContentTypeAttr();
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.UO(value);
+				try { obj.SetContentTypeAttr(value);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -409,14 +409,14 @@ namespace nsoftware.ValroNix {
 		public byte[] MessageB {
 			get {
 		 		
-				try { return obj.mm();
+				try { return obj.GetMessage();
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.UU(value != null ? (byte[])(((byte[])value).Clone()) : null);
+				try { obj.SetMessage(value != null ? (byte[])(((byte[])value).Clone()) : null);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -434,14 +434,14 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 		 		
-				try { return CertificateTextDecoder.b(obj.mm(), obj.GetCharset());
+				try { return CertificateTextDecoder.b(obj.GetMessage(), obj.GetCharset());
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.UU(CertificateTextDecoder.i(value, obj.GetCharset()));
+				try { obj.SetMessage(CertificateTextDecoder.i(value, obj.GetCharset()));
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -450,7 +450,7 @@ namespace nsoftware.ValroNix {
 		
 		public void SetMessage(byte[] value, int offset, int length) {
 			try {
-				obj.UU(ByteSegments.SubArray(value, offset, length));
+				obj.SetMessage(ByteSegments.SubArray(value, offset, length));
 			} catch (EngineException e) {
 				throw new ValroNixMimeException(e);
 			}
@@ -467,14 +467,14 @@ namespace nsoftware.ValroNix {
 		public string MessageHeadersString {
 			get {
 		 		
-				try { return obj.mn();
+				try { return obj.GetHeaderText();
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.UT(value);
+				try { obj.SetHeaders(value);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
@@ -510,7 +510,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.y();
+			try { obj.DecodeFromFile();
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -525,7 +525,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.H((MessageStreamAdapter)inputStream);
+			try { obj.DecodeFromStream((MessageStreamAdapter)inputStream);
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -539,7 +539,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.p();
+			try { obj.DecodeFromString();
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -553,7 +553,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.H();
+			try { obj.EncodeToFile();
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -582,7 +582,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.u();
+			try { obj.EncodeToString();
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}
@@ -596,7 +596,7 @@ namespace nsoftware.ValroNix {
 				LicenseKeyStore.Validate(28, typeof(Mime), rtk);
 				rtk_pass = true;
 			}
-			try { obj.v();
+			try { obj.Reset();
 			} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 			}

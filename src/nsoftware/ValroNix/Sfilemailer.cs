@@ -10,7 +10,7 @@ namespace nsoftware.ValroNix {
     [DefaultEvent("OnTransfer")]
     [LicenseProvider(typeof(SfilemailerExtraValues))]
     public class Sfilemailer : System.ComponentModel.Component, ClientEventSink, ISecureEventSink, IComponentOptions {
-        private OjPairAdapter obj;
+        private FileMailerEngine obj;
         private object syncObj;
         private static readonly Object licenseManagerLock = new Object();
         private String rtk;
@@ -39,7 +39,7 @@ namespace nsoftware.ValroNix {
                 container.Add(this);
             try {
                 syncObj = new Object();
-                obj = new OjPairAdapter(this, syncObj);
+                obj = new FileMailerEngine(this, syncObj);
                 obj.HandleCode(0);
                 obj.SetSslStartMode(3);
                 obj.SetConnectionTimeout(60);

@@ -10,7 +10,7 @@ namespace nsoftware.ValroNix {
     [DefaultEvent("OnTransfer")]
     [LicenseProvider(typeof(ShtmlmailerExtraValues))]
     public class Shtmlmailer : System.ComponentModel.Component, ClientEventSink, ISecureEventSink, IComponentOptions {
-        private SYPairAdapter obj;
+        private HtmlMailerEngine obj;
         private object syncObj;
         private static readonly Object licenseManagerLock = new Object();
         private String rtk;
@@ -39,7 +39,7 @@ namespace nsoftware.ValroNix {
                 container.Add(this);
             try {
                 syncObj = new Object();
-                obj = new SYPairAdapter(this, syncObj);
+                obj = new HtmlMailerEngine(this, syncObj);
                 obj.HandleCode(0);
                 obj.SetHtmlMode(true);
                 obj.SetSslStartMode(3);

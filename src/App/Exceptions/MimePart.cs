@@ -120,7 +120,7 @@ namespace App.Exceptions
 			IsLoaded = loaded;
 			engine = owner;
 			if (owner != null) {
-				SetMarked(owner.g());
+				SetMarked(owner.DetectsCharsets());
 				Charset = ((ClientContext)owner).GetCharset();
 			}
 		}
@@ -182,7 +182,7 @@ namespace App.Exceptions
 		}
 
 		private string ApplyFileNamePolicy(string fileName) {
-			if (engine == null || !engine.C()) {
+			if (engine == null || !engine.SanitizesFilenames()) {
 				return fileName;
 			}
 			return SanitizeFileName(fileName);
@@ -497,7 +497,7 @@ namespace App.Exceptions
 		private void EnsureLoaded(bool pathOnly) {
 			bool loaded = IsLoaded || engine == null;
 			if (!loaded) {
-				engine.H(this, pathOnly);
+				engine.DecodePart(this, pathOnly);
 				IsLoaded = true;
 				loaded = !ByteSegments.IsEmpty(Charset);
 				if (!loaded) {
@@ -568,7 +568,7 @@ namespace App.Exceptions
 		protected internal virtual string BuildContentTypeHeader() {
 			TextBuffer buffer = new TextBuffer();
 			if (Boundary.Length > 0) {
-				if (engine == null || !engine.mF()) {
+				if (engine == null || !engine.UnquotedBoundary()) {
 					buffer.Append("boundary=\"" + Boundary + "\"");
 				}
 				else {

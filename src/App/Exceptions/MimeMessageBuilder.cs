@@ -112,49 +112,49 @@ namespace App.Exceptions {
         SetOtherHeadersRaw(GetOtherHeaders());
       } else {
         message.Config("MaxParts=" + (partCount + 3));
-        message.mJ().Clear();
+        message.GetParts().Clear();
         for (int i = 0; i < partCount; i++) {
-          message.mJ().Add(new MimePart());
+          message.GetParts().Add(new MimePart());
         }
         if (htmlText.GetLength() > 0) {
           MimeEngine alternative = new MimeEngine(null, im);
-          alternative.mJ().Add(new MimePart());
-          alternative.mJ().Add(new MimePart());
+          alternative.GetParts().Add(new MimePart());
+          alternative.GetParts().Add(new MimePart());
           alternative.SetCharset(GetCharset());
           alternative.SetContentType("multipart/alternative");
-          alternative.SetPartData(0, a.m(plainText.GetText()));
+          alternative.SetPartData(0, a.Encode(plainText.GetText()));
           alternative.SetPartContentType(0, "text/plain");
           alternative.SetPartEncoding(0, textEncoding);
-          alternative.SetPartData(1, a.m(htmlText.GetText()));
+          alternative.SetPartData(1, a.Encode(htmlText.GetText()));
           alternative.SetPartEncoding(1, textEncoding);
           alternative.SetPartContentType(1, "text/html");
-          string charset = a.wo();
+          string charset = a.GetCharset();
           if (charset.Length > 0) {
             alternative.SetPartParameters(0, "charset=\"" + charset + "\"");
             alternative.SetPartParameters(1, "charset=\"" + charset + "\"");
           }
           if (partCount > 1) {
-            alternative.u();
-            message.SetPartData(0, alternative.mm());
+            alternative.EncodeToString();
+            message.SetPartData(0, alternative.GetMessage());
             message.SetPartEncoding(0, 4);
-            message.SetPartHeaders(0, alternative.mn());
+            message.SetPartHeaders(0, alternative.GetHeaderText());
           } else {
             alternative.EncodeTo(output);
-            mimeHeaders = alternative.mn();
+            mimeHeaders = alternative.GetHeaderText();
             SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
             if (ShouldUseTempFile()) {
               d(TempFile.GetPath());
             }
           }
         } else if (partCount > 1) {
-          if (a.wo().Length != 0) {
+          if (a.GetCharset().Length != 0) {
             message.SetPartEncoding(0, 0);
-            message.SetPartParameters(0, "charset=\"" + a.wo() + "\"");
+            message.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
           } else {
             message.SetPartEncoding(0, 1);
           }
           message.SetPartContentType(0, "text/plain");
-          message.SetPartData(0, plainText == null ? ClientContext.f : a.m(plainText.GetText()));
+          message.SetPartData(0, plainText == null ? ClientContext.f : a.Encode(plainText.GetText()));
         } else {
           SetMessageFile(plainText.GetText());
         }
@@ -184,7 +184,7 @@ namespace App.Exceptions {
             part++;
           }
           for (int i = 0; i < ReleaseConnection(); i++) {
-            ObjectList parts = message.mJ();
+            ObjectList parts = message.GetParts();
             AttachmentPart attachment = (AttachmentPart)attachments.ElementAt(i);
             if (overrideFilenames) {
               attachment.SetFileName(attachment.GetName());
@@ -214,7 +214,7 @@ namespace App.Exceptions {
             part++;
           }
           message.EncodeTo(output);
-          mimeHeaders = message.mn();
+          mimeHeaders = message.GetHeaderText();
           SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
           if (ShouldUseTempFile()) {
             d(TempFile.GetPath());

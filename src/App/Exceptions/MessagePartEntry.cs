@@ -2,7 +2,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   One part of an IMAP message's BODYSTRUCTURE.
 	/// </summary>
-	internal class MessagePart2 : SettingsBase {
+	internal class MessagePartEntry : SettingsBase {
 		private string partId = "";
 		private long size = 0;
 		private string contentType = "";
@@ -13,10 +13,10 @@ namespace App.Exceptions {
 		private string contentId = "";
 		private string disposition = "";
 
-		internal MessagePart2() {
+		internal MessagePartEntry() {
 		}
 
-		internal MessagePart2(string partId, long size, string contentType, string fileName, string encoding, string parameters, string multipartType, string contentId, string disposition) {
+		internal MessagePartEntry(string partId, long size, string contentType, string fileName, string encoding, string parameters, string multipartType, string contentId, string disposition) {
 			this.partId = partId;
 			this.size = size;
 			this.contentType = contentType;
@@ -28,39 +28,39 @@ namespace App.Exceptions {
 			this.disposition = disposition;
 		}
 
-		public string C() {
+		public string GetDisposition() {
 			return disposition;
 		}
 
-		public string g() {
+		public string GetEncoding() {
 			return encoding;
 		}
 
-		public string F() {
+		public string GetContentId() {
 			return contentId;
 		}
 
-		public string j() {
+		public string GetContentType() {
 			return contentType;
 		}
 
-		public string H() {
+		public string GetFileName() {
 			return fileName;
 		}
 
-		public string p() {
+		public string GetPartId() {
 			return partId;
 		}
 
-		public string i() {
+		public string GetMultipartType() {
 			return multipartType;
 		}
 
-		public string d() {
+		public string GetParameters() {
 			return parameters;
 		}
 
-		public long O() {
+		public long GetSize() {
 			return size;
 		}
 	}

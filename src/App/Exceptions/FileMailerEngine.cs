@@ -1,0 +1,9 @@
+using System;
+
+namespace App.Exceptions {
+	
+	internal class FileMailerEngine : MimeMessageSession {
+		public FileMailerEngine(Object obj, Object state) : base(obj, state) {
+		}
+	}
+}
