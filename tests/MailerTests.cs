@@ -38,8 +38,8 @@ namespace ValroNix.Tests {
 			int transfers = 0;
 			mailer.OnTransfer += (s, e) => transfers++;
 			FileMailerEngine engine = Engines.Of<FileMailerEngine>(mailer);
-			engine.AddTextPart(text);
-			engine.AddTextPart(binary);
+			engine.AddAttachment(text);
+			engine.AddAttachment(binary);
 			engine.Send();
 			Assert.Contains("DATA", trail);
 			Assert.True(transfers > 0);
@@ -52,7 +52,7 @@ namespace ValroNix.Tests {
 			Assert.Equal("data.bin", received.GetPart(2).ReadFileName());
 			Assert.Equal(data, received.GetPart(2).GetContentBytes());
 
-			engine.AddTextPart(Path.Combine(Path.GetTempPath(), "missing.file"));
+			engine.AddAttachment(Path.Combine(Path.GetTempPath(), "missing.file"));
 			Assert.Throws<EngineException>(() => engine.Send());
 		}
 

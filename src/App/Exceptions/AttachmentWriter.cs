@@ -78,7 +78,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
       extension = ".edi";
     }
 
-    if ((object)strRawDispoFilename != null && !strRawDispoFilename.Equals(""))
+    if (strRawDispoFilename != null && !strRawDispoFilename.Equals(""))
     {
       int index = 0;
       if ((index = strRawDispoFilename.IndexOf(".")) != -1)
@@ -180,35 +180,35 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     }
   }
 
-  public override void WriteByte(int d)
+  public override void WriteByte(int value)
   {
     if (count >= buffer.Length)
     {
       FlushBuffer();
     }
 
-    buffer[count++] = (byte)d;
+    buffer[count++] = (byte)value;
   }
 
-  public override void Write(byte[] d)
+  public override void Write(byte[] data)
   {
-    Write(d, 0, d.Length);
+    Write(data, 0, data.Length);
   }
 
-  public override void Write(byte[] b, int o, int l)
+  public override void Write(byte[] data, int offset, int length)
   {
     int i = 0;
-    while (i < l)
+    while (i < length)
     {
       if (count >= buffer.Length)
       {
         this.FlushBuffer();
       }
 
-      int c = System.Math.Min(buffer.Length - count, l - i);
-      ArrayCopier.Copy(b, o, buffer, count, c);
+      int c = System.Math.Min(buffer.Length - count, length - i);
+      ArrayCopier.Copy(data, offset, buffer, count, c);
       count += c;
-      o += c;
+      offset += c;
       i += c;
     }
 
@@ -271,15 +271,15 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     output.Close();
   }
 
-  private string GetDispositionFileName(string s)
+  private string GetDispositionFileName(string disposition)
   {
-    int index = s.IndexOf(";");
+    int index = disposition.IndexOf(";");
     if (index > 0)
     {
-      s = ByteSegments.Slice(s, index + 1);
+      disposition = ByteSegments.Slice(disposition, index + 1);
     }
 
-    ObjectList hdrs = ContentParameter.ParseParameters(s);
+    ObjectList hdrs = ContentParameter.ParseParameters(disposition);
     return ContentParameter.FindValue(hdrs, "filename");
   }
 

@@ -32,7 +32,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
 
 
 
-  public override int ReadBlock(byte[] b, int d, int g)
+  public override int ReadBlock(byte[] buffer, int offset, int count)
   {
     int h = ReadByte();
     if (h == -1)
@@ -40,11 +40,11 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
       return -1;
     }
 
-    b[d] = (byte)h;
+    buffer[offset] = (byte)h;
     int j = 1;
     try
     {
-      while (j < g)
+      while (j < count)
       {
         h = ReadByte();
         if (h == -1)
@@ -52,7 +52,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
           break;
         }
 
-        b[d + j] = (byte)h;
+        buffer[offset + j] = (byte)h;
         j++;
       }
 
@@ -66,9 +66,9 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
 
 
 
-  public override int Read(byte[] b)
+  public override int Read(byte[] buffer)
   {
-    return ReadBlock(b, 0, b.Length);
+    return ReadBlock(buffer, 0, buffer.Length);
   }
 
   public override int ReadByte()

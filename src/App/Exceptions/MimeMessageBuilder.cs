@@ -26,16 +26,16 @@ namespace App.Exceptions {
   private string outerMimeType = "";
   private MessageStreamAdapter sourceStream = null;
   private HtmlParser htmlParser = null;
-  private ClientEventSink mailSettings = null;
+  private ClientEventSink eventSink = null;
 
   public MimeMessageBuilder(object owner, object sync) : base(owner, sync) {
     if (owner is ClientEventSink) {
-      mailSettings = (ClientEventSink)owner;
+      eventSink = (ClientEventSink)owner;
     }
     plainText = new TextBuffer();
     htmlText = new TextBuffer();
     htmlParser = new HtmlParser(this, sync);
-    ((ClientContext)htmlParser).Config("HTMLComments=true");
+    htmlParser.Config("HTMLComments=true");
   }
 
   public override void Dispose(bool disposing) {
@@ -47,7 +47,7 @@ namespace App.Exceptions {
 
   public override void SetEventSink(object owner) {
     if (owner is ClientEventSink) {
-      mailSettings = (ClientEventSink)owner;
+      eventSink = (ClientEventSink)owner;
     }
     base.SetEventSink(owner);
   }
@@ -56,7 +56,7 @@ namespace App.Exceptions {
     PerformAction(1);
   }
 
-  public void GetPassword() {
+  public void CancelAction() {
     PerformAction(0);
   }
 
@@ -64,15 +64,15 @@ namespace App.Exceptions {
     return base.GetOtherHeaders() + mimeHeaders;
   }
 
-  public string SendSomlMail() {
+  public string GetTempFilePath() {
     return tempFilePath;
   }
 
-  public void VerifyAddress(string path) {
+  public void SetTempFilePath(string path) {
     tempFilePath = ByteSegments.EmptyIfNull(path);
   }
 
-  public string SendSamlMail() {
+  public string GetOuterMimeType() {
     return outerMimeType;
   }
 
@@ -92,7 +92,7 @@ namespace App.Exceptions {
     return useTempFile;
   }
 
-  protected internal void GetUserName() {
+  protected internal void BuildMessage() {
     MessageStreamAdapter output = null;
     try {
       if (ShouldUseTempFile()) {
@@ -183,7 +183,7 @@ namespace App.Exceptions {
             message.SetPartDisposition(part, "inline");
             part++;
           }
-          for (int i = 0; i < ReleaseConnection(); i++) {
+          for (int i = 0; i < GetAttachmentCount(); i++) {
             ObjectList parts = message.GetParts();
             AttachmentPart attachment = (AttachmentPart)attachments.ElementAt(i);
             if (overrideFilenames) {
@@ -251,7 +251,7 @@ namespace App.Exceptions {
     }
     try {
       if (!messageBuilt) {
-        GetUserName();
+        BuildMessage();
       }
       RunAction(3);
     } finally {
@@ -282,22 +282,22 @@ namespace App.Exceptions {
     int index;
     if (setting.NameIs("CurrentDirectory")) {
       if (setting.IsQuery()) {
-        return GetServerDomain();
+        return GetCurrentDirectory();
       }
       SetCurrentDirectory(setting.GetValue());
     } else if (setting.NameIs("TempFilePath")) {
       if (setting.IsQuery()) {
-        return SendSomlMail();
+        return GetTempFilePath();
       }
-      VerifyAddress(setting.GetValue());
+      SetTempFilePath(setting.GetValue());
     } else if (setting.NameIs("OuterMimeContentType")) {
       if (setting.IsQuery()) {
-        return SendSamlMail();
+        return GetOuterMimeType();
       }
       SetOuterMimeType(setting.GetValue());
     } else if (setting.NameIs("OverrideFilename")) {
       if (setting.IsQuery()) {
-        return "" + GetHeaderText();
+        return "" + GetOverrideFilenames();
       }
       SetOverrideFilenames(setting.GetBool());
     } else if (setting.NameIs("AttachmentType")) {
@@ -372,7 +372,7 @@ namespace App.Exceptions {
     }
   }
 
-  public int ReleaseConnection() {
+  public int GetAttachmentCount() {
     return attachments.Size();
   }
 
@@ -382,7 +382,7 @@ namespace App.Exceptions {
     }
   }
 
-  public bool GetHeaderText() {
+  public bool GetOverrideFilenames() {
     return overrideFilenames;
   }
 
@@ -391,8 +391,8 @@ namespace App.Exceptions {
   }
 
   public void AddAttachment(string fileName) {
-    SetAttachmentCount(ReleaseConnection() + 1);
-    GetAttachment(ReleaseConnection() - 1).SetFilePath(fileName);
+    SetAttachmentCount(GetAttachmentCount() + 1);
+    GetAttachment(GetAttachmentCount() - 1).SetFilePath(fileName);
   }
 
   private void ClearResources() {
@@ -407,7 +407,7 @@ namespace App.Exceptions {
     inPre = false;
     baseUrl = "";
     htmlParser.Reset();
-    ((ClientContext)htmlParser).SetCharset(GetCharset());
+    htmlParser.SetCharset(GetCharset());
     System.IO.TextReader reader;
     int count;
     char[] buffer = new char[4096];
@@ -464,11 +464,11 @@ namespace App.Exceptions {
     }
   }
 
-  public ObjectList Disconnect() {
+  public ObjectList GetImages() {
     return images;
   }
 
-  public string GetRecipients() {
+  public string GetHtmlText() {
     return htmlText.GetText();
   }
 
@@ -477,7 +477,7 @@ namespace App.Exceptions {
     LoadHtml();
   }
 
-  public string GetServerDomain() {
+  public string GetCurrentDirectory() {
     return currentDirectory;
   }
 
@@ -599,28 +599,28 @@ namespace App.Exceptions {
   }
 
   public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string detail) {
-    if (mailSettings != null) mailSettings.FireConnectionStatus(connectionEvent, statusCode, description);
+    if (eventSink != null) eventSink.FireConnectionStatus(connectionEvent, statusCode, description);
   }
 
   public override void LogTrail(int direction, string message) {
-    if (mailSettings != null) mailSettings.FirePITrail(direction, message);
+    if (eventSink != null) eventSink.FirePITrail(direction, message);
   }
 
   public override void OnStartTransfer(int direction) {
-    if (mailSettings != null) mailSettings.FireStartTransfer(direction);
+    if (eventSink != null) eventSink.FireStartTransfer(direction);
   }
 
   public override void HandleTransfer(int direction, long bytesTransferred, byte[] text) {
     transferText = text;
-    if (mailSettings != null) mailSettings.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
+    if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
   }
 
   public override void OnEndTransfer(int direction) {
-    if (mailSettings != null) mailSettings.FireEndTransfer(direction);
+    if (eventSink != null) eventSink.FireEndTransfer(direction);
   }
 
   public override void FireError(int errorCode, string description) {
-    if (mailSettings != null) mailSettings.FireError(errorCode, description);
+    if (eventSink != null) eventSink.FireError(errorCode, description);
   }
 
   public void AppendEncodedText(byte[] data) {

@@ -10,7 +10,7 @@ internal class MimeMessageSession : MailSender
 
 	protected ClientEventSink parent;
 
-	private MimeEngine smimeMessage;
+	private MimeEngine mimeMessage;
 
 	private int action = 0;
 	private string messageBody = "";
@@ -34,76 +34,76 @@ internal class MimeMessageSession : MailSender
 			parent = (ClientEventSink)hostObject;
 		}
 
-		smimeMessage = new MimeEngine(null, syncObject);
+		mimeMessage = new MimeEngine(null, syncObject);
 
-		smimeMessage.SetMaxParts(1000);
+		mimeMessage.SetMaxParts(1000);
 		try {
-			smimeMessage.GetParts().Add((object)new MimePart());
+			mimeMessage.GetParts().Add(new MimePart());
 		} catch (EngineException) { }
 	}
 
-	public override void Dispose(bool a)
+	public override void Dispose(bool disposing)
 	{
-		if (smimeMessage != null)
+		if (mimeMessage != null)
 		{
-		    smimeMessage.Dispose();
+		    mimeMessage.Dispose();
 		}
-		base.Dispose(a);
+		base.Dispose(disposing);
 	}
 
 	#region Properties
-	protected internal override string ReadSetting(CommandArgs a)
+	protected internal override string ReadSetting(CommandArgs setting)
 	{
 		int i;
-		if (a.NameIs("MessageTextEncoding"))
+		if (setting.NameIs("MessageTextEncoding"))
 		{
-		    if (a.IsQuery())
+		    if (setting.IsQuery())
 		    {
 		        return Convert.ToString(messageTextEncoding);
 		    }
 		    else
 		    {
-		        messageTextEncoding = a.GetInt();
+		        messageTextEncoding = setting.GetInt();
 		    }
 		}
-		else if (a.NameIs("OverrideFilename"))
+		else if (setting.NameIs("OverrideFilename"))
 		{
-		    if (a.IsQuery())
+		    if (setting.IsQuery())
 		    {
-		        return Convert.ToString(Connect());
+		        return Convert.ToString(GetOverrideFilename());
 		    }
 		    else
 		    {
-		        SetOverrideFilename(a.GetBool());
+		        SetOverrideFilename(setting.GetBool());
 		    }
 		}
-		else if (a.NameIs("AttachmentType"))
+		else if (setting.NameIs("AttachmentType"))
 		{
-		    i = a.GetIndex();
-		    if (a.IsQuery())
+		    i = setting.GetIndex();
+		    if (setting.IsQuery())
 		    {
 		        return ((AttachmentPart)messageParts.ElementAt(i)).GetContentType();
 		    }
 		    else
 		    {
-		        ((AttachmentPart)messageParts.ElementAt(i)).SetContentType(a.GetValue());
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetContentType(setting.GetValue());
 		    }
 		}
-		else if (a.NameIs("AttachmentEncoding"))
+		else if (setting.NameIs("AttachmentEncoding"))
 		{
-		    i = a.GetIndex();
-		    if (a.IsQuery())
+		    i = setting.GetIndex();
+		    if (setting.IsQuery())
 		    {
 		        return Convert.ToString(((AttachmentPart)messageParts.ElementAt(i)).GetEncodingCode());
 		    }
 		    else
 		    {
-		        ((AttachmentPart)messageParts.ElementAt(i)).SetEncodingIndex(a.GetInt());
+		        ((AttachmentPart)messageParts.ElementAt(i)).SetEncodingIndex(setting.GetInt());
 		    }
 		}
 		else
 		{
-		    return base.ReadSetting(a);
+		    return base.ReadSetting(setting);
 		}
 		return "";
 	}
@@ -111,11 +111,11 @@ internal class MimeMessageSession : MailSender
 	/// <summary>
 	/// Adds a plain text part to the message.
 	/// </summary>
-	public void AddTextPart(string messageText)
+	public void AddAttachment(string fileName)
 	{
 		if (isMessageFinalized) { throw new EngineException(166, "Busy performing current action."); }
 
-		AddPart(new AttachmentPart(messageText, "", (MessageStreamAdapter)null, ""));
+		AddPart(new AttachmentPart(fileName, "", null, ""));
 	}
 
 	#endregion
@@ -131,7 +131,7 @@ internal class MimeMessageSession : MailSender
 		RunMessage(1);
 	}
 
-	public void SendSomlMail()
+	public void CancelAction()
 	{
 		RunMessage(0);
 	}
@@ -140,7 +140,7 @@ internal class MimeMessageSession : MailSender
 	/// <summary>
 	/// Whether no action is currently in progress.
 	/// </summary>
-	public bool SendSendMail()
+	public bool IsIdle()
 	{
 		return (action == 0);
 	}
@@ -158,7 +158,7 @@ internal class MimeMessageSession : MailSender
 	}
 
 	//The method called internally to actually process the message.
-	protected internal void Disconnect()
+	protected internal void PrepareMessage()
 	{
 		if (!isMessageFinalized) FinalizeMessage(ShouldEncode());
 	}
@@ -174,9 +174,9 @@ internal class MimeMessageSession : MailSender
 		    throw new EngineException(166, "Busy performing current action.");
 		}
 
-		smimeMessage.SetPartCount(1);
+		mimeMessage.SetPartCount(1);
 
-		ObjectList atts = smimeMessage.GetParts();
+		ObjectList atts = mimeMessage.GetParts();
 		for (i = 0; i < GetPartCount(); i++)
 		{
 		    att = (AttachmentPart)messageParts.ElementAt(i);
@@ -184,7 +184,7 @@ internal class MimeMessageSession : MailSender
 		    {
 		        att.SetFileName(att.GetName());
 		    }
-		    atts.Add((object)att);
+		    atts.Add(att);
 		}
 
 		if (GetPartCount() > 0)
@@ -192,36 +192,36 @@ internal class MimeMessageSession : MailSender
 		    if (asRFC)
 		    {
 		        temporaryFile = FileReference.CreateTempFile("ipw", "tmp");
-		        smimeMessage.SetMessage(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
-		        smimeMessage.DoAction(3);
-		        this.messageBody = smimeMessage.GetHeaderText();
+		        mimeMessage.SetMessage(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
+		        mimeMessage.DoAction(3);
+		        this.messageBody = mimeMessage.GetHeaderText();
 		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
 		        d(temporaryFile.GetPath());
 		    }
 		    else
 		    {
-		        smimeMessage.EncodeToString();
-		        messageBody = smimeMessage.GetHeaderText();
-		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(smimeMessage.GetMessage(), ((ClientContext)this).a.GetCharset()));
+		        mimeMessage.EncodeToString();
+		        messageBody = mimeMessage.GetHeaderText();
+		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(mimeMessage.GetMessage(), a.GetCharset()));
 		    }
 		}
 		else
 		{
 		    this.messageBody = "";
-		    SetMessageFile(GetUserName());
+		    SetMessageFile(GetBody());
 		    d("");
 		}
 		isMessageFinalized = true;
 	}
 
 
-	private void RunMessage(int a)
+	private void RunMessage(int request)
 	{
-		if (a == 0)
+		if (request == 0)
 		{
 		    Interrupt();
 		}
-		else if (a == 1)
+		else if (request == 1)
 		{
 		    lock (im)
 		    {
@@ -232,12 +232,12 @@ internal class MimeMessageSession : MailSender
 		        
 		        this.ReleaseConnection();
 		        
-		        action = a;
+		        action = request;
 		    }
 		    
 		    try
 		    {
-		        this.Disconnect();
+		        this.PrepareMessage();
 		        RunAction(3);
 		    }
 		    finally
@@ -275,7 +275,7 @@ internal class MimeMessageSession : MailSender
     /// <summary>
     /// A list of the message parts for this message.
     /// </summary>
-    public ObjectList GetPassword()
+    public ObjectList GetParts()
     {
         return messageParts;
     }
@@ -292,26 +292,26 @@ internal class MimeMessageSession : MailSender
 	/// Determines whether to use the OverrideFilename values when encoding attachment
 	///  names for email transport.
 	/// </summary>
-    public bool Connect()
+    public bool GetOverrideFilename()
     {
         return overrideFilename;
     }
 
-    public void SetOverrideFilename(bool a)
+    public void SetOverrideFilename(bool value)
     {
-        overrideFilename = a;
+        overrideFilename = value;
     }
 
-    public void AddPart(AttachmentPart a)
+    public void AddPart(AttachmentPart part)
     {
-        messageParts.Add((object)a);
+        messageParts.Add(part);
     }
 
-    public string GetUserName()
+    public string GetBody()
     {
         try
         {
-            return ByteSegments.Decode(smimeMessage.GetPartContent(0), ((ClientContext)this).a.GetCharset());
+            return ByteSegments.Decode(mimeMessage.GetPartContent(0), a.GetCharset());
         }
         catch (EngineException)
         {
@@ -322,7 +322,7 @@ internal class MimeMessageSession : MailSender
     /// <summary>
     /// Sets the plain text body of the message.
     /// </summary>
-    public void SetBody(string a)
+    public void SetBody(string text)
     {
         string j;
         if (isMessageFinalized)
@@ -330,54 +330,54 @@ internal class MimeMessageSession : MailSender
             throw new EngineException(166, "Busy performing current action.");
         }
         j = "ISO-2022-JP";
-        if (ByteSegments.EqualsIgnoreCase(j, ((ClientContext)this).a.GetCharset()))
+        if (ByteSegments.EqualsIgnoreCase(j, a.GetCharset()))
         {
-            smimeMessage.SetPartEncoding(0, 0);
-            smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.GetCharset() + "\"");
+            mimeMessage.SetPartEncoding(0, 0);
+            mimeMessage.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
         }
         else
         {
-            if (((ClientContext)this).a.GetCharset().Length > 0)
+            if (a.GetCharset().Length > 0)
             {
-                smimeMessage.SetPartParameters(0, "charset=\"" + ((ClientContext)this).a.GetCharset() + "\"");
+                mimeMessage.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
             }            
-            smimeMessage.SetPartEncoding(0, messageTextEncoding);
+            mimeMessage.SetPartEncoding(0, messageTextEncoding);
         }
-        smimeMessage.SetPartContentType(0, "text/plain");
-        smimeMessage.SetPartData(0, (object)(a == null ? ClientContext.f : ((ClientContext)this).a.Encode(a)));
+        mimeMessage.SetPartContentType(0, "text/plain");
+        mimeMessage.SetPartData(0, text == null ? ClientContext.f : a.Encode(text));
     }
 	#endregion
 
 	#region Event Firing Methods
 
-	public override void OnConnectionStatus(string a, int b, string c, string d)
+	public override void OnConnectionStatus(string connectionEvent, int statusCode, string description, string detail)
 	{
-		if (parent != null) parent.FireConnectionStatus(a, b, c);
+		if (parent != null) parent.FireConnectionStatus(connectionEvent, statusCode, description);
 	}
 
-	public override void LogTrail(int a, string b)
+	public override void LogTrail(int direction, string message)
 	{
-		if (parent != null) parent.FirePITrail(a, b);
+		if (parent != null) parent.FirePITrail(direction, message);
 	}
 
-	public override void OnStartTransfer(int a)
+	public override void OnStartTransfer(int direction)
 	{
-		if (parent != null) parent.FireStartTransfer(a);
+		if (parent != null) parent.FireStartTransfer(direction);
 	}
 
-	public override void HandleTransfer(int a, long b, byte[] c)
+	public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
 	{
-		if (parent != null) parent.FireTransfer(a, b, oi[a].Percent(b));
+		if (parent != null) parent.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
 	}
 
-	public override void OnEndTransfer(int a)
+	public override void OnEndTransfer(int direction)
 	{
-		if (parent != null) parent.FireEndTransfer(a);
+		if (parent != null) parent.FireEndTransfer(direction);
 	}
 
-	public override void FireError(int a, string b)
+	public override void FireError(int errorCode, string description)
 	{
-		if (parent != null) parent.FireError(a, b);
+		if (parent != null) parent.FireError(errorCode, description);
 	}
 
 	#endregion
@@ -473,90 +473,90 @@ internal sealed class FirewallSettings : SettingsBase
     /// <summary>
     /// A computed HTTP authorization token.
     /// </summary>
-	public void SetAuthorization(string a)
+	public void SetAuthorization(string value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall Authorization while connected.");
 		}
-		firewallAuth = a == null ? "" : a;
+		firewallAuth = value == null ? "" : value;
 	}
 
 	/// <summary>
 	/// Name or IP address of firewall (optional).
 	/// </summary>
-	public void SetHost(string a)
+	public void SetHost(string value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall Host while connected.");
 		}
-		firewallHost = a == null ? "" : a;
+		firewallHost = value == null ? "" : value;
 	}
 	/// <summary>
 	/// Password for firewall (optional).
 	/// </summary>
-	public void SetPassword(string a)
+	public void SetPassword(string value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall Password while connected.");
 		}
-		firewallPassword = a == null ? "" : a;
+		firewallPassword = value == null ? "" : value;
 		CreateAuthorization();
 	}
 
 	/// <summary>
 	/// Firewall port (optional).
 	/// </summary>
-	public void SetPort(int a)
+	public void SetPort(int value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall Port while connected.");
 		}
-		firewallPort = a;
+		firewallPort = value;
 	}
 
 	/// <summary>
 	/// Firewall type.
 	/// </summary>
-	public void SetProxyType(int a)
+	public void SetProxyType(int value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall Type while connected.");
 		}
-		firewallType = a;
+		firewallType = value;
 		if (firewallPort == 0)
 		{
-		    firewallPort = (a == 1 ? 80 : 1080);
+		    firewallPort = (value == 1 ? 80 : 1080);
 		}
 	}
 
 	/// <summary>
 	/// User ID for firewall (optional).
 	/// </summary>
-	public void SetUser(string a)
+	public void SetUser(string value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall User while connected.");
 		}
-		firewallUser = a == null ? "" : a;
+		firewallUser = value == null ? "" : value;
 		CreateAuthorization();
 	}
 
 	/// <summary>
 	/// Determine whether firewall settings are detected automatically or provided explicitly.
 	/// </summary>
-	public void SetAutoDetect(bool a)
+	public void SetAutoDetect(bool value)
 	{
 		if (isConnected)
 		{
 		    throw new EngineException(211, "Cannot change Firewall AutoDetect while connected.");
 		}
-		autoDetect = a;
+		autoDetect = value;
 	}
 
 	private void CreateAuthorization()
@@ -580,53 +580,53 @@ internal sealed class FirewallSettings : SettingsBase
 		firewallAuth = ByteSegments.Latin1String(c.GetEncoded());
 	}
 
-	public void SetConnected( bool a)
+	public void SetConnected( bool value)
 	{
-		isConnected = a;
+		isConnected = value;
 	}
 
 }
 internal sealed class ServerInfo : SettingsBase
 {
-	private string address;
-	private int encodingMethod;
-	private int encoding;
-	private bool overrideFilename;
+	private string group;
+	private int firstArticle;
+	private int lastArticle;
+	private bool canPost;
 
-	public ServerInfo(string a, int c, int d, bool e) 
+	public ServerInfo(string group, int firstArticle, int lastArticle, bool canPost) 
 	{
-		address = a;
-		encodingMethod = c;
-		encoding = d;
-		overrideFilename = e;
+		this.group = group;
+		this.firstArticle = firstArticle;
+		this.lastArticle = lastArticle;
+		this.canPost = canPost;
 	}
 
 	public ServerInfo() 
 	{
-		address = "";
-		encodingMethod = 0;
-		encoding = 0;
-		overrideFilename = false;
+		group = "";
+		firstArticle = 0;
+		lastArticle = 0;
+		canPost = false;
 	}
 
-	public string GetAddress()
+	public string GetGroup()
 	{
-		return address;
+		return group;
 	}
 
-	public int GetPort()
+	public int GetFirstArticle()
 	{
-		return encodingMethod;
+		return firstArticle;
 	}
 
-	public int GetTimeout()
+	public int GetLastArticle()
 	{
-		return encoding;
+		return lastArticle;
 	}
 
-	public bool IsSecure()
+	public bool CanPost()
 	{
-		return overrideFilename;
+		return canPost;
 	}
 
 	public override object Clone()
@@ -638,59 +638,59 @@ internal sealed class HeaderValue: SettingsBase
 {
     public HeaderValue() : this("", "") {}
     
-    private string theme = "";
-    private string algorithm = "";
+    private string name = "";
+    private string value = "";
 
-    public HeaderValue(string p, string m) 
+    public HeaderValue(string name, string value) 
     {
-        theme = p;
-        algorithm = m;
+        this.name = name;
+        this.value = value;
     }
 
-    public void SetName(string a)
+    public void SetName(string name)
     {
-        theme = a;
+        this.name = name;
     }
     public string GetName()
     {
-        return theme;
+        return name;
     }
 
-    public void SetValue(string a)
+    public void SetValue(string value)
     {
-        algorithm = a;
+        this.value = value;
     }
     public string GetValue()
     {
-        return algorithm;
+        return value;
     }
 
     /// <summary>
     /// Appends a value, separated from the existing value by a space.
     /// </summary>
 
-    public void AppendValue(string a)
+    public void AppendValue(string text)
     {
-        if (algorithm.Length > 0)
+        if (value.Length > 0)
         {
-            algorithm += " ";
+            value += " ";
         }
-        algorithm += a;
+        value += text;
     }
 
-    public void AppendToken(string a, bool b)
+    public void AppendToken(string token, bool separate)
     {
-        if (algorithm.Length > 0 && b)
+        if (value.Length > 0 && separate)
         {
-            algorithm += " ";
+            value += " ";
         }
 
-        algorithm += a;
+        value += token;
     }
 
-    public bool HasName(string pki)
+    public bool HasName(string headerName)
     {
-        return ByteSegments.EqualsIgnoreCase(pki, theme);
+        return ByteSegments.EqualsIgnoreCase(headerName, name);
     }
 
 }

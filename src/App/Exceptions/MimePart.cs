@@ -138,7 +138,7 @@ namespace App.Exceptions
 		}
 
 		public void SetBoundary(string value) {
-			Boundary = ((object)value != null ? value : "");
+			Boundary = (value != null ? value : "");
 		}
 
 		public void SetDisposition(string value) {

@@ -20,19 +20,19 @@ namespace nsoftware.ValroNix {
 		}
 
 		public string Group {
-			get {return obj.GetAddress();}
+			get {return obj.GetGroup();}
 		}
 
 		public int FirstArticle {
-			get {return obj.GetPort();}
+			get {return obj.GetFirstArticle();}
 		}
 
 		public int LastArticle {
-			get {return obj.GetTimeout();}
+			get {return obj.GetLastArticle();}
 		}
 
 		public bool CanPost {
-			get {return obj.IsSecure();}
+			get {return obj.CanPost();}
 		}
 
 		public object Clone() {return new GroupInfo((ServerInfo)obj.Clone());}

@@ -563,7 +563,7 @@ namespace nsoftware.ValroNix {
     public string MessageText {
         get {
             try {
-                return obj.GetUserName();
+                return obj.GetBody();
             } catch (EngineException e) {
                 throw new ValroNixSfilemailerException(e);
             }
@@ -778,7 +778,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            obj.AddTextPart(fileName);
+            obj.AddAttachment(fileName);
         } catch (EngineException e) {
             throw new ValroNixSfilemailerException(e);
         }

@@ -583,7 +583,7 @@ namespace nsoftware.ValroNix {
     public string MessageHTML {
         get {
             try {
-                return obj.GetRecipients();
+                return obj.GetHtmlText();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
