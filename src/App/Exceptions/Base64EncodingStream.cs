@@ -25,35 +25,35 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
   }
 
 
-  public Base64EncodingStream(MessageStreamAdapter b)
+  public Base64EncodingStream(MessageStreamAdapter source)
   {
-    source = b;
+    this.source = source;
   }
 
 
 
   public override int ReadBlock(byte[] buffer, int offset, int count)
   {
-    int h = ReadByte();
-    if (h == -1)
+    int value = ReadByte();
+    if (value == -1)
     {
       return -1;
     }
 
-    buffer[offset] = (byte)h;
-    int j = 1;
+    buffer[offset] = (byte)value;
+    int read = 1;
     try
     {
-      while (j < count)
+      while (read < count)
       {
-        h = ReadByte();
-        if (h == -1)
+        value = ReadByte();
+        if (value == -1)
         {
           break;
         }
 
-        buffer[offset + j] = (byte)h;
-        j++;
+        buffer[offset + read] = (byte)value;
+        read++;
       }
 
     }
@@ -61,7 +61,7 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
     {
     }
 
-    return j;
+    return read;
   }
 
 
@@ -93,28 +93,28 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
 
   private void FillBuffer()
   {
-    byte[] bTmp = new byte[196608];
+    byte[] input = new byte[196608];
 
     // Copy any leftover bytes into current buffer
-    ArrayCopier.Copy(this.remainder, 0, bTmp, 0, this.remainder.Length);
+    ArrayCopier.Copy(this.remainder, 0, input, 0, this.remainder.Length);
 
     // Read next buffer
-    int readLength = System.Math.Max(0, source.ReadBlock(bTmp, this.remainder.Length, bTmp.Length - this.remainder.Length));
+    int readLength = System.Math.Max(0, source.ReadBlock(input, this.remainder.Length, input.Length - this.remainder.Length));
     int currentLength = readLength + this.remainder.Length;
     this.position = length = 0;
-    int iCount = currentLength / 3;
+    int groupCount = currentLength / 3;
 
     // Save any remainder
     this.remainder = new byte[currentLength % 3];
-    ArrayCopier.Copy(bTmp, currentLength - this.remainder.Length, this.remainder, 0, this.remainder.Length);
+    ArrayCopier.Copy(input, currentLength - this.remainder.Length, this.remainder, 0, this.remainder.Length);
 
-    for (int i = 0; i < iCount; i++)
+    for (int i = 0; i < groupCount; i++)
     {
       int index = i * 3;
-      output[length++] = (byte)alphabet[(bTmp[index] >> 2) & 0x3f];
-      output[length++] = (byte)alphabet[((bTmp[index] << 4) & 0x30) + ((bTmp[index + 1] >> 4) & 0x0f)];
-      output[length++] = (byte)alphabet[((bTmp[index + 1] << 2) & 0x3c) + ((bTmp[index + 2] >> 6) & 0x03)];
-      output[length++] = (byte)alphabet[bTmp[index + 2] & 0x3f];
+      output[length++] = (byte)alphabet[(input[index] >> 2) & 0x3f];
+      output[length++] = (byte)alphabet[((input[index] << 4) & 0x30) + ((input[index + 1] >> 4) & 0x0f)];
+      output[length++] = (byte)alphabet[((input[index + 1] << 2) & 0x3c) + ((input[index + 2] >> 6) & 0x03)];
+      output[length++] = (byte)alphabet[input[index + 2] & 0x3f];
       lineLength += 4;
       if (lineLength == 76)
       {

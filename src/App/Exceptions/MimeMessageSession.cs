@@ -324,13 +324,11 @@ internal class MimeMessageSession : MailSender
     /// </summary>
     public void SetBody(string text)
     {
-        string j;
         if (isMessageFinalized)
         {
             throw new EngineException(166, "Busy performing current action.");
         }
-        j = "ISO-2022-JP";
-        if (ByteSegments.EqualsIgnoreCase(j, a.GetCharset()))
+        if (ByteSegments.EqualsIgnoreCase("ISO-2022-JP", a.GetCharset()))
         {
             mimeMessage.SetPartEncoding(0, 0);
             mimeMessage.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");

@@ -32,7 +32,7 @@ namespace App.Exceptions
 		public int EncodingIndex = -1;
 
 		protected internal bool IsLoaded = true;
-		private bool marked = false;
+		private bool detectCharset = false;
 		private MimeEngine engine = null;
 
 		public long StreamOffset = -1L;
@@ -120,17 +120,17 @@ namespace App.Exceptions
 			IsLoaded = loaded;
 			engine = owner;
 			if (owner != null) {
-				SetMarked(owner.DetectsCharsets());
+				SetDetectCharset(owner.DetectsCharsets());
 				Charset = ((ClientContext)owner).GetCharset();
 			}
 		}
 
-		public bool IsMarked() {
-			return marked;
+		public bool DetectsCharset() {
+			return detectCharset;
 		}
 
-		public void SetMarked(bool value) {
-			marked = value;
+		public void SetDetectCharset(bool value) {
+			detectCharset = value;
 		}
 
 		public string GetBoundary() {
@@ -657,7 +657,7 @@ namespace App.Exceptions
 		}
 
 		public override string GetContentText() {
-			bool useCharset = !ByteSegments.IsEmpty(Charset) || !IsMarked();
+			bool useCharset = !ByteSegments.IsEmpty(Charset) || !DetectsCharset();
 			if (!useCharset) {
 				byte[] content = GetContentBytes();
 				useCharset = (content == null || !(content.Length > 0));
