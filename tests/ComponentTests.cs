@@ -76,7 +76,7 @@ namespace ValroNix.Tests {
 			imap.Search("SUBJECT " + subject);
 			simap.MessageSet = simap.MessageInfo[0].MessageId;
 			imap.FetchHeaders();
-			imap.FetchParts();
+			imap.FetchText();
 			Assert.True(simap.MessageEncrypted, simap.MessageHeadersString);
 			imap.DecryptAndVerifySignature();
 			Assert.Equal("Top secret.", simap.MessageText.Trim());

@@ -101,11 +101,11 @@ namespace ValroNix.Tests {
 
 		[Fact]
 		public void Rfc822DatesAreConvertedToLocalTime() {
-			string local = MailboxNameEncoder.T("Tue, 10 Dec 2024 12:30:05 +0200 (EET)");
+			string local = MailboxNameEncoder.ToLocalDate("Tue, 10 Dec 2024 12:30:05 +0200 (EET)");
 			DateTime expected = new DateTime(2024, 12, 10, 10, 30, 5, DateTimeKind.Utc).ToLocalTime();
 			Assert.StartsWith(expected.ToString("ddd, dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture), local);
-			Assert.Equal("not a date", MailboxNameEncoder.T("not a date"));
-			Assert.Matches(@"^[A-Z][a-z]{2}, \d{2} [A-Z][a-z]{2} \d{4} \d{2}:\d{2}:\d{2} [+-]\d{4}$", MailboxNameEncoder.C());
+			Assert.Equal("not a date", MailboxNameEncoder.ToLocalDate("not a date"));
+			Assert.Matches(@"^[A-Z][a-z]{2}, \d{2} [A-Z][a-z]{2} \d{4} \d{2}:\d{2}:\d{2} [+-]\d{4}$", MailboxNameEncoder.Now());
 		}
 
 		[Fact]

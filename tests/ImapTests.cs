@@ -35,10 +35,10 @@ namespace ValroNix.Tests {
 
 		internal static SimapEngine Connect(ImapSink sink, string password = "secret") {
 			SimapEngine imap = new SimapEngine(sink, new object());
-			imap.SetBufferName("127.0.0.1");
-			imap.SetActionStep(143);
+			imap.SetMailServer("127.0.0.1");
+			imap.SetMailPort(143);
 			imap.SetUserName("test");
-			imap.SetPartIdText(password);
+			imap.SetPassword(password);
 			imap.Connect();
 			return imap;
 		}
@@ -46,7 +46,7 @@ namespace ValroNix.Tests {
 		static string NewMailbox(SimapEngine imap) {
 			string name = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
 			imap.SetMailboxName(name);
-			imap.Examine();
+			imap.CreateMailbox();
 			return name;
 		}
 
@@ -73,7 +73,7 @@ namespace ValroNix.Tests {
 			Assert.DoesNotContain(name, sink.Mailboxes);
 			Assert.DoesNotContain(name + "x", sink.Mailboxes);
 			imap.Logout();
-			Assert.False(imap.Ly());
+			Assert.False(imap.IsConnected());
 			Assert.Contains(sink.Trail, t => t.StartsWith("0 ") && t.Contains("LOGIN test"));
 		}
 
@@ -91,11 +91,11 @@ namespace ValroNix.Tests {
 
 			imap.SetMessageSet("1");
 			imap.FetchMessageInfo();
-			Assert.Equal("Ann <ann@example.com>", imap.GetEnvelopeSubject());
+			Assert.Equal("Ann <ann@example.com>", imap.GetMessageFrom());
 			Assert.Contains("2 application/octet-stream data.bin", sink.Parts);
 			imap.FetchHeaders();
 			Assert.Contains(sink.Headers, h => h.StartsWith("Subject:") && h.EndsWith(" Report " + subject));
-			imap.FetchParts();
+			imap.FetchText();
 			Assert.Contains("Hello Bob.", imap.GetMessageBody());
 			imap.Fetch("2");
 			Assert.Equal("AAECAw==", System.Text.Encoding.ASCII.GetString(imap.GetMessageBytes()).Trim());
@@ -114,11 +114,11 @@ namespace ValroNix.Tests {
 			Assert.Equal(0, imap.GetMessageInfoCount());
 
 			imap.SetMessageSet("1");
-			imap.SetRecipient("\\Flagged");
+			imap.AddMessageFlags("\\Flagged");
 			imap.FetchMessageInfo();
 			Assert.Contains("\\Flagged", imap.GetMessageFlags());
 			imap.SetMessageFlags("\\Flagged");
-			imap.Unsubscribe();
+			imap.UnsetMessageFlags();
 			imap.FetchMessageInfo();
 			Assert.DoesNotContain("\\Flagged", imap.GetMessageFlags());
 
@@ -130,7 +130,7 @@ namespace ValroNix.Tests {
 			imap.CopyMessages();
 			imap.SetMailboxName(box);
 			imap.MarkDeleted();
-			imap.FetchEnvelopes();
+			imap.ExpungeMailbox();
 			imap.Select();
 			Assert.Equal(0, imap.GetMessageCount());
 			imap.SetMailboxName(copy);
@@ -143,11 +143,11 @@ namespace ValroNix.Tests {
 		public void LogsInWithEachMechanismAndIdles() {
 			foreach (int mechanism in new int[] {1, 4, 5}) {
 				SimapEngine imap = new SimapEngine(new ImapSink(), new object());
-				imap.SetBufferName("127.0.0.1");
-				imap.SetActionStep(143);
+				imap.SetMailServer("127.0.0.1");
+				imap.SetMailPort(143);
 				imap.SetUserName("test");
-				imap.SetPartIdText("secret");
-				imap.HandleCode(mechanism);
+				imap.SetPassword("secret");
+				imap.SetAuthMechanism(mechanism);
 				imap.Connect();
 				imap.Logout();
 			}
@@ -161,10 +161,10 @@ namespace ValroNix.Tests {
 			idle.Select();
 			System.Threading.Thread done = new System.Threading.Thread(() => {
 				System.Threading.Thread.Sleep(500);
-				idle.StartIdle("DONE");
+				idle.SendCommand("DONE");
 			});
 			done.Start();
-			idle.StartIdle("IDLE");
+			idle.SendCommand("IDLE");
 			done.Join();
 			Assert.Contains(sink.Trail, t => t.StartsWith("1 + idling"));
 			Assert.Contains(sink.Trail, t => t.Contains(" OK Idle completed"));
@@ -194,12 +194,12 @@ namespace ValroNix.Tests {
 			listener.Start();
 			try {
 				SimapEngine imap = new SimapEngine(new ImapSink(), new object());
-				imap.SetBufferName("127.0.0.1");
-				imap.SetActionStep(((IPEndPoint)listener.LocalEndpoint).Port);
+				imap.SetMailServer("127.0.0.1");
+				imap.SetMailPort(((IPEndPoint)listener.LocalEndpoint).Port);
 				imap.SetConnectionTimeout(1);
 				EngineException e = Assert.Throws<EngineException>(() => imap.Connect());
 				Assert.Equal(201, e.GetCode());
-				Assert.False(imap.Ly());
+				Assert.False(imap.IsConnected());
 			} finally {
 				listener.Stop();
 			}

@@ -28,8 +28,8 @@ namespace ValroNix.Tests {
 	public class NntpTests {
 		internal static NntpEngine Server(NntpSink sink) {
 			NntpEngine news = new NntpEngine(sink, new object());
-			news.SendLine("127.0.0.1");
-			news.SetTimeout(119);
+			news.SetNewsServer("127.0.0.1");
+			news.SetNewsPort(119);
 			return news;
 		}
 
@@ -69,7 +69,7 @@ namespace ValroNix.Tests {
 			Assert.Equal(subject, fields[1]);
 			Assert.Equal("Ann <ann@example.com>", fields[2]);
 			string messageId = fields[3];
-			Assert.Equal(messageId, ((OverviewEntry)news.GetOverviews().ItemAt(0)).E());
+			Assert.Equal(messageId, ((OverviewEntry)news.GetOverviews().ItemAt(0)).GetMessageId());
 
 			news.SetArticleId(number.ToString());
 			news.GetArticle();

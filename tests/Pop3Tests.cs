@@ -25,11 +25,11 @@ namespace ValroNix.Tests {
 	public class Pop3Tests {
 		static MailEngine Login(Pop3Sink sink, int mechanism, string password = "secret") {
 			MailEngine pop = new MailEngine(sink, new object());
-			pop.ReportError("127.0.0.1");
-			pop.SetTimeout(110);
+			pop.SetMailServer("127.0.0.1");
+			pop.SetMailPort(110);
 			pop.SetUserName("test");
 			pop.SetPassword(password);
-			pop.HandleCode(mechanism);
+			pop.SetAuthMechanism(mechanism);
 			pop.BeginLogin();
 			return pop;
 		}

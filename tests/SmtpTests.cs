@@ -27,8 +27,8 @@ namespace ValroNix.Tests {
 
 		internal static ProtocolEngine Server(SmtpSink sink) {
 			ProtocolEngine smtp = new ProtocolEngine(sink, new object());
-			smtp.SetServerHost("127.0.0.1");
-			smtp.SetTimeout(25);
+			smtp.SetMailServer("127.0.0.1");
+			smtp.SetMailPort(25);
 			return smtp;
 		}
 
@@ -45,7 +45,7 @@ namespace ValroNix.Tests {
 				SmtpSink sink = new SmtpSink();
 				ProtocolEngine smtp = Server(sink);
 				string subject = Guid.NewGuid().ToString("N");
-				smtp.HandleCode(mechanism);
+				smtp.SetAuthMechanism(mechanism);
 				smtp.SetUserName("test");
 				smtp.SetPassword("secret");
 				smtp.SetFromAddress("Zoë <ann@example.com>");
@@ -56,7 +56,7 @@ namespace ValroNix.Tests {
 				smtp.SetImportance(1);
 				smtp.SetPriority(2);
 				smtp.SetSensitivity(3);
-				smtp.SetMessageFile("Grüße.\r\n.leading dot\r\n");
+				smtp.SetMessageText("Grüße.\r\n.leading dot\r\n");
 				smtp.Send();
 				Assert.Contains(mechanism == 0 ? "0 AUTH LOGIN" : "0 AUTH PLAIN AHRlc3QAc2VjcmV0", sink.Trail);
 
@@ -110,7 +110,7 @@ namespace ValroNix.Tests {
 				smtp.SetFromAddress("ann@example.com");
 				smtp.SetToAddress("bob@example.com");
 				smtp.SetSubject(subject);
-				if (subject == subjects[0]) smtp.SetMessageFile("Queued " + subject + "\r\n");
+				if (subject == subjects[0]) smtp.SetMessageText("Queued " + subject + "\r\n");
 				else smtp.AttachStream(new MemoryStream(ByteSegments.Latin1Bytes("Queued " + subject + "\r\n")));
 				Assert.EndsWith(".queued", smtp.EnqueueMessage(queue));
 			}
@@ -126,7 +126,7 @@ namespace ValroNix.Tests {
 			ProtocolEngine smtp = Server(sink);
 			smtp.SetFromAddress("ann@example.com");
 			smtp.SetToAddress("refused@example.com");
-			smtp.SetMessageFile("x");
+			smtp.SetMessageText("x");
 			EngineException e = Assert.Throws<EngineException>(() => smtp.Send());
 			Assert.Equal(161, e.GetCode());
 			Assert.Contains("550 5.1.1 <refused@example.com>", e.Message);

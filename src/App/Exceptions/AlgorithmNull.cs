@@ -8,7 +8,7 @@ namespace App.Exceptions {
 	internal sealed class AlgorithmNull : AsnNode {
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
 			if (streamed == null) {
-				WritePrimitive(output, 0x04, ClientContext.f);
+				WritePrimitive(output, 0x04, ClientContext.EmptyBytes);
 				return;
 			}
 			output.WriteByte(0x24);

@@ -94,7 +94,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
     }
     else
     {
-      baseFile = Path.Combine(strSaveDir, MailboxNameEncoder.g(""));
+      baseFile = Path.Combine(strSaveDir, MailboxNameEncoder.UniqueName(""));
     }
 
     dispositionFileName = strRawDispoFilename;

@@ -118,8 +118,8 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
       lineLength += 4;
       if (lineLength == 76)
       {
-        output[length++] = ClientContext.J[0];
-        output[length++] = ClientContext.D[0];
+        output[length++] = ClientContext.Cr[0];
+        output[length++] = ClientContext.Lf[0];
         lineLength = 0;
       }
     }
@@ -146,8 +146,8 @@ internal sealed class Base64EncodingStream : MessageStreamAdapter
       lineLength += 4;
       if (lineLength == 76)
       {
-        output[length++] = ClientContext.J[0];
-        output[length++] = ClientContext.D[0];
+        output[length++] = ClientContext.Cr[0];
+        output[length++] = ClientContext.Lf[0];
         lineLength = 0;
       }
     }

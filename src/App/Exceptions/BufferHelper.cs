@@ -10,10 +10,10 @@ namespace App.Exceptions {
 			ByteBuffer result = new ByteBuffer();
 			for (int i = 0; i < data.Length; i++) {
 				if (data[i] == 13) {
-					result.Append(ClientContext.hy);
+					result.Append(ClientContext.CrLf);
 					if (i + 1 < data.Length && data[i + 1] == 10) i++;
 				} else if (data[i] == 10) {
-					result.Append(ClientContext.hy);
+					result.Append(ClientContext.CrLf);
 				} else {
 					result.AppendByte(data[i]);
 				}

@@ -11,8 +11,8 @@ namespace App.Exceptions {
 	/// </summary>
 	internal class ByteEncoder {
 		internal int format = 1;
-		private byte[] decoded = ClientContext.f;
-		private byte[] encoded = ClientContext.f;
+		private byte[] decoded = ClientContext.EmptyBytes;
+		private byte[] encoded = ClientContext.EmptyBytes;
 		private bool wrapLines = false;
 		private bool strict = true;
 		private bool modifiedUtf7 = false;

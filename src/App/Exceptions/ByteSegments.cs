@@ -7,7 +7,7 @@ namespace App.Exceptions {
 	/// </summary>
 	internal static class ByteSegments {
 		public static byte[] Latin1Bytes(string text) {
-			if (text == null) return ClientContext.f;
+			if (text == null) return ClientContext.EmptyBytes;
 			byte[] bytes = new byte[text.Length];
 			for (int i = 0; i < bytes.Length; i++) bytes[i] = (byte)text[i];
 			return bytes;
@@ -49,7 +49,7 @@ namespace App.Exceptions {
 			try {
 				return Convert.FromBase64String(base64.Trim());
 			} catch (FormatException) {
-				return ClientContext.f;
+				return ClientContext.EmptyBytes;
 			}
 		}
 

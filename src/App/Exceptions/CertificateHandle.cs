@@ -44,7 +44,7 @@ namespace App.Exceptions {
 
 		internal CertificateHandle(int storeType, byte[] store, string storePassword, string subject) {
 			this.storeType = storeType;
-			this.store = (store == null) ? ClientContext.f : store;
+			this.store = (store == null) ? ClientContext.EmptyBytes : store;
 			this.storePassword = (storePassword == null) ? "" : storePassword;
 			string path = ByteSegments.Latin1String(this.store);
 			switch (storeType) {

@@ -7,7 +7,7 @@ namespace App.Exceptions {
 	/// </summary>
 	internal sealed class CertificateHolder : AsnNode {
 		public TbsCertificate J = new TbsCertificate();
-		private byte[] der = ClientContext.f;
+		private byte[] der = ClientContext.EmptyBytes;
 
 		public void d(byte[] encoded) {
 			X509CertificateStructure structure = X509CertificateStructure.GetInstance(encoded);

@@ -1400,13 +1400,13 @@ namespace App.Exceptions {
 		private void OnChangeUserClick(object sender, System.EventArgs e) {
 			try {
 				UserChangeDialog dlgUser = new UserChangeDialog();
-				dlgUser.l(GetResources());
+				dlgUser.SetIconFrom(GetResources());
 				if (dlgUser.ShowDialog(this) == DialogResult.OK) {
-					userCredentials.O(dlgUser.X(), dlgUser.Q());
+					userCredentials.LogOn(dlgUser.GetUser(), dlgUser.GetPassword());
 					LoadUserStores();
 				}
 			}catch (Exception ex) {
-				userCredentials.X();
+				userCredentials.Revert();
 				MessageBox.Show(this, ex.Message, "Failed User Change", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 		}

@@ -14,7 +14,7 @@ namespace App.Exceptions {
 		private static readonly string[] StoreNames = {"My", "Root", "CA", "AddressBook", "TrustedPeople", "TrustedPublisher", "AuthRoot", "Disallowed"};
 		private ICertificateEngine owner;
 		private int storeType = 0;
-		private byte[] store = ClientContext.f;
+		private byte[] store = ClientContext.EmptyBytes;
 		private string storePassword = "";
 		private CertificateHandle selected;
 
@@ -25,7 +25,7 @@ namespace App.Exceptions {
 		public int j() { return storeType; }
 		public void k(int value) { storeType = value; }
 		public byte[] p() { return store; }
-		public void d(byte[] value) { store = (value == null) ? ClientContext.f : value; }
+		public void d(byte[] value) { store = (value == null) ? ClientContext.EmptyBytes : value; }
 		public string Q() { return storePassword; }
 		public void O(string value) { storePassword = (value == null) ? "" : value; }
 		public void m(CertificateHandle certificate) { selected = certificate; }

@@ -11,7 +11,7 @@ namespace App.Exceptions {
 		}
 
 		public static byte[] i(string text, string charset) {
-			if (text == null) return ClientContext.f;
+			if (text == null) return ClientContext.EmptyBytes;
 			return (charset == null || charset.Length == 0) ? ByteSegments.Latin1Bytes(text) : ByteSegments.Encode(text, charset);
 		}
 	}

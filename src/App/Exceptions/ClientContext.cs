@@ -5,18 +5,18 @@ namespace App.Exceptions {
 	///   The root of every engine: the sync object, the charset codec, Config and the pending error.
 	/// </summary>
 	internal abstract class ClientContext : IDisposable {
-		internal static readonly byte[] hy = new byte[] {13, 10};
-		internal static readonly byte[] f = new byte[0];
-		internal static readonly byte[] J = new byte[] {13};
-		internal static readonly byte[] D = new byte[] {10};
-		internal static bool G = false;
+		internal static readonly byte[] CrLf = new byte[] {13, 10};
+		internal static readonly byte[] EmptyBytes = new byte[0];
+		internal static readonly byte[] Cr = new byte[] {13};
+		internal static readonly byte[] Lf = new byte[] {10};
+		internal static bool FipsMode = false;
 
-		protected internal object im;
-		protected internal CharsetCodec a = new CharsetCodec();
-		protected internal EngineException il;
+		protected internal object syncRoot;
+		protected internal CharsetCodec codec = new CharsetCodec();
+		protected internal EngineException pendingError;
 
 		protected ClientContext(object syncRoot) {
-			im = (syncRoot == null) ? new object() : syncRoot;
+			this.syncRoot = (syncRoot == null) ? new object() : syncRoot;
 		}
 
 		/// <summary>
@@ -27,11 +27,11 @@ namespace App.Exceptions {
 		}
 
 		public object GetSyncRoot() {
-			return im;
+			return syncRoot;
 		}
 
 		public virtual void SetSyncRoot(object value) {
-			im = (value == null) ? new object() : value;
+			syncRoot = (value == null) ? new object() : value;
 		}
 
 		public void Dispose() {
@@ -42,18 +42,18 @@ namespace App.Exceptions {
 		}
 
 		public string GetCharset() {
-			return a.GetCharset();
+			return codec.GetCharset();
 		}
 
 		public void SetCharset(string value) {
-			a.SetCharset(value);
+			codec.SetCharset(value);
 		}
 
 		/// <summary>
 		///   Sets the code-page mode: 1 is Japanese (ISO-2022-JP).
 		/// </summary>
-		public virtual void r(int mode) {
-			a.codePageMode = mode;
+		public virtual void SetCodePageMode(int mode) {
+			codec.codePageMode = mode;
 		}
 
 		public string Config(string configurationString) {
@@ -62,8 +62,8 @@ namespace App.Exceptions {
 
 		protected internal virtual string ReadSetting(CommandArgs args) {
 			if (args.NameIs("Charset") || args.NameIs("Encoding")) {
-				if (args.IsQuery()) return a.GetCharset();
-				a.SetCharset(args.GetRawValue());
+				if (args.IsQuery()) return codec.GetCharset();
+				codec.SetCharset(args.GetRawValue());
 				return "";
 			}
 			throw new EngineException(101, "Unknown configuration setting.");
@@ -73,22 +73,22 @@ namespace App.Exceptions {
 		///   Keeps an exception thrown by a user event handler; the running action throws it when it ends.
 		/// </summary>
 		public void ReportException(Exception e) {
-			if (il == null) il = (e is EngineException) ? (EngineException)e : new EngineException(e);
+			if (pendingError == null) pendingError = (e is EngineException) ? (EngineException)e : new EngineException(e);
 		}
 
 		/// <summary>
 		///   Ends an action: throws the pending error, if any, and clears it.
 		/// </summary>
-		public void C() {
-			EngineException pending = il;
-			il = null;
+		public void ThrowPendingError() {
+			EngineException pending = pendingError;
+			pendingError = null;
 			if (pending != null) throw pending;
 		}
 
 		/// <summary>
 		///   Reports an error that does not stop the running action.
 		/// </summary>
-		public virtual void C(EngineException e) {
+		public virtual void ReportError(EngineException e) {
 			FireError(e.GetCode(), e.GetDescription());
 		}
 

@@ -18,7 +18,7 @@ namespace App.Exceptions {
 		private CertificateHandle sslCert;
 		private CertificateHandle sslAcceptServerCert;
 		protected internal CertificateHandle sslServerCert;
-		private byte[] lineEnd = ClientContext.hy;
+		private byte[] lineEnd = ClientContext.CrLf;
 		private int lineLimit = 2048;
 		private int bufferSize = 0;
 		private byte[] received = new byte[0];
@@ -28,11 +28,11 @@ namespace App.Exceptions {
 		private bool handshakeDone = false;
 		private CodedException handshakeError;
 		protected internal object eventSink;
-		protected internal int oj = 0;
+		protected internal int defaultPort = 0;
 		protected internal bool sslEnabled = false;
-		protected internal bool ld = false;
-		protected internal int mw = 3;
-		protected internal ReceiveBuffer ob = new ReceiveBuffer();
+		protected internal bool kerberosAuth = false;
+		protected internal int sslStartMode = 3;
+		protected internal ReceiveBuffer receiveBuffer = new ReceiveBuffer();
 
 		protected ISslSettings(object syncRoot) : base(syncRoot) {
 		}
@@ -72,7 +72,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The action is interrupted or the connection dropped.
 		/// </summary>
-		public virtual void ha() {
+		public virtual void OnConnectionClosed() {
 		}
 
 		protected internal virtual string ReadBytes(byte[] buffer, int index, int count) {
@@ -84,31 +84,31 @@ namespace App.Exceptions {
 		}
 
 		internal virtual void ResetMode() {
-			mw = 3;
+			sslStartMode = 3;
 		}
 
-		public bool Ly() {
+		public bool IsConnected() {
 			return socket != null;
 		}
 
 		public void SetConnected(bool value) {
-			if (value && !Ly()) F();
-			else if (!value && Ly()) ba(false);
+			if (value && !IsConnected()) OpenConnection();
+			else if (!value && IsConnected()) CloseConnection(false);
 		}
 
-		public string Lw() {
+		public string GetRemoteHost() {
 			return remoteHost;
 		}
 
-		public void bc(string value) {
+		public void SetRemoteHost(string value) {
 			remoteHost = (value == null) ? "" : value;
 		}
 
-		public int LC() {
+		public int GetRemotePort() {
 			return remotePort;
 		}
 
-		public void bG(int value) {
+		public void SetRemotePort(int value) {
 			remotePort = value;
 		}
 
@@ -149,37 +149,37 @@ namespace App.Exceptions {
 		}
 
 		public int GetSslStartMode() {
-			return mw;
+			return sslStartMode;
 		}
 
 		public void SetSslStartMode(int value) {
-			mw = value;
+			sslStartMode = value;
 		}
 
-		public void bv(byte[] value) {
+		public void SetLineEnd(byte[] value) {
 			lineEnd = value;
 		}
 
-		public byte[] Lx() {
+		public byte[] GetLineEnd() {
 			return lineEnd;
 		}
 
-		public void by(int value) {
+		public void SetLineLimit(int value) {
 			lineLimit = value;
 		}
 
-		public void bX(int value) {
+		public void SetBufferSize(int value) {
 			bufferSize = value;
 		}
 
-		public int Ls() {
+		public int GetBufferSize() {
 			return bufferSize;
 		}
 
 		/// <summary>
 		///   Opens the TCP connection to the remote host and port, through the firewall when one is set.
 		/// </summary>
-		public void F() {
+		public void OpenConnection() {
 			if (remoteHost.Length == 0) throw new EngineException(108, "No remote host specified.");
 			int type = firewall.GetProxyType();
 			string proxyHost = firewall.GetHost();
@@ -189,7 +189,7 @@ namespace App.Exceptions {
 			int port = (type == 0) ? remotePort : proxyPort;
 			interrupted = false;
 			receivedLength = 0;
-			s(0);
+			MarkActivity(0);
 			OnConnectionStatus("RemoteHostResolved", 0, "Resolving " + host + ".", "");
 			Socket connecting = null;
 			try {
@@ -304,14 +304,14 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Closes the connection.
 		/// </summary>
-		public void ba(bool unused) {
-			b(false, true);
+		public void CloseConnection(bool unused) {
+			CloseSocket(false, true);
 		}
 
 		/// <summary>
 		///   Closes the connection at once, firing the disconnection events when asked.
 		/// </summary>
-		public void b(bool graceful, bool fireEvents) {
+		public void CloseSocket(bool graceful, bool fireEvents) {
 			if (socket == null) return;
 			try {
 				if (channel != null) channel.Shutdown();
@@ -327,7 +327,7 @@ namespace App.Exceptions {
 			stream = null;
 			receivedLength = 0;
 			firewall.SetConnected(false);
-			ha();
+			OnConnectionClosed();
 			if (fireEvents) {
 				OnDisconnected(0, "OK");
 				OnConnectionStatus("RemoteHostDisconnected", 0, "Disconnected from " + remoteHost + ".", "");
@@ -337,7 +337,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Starts TLS on the open connection and waits for the handshake to end.
 		/// </summary>
-		public void N() {
+		public void StartTls() {
 			if (stream == null) throw new EngineException(112, "Not connected.");
 			SecureChannel secure = new SecureChannel(true, false, 0, "", 0, false, 0, false);
 			secure.SetTargetName(remoteHost);
@@ -360,51 +360,51 @@ namespace App.Exceptions {
 			}
 			if (handshakeError != null) {
 				channel = null;
-				b(false, true);
+				CloseSocket(false, true);
 				throw handshakeError;
 			}
 		}
 
-		public void G(byte[] buffer, int offset, int length, int dataType, int plainLength) {
+		public void WriteToNetwork(byte[] buffer, int offset, int length, int dataType, int plainLength) {
 			stream.Write(buffer, offset, length);
 		}
 
 		/// <summary>
 		///   Decrypted data from the TLS channel joins the received bytes.
 		/// </summary>
-		public int n(byte[] buffer, int offset, int length) {
+		public int OnDecryptedData(byte[] buffer, int offset, int length) {
 			if (received.Length - receivedLength < length) Array.Resize(ref received, receivedLength + length + 65536);
 			Array.Copy(buffer, offset, received, receivedLength, length);
 			receivedLength += length;
 			return length;
 		}
 
-		public void hc(bool closed) {
+		public void OnChannelClosed(bool closed) {
 			channel = null;
 		}
 
 		/// <summary>
 		///   The channel reports each piece of payload it sent; transfers are reported where the data is sent.
 		/// </summary>
-		public void hM(byte[] sent) {
+		public void OnDataSent(byte[] sent) {
 		}
 
 		/// <summary>
 		///   A TLS error the channel also fires as an Error event: it goes to the trail; the handshake's
 		///   outcome decides whether the connection fails.
 		/// </summary>
-		public void hL(CodedException error) {
+		public void OnChannelError(CodedException error) {
 			LogTrail(2, error.GetDescription());
 		}
 
-		public void Dh() {
+		public void OnHandshakeFinished() {
 			handshakeDone = true;
 		}
 
 		/// <summary>
 		///   The handshake ended: with an error, or with none when it succeeded.
 		/// </summary>
-		public void ru(CodedException error) {
+		public void OnHandshakeResult(CodedException error) {
 			handshakeError = error;
 			handshakeDone = true;
 		}
@@ -412,7 +412,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The channel gave up: the connection is closed when the handshake returns.
 		/// </summary>
-		public void LL() {
+		public void OnChannelCleanup() {
 			handshakeDone = true;
 		}
 
@@ -434,38 +434,38 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The Kerberos service principal name for GSSAPI ("" for the engine's default).
 		/// </summary>
-		public string g() {
+		public string GetServicePrincipal() {
 			return "";
 		}
 
 		/// <summary>
 		///   A SASL token of the platform's security provider (NTLM, Kerberos): not available here.
 		/// </summary>
-		public string M(string mechanism, string user, string password, string target, string challenge) {
+		public string GetSaslToken(string mechanism, string user, string password, string target, string challenge) {
 			throw new EngineException(111, mechanism + " authentication is not available on this platform.");
 		}
 
 		/// <summary>
 		///   Ends an action: the engine no longer belongs to the thread that ran it.
 		/// </summary>
-		public void C() {
-			D = null;
+		public void EndAction() {
+			ownerThread = null;
 		}
 
 		public void Interrupt() {
 			interrupted = true;
-			if (socket != null) b(false, true);
+			if (socket != null) CloseSocket(false, true);
 		}
 
-		public void bW(bool waiting) {
-			if (waiting) s(0);
+		public void SetWaiting(bool waiting) {
+			if (waiting) MarkActivity(0);
 		}
 
-		public void H(string text) {
-			m(a.Encode(text));
+		public void Send(string text) {
+			Send(codec.Encode(text));
 		}
 
-		public void m(byte[] data) {
+		public void Send(byte[] data) {
 			Send(data, 0, data.Length);
 		}
 
@@ -474,9 +474,9 @@ namespace App.Exceptions {
 			try {
 				if (channel != null) channel.WriteEncrypted(data, offset, count, 1);
 				else stream.Write(data, offset, count);
-				s(0);
+				MarkActivity(0);
 			} catch (IOException e) {
-				b(false, true);
+				CloseSocket(false, true);
 				throw new EngineException(e, 113, "Error sending data: " + e.Message);
 			}
 		}
@@ -485,11 +485,11 @@ namespace App.Exceptions {
 		///   Delivers one received line (or raw chunk, while the line terminator is empty), reading from the
 		///   socket first when nothing is buffered; throws on timeout, interruption or a closed connection.
 		/// </summary>
-		public void Up() {
+		public void ReceiveNext() {
 			if (DeliverBuffered()) return;
 			if (stream == null) throw new EngineException(interrupted ? 114 : 115, interrupted ? "Interrupted." : "Connection closed.");
 			int count = ReadSocket();
-			s(0);
+			MarkActivity(0);
 			if (channel != null) channel.AppendReceivedData(received, receivedLength, count);
 			else receivedLength += count;
 			DeliverBuffered();
@@ -509,7 +509,7 @@ namespace App.Exceptions {
 			} catch (IOException e) {
 				SocketException cause = e.InnerException as SocketException;
 				bool timeout = !interrupted && cause != null && (cause.SocketErrorCode == SocketError.TimedOut || cause.SocketErrorCode == SocketError.WouldBlock);
-				b(false, true);
+				CloseSocket(false, true);
 				if (interrupted) throw new EngineException(114, "Interrupted.");
 				if (timeout) throw new EngineException(201, "Timeout.");
 				throw new EngineException(e, 115, "Connection closed: " + e.Message);
@@ -517,7 +517,7 @@ namespace App.Exceptions {
 				throw new EngineException(114, "Interrupted.");
 			}
 			if (count <= 0) {
-				b(false, true);
+				CloseSocket(false, true);
 				throw new EngineException(115, "Connection closed by the remote host.");
 			}
 			return count;
@@ -526,8 +526,8 @@ namespace App.Exceptions {
 		private bool DeliverBuffered() {
 			if (receivedLength == 0) return false;
 			if (lineEnd.Length == 0) {
-				int take = ServerCapabilities.ww() ? Math.Min(receivedLength, ServerCapabilities.remaining) : receivedLength;
-				ob.Append(ReadBytes(received, 0, take));
+				int take = ServerCapabilities.InLiteral() ? Math.Min(receivedLength, ServerCapabilities.remaining) : receivedLength;
+				receiveBuffer.Append(ReadBytes(received, 0, take));
 				Consume(take);
 				return true;
 			}

@@ -6,7 +6,7 @@ namespace App.Exceptions {
 	///   Blocking-action state: the timeout, the thread that owns the running action, and the activity clock.
 	/// </summary>
 	internal abstract class ITimeoutSettings : ClientContext {
-		protected internal Thread D;
+		protected internal Thread ownerThread;
 		private int timeout = 60;
 		private DateTime lastActivity = DateTime.Now;
 
@@ -24,14 +24,14 @@ namespace App.Exceptions {
 			timeout = value;
 		}
 
-		public void W(Thread owner) {
-			D = owner;
+		public void SetOwnerThread(Thread owner) {
+			ownerThread = owner;
 		}
 
 		/// <summary>
 		///   Activity happened: the timeout counts from now.
 		/// </summary>
-		public void s(int unused) {
+		public void MarkActivity(int unused) {
 			lastActivity = DateTime.Now;
 		}
 

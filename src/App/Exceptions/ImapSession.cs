@@ -87,14 +87,14 @@ namespace App.Exceptions
             if (threadTarget is ImapEventSink) {
                fsink = (ImapEventSink) threadTarget;
             }
-            bv(ClientContext.hy);
+            SetLineEnd(ClientContext.CrLf);
             fencoder.SetModifiedUtf7(true);
             try {
-               by(262144);
-               bG(143);
+               SetLineLimit(262144);
+               SetRemotePort(143);
             }
             catch (EngineException) { }
-            oj = 143;
+            defaultPort = 143;
 		}
 
         //Set target for callback events
@@ -107,22 +107,22 @@ namespace App.Exceptions
             base.SetEventSink(obj);
         }
 
-		public override void HandleCode(int mode) {
+		public override void SetAuthMechanism(int mode) {
 			if (mode==6) {
-				ld=true;
+				kerberosAuth=true;
 			}
 			//call base
-			base.HandleCode(mode);
+			base.SetAuthMechanism(mode);
 		}
 
-		public override void r(int authMechanism) {
-			base.r(authMechanism);
+		public override void SetCodePageMode(int mode) {
+			base.SetCodePageMode(mode);
 
-			if (authMechanism == 0) {
-				((ClientContext)this).a.SetCharset(null);
+			if (mode == 0) {
+				codec.SetCharset(null);
 			}
-			else if (authMechanism == 1) {
-				((ClientContext)this).a.SetCharset("ISO-2022-JP");
+			else if (mode == 1) {
+				codec.SetCharset("ISO-2022-JP");
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace App.Exceptions
                  return "";
              else
              {
-                 FetchPart(pending.GetRawValue());
+                 FetchPartHeaders(pending.GetRawValue());
                  return fmimePartHeaders;
              }
          }
@@ -253,7 +253,7 @@ namespace App.Exceptions
              if (pending.IsQuery())
                  return "" + base.GetAuthMechanism();
              else
-                 HandleCode(pending.GetInt());
+                 SetAuthMechanism(pending.GetInt());
          }
          else if (pending.NameIs("IncludeHeaders"))
          {
@@ -293,7 +293,7 @@ namespace App.Exceptions
          RunCommand(11);
       }
 
-      public void Examine()
+      public void CreateMailbox()
       {
          RunCommand(6);
       }
@@ -358,7 +358,7 @@ namespace App.Exceptions
          RunCommand(5);
       }
 
-      public void FetchEnvelopes()
+      public void ExpungeMailbox()
       {
          RunCommand(13);
       }
@@ -377,9 +377,9 @@ namespace App.Exceptions
 
       public void Fetch(string partId)
       {
-         if (!foverwrite && od.Length > 0)
+         if (!foverwrite && localFile.Length > 0)
          {
-            FileReference file = new FileReference(od);
+            FileReference file = new FileReference(localFile);
             if (file.Exists())
                throw new EngineException(318, "LocalFile already exists and Overwrite is False.");
          }
@@ -392,17 +392,17 @@ namespace App.Exceptions
          }
          try
          {
-            if (u() && fincludeHeaders)
+            if (HasOutput() && fincludeHeaders)
             {
                try
                {
-                  if (od.Length != 0)
-                     y(0L);
+                  if (localFile.Length != 0)
+                     OpenLocalFile(0L);
                }
                catch (EngineException ge)
                {
-                  ((ClientContext)this).ReportException((Exception)ge);
-                  this.C(ge);
+                  ReportException((Exception)ge);
+                  this.ReportError(ge);
                }
                performAction(51, partId);
             }
@@ -410,31 +410,31 @@ namespace App.Exceptions
          }
          finally
          {
-            base.g();
+            base.CloseOutput();
          }
       }
 
-      public void FetchParts()
+      public void FetchText()
       {
-         if (!foverwrite && od.Length > 0)
+         if (!foverwrite && localFile.Length > 0)
          {
-            FileReference file = new FileReference(od);
+            FileReference file = new FileReference(localFile);
             if (file.Exists())
                throw new EngineException(318, "LocalFile already exists and Overwrite is False.");
          }
          try
          {
-            if (u() && fincludeHeaders)
+            if (HasOutput() && fincludeHeaders)
             {
                try
                {
-                  if (od.Length != 0)
-                     y(0L);
+                  if (localFile.Length != 0)
+                     OpenLocalFile(0L);
                }
                catch (EngineException ge)
                {
-                  ((ClientContext)this).ReportException((Exception)ge);
-                  this.C(ge);
+                  ReportException((Exception)ge);
+                  this.ReportError(ge);
                }
                RunCommand(20);
             }
@@ -442,7 +442,7 @@ namespace App.Exceptions
          }
          finally
          {
-            base.g();
+            base.CloseOutput();
          }
       }
 
@@ -456,12 +456,12 @@ namespace App.Exceptions
          RunCommand(16);
       }
 
-        public string EncodeMailboxName(string s)
+        public string LocalizeDate(string s)
         {
-            return MailboxNameEncoder.T(s);
+            return MailboxNameEncoder.ToLocalDate(s);
         }
 
-      public void StoreFlags()
+      public void MoveMessages()
       {
          RunCommand(26);
       }
@@ -477,7 +477,7 @@ namespace App.Exceptions
          RunCommand(8);
       }
 
-      public void Unselect()
+      public void ResetMessageFlags()
       {
          RunCommand(23);
       }
@@ -493,7 +493,7 @@ namespace App.Exceptions
          RunCommand(4);
       }
 
-      public void SetRecipient(string flags)
+      public void AddMessageFlags(string flags)
       {
          fflags = flags;
          RunCommand(24);
@@ -504,34 +504,34 @@ namespace App.Exceptions
          RunCommand(17);
       }
 
-      public void Unsubscribe()
+      public void UnsetMessageFlags()
       {
          RunCommand(25);
       }
 
-      public void Create()
+      public void UnsubscribeMailbox()
       {
          RunCommand(18);
       }
 
-      public void ApplySettings(MessageStreamAdapter stream)
+      public void SetMessageStream(MessageStreamAdapter stream)
       {
-         v(stream);
-         if (of != null)
-            od = "";
+         SetOutputStream(stream);
+         if (outputStream != null)
+            localFile = "";
       }
 
-      public void FetchPart(string partId)
+      public void FetchPartHeaders(string partId)
       {
          performAction(51, partId);
       }
 
-      public bool GetOverwriteFlag()
+      public bool GetPeekMode()
       {
          return fpeek;
       }
 
-      public void SetOverwriteFlag(bool value)
+      public void SetPeekMode(bool value)
       {
          fpeek = value;
       }
@@ -556,7 +556,7 @@ namespace App.Exceptions
          return fpartLimit;
       }
 
-      public void StartIdle(string command)
+      public void SendCommand(string command)
       {
          frawCommand = (command != null) ? command : "";
          if (fenableIdle && ByteSegments.EqualsIgnoreCase(command, "IDLE"))
@@ -580,7 +580,7 @@ namespace App.Exceptions
          return fmailboxFlags;
       }
 
-      public ObjectList GetMailboxes()
+      public ObjectList GetMessageRecipients()
       {
          return faddresses;
       }
@@ -615,32 +615,32 @@ namespace App.Exceptions
          return fmailboxes.Size();
       }
 
-      public int GetStatus()
+      public int GetMailPort()
       {
-         return LC();
+         return GetRemotePort();
       }
 
-      public void SetActionStep(int value)
+      public void SetMailPort(int value)
       {
-         bG(value);
+         SetRemotePort(value);
       }
 
-      public string GetLocalUserName()
+      public string GetMailServer()
       {
-         return Lw();
+         return GetRemoteHost();
       }
 
-      public void SetBufferName(string value)
+      public void SetMailServer(string value)
       {
-         bc(value);
+         SetRemoteHost(value);
       }
 
-      public string GetPartSubtype()
+      public string GetMessageContentEncoding()
       {
          return fbodyEncoding;
       }
 
-      public string GetPartType()
+      public string GetMessageContentType()
       {
          return fcontentType;
       }
@@ -670,7 +670,7 @@ namespace App.Exceptions
          fflags = (value != null) ? value : "";
       }
 
-      public string GetEnvelopeSubject()
+      public string GetMessageFrom()
       {
          return ffrom;
       }
@@ -695,22 +695,22 @@ namespace App.Exceptions
          return fuid;
       }
 
-      public string GetEnvelopeCc()
+      public string GetMessageInReplyTo()
       {
          return finReplyTo;
       }
 
-      public string GetEnvelopeBcc()
+      public string GetMessageNetId()
       {
          return fmessageId;
       }
 
-      public string GetEnvelopeTo()
+      public string GetMessageReplyTo()
       {
          return freplyTo;
       }
 
-      public string GetEnvelopeFrom()
+      public string GetMessageSender()
       {
          return fsender;
       }
@@ -730,7 +730,7 @@ namespace App.Exceptions
          return fsize;
       }
 
-      public string GetEnvelopeSender()
+      public string GetMessageSubject()
       {
          return fsubject;
       }
@@ -740,13 +740,13 @@ namespace App.Exceptions
          if (fmessageCharset.Length > 0)
             return ByteSegments.Decode(fmessageData.ToArray(), fmessageCharset);
          else
-            return ((ClientContext)this).a.Decode(fmessageData.ToArray());
+            return codec.Decode(fmessageData.ToArray());
       }
 
       public void SetMessageBody(string value)
       {
          string text = (value != null) ? value : "";
-         fmessageData.SetBytes(((ClientContext)this).a.Encode(text));
+         fmessageData.SetBytes(codec.Encode(text));
          fmessageCharset = "";
       }
 
@@ -785,12 +785,12 @@ namespace App.Exceptions
          fpartId = (value != null) ? value : "";
       }
 
-      public string GetPartIdText()
+      public string GetPassword()
       {
          return fpassword;
       }
 
-      public void SetPartIdText(string value)
+      public void SetPassword(string value)
       {
          fpassword = (value != null) ? value : "";
       }
@@ -805,7 +805,7 @@ namespace App.Exceptions
          return fsortCriteria;
       }
 
-      public void SetFetchOptions(string value)
+      public void SetSortCriteria(string value)
       {
          if (value == null)
             value = "";
@@ -845,7 +845,7 @@ namespace App.Exceptions
       }
 
       protected internal override string ReadBytes(byte[] buffer, int index, int count) {
-        return ((ClientContext)this).a.Decode(buffer, index, count);
+        return codec.Decode(buffer, index, count);
       }
 
       protected internal override int GetAvailableBytes() {
@@ -860,7 +860,7 @@ namespace App.Exceptions
 		internal override void ReadResponseBody() {
             try
             {
-                ServerCapabilities.Dn(true);
+                ServerCapabilities.SetLiteralMode(true);
                 if (fcurrentAction == 21 || fcurrentAction == 22)
                 {
                     base.ReadResponseBody();
@@ -870,55 +870,55 @@ namespace App.Exceptions
                 while (true)
                 {
                     base.ReadResponseBody();
-                    sb.Append(V);
+                    sb.Append(lastReply);
 
                     //If there is no literal to read, the response is complete
-                    if (!V.EndsWith("}")) break;
+                    if (!lastReply.EndsWith("}")) break;
 
-                    int literalStart = V.LastIndexOf("{") + 1;
-                    int numBytes = int.Parse(ByteSegments.Slice(V, literalStart, V.Length - 1));
+                    int literalStart = lastReply.LastIndexOf("{") + 1;
+                    int numBytes = int.Parse(ByteSegments.Slice(lastReply, literalStart, lastReply.Length - 1));
                     sb.Append("\r\n");
 
-                    oi[1].total = numBytes;
+                    transferProgress[1].total = numBytes;
                     if (numBytes > 0)
                     {
                         if (fcurrentAction != 19) OnStartTransfer(1);
-                        bv(ClientContext.f);
-                        lock (im)
+                        SetLineEnd(ClientContext.EmptyBytes);
+                        lock (syncRoot)
                         {
                             for (int received = 0; received < numBytes; )
                             {
                                 int remaining = numBytes - received;
-                                ServerCapabilities.Dw(remaining);
+                                ServerCapabilities.SetRemaining(remaining);
 
-                                bW(true);
-                                Up();
+                                SetWaiting(true);
+                                ReceiveNext();
 
-                                if (ob.j() > 0)
+                                if (receiveBuffer.Length() > 0)
                                 {
-                                    int available = Math.Min(remaining, ob.j());
+                                    int available = Math.Min(remaining, receiveBuffer.Length());
 
                                     received += available;
 
-                                    string fetched = ob.N(0, available);
-                                    ob.Q(0, available);
+                                    string fetched = receiveBuffer.Substring(0, available);
+                                    receiveBuffer.Remove(0, available);
                                     if (fcurrentAction != 19) OnTransfer(1, received, fetched);
 
                                     sb.Append(fetched);
                                 }
                             }
-                            bW(false);
+                            SetWaiting(false);
                         }
                         if (fcurrentAction != 19) OnEndTransfer(1);
-                        ServerCapabilities.Dw(0);
-                        bv(ClientContext.hy);
+                        ServerCapabilities.SetRemaining(0);
+                        SetLineEnd(ClientContext.CrLf);
                     }
                 }
-                V = sb.GetText();
+                lastReply = sb.GetText();
             }
             finally
             {
-                ServerCapabilities.Dn(false);
+                ServerCapabilities.SetLiteralMode(false);
             }
 		}
 
@@ -968,7 +968,7 @@ namespace App.Exceptions
 
      private void processMailboxStatus()
      {
-         TokenReader st = new TokenReader(V);
+         TokenReader st = new TokenReader(lastReply);
 
          st.Next(); //*
          string second = st.Next();
@@ -987,16 +987,16 @@ namespace App.Exceptions
          }
          else if (ByteSegments.EqualsIgnoreCase(second, "OK"))
          {
-             int bracketStart = V.ToLower().IndexOf("uidvalidity");
+             int bracketStart = lastReply.ToLower().IndexOf("uidvalidity");
              if (bracketStart == -1)
                  return;
              bracketStart += "uidvalidity".Length;
 
-             int bracketEnd = V.IndexOf("]", bracketStart);
+             int bracketEnd = lastReply.IndexOf("]", bracketStart);
              if (bracketEnd == -1)
                  return;
 
-             fuidValidity = ByteSegments.Slice(V, bracketStart, bracketEnd).Trim();
+             fuidValidity = ByteSegments.Slice(lastReply, bracketStart, bracketEnd).Trim();
          }
      }
 
@@ -1005,7 +1005,7 @@ namespace App.Exceptions
          if (isStatusUpdate())
              return;
 
-         TokenReader st = new TokenReader(V);
+         TokenReader st = new TokenReader(lastReply);
 
          st.Next(); //*
          st.Next(); //LIST or LSUB
@@ -1113,7 +1113,7 @@ namespace App.Exceptions
       //Untagged EXISTS, RECENT and EXPUNGE responses, and those listed in ignored, are not part of the command's own result.
       private bool isStatusUpdate(string ignored)
       {
-        TokenReader mr = new TokenReader(V);
+        TokenReader mr = new TokenReader(lastReply);
         mr.Next();
         string number = mr.Next();
         string derivedEvent = mr.Next();
@@ -1262,14 +1262,14 @@ namespace App.Exceptions
           }
           if (ByteSegments.IsEmpty(value))
               return value;
-          byte[] bytes = ByteSegments.Encode(value, ((ClientContext)this).a.GetContentCharset());
+          byte[] bytes = ByteSegments.Encode(value, codec.GetContentCharset());
           ByteBuffer decoded = new ByteBuffer();
           for (int i = 0; i < bytes.Length; i++)
           {
               byte current = bytes[i];
               if (current == '%' && i + 2 < bytes.Length)
               {
-                  decoded.AppendByte((byte)(ByteSegments.ParseHex(((ClientContext)this).a.Decode(bytes, i + 1, 2)) & 255L));
+                  decoded.AppendByte((byte)(ByteSegments.ParseHex(codec.Decode(bytes, i + 1, 2)) & 255L));
                   i += 2;
               }
               else
@@ -1285,7 +1285,7 @@ namespace App.Exceptions
           if (isStatusUpdate())
               return;
 
-          TokenReader st = new TokenReader(V);
+          TokenReader st = new TokenReader(lastReply);
           st.Next();
           string messageNumber = st.Next();
           st.Next();
@@ -1296,7 +1296,7 @@ namespace App.Exceptions
           }
           else
           {
-              if (ffetchOption.Contains("BODY") && !V.Contains("BODY"))
+              if (ffetchOption.Contains("BODY") && !lastReply.Contains("BODY"))
                   return;
               processMessageInfo(messageNumber, items);
           }
@@ -1336,7 +1336,7 @@ namespace App.Exceptions
       private void processMimeHeaderResponse()
       {
           fheaders.Clear();
-          TokenReader st = new TokenReader(V);
+          TokenReader st = new TokenReader(lastReply);
           st.Next();
           st.Next();
           st.Next();
@@ -1409,7 +1409,7 @@ namespace App.Exceptions
               return;
 
           fheaders.Clear();
-          TokenReader st = new TokenReader(V);
+          TokenReader st = new TokenReader(lastReply);
           st.Next();
           st.Next();
           st.Next();
@@ -1433,9 +1433,9 @@ namespace App.Exceptions
       private void parseHeaderLines(string headerText)
       {
           int sofarCount = 0;
-          if (fincludeHeaders && u())
+          if (fincludeHeaders && HasOutput())
           {
-              oi[1].total = headerText.Length + 4;
+              transferProgress[1].total = headerText.Length + 4;
               OnStartTransfer(1);
           }
           string unfolded = HeaderBlock.Unfold(headerText);
@@ -1443,13 +1443,13 @@ namespace App.Exceptions
 
           for (int j = 0; j < lines.Length; j++)
           {
-              if (fincludeHeaders && u())
+              if (fincludeHeaders && HasOutput())
               {
                   try {
-                     b(ByteSegments.Encode(lines[j], ((ClientContext)this).a.GetContentCharset()), ClientContext.hy);
+                     WriteOutput(ByteSegments.Encode(lines[j], codec.GetContentCharset()), ClientContext.CrLf);
                   } catch (EngineException ge) {
-                     ((ClientContext)this).ReportException((Exception)ge);
-                     this.C(ge);
+                     ReportException((Exception)ge);
+                     this.ReportError(ge);
                   }
                   sofarCount += (lines[j].Length + 2);
                   OnTransfer(1, sofarCount, lines[j] + "\r\n");
@@ -1478,13 +1478,13 @@ namespace App.Exceptions
 
               addHeaderLine(field, value, (value.Equals(line)));
           }
-          if (fincludeHeaders && u())
+          if (fincludeHeaders && HasOutput())
           {
               try {
-                 b(ClientContext.f, ClientContext.hy);
+                 WriteOutput(ClientContext.EmptyBytes, ClientContext.CrLf);
               } catch (EngineException ge) {
-                  ((ClientContext)this).ReportException((Exception)ge);
-                  this.C(ge);
+                  ReportException((Exception)ge);
+                  this.ReportError(ge);
               }
               sofarCount += 2;
               OnTransfer(1, sofarCount, "\r\n");
@@ -1501,13 +1501,13 @@ namespace App.Exceptions
           else
           {
              fencoder.SetStrict(false);
-             fencoder.SetEncoded(((ClientContext)this).a.Encode(line));
+             fencoder.SetEncoded(codec.Encode(line));
              fencoder.SetFormat(encoding);
               try
               {
                   fencoder.Decode();
               } catch (EngineException) {
-                 return ClientContext.f;
+                 return ClientContext.EmptyBytes;
               }
 
               return fencoder.GetDecoded();
@@ -1549,32 +1549,32 @@ namespace App.Exceptions
           }
       }
       catch (EngineException ge) {
-          this.C(ge);
-          ((ClientContext)this).ReportException((Exception)ge);
+          this.ReportError(ge);
+          ReportException((Exception)ge);
           return;
       }
 
       if (data == null)
       {
-          data = ((ClientContext)this).a.Encode(line);
+          data = codec.Encode(line);
       }
 
       if (crlf)
       {
           byte[] bytes = new byte[data.Length + 2];
           ArrayCopier.Copy(data, 0, bytes, 0, data.Length);
-          ArrayCopier.Copy(ClientContext.hy, 0, bytes, data.Length, 2);
+          ArrayCopier.Copy(ClientContext.CrLf, 0, bytes, data.Length, 2);
           data = bytes;
           line += "\r\n";
       }
 
-      if (u())
+      if (HasOutput())
       {
          try {
-            b(data, ClientContext.f);
+            WriteOutput(data, ClientContext.EmptyBytes);
          } catch (EngineException ge) {
-            ((ClientContext)this).ReportException((Exception)ge);
-            this.C(ge);
+            ReportException((Exception)ge);
+            this.ReportError(ge);
          }
       }
       //else accumulate data in memory
@@ -1595,17 +1595,17 @@ namespace App.Exceptions
          int messageSofarCount = 0;
 
          //Check to see if we have a literal to retrieve
-         if (V.EndsWith("}"))
+         if (lastReply.EndsWith("}"))
          {
-            literalLength = int.Parse(ByteSegments.Slice(V, V.LastIndexOf("{") + 1, V.Length - 1));
+            literalLength = int.Parse(ByteSegments.Slice(lastReply, lastReply.LastIndexOf("{") + 1, lastReply.Length - 1));
          }
          else
          {
             int depth = 0;
             bool inQuotes = false;
-            for (int i = 0; i < V.Length; i++)
+            for (int i = 0; i < lastReply.Length; i++)
             {
-               char current = V[i];
+               char current = lastReply[i];
 
                if (current == '\"')
                   inQuotes = !inQuotes;
@@ -1617,40 +1617,40 @@ namespace App.Exceptions
                   depth--;
             }
 
-            TokenReader x = new TokenReader(V);
+            TokenReader x = new TokenReader(lastReply);
             string rest = x.LastToken();
             if (depth == 0)
             {
                if (ByteSegments.IsEmpty(rest))
                   return;
-               int position = V.LastIndexOf(rest);
-               if (position > 0 && V[position - 1] == '"')
-                  V = rest;
+               int position = lastReply.LastIndexOf(rest);
+               if (position > 0 && lastReply[position - 1] == '"')
+                  lastReply = rest;
                else
                   return;
             }
          }
 
          fmessageData = new ByteBuffer();
-         if (u() && !fincludeHeaders)
+         if (HasOutput() && !fincludeHeaders)
          {
             try
             {
-               if (od.Length != 0)
-                  y(0L);
+               if (localFile.Length != 0)
+                  OpenLocalFile(0L);
             }
             catch (EngineException gke)
             {
-               ((ClientContext)this).ReportException((Exception)gke);
-               this.C(gke);
+               ReportException((Exception)gke);
+               this.ReportError(gke);
             }
          }
-         oi[1].total = literalLength;
+         transferProgress[1].total = literalLength;
          OnStartTransfer(1);
          
          if (literalLength < 0)
          {
-             writeBodyLine(V, messageSofarCount);
+             writeBodyLine(lastReply, messageSofarCount);
          }
          else
          {
@@ -1658,13 +1658,13 @@ namespace App.Exceptions
             {
                ReadResponseBody();
 
-               if (messageSofarCount + V.Length > literalLength)
+               if (messageSofarCount + lastReply.Length > literalLength)
                {
-                  V = ByteSegments.Slice(V, 0, literalLength - messageSofarCount);
+                  lastReply = ByteSegments.Slice(lastReply, 0, literalLength - messageSofarCount);
                }
 
-               messageSofarCount += (V.Length + 2);
-               writeBodyLine(V, messageSofarCount);
+               messageSofarCount += (lastReply.Length + 2);
+               writeBodyLine(lastReply, messageSofarCount);
             }
          }
 
@@ -1688,7 +1688,7 @@ namespace App.Exceptions
         if (isStatusUpdate())
             return;
 
-        TokenReader s = new TokenReader(V);
+        TokenReader s = new TokenReader(lastReply);
 
         s.Next();
         s.Next();
@@ -1707,11 +1707,11 @@ namespace App.Exceptions
     private void sendLine(string line, bool checkOk)
     {
         LogTrail(0, line);
-        F(line, "\r\n");
-        LogTrail(1, V);
-        if (checkOk && !V.StartsWith("" + ftagCounter + " OK "))
+        SendAndReceive(line, "\r\n");
+        LogTrail(1, lastReply);
+        if (checkOk && !lastReply.StartsWith("" + ftagCounter + " OK "))
         {
-            throw new EngineException(311, "IMAP protocol error. " + V + ".");
+            throw new EngineException(311, "IMAP protocol error. " + lastReply + ".");
         }
     }
 
@@ -1728,32 +1728,32 @@ namespace App.Exceptions
             sb.Append(" ").Append(arg2.Length > 0 ? arg2 : "\"\"");
         if (literal != null)
         {
-            int literalLength = ((ClientContext)this).a.Encode(literal).Length;
+            int literalLength = codec.Encode(literal).Length;
             sb.Append(" {").Append((object)literalLength).Append("}");
         }
         string commandLine = sb.GetText();
         LogTrail(0, commandLine);
-        F(commandLine, "\r\n");
+        SendAndReceive(commandLine, "\r\n");
         if (literal != null)
         {
-            LogTrail(1, V);
+            LogTrail(1, lastReply);
             LogTrail(0, literal);
-            H(literal);
-            m(ClientContext.hy);
+            Send(literal);
+            Send(ClientContext.CrLf);
         }
 
         while (true)
         {
-            LogTrail(1, V);
-            if (V.StartsWith("*"))
+            LogTrail(1, lastReply);
+            if (lastReply.StartsWith("*"))
             {
                 if (fresponseMode == 30)
                 {
                     //SORT response
                     if (fcurrentAction == 9)
-                        fsearchResponse = V;
+                        fsearchResponse = lastReply;
                     else
-                        SetMessageSet(V.StartsWith("* SORT ") ? ByteSegments.Slice(V, 7).Replace(' ', ',') : "");
+                        SetMessageSet(lastReply.StartsWith("* SORT ") ? ByteSegments.Slice(lastReply, 7).Replace(' ', ',') : "");
                 }
                 else
                 {
@@ -1769,7 +1769,7 @@ namespace App.Exceptions
                             if (fresponseMode == 29)
                                 processFetchResponse();
                             else if (!this.isStatusUpdate("FETCH"))
-                                fsearchResponse = V;
+                                fsearchResponse = lastReply;
                             break;
                         case 15:
                         case 16:
@@ -1795,17 +1795,17 @@ namespace App.Exceptions
                     }
                 }
             }
-            else if (V.StartsWith("+"))  //This is a continuation request
+            else if (lastReply.StartsWith("+"))  //This is a continuation request
             {
                 if (fcurrentAction == 2)
                     return;
             }
-            else if (V.StartsWith(tag))
+            else if (lastReply.StartsWith(tag))
             {
-                if (V.StartsWith(tag + " OK "))
+                if (lastReply.StartsWith(tag + " OK "))
                     return;
 
-                throw new EngineException(311, "IMAP protocol error. " + V + ".");
+                throw new EngineException(311, "IMAP protocol error. " + lastReply + ".");
             }
 
             //get next line
@@ -1869,7 +1869,7 @@ namespace App.Exceptions
         return option;
     }
 
-    public bool IsDisconnected()
+    public bool IsIdle()
     {
         return fcurrentAction == 0;
     }
@@ -1880,7 +1880,7 @@ namespace App.Exceptions
     }
 
 	internal override void ResetMode() {
-		mw = 3;
+		sslStartMode = 3;
 	}    
 
     private void runAction(int aid)
@@ -1895,7 +1895,7 @@ namespace App.Exceptions
             return;
         }
 
-        lock (im)
+        lock (syncRoot)
         {
             if ((fcurrentAction != 0) && (aid != 0) && (fcurrentAction != 52))
             {
@@ -1904,14 +1904,14 @@ namespace App.Exceptions
 
             if (fcurrentAction == 52)
             {
-                H("DONE\r\n");
+                Send("DONE\r\n");
                 LogTrail(0, "DONE");
                 return;
             }
 
-            base.C();
+            base.BeginAction();
 
-            if (!Ly() && aid != 2 && aid != 3)
+            if (!IsConnected() && aid != 2 && aid != 3)
             {
                 //in case we got disconnected, and we are not connecting or logging out.
                 runAction(2);
@@ -1932,8 +1932,8 @@ namespace App.Exceptions
                 case 52:
                     int previousTimeout = GetTimeout();
                     SetConnectionTimeout(0);
-                    Thread previousThread = ((ITimeoutSettings)this).D;
-                    ((ISslSettings)this).C();
+                    Thread previousThread = ownerThread;
+                    EndAction();
                     try
                     {
                         sendIMAPCommand("IDLE");
@@ -1941,30 +1941,30 @@ namespace App.Exceptions
                     finally
                     {
                         SetConnectionTimeout(previousTimeout);
-                        W(previousThread);
+                        SetOwnerThread(previousThread);
                     }
                     break;
 
                 case 2:
-                    if (!Ly())
+                    if (!IsConnected())
                     {
                         LogTrail(2, "Connecting to IMAP server.");
                         fmailboxSelected = false;
 
-                        F();
+                        OpenConnection();
 
                         bool greetingRead = false;
                         bool startTls = false;
                         switch (base.GetSslStartMode())
                         {
                             case 0:
-                                if (LC() == 143)
+                                if (GetRemotePort() == 143)
                                     startTls = true;
                                 else
-                                    N();
+                                    StartTls();
                                 break;
                             case 1:
-                                N();
+                                StartTls();
                                 break;
                             case 2:
                                 startTls = true;
@@ -1975,18 +1975,18 @@ namespace App.Exceptions
                         {
                             ReadResponseBody();
                             greetingRead = true;
-                            LogTrail(1, V);
+                            LogTrail(1, lastReply);
                             sendIMAPCommand("STARTTLS");
-                            N();
+                            StartTls();
                         }
 
                         if (!greetingRead)
                         {
                             ReadResponseBody();
-                            LogTrail(1, V);
+                            LogTrail(1, lastReply);
                         }
                     }
-                    switch (oh)
+                    switch (authMechanism)
                     {
                         case 0:
                             //login
@@ -1995,15 +1995,15 @@ namespace App.Exceptions
                         case 1:
                             //cram md5
                             sendIMAPCommand("AUTHENTICATE CRAM-MD5");
-                            string cramMd5Challenge = ByteSegments.Slice(V, V.IndexOf(" ") + 1);
-                            string cramMd5Response = ByteSegments.Latin1String(Q(ByteSegments.Latin1Bytes(cramMd5Challenge), fuser, fpassword));
+                            string cramMd5Challenge = ByteSegments.Slice(lastReply, lastReply.IndexOf(" ") + 1);
+                            string cramMd5Response = ByteSegments.Latin1String(CramMd5Response(ByteSegments.Latin1Bytes(cramMd5Challenge), fuser, fpassword));
                             sendLine(cramMd5Response, true);
                             break;
                         case 2:
                             //NTLM
                             sendIMAPCommand("AUTHENTICATE NTLM");
-                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ""), false);
-                            sendLine(this.M("NTLM", fuser, fpassword, Lw(), ByteSegments.Slice(V, V.IndexOf(" "))), true);
+                            sendLine(this.GetSaslToken("NTLM", fuser, fpassword, GetRemoteHost(), ""), false);
+                            sendLine(this.GetSaslToken("NTLM", fuser, fpassword, GetRemoteHost(), ByteSegments.Slice(lastReply, lastReply.IndexOf(" "))), true);
                             break;
                         case 3:
                         case 4:
@@ -2019,9 +2019,9 @@ namespace App.Exceptions
                             gaa.SetVariant(1);
                             sendIMAPCommand("AUTHENTICATE XOAUTH2", gaa.BuildCredential(fuser, fpassword, fauthorizationIdentity));
 
-                            if (V.StartsWith("+ "))
+                            if (lastReply.StartsWith("+ "))
                             {
-                                string credsRetVal = ByteSegments.Slice(V, 2);
+                                string credsRetVal = ByteSegments.Slice(lastReply, 2);
                                 credsRetVal = credsRetVal.Trim();
                                 credsRetVal = ByteSegments.Latin1String(ByteSegments.FromBase64(credsRetVal));
 
@@ -2035,10 +2035,10 @@ namespace App.Exceptions
                             //DIGEST-MD5
                             DigestAuth daa = new DigestAuth();
                             daa.SetVariant(1);
-                            daa.SetUri("imap/" + GetLocalUserName());
+                            daa.SetUri("imap/" + GetMailServer());
 
                             sendIMAPCommand("AUTHENTICATE DIGEST-MD5");
-                            daa.ParseChallenge(ByteSegments.Slice(V, V.IndexOf(" ") + 1));
+                            daa.ParseChallenge(ByteSegments.Slice(lastReply, lastReply.IndexOf(" ") + 1));
 
                             string digestCredential = daa.BuildCredential(fuser, fpassword, fauthorizationIdentity);
                             sendLine(digestCredential.Replace("\r\n", ""), false);
@@ -2049,23 +2049,23 @@ namespace App.Exceptions
                             //GSSAPI
                             sendIMAPCommand("AUTHENTICATE GSSAPI");
 
-                            string service = ((ISslSettings)this).g();
+                            string service = GetServicePrincipal();
 
                             if (service == null || service.Length == 0)
-                                service = "IMAP4/" + Lw();
+                                service = "IMAP4/" + GetRemoteHost();
 
-                            sendLine(this.M("Kerberos", fuser, fpassword, service, ""), false);
-                            sendLine(L(ByteSegments.Slice(V, V.IndexOf(" ") + 1), fuser), true);
+                            sendLine(this.GetSaslToken("Kerberos", fuser, fpassword, service, ""), false);
+                            sendLine(KerberosResponse(ByteSegments.Slice(lastReply, lastReply.IndexOf(" ") + 1), fuser), true);
                             break;
                     }
                     break;
                 case 3:
                     //logout
-                    if (Ly())
+                    if (IsConnected())
                     {
                         sendIMAPCommand("LOGOUT");
                         LogTrail(2, "Forcing disconnection from IMAP server.");
-                        ba(false);
+                        CloseConnection(false);
                     }
                     break;
                 case 4:
@@ -2102,7 +2102,7 @@ namespace App.Exceptions
                     string searchCriteria = fsearchCriteria;
                     if (fsortCriteria.Length > 0)
                     {
-                        string charset = ((ClientContext)this).GetCharset();
+                        string charset = GetCharset();
                         if (charset.Length == 0)
                             charset = "UTF-8";
 
@@ -2358,28 +2358,28 @@ namespace App.Exceptions
         }
         finally
         {
-            lock (im)
+            lock (syncRoot)
             {
                 fcurrentAction = 0;
-                ((ISslSettings)this).C();
+                EndAction();
                 fresponseMode = 0;
-                if (il != null)
+                if (pendingError != null)
                 {
-                    if (il.GetCode() == 201)
+                    if (pendingError.GetCode() == 201)
                     {
                         try
                         {
-                            ((ISslSettings)this).b(false, false);
+                            CloseSocket(false, false);
                         }
                         catch (EngineException) { }
                     }
-                    ((ClientContext)this).C();
+                    ThrowPendingError();
                 }
                 switch (aid)
                 {
                     case 21:
                     case 22:
-                        base.g();
+                        base.CloseOutput();
                         break;
                 }
             }
@@ -2458,7 +2458,7 @@ namespace App.Exceptions
             the_sc += fsortCriteria;
             the_sc += (GetSortCriteria().EndsWith(")")) ? "" : ")";
 
-            string encoding = (((ClientContext)this).GetCharset().Length > 0) ? ((ClientContext)this).GetCharset() : "UTF-8";
+            string encoding = (GetCharset().Length > 0) ? GetCharset() : "UTF-8";
 
             string searchCriteria = (GetMessageSet().Length > 0) ? fmessageSet : ((fsearchCriteria.Length > 0) ? fsearchCriteria : "ALL");
 
@@ -2477,7 +2477,7 @@ namespace App.Exceptions
 
             if (fold)
             {
-                retval = retval + ((ClientContext)this).a.EncodeHeader(y.GetName() + ": ", y.GetValue(), 72) + "\r\n";
+                retval = retval + codec.EncodeHeader(y.GetName() + ": ", y.GetValue(), 72) + "\r\n";
             }
             else
             {
@@ -2494,7 +2494,7 @@ namespace App.Exceptions
         if (s.Length <= 0)
             return "";
         if (fautoDecodeHeaders)
-            return HeaderBlock.Unfold(((ClientContext)this).a.DecodeHeader(s));
+            return HeaderBlock.Unfold(codec.DecodeHeader(s));
         else
             return s;
     }
@@ -2562,7 +2562,7 @@ namespace App.Exceptions
 
     public override void LogTrail(int direction, string text)
     {
-        ((ITimeoutSettings)this).s(0);
+        MarkActivity(0);
         if (fsink != null)
         {
             fsink.FirePITrail(direction, text);
@@ -2593,7 +2593,7 @@ namespace App.Exceptions
       {
          if (fmessageInfoLimit == -1 || (fmessageInfoLimit > 0 && GetMessageInfoCount() < fmessageInfoLimit))
          {
-            fmessageInfos.Append(new MessageInfo2(id, subject, date, from, flags, messageSize, messageId, threadId, labels));
+            fmessageInfos.Append(new MessageInfoEntry(id, subject, date, from, flags, messageSize, messageId, threadId, labels));
          }
 
          if (fsink != null)
@@ -2616,7 +2616,7 @@ namespace App.Exceptions
       public virtual void OnTransfer(int dir, int count, string str)
       {
             if (fsink != null)
-                fsink.FireTransfer(dir, count, oi[dir].Percent(count), str);
+                fsink.FireTransfer(dir, count, transferProgress[dir].Percent(count), str);
       }
 
       private string convertNil(string val)

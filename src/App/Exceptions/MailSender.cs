@@ -22,7 +22,7 @@ namespace App.Exceptions
     private string returnPath = "";
     private MessageStreamAdapter spoolStream = null;
     private bool keepQueue = false;
-    private byte[] messageBytes = ClientContext.f;
+    private byte[] messageBytes = ClientContext.EmptyBytes;
     private string returnReceiptTo = "";
     private string dispositionNotificationTo = "";
     private int priority = 0;
@@ -48,25 +48,25 @@ namespace App.Exceptions
       if (owner is IMailConfigurable) {
         eventSink = (IMailConfigurable)owner;
       }
-      bv(ClientContext.hy);
+      SetLineEnd(ClientContext.CrLf);
       
       try {
-        by(4096);
-        bX(262144);
-        bG(25);
+        SetLineLimit(4096);
+        SetBufferSize(262144);
+        SetRemotePort(25);
       } catch (EngineException) {
       }
       
       ResetState();
-      oj = 25;
+      defaultPort = 25;
     }
 
-    public override void HandleCode(int code) {
+    public override void SetAuthMechanism(int code) {
       if (code == 6) {
-        ld = true;
+        kerberosAuth = true;
       }
       
-      base.HandleCode(code);
+      base.SetAuthMechanism(code);
     }
     
     protected internal override string ReadSetting(CommandArgs args) {
@@ -218,7 +218,7 @@ namespace App.Exceptions
       }
       finally {
         ForceDisconnect();
-        C();
+        BeginAction();
       }
     }
 
@@ -252,13 +252,13 @@ namespace App.Exceptions
           if (line.Equals("DATA")) break;
         }
         
-        byte[] buffer = new byte[base.Ls() == 0 ? 65536 : base.Ls()];
+        byte[] buffer = new byte[base.GetBufferSize() == 0 ? 65536 : base.GetBufferSize()];
         int count = 0;
         
         OnStartTransfer(0);
         while ((count = reader.Read(buffer, 0, buffer.Length)) > 0)
         {
-          e(buffer, 0, count, 2);
+          SendRaw(buffer, 0, count, 2);
         }
         OnEndTransfer(0);
         
@@ -341,9 +341,9 @@ namespace App.Exceptions
 
     public void AttachStream(MessageStreamAdapter stream)
     {
-      g(stream);
-      if (oc != null) {
-        M = "";
+      SetAttachedStream(stream);
+      if (attachedStream != null) {
+        attachedFile = "";
       }
     }
     
@@ -351,8 +351,8 @@ namespace App.Exceptions
     private void SendRawLine(string line)
     {
       LogTrail(0, line);
-      F(line, "\r\n");
-      LogTrail(1, V);
+      SendAndReceive(line, "\r\n");
+      LogTrail(1, lastReply);
     }
 
     internal void SendCommand(string command)
@@ -370,21 +370,21 @@ namespace App.Exceptions
         catch (System.IO.IOException ex) { throw new EngineException(304, ex.Message); }
       }
       else {
-        F(command, "\r\n");
+        SendAndReceive(command, "\r\n");
         bool failed = false;
         for (; true; ReadResponseBody()) {
-          LogTrail(1, V);
+          LogTrail(1, lastReply);
           
-          int length = V.Length;
+          int length = lastReply.Length;
           if (length > 0) {
-            switch (V[0]) {
+            switch (lastReply[0]) {
               case '1': break;
               case '2':
                 if (length > 3) {
                   if (currentAction == 5) {
-                    HandleExpand(ByteSegments.Slice(V, 4));
+                    HandleExpand(ByteSegments.Slice(lastReply, 4));
                   }
-                  if (V[3] == '-') {
+                  if (lastReply[3] == '-') {
                     break;
                   }
                 }
@@ -401,7 +401,7 @@ namespace App.Exceptions
           }
           
           if (failed) {
-            throw new EngineException(161, "SMTP protocol error. " + V + ".");
+            throw new EngineException(161, "SMTP protocol error. " + lastReply + ".");
           }
         }
       }
@@ -447,10 +447,10 @@ namespace App.Exceptions
     {
       int lineLength = foldHeaders ? maxHeaderLength : System.Int32.MaxValue;
       if (encode) {
-        return a.EncodeHeader(name, value, lineLength);
+        return codec.EncodeHeader(name, value, lineLength);
       }
       else {
-        return a.FoldHeader(name + value, lineLength);
+        return codec.FoldHeader(name + value, lineLength);
       }
     }
 
@@ -470,10 +470,10 @@ namespace App.Exceptions
         if (fromAddress.Length > 0) {
           builder.Append(FormatHeader("From: ", fromAddress, true) + "\r\n");
         }
-        if (a.GetCharset().Length > 0) {
+        if (codec.GetCharset().Length > 0) {
           int index = GetOtherHeaders().ToLower().IndexOf("content-type:");
           if (!(index != -1 && (index <= 0 || GetOtherHeaders().LastIndexOf("\r\n", index) + 2 == index))) {
-            builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + a.GetCharset(), false) + "\r\n");
+            builder.Append(FormatHeader("Content-Type: ", "text/plain; charset=" + codec.GetCharset(), false) + "\r\n");
           }
         }
         if (subject.Length > 0) {
@@ -485,7 +485,7 @@ namespace App.Exceptions
         string date = "";
         if (dateHeader.Equals("*")) {
           if (generate) {
-            generatedDate = MailboxNameEncoder.C();
+            generatedDate = MailboxNameEncoder.Now();
           }
           if (generatedDate.Length > 0) {
             date = generatedDate;
@@ -599,7 +599,7 @@ namespace App.Exceptions
         }
         catch (EngineException ex) {
           if ((recipient.GetKind() == 0 && !stopOnToErrors) || (recipient.GetKind() == 1 && !stopOnCcErrors) || (recipient.GetKind() == 2 && !stopOnBccErrors)) {
-            C(ex);
+            ReportError(ex);
           }
           else {
             throw ex;
@@ -609,20 +609,20 @@ namespace App.Exceptions
       
       SendLine("DATA", spoolStream);
       
-      C(GetHeaderText() + "\r\n", spoolStream);
+      SendText(GetHeaderText() + "\r\n", spoolStream);
       byte[] body = GetMessageBytes();
-      long attachedLength = base.y();
+      long attachedLength = base.GetAttachedSize();
       long total = attachedLength + body.Length;
       if (total != 0) {
-        oi[0].total = total;
-        base.h = 0;
+        transferProgress[0].total = total;
+        base.bytesSent = 0;
         OnStartTransfer(0);
         ByteBuffer buffer = new ByteBuffer().SetBytes(body);
-        f(BufferHelper.NormalizeLineBreaks(buffer).ToArray(), 2, spoolStream);
-        if (attachedLength != 0) C(M, 2, 1, false, spoolStream);
+        SendData(BufferHelper.NormalizeLineBreaks(buffer).ToArray(), 2, spoolStream);
+        if (attachedLength != 0) SendFile(attachedFile, 2, 1, false, spoolStream);
         OnEndTransfer(0);
       }
-      C("\r\n", spoolStream);
+      SendText("\r\n", spoolStream);
       SendLine(".", spoolStream);
     }
 
@@ -639,19 +639,19 @@ namespace App.Exceptions
 
     private void Expand()
     {
-      SendCommand(a.EncodeHeader("EXPN ", GetToAddress(), maxHeaderLength));
+      SendCommand(codec.EncodeHeader("EXPN ", GetToAddress(), maxHeaderLength));
     }
 
     private void Verify()
     {
-      SendCommand(a.EncodeHeader("VRFY ", GetToAddress(), maxHeaderLength));
+      SendCommand(codec.EncodeHeader("VRFY ", GetToAddress(), maxHeaderLength));
       recipients.Clear();
-      recipients.Add(new EnvelopeAddress("", V, "", 0));
+      recipients.Add(new EnvelopeAddress("", lastReply, "", 0));
     }
     
     protected internal virtual void ResetState()
     {
-      generatedMessageId = generatedDate = returnPath = returnReceiptTo = dispositionNotificationTo = M = messageText = otherHeaders = subject = replyTo = fromAddress = "";
+      generatedMessageId = generatedDate = returnPath = returnReceiptTo = dispositionNotificationTo = attachedFile = messageText = otherHeaders = subject = replyTo = fromAddress = "";
       messageId = dateHeader = "*";
       priority = importance = sensitivity = 0;
       messageBytes = null;
@@ -660,32 +660,32 @@ namespace App.Exceptions
     
     internal override void ResetMode()
     {
-      mw = 3;
+      sslStartMode = 3;
     }
     
     private void ConnectAndLogin()
     {
-      if (!base.Ly()) {
+      if (!base.IsConnected()) {
         string hello = helloName;
         if (helloName.Length == 0) {
           hello = ThreadWaiter.GetHostName();
         }
         LogTrail(2, "Connecting to mail server.");
         
-        base.F();
+        base.OpenConnection();
         bool greeted = false;
         
         try {
           int sslMode = base.GetSslStartMode();
-          if (sslMode == 1 || (sslMode == 0 && base.LC() != 25)) {
-            base.N();
+          if (sslMode == 1 || (sslMode == 0 && base.GetRemotePort() != 25)) {
+            base.StartTls();
           }
           else if (sslMode == 0 || sslMode == 2) {
             SendCommand(null);
             greeted = true;
             SendCommand("HELO " + hello);
             SendCommand("STARTTLS");
-            base.N();
+            base.StartTls();
           }
           
           if (!greeted) SendCommand(null);
@@ -703,10 +703,10 @@ namespace App.Exceptions
             SendCommand("HELO " + hello);
           }
           
-          ByteEncoder encoder = new ByteEncoder(null, im);
+          ByteEncoder encoder = new ByteEncoder(null, syncRoot);
           encoder.format = 1;
           encoder.SetWrapLines(false);
-          switch (oh) {
+          switch (authMechanism) {
             case 0: {
               if ((userName.Length > 0 && password.Length > 0)) {
                 SendCommand("AUTH LOGIN");
@@ -721,29 +721,29 @@ namespace App.Exceptions
             }
             case 1: {
               SendCommand("AUTH CRAM-MD5");
-              string challenge = ByteSegments.Slice(V, V.IndexOf(" ") + 1);
-              string response = ByteSegments.Latin1String(Q(ByteSegments.Latin1Bytes(challenge), userName, password));
+              string challenge = ByteSegments.Slice(lastReply, lastReply.IndexOf(" ") + 1);
+              string response = ByteSegments.Latin1String(CramMd5Response(ByteSegments.Latin1Bytes(challenge), userName, password));
               SendCommand(response);
               break;
             }
             case 2: {
-              SendCommand("AUTH NTLM " + M("NTLM", userName, password, base.Lw(), ""));
-              SendCommand(M("NTLM", userName, password, base.Lw(), ByteSegments.Slice(V, V.IndexOf(" "))));
+              SendCommand("AUTH NTLM " + GetSaslToken("NTLM", userName, password, base.GetRemoteHost(), ""));
+              SendCommand(GetSaslToken("NTLM", userName, password, base.GetRemoteHost(), ByteSegments.Slice(lastReply, lastReply.IndexOf(" "))));
               break;
             }
             case 6: {
-              string servicePrincipal = ((ISslSettings) this).g();
-              if ((servicePrincipal == null || servicePrincipal.Length == 0)) servicePrincipal = "SMTP/" + base.Lw();
-              SendCommand("AUTH GSSAPI " + M("Kerberos", userName, password, servicePrincipal, ""));
-              SendCommand(L(ByteSegments.Slice(V, V.IndexOf(" ") + 1), userName));
+              string servicePrincipal = GetServicePrincipal();
+              if ((servicePrincipal == null || servicePrincipal.Length == 0)) servicePrincipal = "SMTP/" + base.GetRemoteHost();
+              SendCommand("AUTH GSSAPI " + GetSaslToken("Kerberos", userName, password, servicePrincipal, ""));
+              SendCommand(KerberosResponse(ByteSegments.Slice(lastReply, lastReply.IndexOf(" ") + 1), userName));
               break;
             }
             case 7: {
               BearerAuth bearer = new BearerAuth();
               bearer.SetVariant(1);
               SendCommand("AUTH XOAUTH2 " + bearer.BuildCredential(userName, password, authorizationIdentity));
-              if (V.StartsWith("334 ")) {
-                string details = ByteSegments.Slice(V, 4);
+              if (lastReply.StartsWith("334 ")) {
+                string details = ByteSegments.Slice(lastReply, 4);
                 details = details.Trim();
                 details = ByteSegments.Latin1String(ByteSegments.FromBase64(details));
                 SendRawLine("");
@@ -768,14 +768,14 @@ namespace App.Exceptions
 
     private void ForceDisconnect()
     {
-      if (base.Ly()) {
+      if (base.IsConnected()) {
         try {
           LogTrail(2, "Forcing disconnection from SMTP server.");
           SendCommand("QUIT");
         }
         catch (System.Exception) {  }
         try {
-          ba(false);
+          CloseConnection(false);
         }
         catch (System.Exception) {  }
       }
@@ -783,7 +783,7 @@ namespace App.Exceptions
 
     internal void ReleaseConnection()
     {
-      base.C();
+      base.BeginAction();
     }
 
     public bool IsIdle()
@@ -797,7 +797,7 @@ namespace App.Exceptions
         Interrupt();
       }
       else {
-        lock (im) {
+        lock (syncRoot) {
           if (currentAction != 0) {
             throw new EngineException(166, "Busy performing current action.");
           }
@@ -806,7 +806,7 @@ namespace App.Exceptions
           currentAction = action;
         }
         
-        bool wasConnected = base.Ly() || action == 1;
+        bool wasConnected = base.IsConnected() || action == 1;
         
         try {
           switch (action) {
@@ -837,15 +837,15 @@ namespace App.Exceptions
           } // switch
         }
         finally {
-          EngineException error = il;
+          EngineException error = pendingError;
           
           if (!wasConnected) ForceDisconnect();
           
-          lock (im) {
+          lock (syncRoot) {
             try {
               if (error != null) {
                 if (error.GetCode() == 201) {
-                  ba(false);
+                  CloseConnection(false);
                 }
                 throw error;
               }
@@ -855,7 +855,7 @@ namespace App.Exceptions
             }
           }
           
-          C();
+          BeginAction();
         }
       }
     }
@@ -897,26 +897,26 @@ namespace App.Exceptions
     {
       return password;
     }
-    public string GetServerDomain()
+    public string GetMailServer()
     {
-      return base.Lw();
+      return base.GetRemoteHost();
     }
-    public void SetServerHost(string value)
+    public void SetMailServer(string value)
     {
       try {
-        bc(value);
+        SetRemoteHost(value);
       }
       catch (EngineException ex) {
         throw ex;
       }
     }
-    public int GetServerResponseCode()
+    public int GetMailPort()
     {
-      return base.LC();
+      return base.GetRemotePort();
     }
-    public void SetTimeout(int value)
+    public void SetMailPort(int value)
     {
-      bG(value);
+      SetRemotePort(value);
     }
     public string GetFromAddress()
     {
@@ -1000,16 +1000,16 @@ namespace App.Exceptions
     }
     protected internal void SetOtherHeadersRaw(string value)
     {
-      otherHeaders = IAuthSettings.X(value);
+      otherHeaders = IAuthSettings.NormalizeHeaders(value);
     }
     public byte[] GetMessageBytes()
     {
       if (messageBytes == null) {
         try {
-          messageBytes = a.Encode(messageText);
+          messageBytes = codec.Encode(messageText);
         }
         catch (EngineException) {
-          messageBytes = ClientContext.f;
+          messageBytes = ClientContext.EmptyBytes;
         }
       }
       return messageBytes;
@@ -1022,7 +1022,7 @@ namespace App.Exceptions
     {
       if (messageBytes != null) {
         try {
-          return ByteSegments.Decode(messageBytes, a.GetCharset());
+          return ByteSegments.Decode(messageBytes, codec.GetCharset());
         }
         catch (EngineException) {
           return ByteSegments.Latin1String(messageBytes);
@@ -1032,7 +1032,7 @@ namespace App.Exceptions
         return messageText;
       }
     }
-    public void SetMessageFile(string value)
+    public void SetMessageText(string value)
     {
       messageText = value != null ? value : "";
       messageBytes = null;
@@ -1077,7 +1077,7 @@ namespace App.Exceptions
     
     private void OpenSpoolFile(string path)
     {
-      lock (im) {
+      lock (syncRoot) {
         try {
           CloseSpoolFile();
           spoolStream = (MessageStreamAdapter)(System.IO.Stream)new PassthroughStream((System.IO.Stream)(MessageStreamAdapter)new FileOpener(path));
@@ -1087,7 +1087,7 @@ namespace App.Exceptions
     }
     private void CloseSpoolFile()
     {
-      lock (im) {
+      lock (syncRoot) {
         if (spoolStream != null) {
           try {
             spoolStream.Close();
@@ -1177,7 +1177,7 @@ namespace App.Exceptions
         LogTrail(2, "Connected.");
       }
       else {
-        C(new EngineException(162, "Error communicating with server."));
+        ReportError(new EngineException(162, "Error communicating with server."));
       }
     }
     public override void OnDisconnected(int statusCode, string description)
@@ -1186,7 +1186,7 @@ namespace App.Exceptions
         LogTrail(2, "Disconnected.");
       }
       else {
-        C(new EngineException(162, "Error communicating with server."));
+        ReportError(new EngineException(162, "Error communicating with server."));
       }
     }
     public override void OnStartTransfer(int direction)
@@ -1195,7 +1195,7 @@ namespace App.Exceptions
     }
     public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
     {
-      if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
+      if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, transferProgress[direction].Percent(bytesTransferred));
     }
     public override void OnEndTransfer(int direction)
     {

@@ -15,7 +15,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Converts an RFC 822 date in any zone to the same format in local time; other text is returned as it is.
 		/// </summary>
-		public static string T(string date) {
+		public static string ToLocalDate(string date) {
 			Match match = Rfc822Date.Match(date == null ? "" : date);
 			int month = (match.Success) ? Array.IndexOf(Months, match.Groups[2].Value.ToLower()) + 1 : 0;
 			if (month == 0) return date;
@@ -31,7 +31,7 @@ namespace App.Exceptions {
 			return Format(utc.ToLocalTime());
 		}
 
-		public static string C() {
+		public static string Now() {
 			return Format(DateTime.Now);
 		}
 
@@ -41,7 +41,7 @@ namespace App.Exceptions {
 			return local.ToString("ddd, dd MMM yyyy HH:mm:ss ", CultureInfo.InvariantCulture) + zone;
 		}
 
-		public static string g(string prefix) {
+		public static string UniqueName(string prefix) {
 			return prefix + DateTime.Now.ToString("yyyyMMddHHmmss") + "_" + Interlocked.Increment(ref counter);
 		}
 	}

@@ -12,8 +12,8 @@ namespace App.Exceptions {
 		private string contentTypeAttr = "";
 		private ObjectList headers = new ObjectList();
 		private ObjectList parts = new ObjectList();
-		private byte[] message = ClientContext.f;
-		private byte[] source = ClientContext.f;
+		private byte[] message = ClientContext.EmptyBytes;
+		private byte[] source = ClientContext.EmptyBytes;
 		private int maxParts = 100;
 		private bool includeHeaders = false;
 		private bool sanitizeFilename = false;
@@ -87,7 +87,7 @@ namespace App.Exceptions {
 		}
 
 		public void SetMessage(byte[] value) {
-			message = (value == null) ? ClientContext.f : value;
+			message = (value == null) ? ClientContext.EmptyBytes : value;
 		}
 
 		public bool DetectsCharsets() {
@@ -146,7 +146,7 @@ namespace App.Exceptions {
 		}
 
 		public void SetPartData(int index, object data) {
-			Changed(index).SetContentBytes((data is string) ? a.Encode((string)data) : (byte[])data);
+			Changed(index).SetContentBytes((data is string) ? codec.Encode((string)data) : (byte[])data);
 		}
 
 		public void SetPartHeaders(int index, string text) {
@@ -232,7 +232,7 @@ namespace App.Exceptions {
 		public void Reset() {
 			parts.Clear();
 			headers.Clear();
-			message = source = ClientContext.f;
+			message = source = ClientContext.EmptyBytes;
 			contentType = contentTypeAttr = boundary = "";
 		}
 
@@ -303,7 +303,7 @@ namespace App.Exceptions {
 			for (int i = 0; i < data.Length; i++) {
 				byte value = data[i];
 				if (value == 13 && i + 1 < data.Length && data[i + 1] == 10) {
-					output.Append(ClientContext.hy);
+					output.Append(ClientContext.CrLf);
 					column = 0;
 					i++;
 					continue;
@@ -354,7 +354,7 @@ namespace App.Exceptions {
 				while (position >= 0 && parts.Size() < maxParts) {
 					int start = position + delimiter.Length;
 					if (start + 1 < data.Length && data[start] == '-' && data[start + 1] == '-') break;
-					start = IndexOf(data, ClientContext.hy, start);
+					start = IndexOf(data, ClientContext.CrLf, start);
 					if (start < 0) break;
 					start += 2;
 					int next = IndexOf(data, ByteSegments.Latin1Bytes("\r\n--" + boundary), start - 2);
@@ -404,7 +404,7 @@ namespace App.Exceptions {
 				part.Content = raw;
 			}
 			if (pathOnly && part.FilePath.Length == 0) {
-				string path = Path.Combine(Path.GetTempPath(), (part.ReadFileName().Length > 0) ? Path.GetFileName(part.ReadFileName()) : MailboxNameEncoder.g("part"));
+				string path = Path.Combine(Path.GetTempPath(), (part.ReadFileName().Length > 0) ? Path.GetFileName(part.ReadFileName()) : MailboxNameEncoder.UniqueName("part"));
 				try {
 					File.WriteAllBytes(path, part.Content);
 				} catch (IOException e) {

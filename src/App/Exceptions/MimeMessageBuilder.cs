@@ -22,7 +22,7 @@ namespace App.Exceptions {
   private string htmlSource = "";
   private string tempFilePath = "";
   private int textEncoding = 1;
-  private byte[] transferText = ClientContext.f;
+  private byte[] transferText = ClientContext.EmptyBytes;
   private string outerMimeType = "";
   private MessageStreamAdapter sourceStream = null;
   private HtmlParser htmlParser = null;
@@ -105,10 +105,10 @@ namespace App.Exceptions {
       } else {
         output = new MemoryOutputStream();
       }
-      MimeEngine message = new MimeEngine(null, im);
+      MimeEngine message = new MimeEngine(null, syncRoot);
       int partCount = 1 + images.Size() + attachments.Size() + linkedFiles.Size();
       if (partCount == 1 && htmlText.GetLength() == 0) {
-        SetMessageFile(plainText.GetText());
+        SetMessageText(plainText.GetText());
         SetOtherHeadersRaw(GetOtherHeaders());
       } else {
         message.Config("MaxParts=" + (partCount + 3));
@@ -117,18 +117,18 @@ namespace App.Exceptions {
           message.GetParts().Add(new MimePart());
         }
         if (htmlText.GetLength() > 0) {
-          MimeEngine alternative = new MimeEngine(null, im);
+          MimeEngine alternative = new MimeEngine(null, syncRoot);
           alternative.GetParts().Add(new MimePart());
           alternative.GetParts().Add(new MimePart());
           alternative.SetCharset(GetCharset());
           alternative.SetContentType("multipart/alternative");
-          alternative.SetPartData(0, a.Encode(plainText.GetText()));
+          alternative.SetPartData(0, codec.Encode(plainText.GetText()));
           alternative.SetPartContentType(0, "text/plain");
           alternative.SetPartEncoding(0, textEncoding);
-          alternative.SetPartData(1, a.Encode(htmlText.GetText()));
+          alternative.SetPartData(1, codec.Encode(htmlText.GetText()));
           alternative.SetPartEncoding(1, textEncoding);
           alternative.SetPartContentType(1, "text/html");
-          string charset = a.GetCharset();
+          string charset = codec.GetCharset();
           if (charset.Length > 0) {
             alternative.SetPartParameters(0, "charset=\"" + charset + "\"");
             alternative.SetPartParameters(1, "charset=\"" + charset + "\"");
@@ -141,22 +141,22 @@ namespace App.Exceptions {
           } else {
             alternative.EncodeTo(output);
             mimeHeaders = alternative.GetHeaderText();
-            SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+            SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
             if (ShouldUseTempFile()) {
-              d(TempFile.GetPath());
+              SetAttachedFile(TempFile.GetPath());
             }
           }
         } else if (partCount > 1) {
-          if (a.GetCharset().Length != 0) {
+          if (codec.GetCharset().Length != 0) {
             message.SetPartEncoding(0, 0);
-            message.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
+            message.SetPartParameters(0, "charset=\"" + codec.GetCharset() + "\"");
           } else {
             message.SetPartEncoding(0, 1);
           }
           message.SetPartContentType(0, "text/plain");
-          message.SetPartData(0, plainText == null ? ClientContext.f : a.Encode(plainText.GetText()));
+          message.SetPartData(0, plainText == null ? ClientContext.EmptyBytes : codec.Encode(plainText.GetText()));
         } else {
-          SetMessageFile(plainText.GetText());
+          SetMessageText(plainText.GetText());
         }
         if (partCount > 1) {
           if (outerMimeType.Length > 0) {
@@ -215,14 +215,14 @@ namespace App.Exceptions {
           }
           message.EncodeTo(output);
           mimeHeaders = message.GetHeaderText();
-          SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+          SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
           if (ShouldUseTempFile()) {
-            d(TempFile.GetPath());
+            SetAttachedFile(TempFile.GetPath());
           }
         }
       }
       if (!ShouldUseTempFile()) {
-        SetMessageFile(GetMessageText() + ByteSegments.Latin1String(((MemoryOutputStream)output).ToArray()));
+        SetMessageText(GetMessageText() + ByteSegments.Latin1String(((MemoryOutputStream)output).ToArray()));
       }
       messageBuilt = true;
     } finally {
@@ -242,7 +242,7 @@ namespace App.Exceptions {
     if (action != 1) {
       return;
     }
-    lock (im) {
+    lock (syncRoot) {
       if (currentAction != 0) {
         throw new EngineException(166,"Busy performing current action.");
       }
@@ -260,14 +260,14 @@ namespace App.Exceptions {
         try {
           TempFile.Delete();
         } catch (System.Exception) {
-          C(new EngineException(304,"Could not delete temporary file \"" + TempFile.GetFileName() + "\"."));
+          ReportError(new EngineException(304,"Could not delete temporary file \"" + TempFile.GetFileName() + "\"."));
         }
         TempFile = null;
       }
-      lock (im) {
+      lock (syncRoot) {
         currentAction = 0;
-        ((ISslSettings)this).C();
-        ((ClientContext)this).C();
+        EndAction();
+        ThrowPendingError();
       }
     }
   }
@@ -612,7 +612,7 @@ namespace App.Exceptions {
 
   public override void HandleTransfer(int direction, long bytesTransferred, byte[] text) {
     transferText = text;
-    if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
+    if (eventSink != null) eventSink.FireTransfer(direction, bytesTransferred, transferProgress[direction].Percent(bytesTransferred));
   }
 
   public override void OnEndTransfer(int direction) {

@@ -195,21 +195,21 @@ internal class MimeMessageSession : MailSender
 		        mimeMessage.SetMessage(ByteSegments.Latin1Bytes(temporaryFile.GetPath()));
 		        mimeMessage.DoAction(3);
 		        this.messageBody = mimeMessage.GetHeaderText();
-		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n");
-		        d(temporaryFile.GetPath());
+		        SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n");
+		        SetAttachedFile(temporaryFile.GetPath());
 		    }
 		    else
 		    {
 		        mimeMessage.EncodeToString();
 		        messageBody = mimeMessage.GetHeaderText();
-		        SetMessageFile("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(mimeMessage.GetMessage(), a.GetCharset()));
+		        SetMessageText("\r\nThis is a message encoded in MIME format.\r\n\r\n" + ByteSegments.Decode(mimeMessage.GetMessage(), codec.GetCharset()));
 		    }
 		}
 		else
 		{
 		    this.messageBody = "";
-		    SetMessageFile(GetBody());
-		    d("");
+		    SetMessageText(GetBody());
+		    SetAttachedFile("");
 		}
 		isMessageFinalized = true;
 	}
@@ -223,7 +223,7 @@ internal class MimeMessageSession : MailSender
 		}
 		else if (request == 1)
 		{
-		    lock (im)
+		    lock (syncRoot)
 		    {
 		        if (action != 0)
 		        {
@@ -251,12 +251,12 @@ internal class MimeMessageSession : MailSender
 		            }
 		            catch (Exception)
 		            {
-		                this.C(new EngineException(304, "Could not delete temporary file \"" + temporaryFile.GetFileName() + "\"."));
+		                this.ReportError(new EngineException(304, "Could not delete temporary file \"" + temporaryFile.GetFileName() + "\"."));
 		            }
 		            temporaryFile = null;
 		        }
 		        
-		        lock (im)
+		        lock (syncRoot)
 		        {
 		            action = 0;
 		        }
@@ -311,7 +311,7 @@ internal class MimeMessageSession : MailSender
     {
         try
         {
-            return ByteSegments.Decode(mimeMessage.GetPartContent(0), a.GetCharset());
+            return ByteSegments.Decode(mimeMessage.GetPartContent(0), codec.GetCharset());
         }
         catch (EngineException)
         {
@@ -328,21 +328,21 @@ internal class MimeMessageSession : MailSender
         {
             throw new EngineException(166, "Busy performing current action.");
         }
-        if (ByteSegments.EqualsIgnoreCase("ISO-2022-JP", a.GetCharset()))
+        if (ByteSegments.EqualsIgnoreCase("ISO-2022-JP", codec.GetCharset()))
         {
             mimeMessage.SetPartEncoding(0, 0);
-            mimeMessage.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
+            mimeMessage.SetPartParameters(0, "charset=\"" + codec.GetCharset() + "\"");
         }
         else
         {
-            if (a.GetCharset().Length > 0)
+            if (codec.GetCharset().Length > 0)
             {
-                mimeMessage.SetPartParameters(0, "charset=\"" + a.GetCharset() + "\"");
+                mimeMessage.SetPartParameters(0, "charset=\"" + codec.GetCharset() + "\"");
             }            
             mimeMessage.SetPartEncoding(0, messageTextEncoding);
         }
         mimeMessage.SetPartContentType(0, "text/plain");
-        mimeMessage.SetPartData(0, text == null ? ClientContext.f : a.Encode(text));
+        mimeMessage.SetPartData(0, text == null ? ClientContext.EmptyBytes : codec.Encode(text));
     }
 	#endregion
 
@@ -365,7 +365,7 @@ internal class MimeMessageSession : MailSender
 
 	public override void HandleTransfer(int direction, long bytesTransferred, byte[] text)
 	{
-		if (parent != null) parent.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred));
+		if (parent != null) parent.FireTransfer(direction, bytesTransferred, transferProgress[direction].Percent(bytesTransferred));
 	}
 
 	public override void OnEndTransfer(int direction)

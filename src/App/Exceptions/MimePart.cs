@@ -28,7 +28,7 @@ namespace App.Exceptions
 
 		protected internal MessageStreamAdapter Destination = null;
 
-		public byte[] Content = ClientContext.f;
+		public byte[] Content = ClientContext.EmptyBytes;
 		public int EncodingIndex = -1;
 
 		protected internal bool IsLoaded = true;
@@ -431,7 +431,7 @@ namespace App.Exceptions
 				FilePath = path;
 				bool empty = Content.Length == 0;
 				if (!empty) {
-					Content = ClientContext.f;
+					Content = ClientContext.EmptyBytes;
 					TransferEncoding = "";
 					MimeType = "";
 				}
@@ -456,7 +456,7 @@ namespace App.Exceptions
 		}
 
 		public void SetContentBytes(byte[] content) {
-			Content = ((content != null) ? content : ClientContext.f);
+			Content = ((content != null) ? content : ClientContext.EmptyBytes);
 			bool keep = FilePath.Length == 0;
 			if (!keep) {
 				FilePath = "";

@@ -47,7 +47,7 @@ namespace App.Exceptions {
 			smime.Body = GetBodyBytes();
 			smime.Run(operation);
 			HeaderBlock.ParseHeaders(GetHeaders(), smime.Headers);
-			SetPostText(smime.Headers);
+			SetArticleHeaders(smime.Headers);
 			SetBodyBytes(smime.Body);
 		}
 	}

@@ -102,14 +102,14 @@ namespace App.Exceptions
 				eventSink = (IEventSource) owner;
 			try
 			{
-				by(5000);
-				bG(sslEnabled ? 563 : 119);
+				SetLineLimit(5000);
+				SetRemotePort(sslEnabled ? 563 : 119);
 			}
 			catch (EngineException)
 			{
 			}
-			oj = 119;
-			bv(ClientContext.hy);
+			defaultPort = 119;
+			SetLineEnd(ClientContext.CrLf);
 			ResetFields();
 		}
 
@@ -234,9 +234,9 @@ namespace App.Exceptions
 			Execute(4);
 		}
 
-		public String EncodeText(String text)
+		public String LocalizeDate(String text)
 		{
-			return MailboxNameEncoder.T(text);
+			return MailboxNameEncoder.ToLocalDate(text);
 		}
 
 		public void Post()
@@ -249,11 +249,11 @@ namespace App.Exceptions
 			Execute(10);
 		}
 
-		public void PostArticle(MessageStreamAdapter stream)
+		public void SetArticleStream(MessageStreamAdapter stream)
 		{
-			v(stream);
-			if (of != null)
-				od = "";
+			SetOutputStream(stream);
+			if (outputStream != null)
+				localFile = "";
 		}
 
 		private void SendCommand(String command)
@@ -261,16 +261,16 @@ namespace App.Exceptions
 			Boolean failed = false;
 			if (command != null)
 				LogTrail(0, command.StartsWith("AUTHINFO PASS ", StringComparison.OrdinalIgnoreCase) ? "AUTHINFO PASS ********" : command);
-			F(command, "\r\n");
+			SendAndReceive(command, "\r\n");
 			while (true)
 			{
-				LogTrail(1, V);
-				int length = V.Length;
-				if (!(length > 3 && V[3] == '-'))
+				LogTrail(1, lastReply);
+				int length = lastReply.Length;
+				if (!(length > 3 && lastReply[3] == '-'))
 				{
 					if (length > 0)
 					{
-						switch (V[0])
+						switch (lastReply[0])
 						{
 							case '1':
 								break;
@@ -288,7 +288,7 @@ namespace App.Exceptions
 					}
 				}
 				if (failed)
-					throw new EngineException(181, "NNTP protocol error. " + V + ".");
+					throw new EngineException(181, "NNTP protocol error. " + lastReply + ".");
 				ReadResponseBody();
 			}
 		}
@@ -310,19 +310,19 @@ namespace App.Exceptions
 			receiveState = state;
 			bytesReceived = 0;
 			lineBuffer.Clear();
-			bW(true);
+			SetWaiting(true);
 			while (receiveState != 0)
 			{
-				if (!Ly())
+				if (!IsConnected())
 					throw new EngineException(32000, "Connection closed.");
-				Up();
+				ReceiveNext();
 			}
-			bW(false);
+			SetWaiting(false);
 		}
 
 		private void ResetFields()
 		{
-			lastHeaderName = xpatRange = xpatPattern = xpatHeader = rawCommand = M = extraHeaders = organization = references = newsgroups = subject = messageId = date = replyTo = from = "";
+			lastHeaderName = xpatRange = xpatPattern = xpatHeader = rawCommand = attachedFile = extraHeaders = organization = references = newsgroups = subject = messageId = date = replyTo = from = "";
 			articleText = null;
 			bodyBuffer = null;
 			bodyLineCount = 0;
@@ -330,19 +330,19 @@ namespace App.Exceptions
 
 		private void ConnectAndLogin()
 		{
-			if (!Ly())
+			if (!IsConnected())
 			{
 				LogTrail(2, "Connecting to news server.");
-				F();
+				OpenConnection();
 				try
 				{
 					int sslMode = GetSslStartMode();
-					if (sslMode == 1 || (sslMode == 0 && LC() != 119)) N();
+					if (sslMode == 1 || (sslMode == 0 && GetRemotePort() != 119)) StartTls();
 					SendCommand(null);
-					if (sslMode == 2 || (sslMode == 0 && LC() == 119))
+					if (sslMode == 2 || (sslMode == 0 && GetRemotePort() == 119))
 					{
 						SendCommand("STARTTLS");
-						N();
+						StartTls();
 					}
 					if (userName.Length > 0)
 						SendCommand("AUTHINFO USER " + userName);
@@ -365,7 +365,7 @@ namespace App.Exceptions
 
 		private void Quit()
 		{
-			if (Ly())
+			if (IsConnected())
 			{
 				try
 				{
@@ -374,7 +374,7 @@ namespace App.Exceptions
 				}
 				finally
 				{
-					ba(false);
+					CloseConnection(false);
 				}
 			}
 		}
@@ -390,41 +390,41 @@ namespace App.Exceptions
 			String targetGroups = newsgroups.Length > 0 ? newsgroups : currentGroup;
 			SendCommand("POST");
 			TextBuffer header = new TextBuffer();
-			header.Append(a.EncodeHeader("From: ", from, lineWidth) + "\r\n");
-			header.Append(a.EncodeHeader("Subject: ", subject, lineWidth) + "\r\n");
-			header.Append(a.FoldHeader("Newsgroups: " + targetGroups, lineWidth) + "\r\n");
-			if (a.GetCharset().Length > 0)
+			header.Append(codec.EncodeHeader("From: ", from, lineWidth) + "\r\n");
+			header.Append(codec.EncodeHeader("Subject: ", subject, lineWidth) + "\r\n");
+			header.Append(codec.FoldHeader("Newsgroups: " + targetGroups, lineWidth) + "\r\n");
+			if (codec.GetCharset().Length > 0)
 			{
 				int index = extraHeaders.ToLower().IndexOf("content-type:");
 				if (!(index != -1 && (index <= 0 || extraHeaders.LastIndexOf("\r\n", index) + 2 == index)))
-					header.Append(a.FoldHeader("Content-Type: text/plain; charset=" + a.GetCharset(), lineWidth) + "\r\n");
+					header.Append(codec.FoldHeader("Content-Type: text/plain; charset=" + codec.GetCharset(), lineWidth) + "\r\n");
 			}
 			if (replyTo.Length > 0)
-				header.Append(a.EncodeHeader("Reply-To: ", replyTo, lineWidth) + "\r\n");
+				header.Append(codec.EncodeHeader("Reply-To: ", replyTo, lineWidth) + "\r\n");
 			if (references.Length > 0)
-				header.Append(a.FoldHeader("References: " + references, lineWidth) + "\r\n");
+				header.Append(codec.FoldHeader("References: " + references, lineWidth) + "\r\n");
 			if (organization.Length > 0)
-				header.Append(a.EncodeHeader("Organization: ", organization, lineWidth) + "\r\n");
+				header.Append(codec.EncodeHeader("Organization: ", organization, lineWidth) + "\r\n");
 			if (extraHeaders.Length > 0)
 				header.Append(extraHeaders);
 			header.Append("\r\n");
-			H(header.GetText());
-			long fileSize = y();
+			Send(header.GetText());
+			long fileSize = GetAttachedSize();
 			long total = fileSize;
 			if (bodyBuffer != null)
 				total += bodyBuffer.Length();
 			if (total != 0)
 			{
-				oi[0].total = total;
-				h = 0;
+				transferProgress[0].total = total;
+				bytesSent = 0;
 				OnStartTransfer(0);
 				if (bodyBuffer != null)
-					f(BufferHelper.NormalizeLineBreaks(bodyBuffer).ToArray(), 2, null);
+					SendData(BufferHelper.NormalizeLineBreaks(bodyBuffer).ToArray(), 2, null);
 				if (fileSize != 0)
-					C(M, 2, 1, false, null);
+					SendFile(attachedFile, 2, 1, false, null);
 				OnEndTransfer(0);
 			}
-			m(ClientContext.hy);
+			Send(ClientContext.CrLf);
 			SendCommand(".");
 		}
 
@@ -439,7 +439,7 @@ namespace App.Exceptions
 			try
 			{
 				SendCommand("GROUP " + currentGroup);
-				FieldTokenizer fields = new FieldTokenizer(V, " ");
+				FieldTokenizer fields = new FieldTokenizer(lastReply, " ");
 				fields.Next();
 				articleCount = long.Parse(fields.Next());
 				firstArticle = long.Parse(fields.Next());
@@ -502,8 +502,8 @@ namespace App.Exceptions
 			int size = 0;
 			int lines = 0;
 			String numberText = fields.Next();
-			String subjectText = a.DecodeHeader(fields.Next());
-			String fromText = a.DecodeHeader(fields.Next());
+			String subjectText = codec.DecodeHeader(fields.Next());
+			String fromText = codec.DecodeHeader(fields.Next());
 			String dateText = fields.Next();
 			String idText = fields.Next();
 			String referencesText = fields.Next();
@@ -556,8 +556,8 @@ namespace App.Exceptions
 
 		internal void AbortSession()
 		{
-			C();
-			a.ClearContentCharset();
+			BeginAction();
+			codec.ClearContentCharset();
 		}
 
 		public Boolean IsIdle()
@@ -583,7 +583,7 @@ namespace App.Exceptions
 			else
 			{
 				AbortSession();
-				if ((!Ly() && action != 1) && action != 2)
+				if ((!IsConnected() && action != 1) && action != 2)
 					ConnectAndLogin();
 				currentAction = action;
 
@@ -605,8 +605,8 @@ namespace App.Exceptions
 							ReceiveResponse(4);
 							break;
 
-						case 5: if (a.GetCodePageMode() == 1)
-								a.SetCharset("ISO-2022-JP");
+						case 5: if (codec.GetCodePageMode() == 1)
+								codec.SetCharset("ISO-2022-JP");
 							SendCommand("XOVER " + overviewRange);
 							ReceiveResponse(5);
 							break;
@@ -622,8 +622,8 @@ namespace App.Exceptions
 							break;
 
 						case 8: PrepareArticle();
-							if (a.GetCodePageMode() == 1)
-								a.SetCharset("ISO-2022-JP");
+							if (codec.GetCodePageMode() == 1)
+								codec.SetCharset("ISO-2022-JP");
 							SendCommand("BODY " + articleId);
 							ReceiveResponse(2);
 							break;
@@ -654,12 +654,12 @@ namespace App.Exceptions
 				{
 					try
 					{
-						if (il != null)
+						if (pendingError != null)
 						{
-							if (il.GetCode() == 201)
-								ba(false);
+							if (pendingError.GetCode() == 201)
+								CloseConnection(false);
 
-							((ClientContext)this).C();
+							ThrowPendingError();
 						}
 					}
 					finally
@@ -670,16 +670,16 @@ namespace App.Exceptions
 			}
 		}
 
-		public String GetStatusText()
+		public String GetNewsServer()
 		{
-			return Lw();
+			return GetRemoteHost();
 		}
 
-		public void SendLine(String line)
+		public void SetNewsServer(String line)
 		{
 			try
 			{
-				bc(line);
+				SetRemoteHost(line);
 			}
 			catch (EngineException e)
 			{
@@ -687,16 +687,16 @@ namespace App.Exceptions
 			}
 		}
 
-		public int GetTimeout()
+		public int GetNewsPort()
 		{
-			return LC();
+			return GetRemotePort();
 		}
 
-		public void SetTimeout(int value)
+		public void SetNewsPort(int value)
 		{
 			try
 			{
-				bG(value);
+				SetRemotePort(value);
 			}
 			catch (EngineException e)
 			{
@@ -791,10 +791,10 @@ namespace App.Exceptions
 
 		public void SetExtraHeaders(String value)
 		{
-			extraHeaders = X(value);
+			extraHeaders = NormalizeHeaders(value);
 		}
 
-		public String GetPostText()
+		public String GetArticleHeaders()
 		{
 			return (articleText == null) ? "" : articleText.GetText();
 		}
@@ -804,14 +804,14 @@ namespace App.Exceptions
 			return (bodyBuffer != null) ? bodyBuffer.Decode() : "";
 		}
 
-		internal void SetPostText(String value)
+		internal void SetArticleHeaders(String value)
 		{
 			articleText = new TextBuffer(value);
 		}
 
-		internal String GetPostTextValue()
+		internal String GetArticleHeaderText()
 		{
-			return GetPostText();
+			return GetArticleHeaders();
 		}
 
 		internal void SetBodyBytes(byte[] value)
@@ -821,7 +821,7 @@ namespace App.Exceptions
 
 		internal byte[] GetBodyBytes()
 		{
-			return (bodyBuffer == null) ? ClientContext.f : bodyBuffer.ToArray();
+			return (bodyBuffer == null) ? ClientContext.EmptyBytes : bodyBuffer.ToArray();
 		}
 
 		public void SetBodyText(String value)
@@ -832,8 +832,8 @@ namespace App.Exceptions
 			}
 			else
 			{
-				bodyBuffer = new ByteBuffer().Append(a.Encode(value));
-				bodyBuffer.SetCharset(a.GetCharset());
+				bodyBuffer = new ByteBuffer().Append(codec.Encode(value));
+				bodyBuffer.SetCharset(codec.GetCharset());
 			}
 		}
 
@@ -995,7 +995,7 @@ namespace App.Exceptions
 			if (statusCode == 0)
 				LogTrail(2, "Connected.");
 			else
-				C(new EngineException(182, "Error communicating with server."));
+				ReportError(new EngineException(182, "Error communicating with server."));
 		}
 
 		public override void OnDisconnected(int statusCode, String description)
@@ -1003,7 +1003,7 @@ namespace App.Exceptions
 			if (statusCode == 0)
 				LogTrail(2, "Disconnected.");
 			else
-				C(new EngineException(182, "Error communicating with server."));
+				ReportError(new EngineException(182, "Error communicating with server."));
 		}
 
 		public override void OnDataReceived(byte[] data, Boolean lineEnd)
@@ -1019,16 +1019,16 @@ namespace App.Exceptions
 					{
 						if (data.Length == 0)
 						{
-							if (od.Length != 0)
+							if (localFile.Length != 0)
 							{
 								try
 								{
-									y(0);
+									OpenLocalFile(0);
 								}
 								catch (EngineException e)
 								{
 									ReportException(e);
-									C(e);
+									ReportError(e);
 								}
 							}
 							lineStart = true;
@@ -1054,13 +1054,13 @@ namespace App.Exceptions
 							}
 							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
-								a.ReadContentCharset(value);
+								codec.ReadContentCharset(value);
 								if (bodyBuffer != null)
-									bodyBuffer.SetCharset(a.GetContentCharset());
+									bodyBuffer.SetCharset(codec.GetContentCharset());
 							}
 							else if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Subject") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "From") || ByteSegments.EqualsIgnoreCase(lastHeaderName, "Reply-To"))
 							{
-								value = a.DecodeHeader(value);
+								value = codec.DecodeHeader(value);
 							}
 							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "from"))
 								from += value;
@@ -1097,7 +1097,7 @@ namespace App.Exceptions
 					{
 						if (data.Length == 1)
 						{
-							g();
+							CloseOutput();
 							OnEndTransfer(1);
 							receiveState = 0;
 							return;
@@ -1107,12 +1107,12 @@ namespace App.Exceptions
 					lineStart = lineEnd;
 					try
 					{
-						b(data, lineEnd ? ClientContext.hy : ClientContext.f);
+						WriteOutput(data, lineEnd ? ClientContext.CrLf : ClientContext.EmptyBytes);
 					}
 					catch (EngineException e)
 					{
 						ReportException(e);
-						C(e);
+						ReportError(e);
 					}
 					if (lineEnd)
 						bodyLineCount++;
@@ -1120,7 +1120,7 @@ namespace App.Exceptions
 					{
 						bodyBuffer.Append(data);
 						if (lineEnd)
-							bodyBuffer.Append(ClientContext.hy);
+							bodyBuffer.Append(ClientContext.CrLf);
 					}
 					bytesReceived += data.Length + (lineEnd ? 2 : 0);
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
@@ -1151,7 +1151,7 @@ namespace App.Exceptions
 						}
 						catch (EngineException e)
 						{
-							C(e);
+							ReportError(e);
 						}
 						lineBuffer.Clear();
 					}
@@ -1174,13 +1174,13 @@ namespace App.Exceptions
 		public void RaiseTransfer(int direction, int bytes, byte[] data, Boolean lineEnd)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, oi[direction].Percent(bytes), data, lineEnd);
+				eventSink.FireTransfer(direction, bytes, transferProgress[direction].Percent(bytes), data, lineEnd);
 		}
 
 		public override void HandleTransfer(int direction, long bytes, byte[] data)
 		{
 			if (eventSink != null)
-				eventSink.FireTransfer(direction, bytes, oi[direction].Percent(bytes), data, false);
+				eventSink.FireTransfer(direction, bytes, transferProgress[direction].Percent(bytes), data, false);
 		}
 
 		public override void FireError(int code, String description)

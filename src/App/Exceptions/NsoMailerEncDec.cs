@@ -241,7 +241,7 @@ namespace App.Exceptions {
         public static byte[] ComputeHash2(string algorithmName, byte[] data) {
 			if (algorithmName == null || algorithmName.Length <= 0) return null;
 			algorithmName = algorithmName.ToUpper();
-			if (ClientContext.G && algorithmName.StartsWith("MD"))
+			if (ClientContext.FipsMode && algorithmName.StartsWith("MD"))
 			{
 				throw new System.Security.Cryptography.CryptographicException("Hash algorithm \"" + algorithmName + "\" is not supported in FIPS compliance mode.");
 			}

@@ -6,7 +6,7 @@ namespace App.Exceptions {
 	/// </summary>
 	internal sealed class NullParameters : AsnNode {
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			WritePrimitive(output, 0x05, ClientContext.f);
+			WritePrimitive(output, 0x05, ClientContext.EmptyBytes);
 		}
 	}
 }

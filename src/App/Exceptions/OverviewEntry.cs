@@ -28,39 +28,39 @@ namespace App.Exceptions {
 			this.otherHeaders = otherHeaders;
 		}
 
-		public int y() {
+		public int GetLines() {
 			return lines;
 		}
 
-		public int N() {
+		public int GetNumber() {
 			return number;
 		}
 
-		public int l() {
+		public int GetSize() {
 			return size;
 		}
 
-		public string C() {
+		public string GetDate() {
 			return date;
 		}
 
-		public string v() {
+		public string GetFrom() {
 			return from;
 		}
 
-		public string E() {
+		public string GetMessageId() {
 			return messageId;
 		}
 
-		public string p() {
+		public string GetOtherHeaders() {
 			return otherHeaders;
 		}
 
-		public string X() {
+		public string GetReferences() {
 			return references;
 		}
 
-		public string u() {
+		public string GetSubject() {
 			return subject;
 		}
 	}

@@ -59,16 +59,16 @@ namespace App.Exceptions
 			{
 				eventSink = ((IEventRaiser)pop);
 			}
-			bv(ClientContext.hy);
+			SetLineEnd(ClientContext.CrLf);
 			try
 			{
-				by(262144);
-				bG(110);
+				SetLineLimit(262144);
+				SetRemotePort(110);
 			}
 			catch (EngineException)
 			{
 			}
-			oj = 110;
+			defaultPort = 110;
 		}
 
 		public override void SetEventSink(object pop)
@@ -80,13 +80,13 @@ namespace App.Exceptions
 			base.SetEventSink(pop);
 		}
 
-		public override void HandleCode(int state)
+		public override void SetAuthMechanism(int state)
 		{
 			if ((state == 6))
 			{
-				ld = true;
+				kerberosAuth = true;
 			}
-			base.HandleCode(state);
+			base.SetAuthMechanism(state);
 		}
 
 		protected internal override string ReadSetting(CommandArgs option)
@@ -218,11 +218,11 @@ namespace App.Exceptions
 		/// <summary>
 		///   Resets the receive state.
 		/// </summary>
-		public override void ha()
+		public override void OnConnectionClosed()
 		{
-			lock(im)
+			lock(syncRoot)
 			{
-				base.ha();
+				base.OnConnectionClosed();
 				receiveState = 0;
 			}
 		}
@@ -236,7 +236,7 @@ namespace App.Exceptions
 		/// </remarks>
 		public void BeginRetrieve()
 		{
-			oi[1].total = getMessageSize ? GetLineCount() : 0;
+			transferProgress[1].total = getMessageSize ? GetMessageSize() : 0;
 			StartAction(3);
 		}
 
@@ -264,13 +264,13 @@ namespace App.Exceptions
 		/// </summary>
 		public void BeginUidl() { StartAction(8); }
 
-		public string DecodeText(string value)
-		{ return MailboxNameEncoder.T(value); }
+		public string LocalizeDate(string value)
+		{ return MailboxNameEncoder.ToLocalDate(value); }
 
 		/// <summary>
 		///   Performs the specified action.
 		/// </summary>
-		public void BeginAction(MessageStreamAdapter action){ v(action); if (of!=null) od=""; }
+		public void SetMessageStream(MessageStreamAdapter action){ SetOutputStream(action); if (outputStream!=null) localFile=""; }
 
 		private void SendCommand(string command)
 		{
@@ -285,19 +285,19 @@ namespace App.Exceptions
 				{
 					trail = "AUTH PLAIN ********";
 				}
-				lock(im)
+				lock(syncRoot)
 				{
 					LogTrail(0, trail);
 				}
 			}
-			F(command, "\r\n");
-			lock(im)
+			SendAndReceive(command, "\r\n");
+			lock(syncRoot)
 			{
-				LogTrail(1, base.V);
+				LogTrail(1, base.lastReply);
 			}
-			if (!base.V.StartsWith("+"))
+			if (!base.lastReply.StartsWith("+"))
 			{
-				throw new EngineException(171, "POP protocol error. " + base.V + ".");
+				throw new EngineException(171, "POP protocol error. " + base.lastReply + ".");
 			}
 		}
 
@@ -353,37 +353,37 @@ namespace App.Exceptions
 
 		private void WaitForCompletion()
 		{
-			lock(im)
+			lock(syncRoot)
 			{
-				bW(true);
+				SetWaiting(true);
 				while(receiveState != 0)
 				{
-					Up();
+					ReceiveNext();
 				}
 			}
 
-			bW(false);
+			SetWaiting(false);
 		}
 
 		private void ReadStat()
 		{
 			SendCommand("STAT");
 			
-			int pos = base.V.IndexOf(' ', 5);
-			string num = ByteSegments.Slice(base.V, 4, pos);
+			int pos = base.lastReply.IndexOf(' ', 5);
+			string num = ByteSegments.Slice(base.lastReply, 4, pos);
 
 			messageCount = System.Int32.Parse(num);
 
-			num = ByteSegments.Slice(base.V, pos + 1);
+			num = ByteSegments.Slice(base.lastReply, pos + 1);
 
 			mailboxSize = System.Int64.Parse(num);
 		}
 
 		internal void PrepareSession()
 		{
-			base.C();
-			( (ClientContext) this ) .a.ClearContentCharset();
-			( (ClientContext) this ) .a.SetCharset(charset);
+			base.BeginAction();
+			codec.ClearContentCharset();
+			codec.SetCharset(charset);
 		}
 
 		/// <summary>
@@ -411,7 +411,7 @@ namespace App.Exceptions
 				return; 
 			}
 
-			lock(im)
+			lock(syncRoot)
 			{
 				if (currentAction != 0)
 				{
@@ -429,12 +429,12 @@ namespace App.Exceptions
 				{
 					case 1: // login
 
-						if (!base.Ly())
+						if (!base.IsConnected())
 						{
 							ConnectToServer();
 						}
 
-						switch(oh)
+						switch(authMechanism)
 						{
 							case 0: // user/passwd
 								CheckCommandArgument(userName);
@@ -445,14 +445,14 @@ namespace App.Exceptions
 
 							case 1: // cram md5
 								SendCommand("AUTH CRAM-MD5");
-								response = ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1);
-								bytes = Q(ByteSegments.Latin1Bytes(response), userName, password);
+								response = ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(" ") + 1);
+								bytes = CramMd5Response(ByteSegments.Latin1Bytes(response), userName, password);
 								SendCommand(ByteSegments.Latin1String(bytes));
 								break;
                             case 2: // ntlm
                                 SendCommand("AUTH NTLM");
-                                SendCommand(M("NTLM", userName, password, Lw(), ""));
-                                SendCommand(M("NTLM", userName, password, Lw(), ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1)));
+                                SendCommand(GetSaslToken("NTLM", userName, password, GetRemoteHost(), ""));
+                                SendCommand(GetSaslToken("NTLM", userName, password, GetRemoteHost(), ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(" ") + 1)));
 								break;
 							case 3: // apop
 								CheckCommandArgument(userName);
@@ -466,19 +466,19 @@ namespace App.Exceptions
 							case 5: // digest
 								digest = new DigestAuth();
 								digest.SetVariant(1);
-								digest.SetUri("pop/" + GetHostName());
+								digest.SetUri("pop/" + GetMailServer());
 								SendCommand("AUTH DIGEST-MD5");
-								digest.ParseChallenge(ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1));
+								digest.ParseChallenge(ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(" ") + 1));
 								challenge = digest.BuildCredential(userName, password, authorizationIdentity);
 								SendCommand(challenge.Replace("\x000D\x000A", ""));
 								SendCommand("");
 								break;
 							case 6: // kerberos
-                                host = ((ISslSettings)this).g();
-                                if (host == null || host.Length == 0) host = "POP3/" + Lw();
+                                host = GetServicePrincipal();
+                                if (host == null || host.Length == 0) host = "POP3/" + GetRemoteHost();
 								SendCommand("AUTH GSSAPI");
-                                SendCommand(M("Kerberos", userName, password, host, ""));
-								SendCommand(L(ByteSegments.Slice(base.V, base.V.IndexOf(" ") + 1), userName));
+                                SendCommand(GetSaslToken("Kerberos", userName, password, host, ""));
+								SendCommand(KerberosResponse(ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(" ") + 1), userName));
 								break;
 						}
 						ReadStat();
@@ -486,11 +486,11 @@ namespace App.Exceptions
 
 					case 2: // quit
 
-						if (base.Ly())
+						if (base.IsConnected())
 						{
 							try
 							{
-								lock(im)
+								lock(syncRoot)
 								{
 									LogTrail(2, "Forcing disconnection from POP server.");
 								}
@@ -499,7 +499,7 @@ namespace App.Exceptions
 							}
 							finally
 							{
-								ba(false);
+								CloseConnection(false);
 							}
 						}
 						break;
@@ -515,7 +515,7 @@ namespace App.Exceptions
 
 					case 3: // retrieve
                         recipients.Clear();
-						lock(im)
+						lock(syncRoot)
 						{
 							ClearMessageState();
 							switch (topLineCount)
@@ -534,16 +534,16 @@ namespace App.Exceptions
 						bytesReceived = 0;
 						if (includeHeaders)
 						{
-							if (od.Length > 0)
+							if (localFile.Length > 0)
 							{
 								try
 								{
-									y(0);
+									OpenLocalFile(0);
 								}
 								catch (EngineException ex)
 								{
-									( (ClientContext) this ) .ReportException(ex);
-									C(ex);
+									ReportException(ex);
+									ReportError(ex);
 								}
 							}
 							OnStartTransfer(1);
@@ -586,26 +586,26 @@ namespace App.Exceptions
 			}
 			finally
 			{
-				lock(im)
+				lock(syncRoot)
 				{
 					try
 					{
-						if (il != null)
+						if (pendingError != null)
 						{
-							if (il.GetCode() == 201) // ESecureClosedByRemote
+							if (pendingError.GetCode() == 201) // ESecureClosedByRemote
 							{
-								try { ((ISslSettings)this).b(false, true); }
+								try { CloseSocket(false, true); }
 								catch (EngineException) { }
 							}
 
-							( (ClientContext) this ) .C();
+							ThrowPendingError();
 						}
 					}
 					finally
 					{
 						currentAction = 0;
 
-						((ISslSettings)this).C();
+						EndAction();
 					}
 				}
 			}
@@ -613,7 +613,7 @@ namespace App.Exceptions
 
 		internal override void ResetMode() 
 		{
-			mw = 3; 
+			sslStartMode = 3; 
 		}
 
 		private void ConnectToServer()
@@ -626,21 +626,21 @@ namespace App.Exceptions
 
 			LogTrail(2, "Connecting to mail server.");
 			
-			F();
+			OpenConnection();
 			
 			SetMessageNumber(1);
 			
 			int sslMode = base.GetSslStartMode();
-			if (sslMode == 2 || (sslMode == 0 && base.LC() == 110))
+			if (sslMode == 2 || (sslMode == 0 && base.GetRemotePort() == 110))
 			{
 				ReadGreeting();
 				secure = true;
 				SendCommand("STLS");
-				N();
+				StartTls();
 			}
 			else if (sslMode == 0 || sslMode == 1)
 			{
-				N();
+				StartTls();
 			}
 
 			if (!secure) { ReadGreeting(); }
@@ -649,10 +649,10 @@ namespace App.Exceptions
 		private void ReadGreeting()
 		{
 			SendCommand(null);
-			int epos = base.V.IndexOf("<");
+			int epos = base.lastReply.IndexOf("<");
 			if (epos > -1)
 			{
-				apopTimestamp = ByteSegments.Slice(base.V, epos);
+				apopTimestamp = ByteSegments.Slice(base.lastReply, epos);
 			}
 		}
 
@@ -689,8 +689,8 @@ namespace App.Exceptions
 		/// <remarks>
 		/// Returns the server's host name.
 		/// </remarks>
-		public string GetHostName() { return Lw(); }
-		public void ReportError(string value) { bc(value); }
+		public string GetMailServer() { return GetRemoteHost(); }
+		public void SetMailServer(string value) { SetRemoteHost(value); }
 
 		/// <summary>
 		///   The port number.
@@ -699,8 +699,8 @@ namespace App.Exceptions
 		///   The port number used in connecting to POP servers.
 		///   The default value is 110, which is the well-known port used for POP.
 		/// </remarks>
-		public int GetLastStatus() { return base.LC(); }
-		public void SetTimeout(int value) { bG(value); }
+		public int GetMailPort() { return base.GetRemotePort(); }
+		public void SetMailPort(int value) { SetRemotePort(value); }
 
 		/// <summary>
 		///  The user ID in the POP connection.
@@ -726,9 +726,9 @@ namespace App.Exceptions
 		/// <remarks>
 		///  The unique identifier of the current message, as returned by UIDL.
 		/// </remarks>
-		public string GetMessageText()
+		public string GetMessageUid()
 		{
-			if (!base.Ly())
+			if (!base.IsConnected())
 			{
 				return "";
 			}
@@ -738,11 +738,11 @@ namespace App.Exceptions
 				try
 				{
 					PerformAction(11);
-					messageUid = ByteSegments.Slice(base.V, base.V.IndexOf(' ', 4) + 1);
+					messageUid = ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(' ', 4) + 1);
 				}
 				catch (System.Exception e)
 				{
-					C(new EngineException(e));
+					ReportError(new EngineException(e));
 					return "";
 				}
 			}
@@ -767,7 +767,7 @@ namespace App.Exceptions
 		/// <remarks>
 		///  Size of the mailbox in octets.
 		/// </remarks>
-		public long GetMessageSize()
+		public long GetTotalSize()
 		{
 			try
 			{
@@ -775,7 +775,7 @@ namespace App.Exceptions
 			}
 			catch (System.Exception e)
 			{
-				C(new EngineException(e));
+				ReportError(new EngineException(e));
 			}
 
 			return mailboxSize;
@@ -791,7 +791,7 @@ namespace App.Exceptions
 		public int GetMessageNumber() { return messageNumber; }
 		public void SetMessageNumber(int value)
 		{
-			lock(im)
+			lock(syncRoot)
 			{
 				messageNumber = value < 1 ? 1 : value;
 				headers.Clear();
@@ -807,9 +807,9 @@ namespace App.Exceptions
 		/// <remarks>
 		///  The size of the current message, taken from its scan listing.
 		/// </remarks>
-		public int GetLineCount()
+		public int GetMessageSize()
 		{
-			if (!base.Ly())
+			if (!base.IsConnected())
 			{
 				return 0;
 			}
@@ -819,11 +819,11 @@ namespace App.Exceptions
 				try
 				{
 					PerformAction(10);
-					messageSize = System.Int32.Parse(ByteSegments.Slice(base.V, base.V.IndexOf(' ', 4) + 1));
+					messageSize = System.Int32.Parse(ByteSegments.Slice(base.lastReply, base.lastReply.IndexOf(' ', 4) + 1));
 				}
 				catch (System.Exception e)
 				{
-					C(new EngineException(e));
+					ReportError(new EngineException(e));
 				}
 			}
 
@@ -865,9 +865,9 @@ namespace App.Exceptions
 		/// <remarks>
 		/// This property represents the Headers that have been received in the last message.
 		/// </remarks>
-		public ObjectList GetMessages()
+		public ObjectList GetMessageHeaders()
 		{
-			lock(im)
+			lock(syncRoot)
 			{
 				return headers;
 			}
@@ -881,7 +881,7 @@ namespace App.Exceptions
 		/// </remarks>
 		public string GetMessageBody()
 		{
-			lock(im)
+			lock(syncRoot)
 			{
 				if (messageBody == null)
 				{
@@ -930,7 +930,7 @@ namespace App.Exceptions
 			messageBody.SetBytes(data);
 		}
 
-		public byte[] GetBodyBytes() { return messageBody == null ? ClientContext.f : messageBody.ToArray(); }
+		public byte[] GetBodyBytes() { return messageBody == null ? ClientContext.EmptyBytes : messageBody.ToArray(); }
 
 		/// <summary>
 		///   This property contains the subject of the last message.
@@ -1009,7 +1009,7 @@ namespace App.Exceptions
 			}
 			else
 			{
-				C(new EngineException(172, "Error communicating with server."));
+				ReportError(new EngineException(172, "Error communicating with server."));
 			}
 		}
 
@@ -1028,7 +1028,7 @@ namespace App.Exceptions
 			}
 			else
 			{
-				C(new EngineException(172, "Error communicating with server."));
+				ReportError(new EngineException(172, "Error communicating with server."));
 			}
 		}
 
@@ -1036,16 +1036,16 @@ namespace App.Exceptions
 		{
 			if (!includeHeaders)
 			{
-				if (od.Length > 0)
+				if (localFile.Length > 0)
 				{
 					try
 					{
-						y(0);
+						OpenLocalFile(0);
 					}
 					catch (EngineException ex)
 					{
-						( (ClientContext) this ) .ReportException(ex);
-						C(ex);
+						ReportException(ex);
+						ReportError(ex);
 					}
 				}
 			}
@@ -1085,19 +1085,19 @@ namespace App.Exceptions
 					{
 						try
 						{
-							b(data, lineEnd ? ClientContext.hy : ClientContext.f);
+							WriteOutput(data, lineEnd ? ClientContext.CrLf : ClientContext.EmptyBytes);
 						}
 						catch (EngineException ex) 
 						{ 
-							( (ClientContext) this ) .ReportException(ex);
-							C(ex);
+							ReportException(ex);
+							ReportError(ex);
 						}
 
 						if (messageBody != null)
 						{
 							if (populateMessageText)
 							{
-								messageBody.Append(data).Append(lineEnd ? ClientContext.hy : ClientContext.f);
+								messageBody.Append(data).Append(lineEnd ? ClientContext.CrLf : ClientContext.EmptyBytes);
 							}
 						}
 					}
@@ -1106,19 +1106,19 @@ namespace App.Exceptions
 					{
 						if (data.Length == 0)
 						{
-							if (oi[1].total >= base.Lx().Length) { oi[1].total -= base.Lx().Length; }
+							if (transferProgress[1].total >= base.GetLineEnd().Length) { transferProgress[1].total -= base.GetLineEnd().Length; }
 							BeginBody();
 						}
 						else
 						{
-							if (oi[1].total >= data.Length + base.Lx().Length) { oi[1].total -= data.Length + base.Lx().Length; }
+							if (transferProgress[1].total >= data.Length + base.GetLineEnd().Length) { transferProgress[1].total -= data.Length + base.GetLineEnd().Length; }
 							String tab = ByteSegments.Latin1String(data);
 							String header_name = HeaderBlock.ParseName(tab); 
 							String header_value = HeaderBlock.ParseValue(tab);
 							String orig_header_value = header_value;
 							if (autoDecodeHeaders) 
 							{
-								header_value = (( (ClientContext) this ) .a.DecodeHeader(header_value));
+								header_value = (codec.DecodeHeader(header_value));
 							}
 
 							AddHeader(header_name, header_value, orig_header_value);
@@ -1150,8 +1150,8 @@ namespace App.Exceptions
 								}
 								catch (EngineException e)
 								{
-									( (ClientContext) this ) .ReportException(e);
-									C(e);
+									ReportException(e);
+									ReportError(e);
 								}
 							}
 
@@ -1159,11 +1159,11 @@ namespace App.Exceptions
 
 							if (ByteSegments.EqualsIgnoreCase(lastHeaderName, "Content-Type"))
 							{
-								( (ClientContext) this ) .a.ReadContentCharset(header_value);
+								codec.ReadContentCharset(header_value);
 
 								if (messageBody != null)
 								{
-									messageBody.SetCharset(((ClientContext) this) .a.GetContentCharset());
+									messageBody.SetCharset(codec.GetContentCharset());
 								}
 							}
 						}
@@ -1179,12 +1179,12 @@ namespace App.Exceptions
 						len--;
 
 						// check for a terminating line.
-						if (len == 0 && (!allowTerminationOctetInBody || !ServerCapabilities.ww()))
+						if (len == 0 && (!allowTerminationOctetInBody || !ServerCapabilities.InLiteral()))
 						{
-							g();
+							CloseOutput();
 							OnEndTransfer(1);
 							receiveState = 0;
-							ThreadWaiter.NotifyAll(im);
+							ThreadWaiter.NotifyAll(syncRoot);
 							break;
 						}
 
@@ -1203,31 +1203,31 @@ namespace App.Exceptions
 
 					try
 					{
-						b(data, lineEnd ? ClientContext.hy : ClientContext.f);
+						WriteOutput(data, lineEnd ? ClientContext.CrLf : ClientContext.EmptyBytes);
 					}
 					catch (EngineException ex) 
 					{ 
-						( (ClientContext) this ) .ReportException(ex);
-						C(ex);
+						ReportException(ex);
+						ReportError(ex);
 					}
 
 					if (messageBody != null)
 					{
 						if (populateMessageText)
 						{
-							messageBody.Append(data).Append(lineEnd ? ClientContext.hy : ClientContext.f);
+							messageBody.Append(data).Append(lineEnd ? ClientContext.CrLf : ClientContext.EmptyBytes);
 						}
 					}
 
-					if (((ClientContext) this) .a.GetContentCharset().Length > 0)
+					if (codec.GetContentCharset().Length > 0)
 					{
-						data = ByteSegments.Latin1Bytes( ((ClientContext)this) .a.Decode(data));
+						data = ByteSegments.Latin1Bytes( codec.Decode(data));
 					}
 					RaiseTransfer(1, bytesReceived, data, lineEnd);
 					break;
 
 				case 3:	// list
-					cmd = ((ClientContext) this) .a.Decode(data);
+					cmd = codec.Decode(data);
 					int pos = cmd.IndexOf(' ');
 
 					try
@@ -1243,7 +1243,7 @@ namespace App.Exceptions
 					break;
 
 				case 4:	// uidl
-					cmd = ((ClientContext) this) .a.Decode(data);
+					cmd = codec.Decode(data);
 					pos = cmd.IndexOf(' ');
 
 					try
@@ -1286,7 +1286,7 @@ namespace App.Exceptions
 		{
 			if (eventSink != null)
 			{
-				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred), text, lineEnd);
+				eventSink.FireTransfer(direction, bytesTransferred, transferProgress[direction].Percent(bytesTransferred), text, lineEnd);
 			}
 		}
 
@@ -1300,7 +1300,7 @@ namespace App.Exceptions
 		{
 			if (eventSink != null)
 			{
-				eventSink.FireTransfer(direction, bytesTransferred, oi[direction].Percent(bytesTransferred), text, false);
+				eventSink.FireTransfer(direction, bytesTransferred, transferProgress[direction].Percent(bytesTransferred), text, false);
 			}
 		}
 

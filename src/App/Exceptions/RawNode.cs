@@ -5,7 +5,7 @@ namespace App.Exceptions {
 	///   A node kept as the DER it was read from (a Name, a certificate).
 	/// </summary>
 	internal sealed class RawNode : AsnNode {
-		internal byte[] der = ClientContext.f;
+		internal byte[] der = ClientContext.EmptyBytes;
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
 			output.Write(der, 0, der.Length);

@@ -12,7 +12,7 @@ namespace App.Exceptions
 		/// </summary>
 		public static byte[] Encrypt(byte[] data, byte[] key, byte[] initialValue, int keyLengthBytes)
 		{
-			if (ClientContext.G) throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
+			if (ClientContext.FipsMode) throw new CryptographicException("Symmetric algorithm \"RC2\" is not supported in FIPS compliance mode.");
 
 			ICryptoTransform ret = null;
 

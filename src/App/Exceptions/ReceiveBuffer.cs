@@ -11,15 +11,15 @@ namespace App.Exceptions {
 			text.Append(value);
 		}
 
-		public int j() {
+		public int Length() {
 			return text.Length;
 		}
 
-		public string N(int start, int length) {
+		public string Substring(int start, int length) {
 			return text.ToString(start, length);
 		}
 
-		public void Q(int start, int length) {
+		public void Remove(int start, int length) {
 			text.Remove(start, length);
 		}
 	}

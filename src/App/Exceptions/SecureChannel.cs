@@ -274,7 +274,7 @@ namespace App.Exceptions
       if (sessionClosed && frame == 0)
       {
         AbortSession();
-        cpipe.hc(true);
+        cpipe.OnChannelClosed(true);
       }
 
       return len;
@@ -356,7 +356,7 @@ namespace App.Exceptions
         {
           nUsed = frame;
         }
-        nUsed = cpipe.n(cframe, 0, nUsed);
+        nUsed = cpipe.OnDecryptedData(cframe, 0, nUsed);
         if (haveData)
         {
           framebase -= nUsed;
@@ -368,7 +368,7 @@ namespace App.Exceptions
 
       if (sessionClosed && frame == 0)
       {
-        cpipe.hc(true);
+        cpipe.OnChannelClosed(true);
       }
     }
 
@@ -379,7 +379,7 @@ namespace App.Exceptions
     {
       lock (sendLock)
       {
-        ((ClientContext)this).C();
+        ThrowPendingError();
         if (isReading)
           throw new SocketException(10035);
 
@@ -401,17 +401,17 @@ namespace App.Exceptions
               throw new CodedException(ex, 283, ex.Message);
             }
 
-            cpipe.G(eMaxEncrypt, 0, esr, 1, nValid);
+            cpipe.WriteToNetwork(eMaxEncrypt, 0, esr, 1, nValid);
 
             if (dataType == 2)
             {
               byte[] localEncrypted = new byte[len];
               Array.Copy(buffer, index, localEncrypted, 0, nValid);
-              cpipe.hM(localEncrypted);
+              cpipe.OnDataSent(localEncrypted);
             }
             else if (dataType == 3)
             {
-              cpipe.hM(null);
+              cpipe.OnDataSent(null);
             }
 
             len -= nValid;
@@ -420,7 +420,7 @@ namespace App.Exceptions
         }
         else
         {// no secret yet.
-          cpipe.G(buffer, index, len, dataType, len);
+          cpipe.WriteToNetwork(buffer, index, len, dataType, len);
         }
       }
     }
@@ -815,7 +815,7 @@ namespace App.Exceptions
 
       if (cpipe != (null))
       {
-        cpipe.hL(te);
+        cpipe.OnChannelError(te);
       }
 
       if (mySocket != (null))
@@ -833,7 +833,7 @@ namespace App.Exceptions
     {
       byte[] oh = SSLSockFilter.GetBuffer(oBuf);
       if (cpipe != (null))
-        cpipe.G(oh, 0, oh.Length, 1, oh.Length);
+        cpipe.WriteToNetwork(oh, 0, oh.Length, 1, oh.Length);
     }
 
     private void Close()
@@ -905,7 +905,7 @@ namespace App.Exceptions
       {
         oSSL = mySocket as ISslSettings;
         if (oSSL != (null))
-          oSSL.LL();
+          oSSL.OnChannelCleanup();
       }
     }
 
@@ -1092,12 +1092,12 @@ namespace App.Exceptions
       {
         oSSL = mySocket as ISslSettings;
         if (oSSL != (null))
-          oSSL.ru(te);
+          oSSL.OnHandshakeResult(te);
       }
 
       if (cpipe != (null))
       {
-        cpipe.Dh();
+        cpipe.OnHandshakeFinished();
       }
     }
 

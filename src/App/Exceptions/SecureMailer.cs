@@ -68,9 +68,9 @@ namespace App.Exceptions
 		
 		protected internal string SmimeCapabilities = "";
 		
-		protected internal byte[] Digest = ClientContext.f;
+		protected internal byte[] Digest = ClientContext.EmptyBytes;
 		
-		protected internal byte[] ComputedHash = ClientContext.f;
+		protected internal byte[] ComputedHash = ClientContext.EmptyBytes;
 		
 		protected internal MessageStreamAdapter InputStream = null;
 		
@@ -567,7 +567,7 @@ namespace App.Exceptions
 		
 		internal void  ClearHash()
 		{
-			ComputedHash = ClientContext.f;
+			ComputedHash = ClientContext.EmptyBytes;
 		}
 		
 		public void  Reset()
@@ -575,7 +575,7 @@ namespace App.Exceptions
 			Operation = 0;
 			Detached = true;
 			RawFlag = true;
-			Digest = ClientContext.f;
+			Digest = ClientContext.EmptyBytes;
 			HeaderList.Clear();
 			Recipients.Clear();
 			SetAlgorithm("3DES");
@@ -721,7 +721,7 @@ namespace App.Exceptions
 				output = new FileOpener(outputFile);
 				Recipients.Clear();
 				Recipients.Add(new CertificateHandle(SigningCertificate.LB()));
-				MimeEncoder encoder = new MimeEncoder(im);
+				MimeEncoder encoder = new MimeEncoder(syncRoot);
 				encoder.m(SkipBase64Encoding);
 				encoder.u(CipherOid, KeySize);
 				encoder.X(Recipients);
@@ -787,7 +787,7 @@ namespace App.Exceptions
 				HeaderList.Add(new HeaderValue("Content-Transfer-Encoding", "8bit"));
 			}
 			ContentHeader = BuildHeaders();
-			MimeEncoder encoder = new MimeEncoder(im);
+			MimeEncoder encoder = new MimeEncoder(syncRoot);
 			encoder.m(SkipBase64Encoding);
 			encoder.u(CipherOid, KeySize);
 			encoder.X(Recipients);
@@ -843,7 +843,7 @@ namespace App.Exceptions
 			}
 			ContentHeader = MimeTree.GetPart(0).GetHeaderText();
 			HashAlgorithmCode = 0;
-			MimeEncoder encoder = new MimeEncoder(im);
+			MimeEncoder encoder = new MimeEncoder(syncRoot);
 			encoder.m(SkipBase64Encoding);
 			encoder.A(SigningCertificate);
 			encoder.E(RecipientCertificate);
@@ -901,7 +901,7 @@ namespace App.Exceptions
 			ContentHeader = BuildHeaders();
 			CheckRecipients();
 			HashAlgorithmCode = 0;
-			MimeEncoder encoder = new MimeEncoder(im);
+			MimeEncoder encoder = new MimeEncoder(syncRoot);
 			encoder.m(SkipBase64Encoding);
 			encoder.A(SigningCertificate);
 			encoder.E(RecipientCertificate);
@@ -950,7 +950,7 @@ namespace App.Exceptions
 			{
 				ReadInput();
 			}
-			SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+			SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
 			verifier.b(true);
 			verifier.H(SigningCertificate);
 			verifier.g(VerifyCertificate);
@@ -975,7 +975,7 @@ namespace App.Exceptions
 			}
 			try
 			{
-				SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+				SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
 				verifier.O(true);
 				verifier.p(CollectCertificates());
 				verifier.E(ParseInternalHeaders);
@@ -1020,7 +1020,7 @@ namespace App.Exceptions
 			{
 				ReadInput();
 			}
-			SignatureVerifier verifier = new SignatureVerifier(component, im, OutputStream);
+			SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
 			verifier.b(true);
 			verifier.O(true);
 			verifier.H(SigningCertificate);

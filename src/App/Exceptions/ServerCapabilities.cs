@@ -8,16 +8,16 @@ namespace App.Exceptions {
 		[ThreadStatic] private static bool literalMode;
 		[ThreadStatic] internal static int remaining;
 
-		public static void Dn(bool value) {
+		public static void SetLiteralMode(bool value) {
 			literalMode = value;
 			if (!value) remaining = 0;
 		}
 
-		public static void Dw(int value) {
+		public static void SetRemaining(int value) {
 			remaining = value;
 		}
 
-		public static bool ww() {
+		public static bool InLiteral() {
 			return literalMode && remaining > 0;
 		}
 	}

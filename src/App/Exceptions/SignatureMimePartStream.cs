@@ -138,9 +138,9 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     ByteBuffer part = new ByteBuffer();
 
-    part.Append(ClientContext.hy);
+    part.Append(ClientContext.CrLf);
     part.AppendText(boundary);
-    part.Append(ClientContext.hy);
+    part.Append(ClientContext.CrLf);
 
     part.AppendText("Content-Type: application/pkcs7-signature; " +
         " \tname=\"smime.p7s\"\r\n");
@@ -163,9 +163,9 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     byte[] bSig = SignData(bSignedData);
     part.Append(binaryEncoding ? bSig : ByteSegments.ToBase64(bSig, 0, bSig.Length, true));
-    part.Append(ClientContext.hy);
+    part.Append(ClientContext.CrLf);
     part.AppendText(boundary + "--");
-    part.Append(ClientContext.hy);
+    part.Append(ClientContext.CrLf);
     buffer = part.ToArray();
     length = buffer.Length;
     state = 4;

@@ -98,7 +98,7 @@ namespace App.Exceptions {
 			byte[] delimiter = ByteSegments.Latin1Bytes("--" + parameters.GetBoundary());
 			int start = MimeEngine.IndexOf(body, delimiter, 0);
 			if (start < 0 || parameters.GetBoundary().Length == 0) throw new EngineException(10284, "Invalid multipart/signed message: boundary not found.");
-			start = MimeEngine.IndexOf(body, ClientContext.hy, start) + 2;
+			start = MimeEngine.IndexOf(body, ClientContext.CrLf, start) + 2;
 			int end = MimeEngine.IndexOf(body, ByteSegments.Latin1Bytes("\r\n--" + parameters.GetBoundary()), start);
 			byte[] rest = ByteSegments.SubArray(body, end + 2, body.Length - end - 2);
 			int signature = MimeEngine.IndexOf(rest, ByteSegments.Latin1Bytes("\r\n\r\n"), 0) + 4;

@@ -15,7 +15,7 @@ namespace App.Exceptions {
 		internal bool IncludeCertificate = true;
 		internal bool IncludeChain = false;
 		internal string Headers = "";
-		internal byte[] Body = ClientContext.f;
+		internal byte[] Body = ClientContext.EmptyBytes;
 
 		/// <summary>
 		///   Whether the headers say the message is signed (or else encrypted).

@@ -4,11 +4,11 @@ namespace App.Exceptions {
 	///   the session goes.
 	/// </summary>
 	internal interface TransportStream {
-		void G(byte[] buffer, int offset, int length, int dataType, int plainLength);
-		int n(byte[] buffer, int offset, int length);
-		void hc(bool closed);
-		void hM(byte[] sent);
-		void hL(CodedException error);
-		void Dh();
+		void WriteToNetwork(byte[] buffer, int offset, int length, int dataType, int plainLength);
+		int OnDecryptedData(byte[] buffer, int offset, int length);
+		void OnChannelClosed(bool closed);
+		void OnDataSent(byte[] sent);
+		void OnChannelError(CodedException error);
+		void OnHandshakeFinished();
 	}
 }

@@ -41,16 +41,16 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Takes the dialog's icon from the selection form's resources, when they hold one.
 		/// </summary>
-		public void l(ResourceManager resources) {
+		public void SetIconFrom(ResourceManager resources) {
 			object icon = (resources == null) ? null : resources.GetObject("$this.Icon");
 			if (icon is Icon) Icon = (Icon)icon;
 		}
 
-		public string X() {
+		public string GetUser() {
 			return user.Text;
 		}
 
-		public string Q() {
+		public string GetPassword() {
 			return password.Text;
 		}
 	}

@@ -4,11 +4,11 @@ namespace App.Exceptions {
 	///   this platform does not have, so changing the user refuses.
 	/// </summary>
 	internal class UserCredentials {
-		public void O(string user, string password) {
+		public void LogOn(string user, string password) {
 			throw new EngineException(10286, "Changing the user is only supported on Windows.");
 		}
 
-		public void X() {
+		public void Revert() {
 		}
 	}
 }

@@ -25,47 +25,47 @@ namespace nsoftware.ValroNix {
 
 		[System.ComponentModel.DefaultValueAttribute(0)]
 		public int ArticleLines {
-			get {try {return obj.y();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetLines();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute(0)]
 		public int ArticleNumber {
-			get {try {return obj.N();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetNumber();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute(0)]
 		public int ArticleSize {
-			get {try {return obj.l();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetSize();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string Date {
-			get {try {return obj.C();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetDate();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string From {
-			get {try {return obj.v();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetFrom();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string MessageId {
-			get {try {return obj.E();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetMessageId();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string OtherHeaders {
-			get {try {return obj.p();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetOtherHeaders();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string References {
-			get {try {return obj.X();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetReferences();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string Subject {
-			get {try {return obj.u();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			get {try {return obj.GetSubject();}catch(EngineException ex) {throw (new ValroNixException(ex));} }
 		}
 
 

@@ -98,11 +98,11 @@ namespace nsoftware.ValroNix {
     private static object Wrap(object o) {
       if(o is MessageInfo)
         return o;
-      return new MessageInfo((MessageInfo2)o);
+      return new MessageInfo((MessageInfoEntry)o);
     }
 
     private static object Unwrap(object o) {
-      if(o is MessageInfo2)
+      if(o is MessageInfoEntry)
         return o;
       return ((MessageInfo)o).Unwrap();
     }

@@ -40,7 +40,7 @@ namespace nsoftware.ValroNix {
             try {
                 syncObj = new Object();
                 obj = new HtmlMailerEngine(this, syncObj);
-                obj.HandleCode(0);
+                obj.SetAuthMechanism(0);
                 obj.SetHtmlMode(true);
                 obj.SetSslStartMode(3);
                 obj.SetConnectionTimeout(60);
@@ -376,7 +376,7 @@ namespace nsoftware.ValroNix {
         }
         set {
             try {
-                obj.HandleCode((int)value);
+                obj.SetAuthMechanism((int)value);
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -426,7 +426,7 @@ namespace nsoftware.ValroNix {
     public bool Connected {
         get {
             try {
-                return obj.Ly();
+                return obj.IsConnected();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -545,14 +545,14 @@ namespace nsoftware.ValroNix {
     public int MailPort {
         get {
             try {
-                return obj.GetServerResponseCode();
+                return obj.GetMailPort();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
         }
         set {
             try {
-                obj.SetTimeout(value);
+                obj.SetMailPort(value);
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -564,14 +564,14 @@ namespace nsoftware.ValroNix {
     public string MailServer {
         get {
             try {
-                return ((MailSender)obj).GetServerDomain();
+                return ((MailSender)obj).GetMailServer();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
         }
         set {
             try {
-                obj.SetServerHost(value);
+                obj.SetMailServer(value);
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }

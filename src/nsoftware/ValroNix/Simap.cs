@@ -33,16 +33,16 @@ namespace nsoftware.ValroNix {
 			try {
 				syncObj = new object();
 				obj = new App.Exceptions.SimapEngine(this, syncObj);
-				obj.HandleCode(0);
+				obj.SetAuthMechanism(0);
 				obj.SetFetchPartsEnabled(false);
 				obj.SetLocalFile("");
 				obj.SetMailboxName("Inbox");
-				obj.SetBufferName("");
+				obj.SetMailServer("");
 				obj.SetMessageSet("");
 				obj.SetOverwrite(false);
-				obj.SetPartIdText("");
+				obj.SetPassword("");
 				obj.SetSigningAlgorithm("SHA1");
-				obj.SetFetchOptions("");
+				obj.SetSortCriteria("");
 				obj.SetSslStartMode(3);
 				obj.SetConnectionTimeout(60);
 				obj.SetUserName("");
@@ -867,7 +867,7 @@ namespace nsoftware.ValroNix {
 		public MessageRecipientList MessageRecipients {
 			get {
 				try {
-					return new MessageRecipientList(obj.GetMailboxes(), true);
+					return new MessageRecipientList(obj.GetMessageRecipients(), true);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixException(x);
@@ -1018,7 +1018,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.HandleCode((int)value);
+					obj.SetAuthMechanism((int)value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1067,7 +1067,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.StartIdle(value);
+					obj.SendCommand(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1084,7 +1084,7 @@ namespace nsoftware.ValroNix {
 		public bool Connected {
 			get {
 				try {
-					return obj.Ly();
+					return obj.IsConnected();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1135,7 +1135,7 @@ namespace nsoftware.ValroNix {
 		public bool Idle {
 			get {
 				try {
-					return obj.IsDisconnected();
+					return obj.IsIdle();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1260,7 +1260,7 @@ namespace nsoftware.ValroNix {
 		public int MailPort {
 			get {
 				try {
-					return obj.GetStatus();
+					return obj.GetMailPort();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1268,7 +1268,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetActionStep(value);
+					obj.SetMailPort(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1284,7 +1284,7 @@ namespace nsoftware.ValroNix {
 		public string MailServer {
 			get {
 				try {
-					return obj.GetLocalUserName();
+					return obj.GetMailServer();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1292,7 +1292,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetBufferName(value);
+					obj.SetMailServer(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1367,7 +1367,7 @@ namespace nsoftware.ValroNix {
 		public string MessageContentEncoding {
 			get {
 				try {
-					return obj.GetPartSubtype();
+					return obj.GetMessageContentEncoding();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1385,7 +1385,7 @@ namespace nsoftware.ValroNix {
 		public string MessageContentType {
 			get {
 				try {
-					return obj.GetPartType();
+					return obj.GetMessageContentType();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1500,7 +1500,7 @@ namespace nsoftware.ValroNix {
 		public string MessageFrom {
 			get {
 				try {
-					return obj.GetEnvelopeSubject();
+					return obj.GetMessageFrom();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1561,7 +1561,7 @@ namespace nsoftware.ValroNix {
 		public string MessageInReplyTo {
 			get {
 				try {
-					return obj.GetEnvelopeCc();
+					return obj.GetMessageInReplyTo();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1579,7 +1579,7 @@ namespace nsoftware.ValroNix {
 		public string MessageNetId {
 			get {
 				try {
-					return obj.GetEnvelopeBcc();
+					return obj.GetMessageNetId();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1597,7 +1597,7 @@ namespace nsoftware.ValroNix {
 		public string MessageReplyTo {
 			get {
 				try {
-					return obj.GetEnvelopeTo();
+					return obj.GetMessageReplyTo();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1615,7 +1615,7 @@ namespace nsoftware.ValroNix {
 		public string MessageSender {
 			get {
 				try {
-					return obj.GetEnvelopeFrom();
+					return obj.GetMessageSender();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1693,7 +1693,7 @@ namespace nsoftware.ValroNix {
 		public string MessageSubject {
 			get {
 				try {
-					return obj.GetEnvelopeSender();
+					return obj.GetMessageSubject();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1758,7 +1758,7 @@ namespace nsoftware.ValroNix {
 		public string Password {
 			get {
 				try {
-					return obj.GetPartIdText();
+					return obj.GetPassword();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1766,7 +1766,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetPartIdText(value);
+					obj.SetPassword(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1783,7 +1783,7 @@ namespace nsoftware.ValroNix {
 		public bool PeekMode {
 			get {
 				try {
-					return obj.GetOverwriteFlag();
+					return obj.GetPeekMode();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1791,7 +1791,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetOverwriteFlag(value);
+					obj.SetPeekMode(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1857,7 +1857,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetFetchOptions(value);
+					obj.SetSortCriteria(value);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -2009,7 +2009,7 @@ namespace nsoftware.ValroNix {
 		public void AddMessageFlags(string flags) {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.SetRecipient(flags);
+				obj.AddMessageFlags(flags);
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2083,7 +2083,7 @@ namespace nsoftware.ValroNix {
 		public void CreateMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).Examine();
+				((App.Exceptions.ImapSession)obj).CreateMailbox();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2173,7 +2173,7 @@ namespace nsoftware.ValroNix {
 		public void ExpungeMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.FetchEnvelopes();
+				obj.ExpungeMailbox();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2213,7 +2213,7 @@ namespace nsoftware.ValroNix {
 		public void FetchMessagePartHeaders(string partId) {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.FetchPart(partId);
+				obj.FetchPartHeaders(partId);
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2223,7 +2223,7 @@ namespace nsoftware.ValroNix {
 		public void FetchMessageText() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.FetchParts();
+				obj.FetchText();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2273,7 +2273,7 @@ namespace nsoftware.ValroNix {
 		public string LocalizeDate(string dateTime) {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				return obj.EncodeMailboxName(dateTime);
+				return obj.LocalizeDate(dateTime);
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2283,7 +2283,7 @@ namespace nsoftware.ValroNix {
 		public void MoveToMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.StoreFlags();
+				obj.MoveMessages();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2313,7 +2313,7 @@ namespace nsoftware.ValroNix {
 		public void ResetMessageFlags() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.Unselect();
+				obj.ResetMessageFlags();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2353,7 +2353,7 @@ namespace nsoftware.ValroNix {
 		public void SetMessageStream(System.IO.Stream messageStream) {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.ApplySettings((App.Exceptions.MessageStreamAdapter)messageStream);
+				obj.SetMessageStream((App.Exceptions.MessageStreamAdapter)messageStream);
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2373,7 +2373,7 @@ namespace nsoftware.ValroNix {
 		public void UnsetMessageFlags() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.Unsubscribe();
+				obj.UnsetMessageFlags();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2383,7 +2383,7 @@ namespace nsoftware.ValroNix {
 		public void UnsubscribeMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				obj.Create();
+				obj.UnsubscribeMailbox();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);

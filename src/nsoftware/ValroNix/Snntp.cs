@@ -58,7 +58,7 @@ namespace nsoftware.ValroNix {
 				obj.SetEncryptingAlgorithm("3DES");
 				obj.SetIncludeCertificate(true);
 				obj.SetIncludeChain(false);
-				obj.SendLine("");
+				obj.SetNewsServer("");
 				obj.SetPassword("");
 				obj.SetSigningAlgorithm("SHA1");
 				((ISslSettings)obj).SetSslStartMode((int)SnntpSSLStartModes.sslNone);
@@ -1222,7 +1222,7 @@ namespace nsoftware.ValroNix {
 	public string ArticleHeaders {
 		get {
 		  try {
-				return obj.GetPostText();
+				return obj.GetArticleHeaders();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1381,7 +1381,7 @@ namespace nsoftware.ValroNix {
 		}
 		set { 
 		  try {
-				obj.d(value);
+				obj.SetAttachedFile(value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1457,7 +1457,7 @@ namespace nsoftware.ValroNix {
 	public bool Connected {
 		get {
 		  try {
-				return obj.Ly();
+				return obj.IsConnected();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1796,14 +1796,14 @@ namespace nsoftware.ValroNix {
 	public int NewsPort {
 		get {
 		  try {
-				return obj.GetTimeout();
+				return obj.GetNewsPort();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
 		}
 		set { 
 		  try {
-				obj.SetTimeout(value);
+				obj.SetNewsPort(value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -1822,14 +1822,14 @@ namespace nsoftware.ValroNix {
 	public string NewsServer {
 		get {
 		  try {
-				return obj.GetStatusText();
+				return obj.GetNewsServer();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
 		}
 		set { 
 		  try {
-				obj.SendLine(value);
+				obj.SetNewsServer(value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2537,7 +2537,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			return obj.EncodeText(dateTime);
+			return obj.LocalizeDate(dateTime);
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2607,7 +2607,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			obj.PostArticle((MessageStreamAdapter)articleStream);
+			obj.SetArticleStream((MessageStreamAdapter)articleStream);
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}

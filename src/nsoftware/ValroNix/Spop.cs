@@ -48,9 +48,9 @@ namespace nsoftware.ValroNix {
       try {
         this.syncObj = new object();
         obj = new MailEngine(this, this.syncObj);
-        obj.HandleCode(0);   //AuthMechanism
+        obj.SetAuthMechanism(0);   //AuthMechanism
         obj.SetIncludeHeaders(false);   //IncludeHeaders
-        obj.ReportError("");   //MailServer
+        obj.SetMailServer("");   //MailServer
         obj.SetTopLineCount(0);   //MaxLines
         obj.SetMessageNumber(1);   //MessageNumber
         obj.SetPassword("");   //Password
@@ -596,7 +596,7 @@ namespace nsoftware.ValroNix {
     public HeaderList MessageHeaders {
       get {
         try {
-          return new HeaderList(obj.GetMessages(), true);
+          return new HeaderList(obj.GetMessageHeaders(), true);
         }
         catch (EngineException e) {
           throw new ValroNixException(e);
@@ -766,7 +766,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          obj.HandleCode((int)value);
+          obj.SetAuthMechanism((int)value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -808,7 +808,7 @@ namespace nsoftware.ValroNix {
     public bool Connected {
       get {
         try {
-          return ((ISslSettings)obj).Ly();
+          return ((ISslSettings)obj).IsConnected();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -918,7 +918,7 @@ namespace nsoftware.ValroNix {
     public int MailPort {
       get {
         try {
-          return obj.GetLastStatus();
+          return obj.GetMailPort();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -926,7 +926,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          obj.SetTimeout(value);
+          obj.SetMailPort(value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -942,7 +942,7 @@ namespace nsoftware.ValroNix {
     public string MailServer {
       get {
         try {
-          return obj.GetHostName();
+          return obj.GetMailServer();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -950,7 +950,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          obj.ReportError(value);
+          obj.SetMailServer(value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1194,7 +1194,7 @@ namespace nsoftware.ValroNix {
     public int MessageSize {
       get {
         try {
-          return obj.GetLineCount();
+          return obj.GetMessageSize();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1266,7 +1266,7 @@ namespace nsoftware.ValroNix {
     public string MessageUID {
       get {
         try {
-          return obj.GetMessageText();
+          return obj.GetMessageUid();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1380,7 +1380,7 @@ namespace nsoftware.ValroNix {
     public long TotalSize {
       get {
         try {
-          return obj.GetMessageSize();
+          return obj.GetTotalSize();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1603,7 +1603,7 @@ namespace nsoftware.ValroNix {
         rtk_pass = true;  
       }
       try {
-        return obj.DecodeText(dateTime);
+        return obj.LocalizeDate(dateTime);
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);
@@ -1675,7 +1675,7 @@ namespace nsoftware.ValroNix {
         rtk_pass = true;  
       }
       try {
-        obj.BeginAction((MessageStreamAdapter)messageStream);
+        obj.SetMessageStream((MessageStreamAdapter)messageStream);
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);

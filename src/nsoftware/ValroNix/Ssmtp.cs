@@ -45,7 +45,7 @@ namespace nsoftware.ValroNix {
 			try {
                 syncObj = new Object();
                 obj = new ProtocolEngine(this, syncObj);
-obj.HandleCode(0);  // AuthMechanism
+obj.SetAuthMechanism(0);  // AuthMechanism
 obj.SetBccAddress("");  // BCc
 obj.SetCcAddress("");  // Cc
 obj.SetReturnReceiptTo("");  // DeliveryNotificationTo
@@ -54,8 +54,8 @@ obj.SetFromAddress("");  // From
 obj.SetImportance(0);  // Importance
 obj.SetIncludeCertificate(true);  // IncludeCertificate
 obj.SetIncludeChain(false);  // IncludeChain
-obj.SetServerHost("");  // MailServer
-obj.SetMessageFile("");  // MessageText
+obj.SetMailServer("");  // MailServer
+obj.SetMessageText("");  // MessageText
 obj.SetPriority(0);  // Priority
 obj.SetDispositionNotificationTo("");  // ReadReceiptTo
 obj.SetReplyTo("");  // ReplyTo
@@ -728,7 +728,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 		
 		set {
 			try {
-				obj.HandleCode((int) value);
+				obj.SetAuthMechanism((int) value);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -829,7 +829,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public bool Connected {
 		get {
 			try {
-				return ((ISslSettings)obj).Ly();
+				return ((ISslSettings)obj).IsConnected();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1089,7 +1089,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public int MailPort {
 		get {
 			try {
-				return obj.GetServerResponseCode();
+				return obj.GetMailPort();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1098,7 +1098,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 		
 		set {
 			try {
-				obj.SetTimeout(value);
+				obj.SetMailPort(value);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1116,7 +1116,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public string MailServer {
 		get {
 			try {
-				return obj.GetServerDomain();
+				return obj.GetMailServer();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1125,7 +1125,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 		
 		set {
 			try {
-				obj.SetServerHost(value);
+				obj.SetMailServer(value);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1293,7 +1293,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 		
 		set {
 			try {
-				obj.SetMessageFile(value);
+				obj.SetMessageText(value);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);

@@ -2,7 +2,7 @@ namespace App.Exceptions {
 	/// <summary>
 	///   The summary of a fetched IMAP message.
 	/// </summary>
-	internal class MessageInfo2 : SettingsBase {
+	internal class MessageInfoEntry : SettingsBase {
 		private string id = "";
 		private string subject = "";
 		private string date = "";
@@ -13,10 +13,10 @@ namespace App.Exceptions {
 		private string threadId = "";
 		private string labels = "";
 
-		internal MessageInfo2() {
+		internal MessageInfoEntry() {
 		}
 
-		internal MessageInfo2(string id, string subject, string date, string from, string flags, long size, string messageId, string threadId, string labels) {
+		internal MessageInfoEntry(string id, string subject, string date, string from, string flags, long size, string messageId, string threadId, string labels) {
 			this.id = id;
 			this.subject = subject;
 			this.date = date;
@@ -28,27 +28,27 @@ namespace App.Exceptions {
 			this.labels = labels;
 		}
 
-		public string H() {
+		public string GetDate() {
 			return date;
 		}
 
-		public string g() {
+		public string GetFlags() {
 			return flags;
 		}
 
-		public string u() {
+		public string GetFrom() {
 			return from;
 		}
 
-		public string s() {
+		public string GetId() {
 			return id;
 		}
 
-		public long d() {
+		public long GetSize() {
 			return size;
 		}
 
-		public string p() {
+		public string GetSubject() {
 			return subject;
 		}
 	}
