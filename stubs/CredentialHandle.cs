@@ -14,15 +14,15 @@ namespace nsoftware.Sys.Internal.Public {
 			return flags + "|" + isClient + "|" + validate + "|" + isDefault + "|" + protocol + "|" + host + "|" + store + "|" + certificate;
 		}
 
-		public bool h(int flags, bool isClient, bool validate, bool isDefault, int protocol, string host, string store, IntPtr certificate) {
+		public bool Matches(int flags, bool isClient, bool validate, bool isDefault, int protocol, string host, string store, IntPtr certificate) {
 			return settings == Settings(flags, isClient, validate, isDefault, protocol, host, store, certificate);
 		}
 
-		public void Y(int flags, bool isClient, bool validate, bool isDefault, int protocol, string host, string store, IntPtr certificate) {
+		public void Remember(int flags, bool isClient, bool validate, bool isDefault, int protocol, string host, string store, IntPtr certificate) {
 			settings = Settings(flags, isClient, validate, isDefault, protocol, host, store, certificate);
 		}
 
-		public SecHandle T() {
+		public SecHandle GetHandle() {
 			return handle;
 		}
 

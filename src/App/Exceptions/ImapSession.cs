@@ -126,144 +126,144 @@ namespace App.Exceptions
 			}
 		}
 
-     protected internal override string ReadSetting(CommandArgs pending)
+     protected internal override string ReadSetting(CommandArgs setting)
      {
-         if (pending.NameIs("AlwaysReturnUIDs"))
+         if (setting.NameIs("AlwaysReturnUIDs"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + falwaysReturnUids;
              else
-                 falwaysReturnUids = pending.GetBool();
+                 falwaysReturnUids = setting.GetBool();
          }
-         else if (pending.NameIs("PrivateSimpleSearch"))
+         else if (setting.NameIs("PrivateSimpleSearch"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return simpleSearch();
          }
-         else if (pending.NameIs("FetchOption"))
+         else if (setting.NameIs("FetchOption"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return ffetchOption;
              else
-                 ffetchOption = pending.GetValue();
+                 ffetchOption = setting.GetValue();
          }
-         else if (pending.NameIs("EnableIMAPIDLE"))
+         else if (setting.NameIs("EnableIMAPIDLE"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fenableIdle;
              else
-                 fenableIdle = pending.GetBool();
+                 fenableIdle = setting.GetBool();
          }
-         else if (pending.NameIs("MessagePartLimit"))
+         else if (setting.NameIs("MessagePartLimit"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fmessagePartLimit;
              else
-                 fmessagePartLimit = pending.GetInt();
+                 fmessagePartLimit = setting.GetInt();
          }
-         else if (pending.NameIs("MessageInfoLimit"))
+         else if (setting.NameIs("MessageInfoLimit"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fmessageInfoLimit;
              else
-                 fmessageInfoLimit = pending.GetInt();
+                 fmessageInfoLimit = setting.GetInt();
          }
-         else if (pending.NameIs("MailboxLimit"))
+         else if (setting.NameIs("MailboxLimit"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fmailboxLimit;
              else
-                 fmailboxLimit = pending.GetInt();
+                 fmailboxLimit = setting.GetInt();
          }
-         else if (pending.NameIs("HeaderLimit"))
+         else if (setting.NameIs("HeaderLimit"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fheaderLimit;
              else
-                 fheaderLimit = pending.GetInt();
+                 fheaderLimit = setting.GetInt();
          }
-         else if (pending.NameIs("IgnoreEmptyHeaderFields"))
+         else if (setting.NameIs("IgnoreEmptyHeaderFields"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fignoreEmptyHeaderFields;
              else
-                 fignoreEmptyHeaderFields = pending.GetBool();
+                 fignoreEmptyHeaderFields = setting.GetBool();
          }
-         else if (pending.NameIs("AuthorizationIdentity"))
+         else if (setting.NameIs("AuthorizationIdentity"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fauthorizationIdentity;
              else
-                 fauthorizationIdentity = pending.GetValue();
+                 fauthorizationIdentity = setting.GetValue();
          }
-         else if (pending.NameIs("AutoDecodeHeaders"))
+         else if (setting.NameIs("AutoDecodeHeaders"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + GetDecodeHeaders();
              else
-                 SetDecodeHeaders(pending.GetBool());
+                 SetDecodeHeaders(setting.GetBool());
          }
-         else if (pending.NameIs("FetchAfterSearch"))
+         else if (setting.NameIs("FetchAfterSearch"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + !fskipFetchAfterSearch;
              else
-                 fskipFetchAfterSearch = !pending.GetBool();
+                 fskipFetchAfterSearch = !setting.GetBool();
          }
-         else if (pending.NameIs("MessageSizeLong"))
+         else if (setting.NameIs("MessageSizeLong"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fsizeLong;
              else
-                 fsizeLong = pending.GetLong();
+                 fsizeLong = setting.GetLong();
          }
-         else if (pending.NameIs("FetchMessageMIMEPartHeaders"))
+         else if (setting.NameIs("FetchMessageMIMEPartHeaders"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "";
              else
              {
-                 FetchPartHeaders(pending.GetRawValue());
+                 FetchPartHeaders(setting.GetRawValue());
                  return fmimePartHeaders;
              }
          }
-         else if (pending.NameIs("UTF7MailboxNames"))
+         else if (setting.NameIs("UTF7MailboxNames"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + futf7MailboxNames;
              else
-                 futf7MailboxNames = pending.GetBool();
+                 futf7MailboxNames = setting.GetBool();
          }
-         else if (pending.NameIs("AppendToMailboxDateTime"))
+         else if (setting.NameIs("AppendToMailboxDateTime"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return fappendToMailboxDateTime;
              else
-                 fappendToMailboxDateTime = pending.GetValue();
+                 fappendToMailboxDateTime = setting.GetValue();
          }
-         else if (pending.NameIs("UseAttachmentNameParam"))
+         else if (setting.NameIs("UseAttachmentNameParam"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fuseAttachmentNameParam;
              else
-                 fuseAttachmentNameParam = pending.GetBool();
+                 fuseAttachmentNameParam = setting.GetBool();
          }
-         else if (pending.NameIs("AuthMechanism"))
+         else if (setting.NameIs("AuthMechanism"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + base.GetAuthMechanism();
              else
-                 SetAuthMechanism(pending.GetInt());
+                 SetAuthMechanism(setting.GetInt());
          }
-         else if (pending.NameIs("IncludeHeaders"))
+         else if (setting.NameIs("IncludeHeaders"))
          {
-             if (pending.IsQuery())
+             if (setting.IsQuery())
                  return "" + fincludeHeaders;
              else 
-                 fincludeHeaders = pending.GetBool();
+                 fincludeHeaders = setting.GetBool();
          }
          else
-             return base.ReadSetting(pending);
+             return base.ReadSetting(setting);
 
          return "";
      }
@@ -456,9 +456,9 @@ namespace App.Exceptions
          RunCommand(16);
       }
 
-        public string LocalizeDate(string s)
+        public string LocalizeDate(string date)
         {
-            return MailboxNameEncoder.ToLocalDate(s);
+            return MailboxNameEncoder.ToLocalDate(date);
         }
 
       public void MoveMessages()

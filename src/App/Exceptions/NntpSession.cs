@@ -234,9 +234,9 @@ namespace App.Exceptions
 			Execute(4);
 		}
 
-		public String LocalizeDate(String text)
+		public String LocalizeDate(String date)
 		{
-			return MailboxNameEncoder.ToLocalDate(text);
+			return MailboxNameEncoder.ToLocalDate(date);
 		}
 
 		public void Post()
@@ -675,11 +675,11 @@ namespace App.Exceptions
 			return GetRemoteHost();
 		}
 
-		public void SetNewsServer(String line)
+		public void SetNewsServer(String value)
 		{
 			try
 			{
-				SetRemoteHost(line);
+				SetRemoteHost(value);
 			}
 			catch (EngineException e)
 			{

@@ -264,8 +264,8 @@ namespace App.Exceptions
 		/// </summary>
 		public void BeginUidl() { StartAction(8); }
 
-		public string LocalizeDate(string value)
-		{ return MailboxNameEncoder.ToLocalDate(value); }
+		public string LocalizeDate(string date)
+		{ return MailboxNameEncoder.ToLocalDate(date); }
 
 		/// <summary>
 		///   Performs the specified action.

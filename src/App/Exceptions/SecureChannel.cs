@@ -189,7 +189,7 @@ namespace App.Exceptions
 
         if (reuseSession && credHandle != (null))
         {
-          if (!credHandle.h(credentialFlags, isClient, validateCertificate, isDefault, sslProtocol, hostName
+          if (!credHandle.Matches(credentialFlags, isClient, validateCertificate, isDefault, sslProtocol, hostName
              , sslCertStore, pHandle))
           {
             credHandle.Dispose();
@@ -209,7 +209,7 @@ namespace App.Exceptions
             phCredential = CertLib.AcquireCredentials(credentialFlags, isClient, validateCertificate, isDefault, sslProtocol, hostName
                , sslCertStore, pHandle, (SecHandle)null);
             credHandle = new CredentialHandle(phCredential);
-            credHandle.Y(credentialFlags, isClient, validateCertificate, isDefault, sslProtocol, hostName
+            credHandle.Remember(credentialFlags, isClient, validateCertificate, isDefault, sslProtocol, hostName
                , sslCertStore, pHandle);
           }
           catch (NSSystemException nse)
@@ -435,7 +435,7 @@ namespace App.Exceptions
       ulong ts = 0;
       uint contextReq = RTContextReq;
 
-      int rc = SSLSockFilter.InitalizeSecurityContext(credHandle.T(), targetName, contextReq, ref sspFlags, ref ts, ref credHandleHandle, ref oBuf);
+      int rc = SSLSockFilter.InitalizeSecurityContext(credHandle.GetHandle(), targetName, contextReq, ref sspFlags, ref ts, ref credHandleHandle, ref oBuf);
       if (rc == SEC_I_CONTINUE_NEEDED && oBuf.cbBuffer != 0 && SSLSockFilter.GetPVBuffer(oBuf) != IntPtr.Zero)
       {
         try
@@ -474,7 +474,7 @@ namespace App.Exceptions
       }
 
       // Accept or init...
-      stateInitCtx = SSLSockFilter.GetSecurityContext(cframe, paBufs, contextReq, credHandle.T(), isServer, frame, framebase,
+      stateInitCtx = SSLSockFilter.GetSecurityContext(cframe, paBufs, contextReq, credHandle.GetHandle(), isServer, frame, framebase,
        ref oBuf, ref credHandleHandle, ref sspFlags, ref ts);
 
       if (stateInitCtx == SEC_E_OK || stateInitCtx == SEC_I_CONTINUE_NEEDED
@@ -859,7 +859,7 @@ namespace App.Exceptions
         }
 
         uint contextReq = RTContextReq;
-        int rc = SSLSockFilter.InitalizeSecurityContext(credHandle.T(), targetName, contextReq, ref sspFlags, ref ts, ref credHandleHandle, ref oBuf);
+        int rc = SSLSockFilter.InitalizeSecurityContext(credHandle.GetHandle(), targetName, contextReq, ref sspFlags, ref ts, ref credHandleHandle, ref oBuf);
 
         if (rc >= 0)
         {
@@ -917,7 +917,7 @@ namespace App.Exceptions
       SecBuffer oBuf;
       oBuf = new SecBuffer();
       uint contextReq = RTContextReq;
-      int rc = SSLSockFilter.BuildAlertMessage(ref oBuf, credHandle.T(), credHandleHandle, contextReq, !isClient, isFatal, (uint)alertCode);
+      int rc = SSLSockFilter.BuildAlertMessage(ref oBuf, credHandle.GetHandle(), credHandleHandle, contextReq, !isClient, isFatal, (uint)alertCode);
       if (rc < 0)
       {
         throw new CodedException(string.Format("Error during build alert message: {0}", NSSystem.FormatMessage(rc)));
