@@ -1,4 +1,4 @@
-// Stand-in for the native certificate object the TLS layer takes as client credentials: sg() is its
+// Stand-in for the native certificate object the TLS layer takes as client credentials: GetContext() is its
 // certificate context.
 using System;
 using Org.BouncyCastle.Crypto;
@@ -11,7 +11,7 @@ namespace nsoftware.Sys.Internal.Public {
 			context = new CertContext(der, key, null).Handle();
 		}
 
-		public IntPtr sg() {
+		public IntPtr GetContext() {
 			return context;
 		}
 	}

@@ -48,14 +48,14 @@ namespace ValroNix.Tests {
 				smime.DetachedSignature = detached;
 				smime.SigningAlgorithm = "SHA256";
 				smime.Message = "Signed text.\r\n";
-				Engines.Of<SecureMailer>(smime).Encrypt();
+				Engines.Of<SecureMailer>(smime).Sign();
 				Assert.Contains(detached ? "multipart/signed" : "smime-type=signed-data", smime.MessageHeadersString);
 				Assert.True(smime.MessageSigned);
 
 				List<string> signers = new List<string>();
 				Smime reader = Received(smime.MessageHeadersString, smime.Message, null);
 				reader.OnSignerCertInfo += (s, e) => signers.Add(e.Issuer + " " + e.SerialNumber);
-				Engines.Of<SecureMailer>(reader).VerifyOpaque();
+				Engines.Of<SecureMailer>(reader).Verify();
 				Assert.Equal("Signed text.\r\n", reader.Message);
 				Assert.Contains("CN=alice", reader.SignerCert.Subject);
 				Assert.Equal(new[] {reader.SignerCert.Issuer + " " + reader.SignerCert.SerialNumber}, signers);
@@ -66,7 +66,7 @@ namespace ValroNix.Tests {
 			whole.Certificate = Own("alice");
 			Engines.Of<SecureMailer>(whole).Config("IncludeHeaders=true");
 			whole.Message = "Headers included.\r\n";
-			Engines.Of<SecureMailer>(whole).Encrypt();
+			Engines.Of<SecureMailer>(whole).Sign();
 			Assert.Contains("Headers included.", OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", whole.Message));
 		}
 
@@ -78,7 +78,7 @@ namespace ValroNix.Tests {
 				smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
 				smime.EncryptingAlgorithm = cipher;
 				smime.Message = "Secret " + cipher + ".\r\n";
-				Engines.Of<SecureMailer>(smime).Sign();
+				Engines.Of<SecureMailer>(smime).Encrypt();
 				Assert.True(smime.MessageEncrypted);
 				Smime report = Received(smime.MessageHeadersString, smime.Message, null);
 				int reported = 0;
@@ -89,7 +89,7 @@ namespace ValroNix.Tests {
 					List<string> recipients = new List<string>();
 					Smime reader = Received(smime.MessageHeadersString, smime.Message, user);
 					reader.OnRecipientInfo += (s, e) => recipients.Add(e.SerialNumber + " " + e.EncryptionAlgorithm);
-					Engines.Of<SecureMailer>(reader).Verify();
+					Engines.Of<SecureMailer>(reader).Decrypt();
 					Assert.Equal("Secret " + cipher + ".\r\n", reader.Message);
 					Assert.Equal(2, recipients.Count);
 					Assert.Contains(reader.Certificate.SerialNumber + " " + cipher, recipients);
@@ -99,7 +99,7 @@ namespace ValroNix.Tests {
 			binary.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
 			binary.Message = "Secret in DER.\r\n";
 			Engines.Of<SecureMailer>(binary).Config("ApplyB64Encoding=false");
-			Engines.Of<SecureMailer>(binary).Sign();
+			Engines.Of<SecureMailer>(binary).Encrypt();
 			Assert.Contains("Content-Transfer-Encoding: binary", binary.MessageHeadersString);
 			Assert.Equal(0x30, binary.MessageB[0]);
 		}
@@ -112,14 +112,14 @@ namespace ValroNix.Tests {
 			smime.Message = "Both, café.\r\n";
 			Engines.Of<SecureMailer>(smime).SignAndEncrypt();
 			Smime reader = Received(smime.MessageHeadersString, smime.Message, "bob");
-			Engines.Of<SecureMailer>(reader).Decrypt();
+			Engines.Of<SecureMailer>(reader).DecryptAndVerify();
 			Assert.Equal("Both, café.\r\n", reader.Message);
 			Assert.Contains("CN=alice", reader.SignerCert.Subject);
 			reader = Received(smime.MessageHeadersString, smime.Message, "bob");
-			Engines.Of<SecureMailer>(reader).Verify();
+			Engines.Of<SecureMailer>(reader).Decrypt();
 			Assert.True(reader.MessageSigned);
 			reader = Received(reader.MessageHeadersString, reader.Message.Replace("Both,", "Bath,"), null);
-			Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
+			Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).Verify());
 			string decrypted = OpenSsl("smime -decrypt -recip " + Certs + "bob.pem -inkey " + Certs + "bob.key", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 			Assert.Contains("multipart/signed", decrypted);
 			Assert.Contains("charset=\"iso-8859-1\"\r\nContent-Transfer-Encoding: 7bit\r\n\r\nBoth, café.", decrypted);
@@ -131,7 +131,7 @@ namespace ValroNix.Tests {
 			string encrypted = OpenSsl("smime -encrypt -aes256 " + Certs + "bob.pem", signed).Replace("\n", "\r\n");
 			int split = encrypted.IndexOf("\r\n\r\n");
 			Smime reader = Received(encrypted.Substring(0, split + 2), encrypted.Substring(split + 4), "bob");
-			Engines.Of<SecureMailer>(reader).Decrypt();
+			Engines.Of<SecureMailer>(reader).DecryptAndVerify();
 			Assert.Equal("From openssl.", reader.Message.TrimEnd());
 			Assert.Contains("CN=alice", reader.SignerCert.Subject);
 		}
@@ -141,21 +141,21 @@ namespace ValroNix.Tests {
 			Smime smime = new Smime();
 			smime.Certificate = Own("alice");
 			smime.Message = "Original.\r\n";
-			Engines.Of<SecureMailer>(smime).Encrypt();
+			Engines.Of<SecureMailer>(smime).Sign();
 			Smime reader = Received(smime.MessageHeadersString, smime.Message.Replace("Original.", "Modified."), null);
-			EngineException e = Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque());
+			EngineException e = Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).Verify());
 			Assert.Equal(196, e.GetCode());
 			reader = Received(smime.MessageHeadersString, smime.Message.Remove(smime.Message.IndexOf("application/pkcs7-signature") + 100), null);
-			Assert.Contains("signature part is incomplete", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque()).Message);
+			Assert.Contains("signature part is incomplete", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).Verify()).Message);
 
 			smime = new Smime();
 			smime.RecipientCerts.Add(new Certificate(Certs + "bob.pem"));
 			smime.Message = "Secret.\r\n";
-			Engines.Of<SecureMailer>(smime).Sign();
+			Engines.Of<SecureMailer>(smime).Encrypt();
 			reader = Received(smime.MessageHeadersString, smime.Message, null);
-			Assert.Contains("not signed", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).VerifyOpaque()).Message);
+			Assert.Contains("not signed", Assert.Throws<LookupException>(() => Engines.Of<SecureMailer>(reader).Verify()).Message);
 			reader.Certificate = new Certificate(Certs + "bob.pem");
-			Assert.Equal(222, Assert.Throws<EngineException>(() => Engines.Of<SecureMailer>(reader).Decrypt()).GetCode());
+			Assert.Equal(222, Assert.Throws<EngineException>(() => Engines.Of<SecureMailer>(reader).DecryptAndVerify()).GetCode());
 		}
 
 		[Fact]
@@ -177,7 +177,7 @@ namespace ValroNix.Tests {
 			smime.Certificate = new Certificate(0, "My", "", "CN=bob");
 			Assert.True(smime.Certificate.PrivateKeyAvailable);
 			smime.Message = "From the store.\r\n";
-			Engines.Of<SecureMailer>(smime).Encrypt();
+			Engines.Of<SecureMailer>(smime).Sign();
 			OpenSsl("smime -verify -CAfile " + Certs + "ca.pem", "MIME-Version: 1.0\r\n" + smime.MessageHeadersString + "\r\n" + smime.Message);
 		}
 	}

@@ -13,7 +13,7 @@ namespace App.Exceptions {
 			}
 			output.WriteByte(0x24);
 			output.WriteByte(0x80);
-			streamed.f = (int)output.Position;
+			streamed.ContentOffset = (int)output.Position;
 			output.WriteByte(0);
 			output.WriteByte(0);
 		}

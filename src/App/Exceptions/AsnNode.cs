@@ -4,29 +4,29 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   A node of the ASN.1 model of the S/MIME streams: O() is its DER encoding; u() its BER encoding
+	///   A node of the ASN.1 model of the S/MIME streams: ToDer() is its DER encoding; ToBer() its BER encoding
 	///   with indefinite lengths, marking where streamed content goes. An absent node is left out.
 	/// </summary>
 	internal abstract class AsnNode {
 		internal bool present = true;
 
-		public void g(bool value) {
+		public void SetPresent(bool value) {
 			present = value;
 		}
 
 		internal abstract void Encode(MemoryStream output, EncodedData streamed);
 
-		public byte[] O() {
+		public byte[] ToDer() {
 			MemoryStream output = new MemoryStream();
 			Encode(output, null);
 			return output.ToArray();
 		}
 
-		public EncodedData u() {
+		public EncodedData ToBer() {
 			EncodedData result = new EncodedData();
 			MemoryStream output = new MemoryStream();
 			Encode(output, result);
-			result.Q = output.ToArray();
+			result.Encoding = output.ToArray();
 			return result;
 		}
 

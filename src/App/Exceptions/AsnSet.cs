@@ -4,7 +4,7 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   A SET OF nodes (b adds one), in DER order; a context tag replaces the SET tag when given.
+	///   A SET OF nodes (Add adds one), in DER order; a context tag replaces the SET tag when given.
 	/// </summary>
 	internal class AsnSet<T> : AsnNode where T : AsnNode {
 		private List<T> items = new List<T>();
@@ -17,12 +17,12 @@ namespace App.Exceptions {
 			this.tag = tag;
 		}
 
-		public void b(T item) {
+		public void Add(T item) {
 			items.Add(item);
 		}
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			List<byte[]> encodings = items.ConvertAll(item => item.O());
+			List<byte[]> encodings = items.ConvertAll(item => item.ToDer());
 			encodings.Sort(Compare);
 			MemoryStream content = new MemoryStream();
 			foreach (byte[] encoding in encodings) content.Write(encoding, 0, encoding.Length);

@@ -149,7 +149,7 @@ internal sealed class AttachmentWriter : MessageStreamAdapter
 
       if (cb != null && cb is SmimeCallback)
       {
-        ((SmimeCallback)cb).a(dispositionFileName, contentType, bNullDispo, bDispoDiff, bDupFile);
+        ((SmimeCallback)cb).OnSaveAttachment(dispositionFileName, contentType, bNullDispo, bDispoDiff, bDupFile);
       }
     }
     catch (EngineException e)

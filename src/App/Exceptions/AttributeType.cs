@@ -3,13 +3,13 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   An OBJECT IDENTIFIER (T, dotted).
+	///   An OBJECT IDENTIFIER (Oid, dotted).
 	/// </summary>
 	internal sealed class AttributeType : AsnNode {
-		public string T = "";
+		public string Oid = "";
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			string[] arcs = T.Split('.');
+			string[] arcs = Oid.Split('.');
 			MemoryStream content = new MemoryStream();
 			content.WriteByte((byte)(int.Parse(arcs[0]) * 40 + int.Parse(arcs[1])));
 			for (int i = 2; i < arcs.Length; i++) {

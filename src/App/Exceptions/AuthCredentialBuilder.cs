@@ -231,7 +231,7 @@ namespace App.Exceptions {
 
 	sealed class HashComputer {
 		public HashComputer(string algorithmName) {
-			Algorithm = new HashFactory().w(algorithmName);
+			Algorithm = new HashFactory().Create(algorithmName);
 			Initialize();
 		}
 		
@@ -245,7 +245,7 @@ namespace App.Exceptions {
 			{
 				throw new System.Security.Cryptography.CryptographicException("Hash algorithm \"" + algorithmName + "\" is not supported in FIPS compliance mode.");
 			}
-            System.Security.Cryptography.HashAlgorithm hash = new HashFactory().w(algorithmName);
+            System.Security.Cryptography.HashAlgorithm hash = new HashFactory().Create(algorithmName);
             return hash.ComputeHash(data);
         }
 

@@ -2,13 +2,13 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   A CertificateChoices entry: the certificate Y.
+	///   A CertificateChoices entry: the Certificate.
 	/// </summary>
 	internal sealed class CertificateEntry : AsnNode {
-		public CertificateHolder Y;
+		public CertificateHolder Certificate;
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			Y.Encode(output, streamed);
+			Certificate.Encode(output, streamed);
 		}
 	}
 }

@@ -191,38 +191,38 @@ namespace App.Exceptions {
 			}
 		}
 
-		public int X() {
+		public int GetStoreType() {
 			return storeType;
 		}
 
-		public byte[] O() {
+		public byte[] GetStore() {
 			return store;
 		}
 
-		public string m() {
+		public string GetStorePassword() {
 			return storePassword;
 		}
 
-		public string Lu() {
+		public string GetSubject() {
 			return certificate.SubjectDN.ToString();
 		}
 
-		public string Le() {
+		public string GetIssuer() {
 			return certificate.IssuerDN.ToString();
 		}
 
-		public string LH() {
+		public string GetExpirationDate() {
 			return certificate.NotAfter.ToString("dd-MMM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 		}
 
-		public string sL() {
+		public string GetSerialNumber() {
 			return certificate.SerialNumber.ToString(16).ToUpper();
 		}
 
 		/// <summary>
 		///   The key as PEM text: the private key when there is one, else the public key.
 		/// </summary>
-		public string LW() {
+		public string GetKeyPem() {
 			StringWriter text = new StringWriter();
 			PemWriter pem = new PemWriter(text);
 			pem.WriteObject(privateKey != null ? (object)privateKey : certificate.GetPublicKey());
@@ -233,22 +233,22 @@ namespace App.Exceptions {
 		/// <summary>
 		///   The certificate as PEM text bytes.
 		/// </summary>
-		public byte[] LK() {
-			return ByteSegments.ToPem(LB(), "CERTIFICATE");
+		public byte[] GetPem() {
+			return ByteSegments.ToPem(GetEncoded(), "CERTIFICATE");
 		}
 
-		public byte[] LB() {
+		public byte[] GetEncoded() {
 			return certificate.GetEncoded();
 		}
 
-		public bool Ld() {
+		public bool HasPrivateKey() {
 			return privateKey != null;
 		}
 
 		/// <summary>
 		///   The chain, this certificate first, then the issuers found beside it in its store.
 		/// </summary>
-		public CertificateHandle[] v() {
+		public CertificateHandle[] GetChain() {
 			List<CertificateHandle> result = new List<CertificateHandle>();
 			result.Add(this);
 			BcCertificate current = certificate;
@@ -261,11 +261,11 @@ namespace App.Exceptions {
 			return result.ToArray();
 		}
 
-		public AsymmetricKeyParameter su() {
+		public AsymmetricKeyParameter GetPrivateKey() {
 			return privateKey;
 		}
 
-		public RSA sc() {
+		public RSA GetRsaKey() {
 			return dotNetKey;
 		}
 	}

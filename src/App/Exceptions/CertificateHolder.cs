@@ -3,16 +3,16 @@ using Org.BouncyCastle.Asn1.X509;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   An X.509 certificate kept as its DER, with the issuer and serial number of its TBSCertificate J.
+	///   An X.509 certificate kept as its DER, with the issuer and serial number of its TbsCertificate.
 	/// </summary>
 	internal sealed class CertificateHolder : AsnNode {
-		public TbsCertificate J = new TbsCertificate();
+		public TbsCertificate TbsCertificate = new TbsCertificate();
 		private byte[] der = ClientContext.EmptyBytes;
 
-		public void d(byte[] encoded) {
+		public void SetEncoded(byte[] encoded) {
 			X509CertificateStructure structure = X509CertificateStructure.GetInstance(encoded);
-			J.t.der = structure.Issuer.GetEncoded("DER");
-			J.afv.content = structure.SerialNumber.Value.ToByteArray();
+			TbsCertificate.Issuer.der = structure.Issuer.GetEncoded("DER");
+			TbsCertificate.SerialNumber.content = structure.SerialNumber.Value.ToByteArray();
 			der = encoded;
 		}
 

@@ -1048,7 +1048,7 @@ namespace App.Exceptions {
 		void ICertificateEngine.FireCertList(byte[] certEncoded, string storeName, string subjectRDN, string serialNumber, bool hasPublicKey) {
 			if (privateKeysOnly && !hasPublicKey)
 				return;//In private-only mode, skip entries without a key
-			certificates.Add(new CertificateHandle(session.j(), session.p(), session.Q(), storeName));
+			certificates.Add(new CertificateHandle(session.GetStoreType(), session.GetStore(), session.GetStorePassword(), storeName));
 		}
 
 		void ICertificateEngine.FireKeyList(string keyName, int location, string keyType, int keyLength) {}
@@ -1072,7 +1072,7 @@ namespace App.Exceptions {
 		protected void SetSelectedEntry(CertificateHandle value) {
 			try {
 				if (value != null) {
-					switch (value.X()) {
+					switch (value.GetStoreType()) {
 						case EntryUserStore:
 							tabControl.SelectedTab = userStoreTab;
 							break;
@@ -1104,7 +1104,7 @@ namespace App.Exceptions {
 				OnSelectedTabChanged(null, null);
 
 				if (value != null) {
-					switch (value.X()) {
+					switch (value.GetStoreType()) {
 						case EntryUserStore:
 							SelectCertificate(userCertificatesList, value);
 							break;
@@ -1112,8 +1112,8 @@ namespace App.Exceptions {
 							SelectCertificate(systemCertificatesList, value);
 							break;
 						case EntryPfxFile:
-							pfxPathText.Text=ByteSegments.Latin1String(value.O());
-							pfxPasswordText.Text=value.m();
+							pfxPathText.Text=ByteSegments.Latin1String(value.GetStore());
+							pfxPasswordText.Text=value.GetStorePassword();
 							OpenStore(2, pfxPathText.Text, pfxPasswordText.Text);
 							LoadCertificates(pfxCertificatesList);
 							SelectCertificate(pfxCertificatesList, value);
@@ -1164,11 +1164,11 @@ namespace App.Exceptions {
 			storeNames.Clear();
 			combo.Items.Clear();
 
-			session.k(storeLocation);
+			session.SetStoreType(storeLocation);
 			switch(storeLocation){
-				case 0: session.wm();
+				case 0: session.ListUserStores();
 					break;
-				case 1: session.wj();
+				case 1: session.ListMachineStores();
 					break;
 			}
 
@@ -1181,9 +1181,9 @@ namespace App.Exceptions {
 		}
 
 		private void OpenStore(int storeLocation, string store, string password) {
-			session.k(storeLocation);
-			session.O(password);
-			session.d(ByteSegments.Latin1Bytes(store));
+			session.SetStoreType(storeLocation);
+			session.SetStorePassword(password);
+			session.SetStore(ByteSegments.Latin1Bytes(store));
 		}
 
 		private void OnUserStoreChanged(object sender, System.EventArgs e) {
@@ -1203,12 +1203,12 @@ namespace App.Exceptions {
             // Bring the control into focus so that SelectedItem returns a valid item
             list.Focus();
 			certificates.Clear();
-			session.wp();
+			session.ListCertificates();
 			foreach(CertificateHandle certResult in certificates) {
 				ListViewItem item = new ListViewItem();
-				item.Text = certResult.Lu();
-				item.SubItems.Add(certResult.Le());
-				item.SubItems.Add(FormatExpirationDate(certResult.LH()));
+				item.Text = certResult.GetSubject();
+				item.SubItems.Add(certResult.GetIssuer());
+				item.SubItems.Add(FormatExpirationDate(certResult.GetExpirationDate()));
 				item.Tag = certResult;
 				list.Items.Add(item);
 			}
@@ -1224,7 +1224,7 @@ namespace App.Exceptions {
 				return;
 			selectedCertificate = (CertificateHandle)lv.SelectedItems[0].Tag;
 			//OK is done if the certificate is selected !
-			session.m(selectedCertificate);
+			session.SetSelected(selectedCertificate);
 			clearButton.Enabled = okButton.Enabled = true;
 		}
 
@@ -1235,7 +1235,7 @@ namespace App.Exceptions {
             list.Focus();
             foreach (ListViewItem item in list.Items) {
 				CertificateHandle cert = (CertificateHandle)item.Tag;
-				if (ByteSegments.EqualsIgnoreCase(certSel.Lu(), cert.Lu())) {
+				if (ByteSegments.EqualsIgnoreCase(certSel.GetSubject(), cert.GetSubject())) {
 					item.Selected = true;
 					item.Focused = true;
 					selectedCertificate = cert;
@@ -1277,7 +1277,7 @@ namespace App.Exceptions {
 			while (!gotit) {
 				if (DialogResult.OK==certWindow.ShowDialog(this)) {
 					try {
-						OpenStore(2, pfxPathText.Text, certWindow.v());
+						OpenStore(2, pfxPathText.Text, certWindow.GetPassword());
 						LoadCertificates(pfxCertificatesList);
 						gotit = true;
 					}catch{
@@ -1288,7 +1288,7 @@ namespace App.Exceptions {
 			}
 
 			if (gotit)
-				pfxPasswordText.Text = certWindow.v();
+				pfxPasswordText.Text = certWindow.GetPassword();
 
 			certWindow.Dispose();
 		}
@@ -1303,20 +1303,20 @@ namespace App.Exceptions {
 		}
 
 		private void ShowPemKey(CertificateHandle cert) {
-			pemPathText.Text = ByteSegments.Latin1String(cert.O());
-			pemPasswordText.Text = cert.m();
-			pemKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Latin1String(cert.LK());
+			pemPathText.Text = ByteSegments.Latin1String(cert.GetStore());
+			pemPasswordText.Text = cert.GetStorePassword();
+			pemKeyText.Text = cert.GetKeyPem();
+			string privBlob = ByteSegments.Latin1String(cert.GetPem());
 			if (privBlob.Length > 0)
 				pemKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
 			clearButton.Enabled = okButton.Enabled = true;
 		}
 		private void ShowPpkKey(CertificateHandle cert) {
-			ppkPathText.Text = ByteSegments.Latin1String(cert.O());
-			ppkPasswordText.Text = cert.m();
-			ppkKeyText.Text = cert.LW();
-			string privBlob = ByteSegments.Latin1String(cert.LK());
+			ppkPathText.Text = ByteSegments.Latin1String(cert.GetStore());
+			ppkPasswordText.Text = cert.GetStorePassword();
+			ppkKeyText.Text = cert.GetKeyPem();
+			string privBlob = ByteSegments.Latin1String(cert.GetPem());
 			if (privBlob.Length > 0)
 				ppkKeyText.Text += "\r\n" + privBlob;
 			selectedCertificate = cert;
@@ -1340,12 +1340,12 @@ namespace App.Exceptions {
 
 		private void ShowPublicKey(CertificateHandle cert) {
 			if (cert != null) {
-				if (cert.X() == EntryPublicKeyFile) {
-					publicKeyPathText.Text = ByteSegments.Latin1String(cert.O());
-					publicKeyDataText.Text = ByteSegments.Latin1String(cert.LK());
+				if (cert.GetStoreType() == EntryPublicKeyFile) {
+					publicKeyPathText.Text = ByteSegments.Latin1String(cert.GetStore());
+					publicKeyDataText.Text = ByteSegments.Latin1String(cert.GetPem());
 				} else {
 					publicKeyPathText.Text = "";
-					publicKeyDataText.Text = ByteSegments.Latin1String(cert.O());
+					publicKeyDataText.Text = ByteSegments.Latin1String(cert.GetStore());
 				}
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
@@ -1372,7 +1372,7 @@ namespace App.Exceptions {
 
 		private void ShowSshPublicKey(CertificateHandle sshpub) {
 			if (sshpub != null) {
-				sshKeyText.Text = ByteSegments.Latin1String(sshpub.LK());
+				sshKeyText.Text = ByteSegments.Latin1String(sshpub.GetPem());
 				clearButton.Enabled = okButton.Enabled = true;
 			} else {
 				clearButton.Enabled = okButton.Enabled = false;

@@ -22,32 +22,32 @@ namespace App.Exceptions {
 			this.owner = owner as ICertificateEngine;
 		}
 
-		public int j() { return storeType; }
-		public void k(int value) { storeType = value; }
-		public byte[] p() { return store; }
-		public void d(byte[] value) { store = (value == null) ? ClientContext.EmptyBytes : value; }
-		public string Q() { return storePassword; }
-		public void O(string value) { storePassword = (value == null) ? "" : value; }
-		public void m(CertificateHandle certificate) { selected = certificate; }
+		public int GetStoreType() { return storeType; }
+		public void SetStoreType(int value) { storeType = value; }
+		public byte[] GetStore() { return store; }
+		public void SetStore(byte[] value) { store = (value == null) ? ClientContext.EmptyBytes : value; }
+		public string GetStorePassword() { return storePassword; }
+		public void SetStorePassword(string value) { storePassword = (value == null) ? "" : value; }
+		public void SetSelected(CertificateHandle certificate) { selected = certificate; }
 
 		/// <summary>
 		///   The user's system store names.
 		/// </summary>
-		public void wm() {
+		public void ListUserStores() {
 			foreach (string name in StoreNames) owner.FireStoreList(name);
 		}
 
 		/// <summary>
 		///   The machine's system store names.
 		/// </summary>
-		public void wj() {
-			wm();
+		public void ListMachineStores() {
+			ListUserStores();
 		}
 
 		/// <summary>
 		///   The certificates of the current store; a PFX with a wrong password throws.
 		/// </summary>
-		public void wp() {
+		public void ListCertificates() {
 			string path = ByteSegments.Latin1String(store);
 			if (storeType == 0 || storeType == 1) {
 				X509Store system = new X509Store(path, storeType == 0 ? StoreLocation.CurrentUser : StoreLocation.LocalMachine);
@@ -69,7 +69,7 @@ namespace App.Exceptions {
 				}
 			} else {
 				CertificateHandle certificate = new CertificateHandle(storeType, store, storePassword, "*");
-				List(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.LB()), certificate.Ld());
+				List(new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.GetEncoded()), certificate.HasPrivateKey());
 			}
 		}
 

@@ -14,11 +14,11 @@ namespace App.Exceptions {
 			zlib = new ZOutputStream(output, JZlib.Z_DEFAULT_COMPRESSION);
 		}
 
-		public byte[] k(byte[] data) {
-			return T(data, 0, data.Length);
+		public byte[] Compress(byte[] data) {
+			return Compress(data, 0, data.Length);
 		}
 
-		public byte[] T(byte[] buffer, int offset, int count) {
+		public byte[] Compress(byte[] buffer, int offset, int count) {
 			zlib.Write(buffer, offset, count);
 			return Take();
 		}
@@ -26,7 +26,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Finishes the stream (the Adler-32 trailer included) and returns the last output.
 		/// </summary>
-		public byte[] k() {
+		public byte[] Finish() {
 			zlib.Finish();
 			return Take();
 		}

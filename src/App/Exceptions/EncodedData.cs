@@ -1,9 +1,9 @@
 namespace App.Exceptions {
 	/// <summary>
-	///   An encoding (Q) and the offset (f) where streamed content is to be inserted.
+	///   An Encoding and the offset (ContentOffset) where streamed content is to be inserted.
 	/// </summary>
 	internal sealed class EncodedData {
-		public byte[] Q = ClientContext.EmptyBytes;
-		public int f = 0;
+		public byte[] Encoding = ClientContext.EmptyBytes;
+		public int ContentOffset = 0;
 	}
 }

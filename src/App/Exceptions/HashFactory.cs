@@ -7,7 +7,7 @@ namespace App.Exceptions {
 	///   Creates a hash algorithm by name: MD5, SHA-1, SHA-224, SHA-256, SHA-384, SHA-512 (with or without the dash).
 	/// </summary>
 	internal class HashFactory {
-		public HashAlgorithm w(string name) {
+		public HashAlgorithm Create(string name) {
 			switch ((name == null) ? "" : name.ToUpper().Replace("-", "")) {
 				case "MD5": return MD5.Create();
 				case "SHA1": return SHA1.Create();

@@ -343,7 +343,7 @@ namespace App.Exceptions {
 			secure.SetTargetName(remoteHost);
 			secure.SetHostName(remoteHost);
 			secure.SetValidateCertificate(true);
-			if (sslCert != null) secure.SetCertificateProvider(new nsoftware.Sys.Internal.Public.Certificate(sslCert.LB(), sslCert.su()));
+			if (sslCert != null) secure.SetCertificateProvider(new nsoftware.Sys.Internal.Public.Certificate(sslCert.GetEncoded(), sslCert.GetPrivateKey()));
 			secure.SetSslEvents(this);
 			channel = secure;
 			handshakeDone = false;
@@ -426,7 +426,7 @@ namespace App.Exceptions {
 		/// </summary>
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
 			sslServerCert = new CertificateHandle(certEncoded);
-			if (sslAcceptServerCert != null && Org.BouncyCastle.Utilities.Arrays.AreEqual(sslAcceptServerCert.LB(), sslServerCert.LB())) accept[0] = true;
+			if (sslAcceptServerCert != null && Org.BouncyCastle.Utilities.Arrays.AreEqual(sslAcceptServerCert.GetEncoded(), sslServerCert.GetEncoded())) accept[0] = true;
 			ISecureEventSink sink = eventSink as ISecureEventSink;
 			if (sink != null) sink.FireSSLServerAuthentication(certEncoded, certSubject, certIssuer, status, accept);
 		}

@@ -2,14 +2,14 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   An IssuerAndSerialNumber: the issuer Name O and the serial number X.
+	///   An IssuerAndSerialNumber: the Issuer Name and the SerialNumber.
 	/// </summary>
 	internal sealed class IssuerSerial : AsnNode {
-		public RawNode O = new RawNode();
-		public AsnInteger X = new AsnInteger();
+		public RawNode Issuer = new RawNode();
+		public AsnInteger SerialNumber = new AsnInteger();
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			WriteConstructed(output, 0x30, streamed, O, X);
+			WriteConstructed(output, 0x30, streamed, Issuer, SerialNumber);
 		}
 	}
 }

@@ -32,7 +32,7 @@ namespace App.Exceptions {
 			CancelButton = cancel;
 		}
 
-		public string v() {
+		public string GetPassword() {
 			return password.Text;
 		}
 	}

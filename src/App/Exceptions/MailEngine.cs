@@ -13,8 +13,8 @@ namespace App.Exceptions {
 		public ObjectList GetSignerCertChain() { return smime.SignerCertChain; }
 		public string GetSigningAlgorithm() { return smime.SigningAlgorithm; }
 		public void SetSigningAlgorithm(string value) { smime.SigningAlgorithm = value; }
-		public bool IsMessageEncrypted() { return SmimeOptions.Is(GetHeadersText(), false); }
-		public bool IsMessageSigned() { return SmimeOptions.Is(GetHeadersText(), true); }
+		public bool IsMessageEncrypted() { return SmimeOptions.IsSmime(GetHeadersText(), false); }
+		public bool IsMessageSigned() { return SmimeOptions.IsSmime(GetHeadersText(), true); }
 		public void Decrypt() { RunSmime(5); }
 		public void VerifySignature() { RunSmime(6); }
 		public void DecryptAndVerify() { RunSmime(7); }

@@ -8,7 +8,7 @@ using Org.BouncyCastle.X509;
 namespace App.Exceptions {
 	/// <summary>
 	///   Produces S/MIME: signs (detached multipart/signed or opaque signed-data), envelopes to the
-	///   recipients, or both (sign, then envelope the signed entity); C() gives the outer headers.
+	///   recipients, or both (sign, then envelope the signed entity); GetHeaders() gives the outer headers.
 	/// </summary>
 	internal sealed class MimeEncoder {
 		private string cipherOid = "1.2.840.113549.3.7";
@@ -30,55 +30,55 @@ namespace App.Exceptions {
 		internal MimeEncoder(object syncRoot) {
 		}
 
-		public void u(string oid, int size) {
+		public void SetCipher(string oid, int size) {
 			if (oid != null && oid.Length > 0) cipherOid = oid;
 			keySize = size;
 		}
 
-		public void X(ObjectList list) {
+		public void SetRecipients(ObjectList list) {
 			recipients = list;
 		}
 
-		public void m(bool value) {
+		public void SetSkipBase64(bool value) {
 			skipBase64 = value;
 		}
 
-		public void A(CertificateHandle certificate) {
+		public void SetSigner(CertificateHandle certificate) {
 			signer = certificate;
 		}
 
-		public void E(CertificateHandle certificate) {
+		public void SetSecondSigner(CertificateHandle certificate) {
 			secondSigner = certificate;
 		}
 
-		public void W(bool value) {
+		public void SetDetached(bool value) {
 			detached = value;
 		}
 
-		public void i(bool value) {
+		public void SetSignedAttributes(bool value) {
 			signedAttributes = value;
 		}
 
-		public void F(string oid) {
+		public void SetDigestOid(string oid) {
 			if (oid != null && oid.Length > 0) digestOid = oid;
 		}
 
-		public void N(bool value) {
+		public void SetIncludeCertificate(bool value) {
 			includeCertificate = value;
 		}
 
-		public void Q(bool value) {
+		public void SetIncludeChain(bool value) {
 			includeChain = value;
 		}
 
-		public string C() {
+		public string GetHeaders() {
 			return headers + "\r\n";
 		}
 
 		/// <summary>
 		///   The body of the S/MIME message made from the internal headers, a blank line and the input body.
 		/// </summary>
-		public MessageStreamAdapter t(MessageStreamAdapter input, bool encrypt, bool compress, bool sign, string internalHeaders, bool base64Output, int flags) {
+		public MessageStreamAdapter Encode(MessageStreamAdapter input, bool encrypt, bool compress, bool sign, string internalHeaders, bool base64Output, int flags) {
 			ByteBuffer entity = new ByteBuffer().Append(ByteSegments.Latin1Bytes(internalHeaders + "\r\n"));
 			entity.Append(BufferHelper.NormalizeLineBreaks(new ByteBuffer().SetBytes(MimeEngine.ReadAll(input))).ToArray());
 			if (compress) {
@@ -87,7 +87,7 @@ namespace App.Exceptions {
 				return skipBase64 ? compressed : new Base64EncodingStream(compressed);
 			}
 			if (sign) {
-				if (signer == null || !signer.Ld()) throw new EngineException(222, "No digital id was specified.");
+				if (signer == null || !signer.HasPrivateKey()) throw new EngineException(222, "No digital id was specified.");
 				int code = Array.IndexOf(DigestOids, digestOid) + 1;
 				if (code == 0) throw new EngineException(194, "Unrecognized hash algorithm.");
 				MessageStreamAdapter signedBody;
@@ -130,12 +130,12 @@ namespace App.Exceptions {
 				CmsSignedDataGenerator generator = new CmsSignedDataGenerator();
 				foreach (CertificateHandle handle in new CertificateHandle[] {signer, secondSigner}) {
 					if (handle == null) continue;
-					X509Certificate certificate = new X509CertificateParser().ReadCertificate(handle.LB());
-					if (signedAttributes) generator.AddSigner(handle.su(), certificate, digestOid);
-					else generator.AddSigner(handle.su(), certificate, digestOid, (Org.BouncyCastle.Asn1.Cms.AttributeTable)null, null);
+					X509Certificate certificate = new X509CertificateParser().ReadCertificate(handle.GetEncoded());
+					if (signedAttributes) generator.AddSigner(handle.GetPrivateKey(), certificate, digestOid);
+					else generator.AddSigner(handle.GetPrivateKey(), certificate, digestOid, (Org.BouncyCastle.Asn1.Cms.AttributeTable)null, null);
 					if (includeCertificate) {
 						List<X509Certificate> certificates = new List<X509Certificate>();
-						foreach (CertificateHandle c in includeChain ? handle.v() : new CertificateHandle[] {handle}) certificates.Add(new X509CertificateParser().ReadCertificate(c.LB()));
+						foreach (CertificateHandle c in includeChain ? handle.GetChain() : new CertificateHandle[] {handle}) certificates.Add(new X509CertificateParser().ReadCertificate(c.GetEncoded()));
 						generator.AddCertificates(CollectionUtilities.CreateStore(certificates));
 					}
 				}
@@ -151,8 +151,8 @@ namespace App.Exceptions {
 			try {
 				CmsEnvelopedDataGenerator generator = new CmsEnvelopedDataGenerator();
 				foreach (CertificateHandle recipient in recipients) {
-					if (recipient.LK().Length == 0) continue;
-					generator.AddKeyTransRecipient(new X509CertificateParser().ReadCertificate(recipient.LB()));
+					if (recipient.GetPem().Length == 0) continue;
+					generator.AddKeyTransRecipient(new X509CertificateParser().ReadCertificate(recipient.GetEncoded()));
 					count++;
 				}
 				if (count == 0) throw new EngineException(199, "An encryption certificate was not specified.");

@@ -175,7 +175,7 @@ namespace App.Exceptions {
 		///   Decodes the message in the file that Message names.
 		/// </summary>
 		public void DecodeFromFile() {
-			string path = CertificateTextDecoder.b(message, GetCharset());
+			string path = CertificateTextDecoder.ToText(message, GetCharset());
 			try {
 				Decode(File.ReadAllBytes(path));
 			} catch (IOException e) {
@@ -201,7 +201,7 @@ namespace App.Exceptions {
 		///   Encodes the message into the file that Message names.
 		/// </summary>
 		public void EncodeToFile() {
-			string path = CertificateTextDecoder.b(message, GetCharset());
+			string path = CertificateTextDecoder.ToText(message, GetCharset());
 			MessageStreamAdapter output;
 			try {
 				output = new FileOpener(path);
@@ -335,7 +335,7 @@ namespace App.Exceptions {
 			}
 			for (int i = 0; i < headers.Size(); i++) {
 				HeaderValue header = (HeaderValue)headers.ItemAt(i);
-				if (owner != null) owner.FireHeader(-1, header.GetName(), CertificateTextDecoder.i(header.GetValue(), GetCharset()));
+				if (owner != null) owner.FireHeader(-1, header.GetName(), CertificateTextDecoder.ToBytes(header.GetValue(), GetCharset()));
 			}
 			ApplyContentType();
 			source = data;
@@ -380,7 +380,7 @@ namespace App.Exceptions {
 			parts.Append(part);
 			for (int i = 0; i < partHeaders.Size(); i++) {
 				HeaderValue header = (HeaderValue)partHeaders.ItemAt(i);
-				if (owner != null) owner.FireHeader(parts.Size() - 1, header.GetName(), CertificateTextDecoder.i(header.GetValue(), GetCharset()));
+				if (owner != null) owner.FireHeader(parts.Size() - 1, header.GetName(), CertificateTextDecoder.ToBytes(header.GetValue(), GetCharset()));
 			}
 			if (owner != null) owner.FireProgress(Math.Min(100, (int)((offset + length) * 100L / Math.Max(1, source.Length))));
 		}

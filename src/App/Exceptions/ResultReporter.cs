@@ -10,8 +10,8 @@ namespace App.Exceptions {
 			this.component = component;
 		}
 
-		public void X(string outerHeaders, MessageStreamAdapter input) {
-			new SignatureVerifier(component, null, null).O(outerHeaders, input);
+		public void Report(string outerHeaders, MessageStreamAdapter input) {
+			new SignatureVerifier(component, null, null).Decode(outerHeaders, input);
 		}
 	}
 }

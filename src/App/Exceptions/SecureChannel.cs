@@ -185,7 +185,7 @@ namespace App.Exceptions
       {
         IntPtr pHandle = (IntPtr.Zero);
         if (extCreds != (null))
-          pHandle = extCreds.sg();
+          pHandle = extCreds.GetContext();
 
         if (reuseSession && credHandle != (null))
         {

@@ -14,9 +14,9 @@ namespace App.Exceptions
 		protected internal int Operation;
 		protected internal int KeySize;
 		
-		protected internal bool RawFlag;
+		protected internal bool DetachedSignature;
 		
-		protected internal bool Detached;
+		protected internal bool IncludeCertificate;
 		
 		protected internal MimeEngine MimeTree;
 		
@@ -32,7 +32,7 @@ namespace App.Exceptions
 		
 		protected internal bool GenerateTimestamp = true;
 		
-		protected internal bool SignerIncluded = false;
+		protected internal bool IncludeChain = false;
 		
 		protected internal bool IncludeHeaders = false;
 		
@@ -68,7 +68,7 @@ namespace App.Exceptions
 		
 		protected internal string SmimeCapabilities = "";
 		
-		protected internal byte[] Digest = ClientContext.EmptyBytes;
+		protected internal byte[] Message = ClientContext.EmptyBytes;
 		
 		protected internal byte[] ComputedHash = ClientContext.EmptyBytes;
 		
@@ -80,7 +80,7 @@ namespace App.Exceptions
 		
 		protected internal CertificateHandle SigningCertificate = null;
 		
-		protected internal CertificateHandle EncryptionCertificate = null;
+		protected internal CertificateHandle SignerCertificate = null;
 		
 		protected internal CertificateHandle VerifyCertificate = null;
 		
@@ -268,12 +268,12 @@ namespace App.Exceptions
 			Recipients.Add(certificate);
 		}
 		
-		public void  Sign()
+		public void  Encrypt()
 		{
 			RunOperation(2);
 		}
 		
-		public void  Encrypt()
+		public void  Sign()
 		{
 			RunOperation(3);
 		}
@@ -283,17 +283,17 @@ namespace App.Exceptions
 			RunOperation(4);
 		}
 		
-		public void  Verify()
+		public void  Decrypt()
 		{
 			RunOperation(5);
 		}
 		
-		public void  VerifyOpaque()
+		public void  Verify()
 		{
 			RunOperation(6);
 		}
 		
-		public void  Decrypt()
+		public void  DecryptAndVerify()
 		{
 			RunOperation(7);
 		}
@@ -313,24 +313,24 @@ namespace App.Exceptions
 			return SigningCertificate;
 		}
 		
-		public void  SetEncryptionCertificate(CertificateHandle certificate)
+		public void  SetSignerCertificate(CertificateHandle certificate)
 		{
-			EncryptionCertificate = certificate;
+			SignerCertificate = certificate;
 		}
 		
-		public CertificateHandle GetEncryptionCertificate()
+		public CertificateHandle GetSignerCertificate()
 		{
-			return EncryptionCertificate;
+			return SignerCertificate;
 		}
 		
-		public void  SetRaw(bool value)
+		public void  SetDetachedSignature(bool value)
 		{
-			RawFlag = value;
+			DetachedSignature = value;
 		}
 		
-		public bool IsRaw()
+		public bool IsDetachedSignature()
 		{
-			return RawFlag;
+			return DetachedSignature;
 		}
 		
 		public void  SetAlgorithm(System.String  algorithm)
@@ -377,14 +377,14 @@ namespace App.Exceptions
 			return CipherOid;
 		}
 		
-		public void  SetDetached(bool value)
+		public void  SetIncludeCertificate(bool value)
 		{
-			Detached = value;
+			IncludeCertificate = value;
 		}
 		
-		public bool IsDetached()
+		public bool GetIncludeCertificate()
 		{
-			return Detached;
+			return IncludeCertificate;
 		}
 		
 		public void  SetContentHeader(System.String  header)
@@ -397,24 +397,24 @@ namespace App.Exceptions
 			return ContentHeader;
 		}
 		
-		public byte[] GetDigest()
+		public byte[] GetMessage()
 		{
-			return Digest;
+			return Message;
 		}
 		
-		public void  SetDigest(byte[] data)
+		public void  SetMessage(byte[] data)
 		{
-			Digest = ByteSegments.CopyOf(data);
+			Message = ByteSegments.CopyOf(data);
 		}
 		
-		public void  SetSignerIncluded(bool value)
+		public void  SetIncludeChain(bool value)
 		{
-			SignerIncluded = value;
+			IncludeChain = value;
 		}
 		
-		public bool IsSignerIncluded()
+		public bool GetIncludeChain()
 		{
-			return SignerIncluded;
+			return IncludeChain;
 		}
 		
 		public ObjectList GetHeaders()
@@ -573,9 +573,9 @@ namespace App.Exceptions
 		public void  Reset()
 		{
 			Operation = 0;
-			Detached = true;
-			RawFlag = true;
-			Digest = ClientContext.EmptyBytes;
+			IncludeCertificate = true;
+			DetachedSignature = true;
+			Message = ClientContext.EmptyBytes;
 			HeaderList.Clear();
 			Recipients.Clear();
 			SetAlgorithm("3DES");
@@ -602,12 +602,12 @@ namespace App.Exceptions
 					
 					
 					case 2: 
-						SignContent();
+						EncryptContent();
 						break;
 					
 					
 					case 3: 
-						EncryptContent();
+						SignContent();
 						break;
 					
 					
@@ -617,17 +617,17 @@ namespace App.Exceptions
 					
 					
 					case 5: 
-						VerifySignature();
+						DecryptContent();
 						break;
 					
 					
 					case 6: 
-						VerifyOpaqueSignature();
+						VerifyContent();
 						break;
 					
 					
 					case 7: 
-						DecryptContent();
+						DecryptAndVerifyContent();
 						break;
 					
 					
@@ -640,7 +640,7 @@ namespace App.Exceptions
 			{
 				if (UseCryptoApi)
 				{
-					GetEventSink().y();
+					GetEventSink().Cleanup();
 				}
 				else
 				{
@@ -667,11 +667,11 @@ namespace App.Exceptions
 			Operation = 0;
 		}
 		
-		public void  VerifyStreams(System.String  inputFile, System.String  outputFile)
+		public void  DecryptStreams(System.String  inputFile, System.String  outputFile)
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().F(inputFile, outputFile);
+				GetEventSink().DecryptStreams(inputFile, outputFile);
 				return ;
 			}
 			try
@@ -681,7 +681,7 @@ namespace App.Exceptions
 				try
 				{
 					OutputStream = new FileOpener(outputFile);
-					VerifySignature();
+					DecryptContent();
 				}
 				finally
 				{
@@ -706,7 +706,7 @@ namespace App.Exceptions
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().C(inputFile, outputFile);
+				GetEventSink().EncryptStreams(inputFile, outputFile);
 				return ;
 			}
 			MessageStreamAdapter input = null;
@@ -720,12 +720,12 @@ namespace App.Exceptions
 				input = new FileBackedStream(inputFile);
 				output = new FileOpener(outputFile);
 				Recipients.Clear();
-				Recipients.Add(new CertificateHandle(SigningCertificate.LB()));
+				Recipients.Add(new CertificateHandle(SigningCertificate.GetEncoded()));
 				MimeEncoder encoder = new MimeEncoder(syncRoot);
-				encoder.m(SkipBase64Encoding);
-				encoder.u(CipherOid, KeySize);
-				encoder.X(Recipients);
-				input = encoder.t(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
+				encoder.SetSkipBase64(SkipBase64Encoding);
+				encoder.SetCipher(CipherOid, KeySize);
+				encoder.SetRecipients(Recipients);
+				input = encoder.Encode(input, true, false, false, ContentHeader, this.ApplyBase64Encoding, 0);
                 int count = 0;
 				byte[] buffer = new byte[65536];
 				while ((count = input.Read(buffer)) > 0)
@@ -770,14 +770,14 @@ namespace App.Exceptions
 		public void  ShowResults()
 		{
 			ResultReporter reporter = new ResultReporter(component);
-			reporter.X(BuildHeaders(), InputStream);
+			reporter.Report(BuildHeaders(), InputStream);
 		}
 		
-		public void  SignContent()
+		public void  EncryptContent()
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().W();
+				GetEventSink().Encrypt();
 				return ;
 			}
 			CheckRecipients();
@@ -788,20 +788,20 @@ namespace App.Exceptions
 			}
 			ContentHeader = BuildHeaders();
 			MimeEncoder encoder = new MimeEncoder(syncRoot);
-			encoder.m(SkipBase64Encoding);
-			encoder.u(CipherOid, KeySize);
-			encoder.X(Recipients);
-			InputStream = encoder.t(InputStream, true, false, false, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
+			encoder.SetSkipBase64(SkipBase64Encoding);
+			encoder.SetCipher(CipherOid, KeySize);
+			encoder.SetRecipients(Recipients);
+			InputStream = encoder.Encode(InputStream, true, false, false, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
 			try
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.GetHeaders()));
 					HeaderList.Clear();
 				}
 				else
 				{
-					ParseHeaders(encoder.C());
+					ParseHeaders(encoder.GetHeaders());
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
@@ -818,11 +818,11 @@ namespace App.Exceptions
 			}
 		}
 		
-		public void  EncryptContent()
+		public void  SignContent()
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().j();
+				GetEventSink().Sign();
 				return ;
 			}
 			CheckDigitalId();
@@ -844,25 +844,25 @@ namespace App.Exceptions
 			ContentHeader = MimeTree.GetPart(0).GetHeaderText();
 			HashAlgorithmCode = 0;
 			MimeEncoder encoder = new MimeEncoder(syncRoot);
-			encoder.m(SkipBase64Encoding);
-			encoder.A(SigningCertificate);
-			encoder.E(RecipientCertificate);
-			encoder.W(RawFlag);
-			encoder.i(GenerateTimestamp);
-			encoder.F(DigestAlgorithm);
-			encoder.N(Detached);
-			encoder.Q(SignerIncluded);
-			InputStream = encoder.t(InputStream, false, false, true, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
+			encoder.SetSkipBase64(SkipBase64Encoding);
+			encoder.SetSigner(SigningCertificate);
+			encoder.SetSecondSigner(RecipientCertificate);
+			encoder.SetDetached(DetachedSignature);
+			encoder.SetSignedAttributes(GenerateTimestamp);
+			encoder.SetDigestOid(DigestAlgorithm);
+			encoder.SetIncludeCertificate(IncludeCertificate);
+			encoder.SetIncludeChain(IncludeChain);
+			InputStream = encoder.Encode(InputStream, false, false, true, this.IncludeInternalHeaders?ContentHeader:"", this.ApplyBase64Encoding, 0);
 			try
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.GetHeaders()));
 					HeaderList.Clear();
 				}
 				else
 				{
-					ParseHeaders(encoder.C());
+					ParseHeaders(encoder.GetHeaders());
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
@@ -883,7 +883,7 @@ namespace App.Exceptions
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().p();
+				GetEventSink().SignAndEncrypt();
 				return ;
 			}
 			if (HeaderList.Size() == 0)
@@ -902,27 +902,27 @@ namespace App.Exceptions
 			CheckRecipients();
 			HashAlgorithmCode = 0;
 			MimeEncoder encoder = new MimeEncoder(syncRoot);
-			encoder.m(SkipBase64Encoding);
-			encoder.A(SigningCertificate);
-			encoder.E(RecipientCertificate);
-			encoder.W(RawFlag);
-			encoder.u(CipherOid, KeySize);
-			encoder.i(GenerateTimestamp);
-			encoder.F(DigestAlgorithm);
-			encoder.N(Detached);
-			encoder.Q(SignerIncluded);
-			encoder.X(Recipients);
-			InputStream = encoder.t(InputStream, true, false, true, ContentHeader, this.ApplyBase64Encoding, 0);
+			encoder.SetSkipBase64(SkipBase64Encoding);
+			encoder.SetSigner(SigningCertificate);
+			encoder.SetSecondSigner(RecipientCertificate);
+			encoder.SetDetached(DetachedSignature);
+			encoder.SetCipher(CipherOid, KeySize);
+			encoder.SetSignedAttributes(GenerateTimestamp);
+			encoder.SetDigestOid(DigestAlgorithm);
+			encoder.SetIncludeCertificate(IncludeCertificate);
+			encoder.SetIncludeChain(IncludeChain);
+			encoder.SetRecipients(Recipients);
+			InputStream = encoder.Encode(InputStream, true, false, true, ContentHeader, this.ApplyBase64Encoding, 0);
 			try
 			{
 				if (IncludeHeaders)
 				{
-					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.C()));
+					OutputStream.Write(ByteSegments.Latin1Bytes(encoder.GetHeaders()));
 					HeaderList.Clear();
 				}
 				else
 				{
-					ParseHeaders(encoder.C());
+					ParseHeaders(encoder.GetHeaders());
 				}
 				int count = 0;
                 byte[] buffer = new byte[65536];
@@ -939,11 +939,11 @@ namespace App.Exceptions
 			}
 		}
 		
-		public void  VerifySignature()
+		public void  DecryptContent()
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().N();
+				GetEventSink().Decrypt();
 				return ;
 			}
 			if (IncludeHeaders)
@@ -951,22 +951,22 @@ namespace App.Exceptions
 				ReadInput();
 			}
 			SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
-			verifier.b(true);
-			verifier.H(SigningCertificate);
-			verifier.g(VerifyCertificate);
-			verifier.C(RecipientCert);
-			verifier.l(RecipientCertFile);
-			verifier.E(ParseInternalHeaders);
-			verifier.O(BuildHeaders(), InputStream);
-			ParseHeaders(verifier.Q());
-			SetAlgorithm(verifier.O());
+			verifier.SetDecrypt(true);
+			verifier.SetOwnCertificate(SigningCertificate);
+			verifier.SetVerifyCertificate(VerifyCertificate);
+			verifier.SetRecipientCert(RecipientCert);
+			verifier.SetRecipientCertFile(RecipientCertFile);
+			verifier.SetParseInternalHeaders(ParseInternalHeaders);
+			verifier.Decode(BuildHeaders(), InputStream);
+			ParseHeaders(verifier.GetEntityHeaders());
+			SetAlgorithm(verifier.GetAlgorithm());
 		}
 		
-		public void  VerifyOpaqueSignature()
+		public void  VerifyContent()
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().R();
+				GetEventSink().Verify();
 				return ;
 			}
 			if (IncludeHeaders)
@@ -976,14 +976,14 @@ namespace App.Exceptions
 			try
 			{
 				SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
-				verifier.O(true);
-				verifier.p(CollectCertificates());
-				verifier.E(ParseInternalHeaders);
-				verifier.O(BuildHeaders(), InputStream);
-				ParseHeaders(verifier.Q());
-				EncryptionCertificate = verifier.E();
-				VerifiedCertificates = verifier.C();
-				SmimeCapabilities = verifier.A();
+				verifier.SetVerify(true);
+				verifier.SetCandidates(CollectCertificates());
+				verifier.SetParseInternalHeaders(ParseInternalHeaders);
+				verifier.Decode(BuildHeaders(), InputStream);
+				ParseHeaders(verifier.GetEntityHeaders());
+				SignerCertificate = verifier.GetSignerCertificate();
+				VerifiedCertificates = verifier.GetChain();
+				SmimeCapabilities = verifier.GetCapabilities();
 			}
 			catch (EngineException ex)
 			{
@@ -1003,16 +1003,16 @@ namespace App.Exceptions
 			ObjectList list = new ObjectList();
 			if (ExtraCertificates != null && ExtraCertificates.Size() > 0)
 				list.AppendAll(ExtraCertificates);
-			if (EncryptionCertificate != null)
-				list.Add(EncryptionCertificate);
+			if (SignerCertificate != null)
+				list.Add(SignerCertificate);
 			return list;
 		}
 		
-		public void  DecryptContent()
+		public void  DecryptAndVerifyContent()
 		{
 			if (UseCryptoApi)
 			{
-				GetEventSink().u();
+				GetEventSink().DecryptAndVerify();
 				return ;
 			}
 			CheckDigitalId();
@@ -1021,16 +1021,16 @@ namespace App.Exceptions
 				ReadInput();
 			}
 			SignatureVerifier verifier = new SignatureVerifier(component, syncRoot, OutputStream);
-			verifier.b(true);
-			verifier.O(true);
-			verifier.H(SigningCertificate);
-			verifier.C(RecipientCert);
-			verifier.l(RecipientCertFile);
-			verifier.p(CollectCertificates());
-			verifier.O(BuildHeaders(), InputStream);
-			ParseHeaders(verifier.Q());
-			EncryptionCertificate = verifier.E();
-			VerifiedCertificates = verifier.C();
+			verifier.SetDecrypt(true);
+			verifier.SetVerify(true);
+			verifier.SetOwnCertificate(SigningCertificate);
+			verifier.SetRecipientCert(RecipientCert);
+			verifier.SetRecipientCertFile(RecipientCertFile);
+			verifier.SetCandidates(CollectCertificates());
+			verifier.Decode(BuildHeaders(), InputStream);
+			ParseHeaders(verifier.GetEntityHeaders());
+			SignerCertificate = verifier.GetSignerCertificate();
+			VerifiedCertificates = verifier.GetChain();
 		}
 		
 		public void  ReadInput()
@@ -1071,13 +1071,13 @@ namespace App.Exceptions
 		{
 			if (UseCryptoApi && Operation != 8)
 			{
-				GetEventSink().v();
+				GetEventSink().PrepareStreams();
 				return ;
 			}
 			OwnsInputStream = OwnsOutputStream = false;
 			if (InputStream == null)
 			{
-				InputStream = new ByteArrayStream(Digest);
+				InputStream = new ByteArrayStream(Message);
 				OwnsInputStream = true;
 			}
 			if (OutputStream == null)
@@ -1091,7 +1091,7 @@ namespace App.Exceptions
 		{
 			if (UseCryptoApi && Operation != 8)
 			{
-				GetEventSink().y();
+				GetEventSink().Cleanup();
 				return ;
 			}
 			try
@@ -1105,7 +1105,7 @@ namespace App.Exceptions
 				{
 					if (Operation != 8)
 					{
-						Digest = ((MemoryOutputStream) OutputStream).ToArray();
+						Message = ((MemoryOutputStream) OutputStream).ToArray();
 					}
 					OutputStream.Close();
 					OutputStream = null;
@@ -1119,7 +1119,7 @@ namespace App.Exceptions
 		
 		protected internal void  CheckDigitalId()
 		{
-			if (SigningCertificate == null || !SigningCertificate.Ld())
+			if (SigningCertificate == null || !SigningCertificate.HasPrivateKey())
 			{
 				throw new EngineException(222, "No digital id was specified.");
 			}
@@ -1131,7 +1131,7 @@ namespace App.Exceptions
 			int index = 0;
 			while (index < Recipients.Size())
 			{
-                if (((CertificateHandle) Recipients.ItemAt(index)).LK().Length > 0)
+                if (((CertificateHandle) Recipients.ItemAt(index)).GetPem().Length > 0)
 					count++;
 				index++;
 			}

@@ -187,11 +187,11 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
       SignerInfo secondarySignerInfo = secondarySC == null ? null : BuildSignerInfo(data, digestAlg, bAttributes, secondaryCert, secondarySC);
 
       SignedData signedData = new SignedData();
-      signedData.r.f = 1;
-      signedData.Y.b(digestAlg);
-      signedData.agc.f.T = "1.2.840.113549.1.7.1";
-      signedData.agc.b.b = new NullParameters();
-      signedData.agc.b.g(false);
+      signedData.Version.Value = 1;
+      signedData.DigestAlgs.Add(digestAlg);
+      signedData.EncapContent.ContentType.Oid = "1.2.840.113549.1.7.1";
+      signedData.EncapContent.Content.Inner = new NullParameters();
+      signedData.EncapContent.Content.SetPresent(false);
 
       if (bCertificates)
       {
@@ -202,20 +202,20 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
           AddCertificates(certificates, secondarySC, secondaryCert, bChain);
         }
 
-        signedData.a = certificates;
+        signedData.Certificates = certificates;
       }
 
-      signedData.a.g(bCertificates);
-      signedData.agd.b(signerInfo);
+      signedData.Certificates.SetPresent(bCertificates);
+      signedData.SignerInfos.Add(signerInfo);
       if (secondarySC != null)
       {
-        signedData.agd.b(secondarySignerInfo);
+        signedData.SignerInfos.Add(secondarySignerInfo);
       }
 
       ContentInfo smime = new ContentInfo();
-      smime.f.T = "1.2.840.113549.1.7.2";
-      smime.b.b = signedData;
-      return smime.O();
+      smime.ContentType.Oid = "1.2.840.113549.1.7.2";
+      smime.Content.Inner = signedData;
+      return smime.ToDer();
     }
     catch (Exception e)
     {
@@ -234,48 +234,48 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
 
     if (bAttributes)
     {
-      signerInfo.t.g(true);
+      signerInfo.SignedAttrs.SetPresent(true);
 
       Attribute contentTypeAttribute = new Attribute();
-      contentTypeAttribute.h.T = "1.2.840.113549.1.9.3";
+      contentTypeAttribute.Type.Oid = "1.2.840.113549.1.9.3";
       AttributeType contentType = new AttributeType();
-      contentType.T = "1.2.840.113549.1.7.1";
-      contentTypeAttribute.afn.b(contentType);
-      signerInfo.t.b(contentTypeAttribute);
+      contentType.Oid = "1.2.840.113549.1.7.1";
+      contentTypeAttribute.Values.Add(contentType);
+      signerInfo.SignedAttrs.Add(contentTypeAttribute);
 
       Attribute signingTimeAttribute = new Attribute();
-      signingTimeAttribute.h.T = "1.2.840.113549.1.9.5";
+      signingTimeAttribute.Type.Oid = "1.2.840.113549.1.9.5";
       SigningTimeValue dateTime = new SigningTimeValue();
-      dateTime.b();
-      signingTimeAttribute.afn.b(dateTime);
-      signerInfo.t.b(signingTimeAttribute);
+      dateTime.SetNow();
+      signingTimeAttribute.Values.Add(dateTime);
+      signerInfo.SignedAttrs.Add(signingTimeAttribute);
 
       Attribute digestAttribute = new Attribute();
-      digestAttribute.h.T = "1.2.840.113549.1.9.4";
+      digestAttribute.Type.Oid = "1.2.840.113549.1.9.4";
       MessageDigestValue digestOctetString = new MessageDigestValue();
-      digestOctetString.hd = data;
-      digestAttribute.afn.b(digestOctetString);
-      signerInfo.t.b(digestAttribute);
+      digestOctetString.Octets = data;
+      digestAttribute.Values.Add(digestOctetString);
+      signerInfo.SignedAttrs.Add(digestAttribute);
 
-      byte[] attrBytes = signerInfo.t.O();
+      byte[] attrBytes = signerInfo.SignedAttrs.ToDer();
       attrBytes[0] = (byte)0x31; // SET instead of implicit [0]
 
       // Calculate digest of SignedAttrbutes, instead of the usual contentDigest
-      data = ComputeDigest(attrBytes, digestAlg.O.T);
+      data = ComputeDigest(attrBytes, digestAlg.Algorithm.Oid);
     }
 
     SignedAttributes digestInfo = new SignedAttributes();
-    digestInfo.a.O = digestAlg.O;
-    digestInfo.D.hd = data;
+    digestInfo.DigestAlg.Algorithm = digestAlg.Algorithm;
+    digestInfo.Digest.Octets = data;
 
-    byte[] sigData = Signer.L(digestInfo.O(), sc.su(), sc.sc(), true);
+    byte[] sigData = Signer.Sign(digestInfo.ToDer(), sc.GetPrivateKey(), sc.GetRsaKey(), true);
 
-    signerInfo.S.f = 1;
-    signerInfo.k.O = cert.J.t;
-    signerInfo.k.X = cert.J.afv;
-    signerInfo.Y = digestAlg;
-    signerInfo.N.O.T = "1.2.840.113549.1.1.1";
-    signerInfo.aga.hd = sigData;
+    signerInfo.Version.Value = 1;
+    signerInfo.SignerId.Issuer = cert.TbsCertificate.Issuer;
+    signerInfo.SignerId.SerialNumber = cert.TbsCertificate.SerialNumber;
+    signerInfo.DigestAlg = digestAlg;
+    signerInfo.SignatureAlg.Algorithm.Oid = "1.2.840.113549.1.1.1";
+    signerInfo.Signature.Octets = sigData;
     return signerInfo;
   }
 
@@ -284,27 +284,27 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
     DigestAlgorithm digestAlg = new DigestAlgorithm();
     if (iAlgID == 1)
     {
-      digestAlg.O.T = "1.3.14.3.2.26";
+      digestAlg.Algorithm.Oid = "1.3.14.3.2.26";
     }
     else if (iAlgID == 2)
     {
-      digestAlg.O.T = "1.2.840.113549.2.5";
+      digestAlg.Algorithm.Oid = "1.2.840.113549.2.5";
     }
     else if (iAlgID == 4)
     {
-      digestAlg.O.T = "2.16.840.1.101.3.4.2.1";
+      digestAlg.Algorithm.Oid = "2.16.840.1.101.3.4.2.1";
     }
     else if (iAlgID == 5)
     {
-      digestAlg.O.T = "2.16.840.1.101.3.4.2.2";
+      digestAlg.Algorithm.Oid = "2.16.840.1.101.3.4.2.2";
     }
     else if (iAlgID == 6)
     {
-      digestAlg.O.T = "2.16.840.1.101.3.4.2.3";
+      digestAlg.Algorithm.Oid = "2.16.840.1.101.3.4.2.3";
     }
     else if (iAlgID == 3)
     {
-      digestAlg.O.T = "2.16.840.1.101.3.4.2.4";
+      digestAlg.Algorithm.Oid = "2.16.840.1.101.3.4.2.4";
     }
     else
     {
@@ -319,12 +319,12 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
     CertificateHolder certSender = new CertificateHolder();
     try
     {
-      certSender.d(sc.LB());
+      certSender.SetEncoded(sc.GetEncoded());
     }
     catch (Exception)
     {
       throw new EngineException(10280, "Unable to parse certificate." + "(Issuer=" +
-        sc.Le() + ", SerialNum=" + sc.sL() + ")");
+        sc.GetIssuer() + ", SerialNum=" + sc.GetSerialNumber() + ")");
     }
 
     return certSender;
@@ -334,18 +334,18 @@ internal sealed class SignatureMimePartStream : MessageStreamAdapter
    bool includeChain)
   {
     CertificateEntry signerCert = new CertificateEntry();
-    signerCert.Y = certSender;
-    certSign.b(signerCert);
+    signerCert.Certificate = certSender;
+    certSign.Add(signerCert);
 
-    CertificateHandle[] certChain = includeChain ? sc.v() : null;
+    CertificateHandle[] certChain = includeChain ? sc.GetChain() : null;
     if (certChain != null)
     {
       for (int i = 1; i < certChain.Length; i++)
       {
         CertificateEntry certificatePart = new CertificateEntry();
         CertificateHolder certChainEl = ParseCertificate(certChain[i]);
-        certificatePart.Y = certChainEl;
-        certSign.b(certificatePart);
+        certificatePart.Certificate = certChainEl;
+        certSign.Add(certificatePart);
       }
     }
   }

@@ -18,7 +18,7 @@ namespace App.Exceptions {
 		private bool decrypt = false;
 		private bool verify = false;
 		private bool parseInternalHeaders = true;
-		private CertificateHandle own;
+		private CertificateHandle ownCertificate;
 		private CertificateHandle verifyCertificate;
 		private string recipientCert = "";
 		private string recipientCertFile = "";
@@ -34,24 +34,24 @@ namespace App.Exceptions {
 			this.output = output;
 		}
 
-		public void b(bool value) { decrypt = value; }
-		public void O(bool value) { verify = value; }
-		public void H(CertificateHandle certificate) { own = certificate; }
-		public void g(CertificateHandle certificate) { verifyCertificate = certificate; }
-		public void C(string value) { recipientCert = ByteSegments.EmptyIfNull(value); }
-		public void l(string value) { recipientCertFile = ByteSegments.EmptyIfNull(value); }
-		public void E(bool value) { parseInternalHeaders = value; }
-		public void p(ObjectList certificates) { candidates = certificates; }
-		public string Q() { return entityHeaders; }
-		public string O() { return algorithm; }
-		public CertificateHandle E() { return signerCertificate; }
-		public ObjectList C() { return chain; }
-		public string A() { return capabilities; }
+		public void SetDecrypt(bool value) { decrypt = value; }
+		public void SetVerify(bool value) { verify = value; }
+		public void SetOwnCertificate(CertificateHandle certificate) { ownCertificate = certificate; }
+		public void SetVerifyCertificate(CertificateHandle certificate) { verifyCertificate = certificate; }
+		public void SetRecipientCert(string value) { recipientCert = ByteSegments.EmptyIfNull(value); }
+		public void SetRecipientCertFile(string value) { recipientCertFile = ByteSegments.EmptyIfNull(value); }
+		public void SetParseInternalHeaders(bool value) { parseInternalHeaders = value; }
+		public void SetCandidates(ObjectList certificates) { candidates = certificates; }
+		public string GetEntityHeaders() { return entityHeaders; }
+		public string GetAlgorithm() { return algorithm; }
+		public CertificateHandle GetSignerCertificate() { return signerCertificate; }
+		public ObjectList GetChain() { return chain; }
+		public string GetCapabilities() { return capabilities; }
 
 		/// <summary>
 		///   Decodes the message given by its outer headers and body, layer by layer.
 		/// </summary>
-		public void O(string outerHeaders, MessageStreamAdapter input) {
+		public void Decode(string outerHeaders, MessageStreamAdapter input) {
 			string headers = outerHeaders;
 			byte[] body = MimeEngine.ReadAll(input);
 			for (int layer = 0; layer < 4; layer++) {
@@ -125,9 +125,9 @@ namespace App.Exceptions {
 		private byte[] Envelope(CmsEnvelopedData enveloped) {
 			algorithm = AlgorithmName(enveloped.EncryptionAlgOid, enveloped.EncryptionAlgorithmID.Parameters);
 			X509Certificate match = null;
-			if (recipientCert.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(ByteSegments.Latin1Bytes(recipientCert)).LB());
-			else if (recipientCertFile.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(recipientCertFile).LB());
-			else if (own != null) match = new X509CertificateParser().ReadCertificate(own.LB());
+			if (recipientCert.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(ByteSegments.Latin1Bytes(recipientCert)).GetEncoded());
+			else if (recipientCertFile.Length > 0) match = new X509CertificateParser().ReadCertificate(new CertificateHandle(recipientCertFile).GetEncoded());
+			else if (ownCertificate != null) match = new X509CertificateParser().ReadCertificate(ownCertificate.GetEncoded());
 			RecipientInformation chosen = null;
 			foreach (RecipientInformation recipient in enveloped.GetRecipientInfos().GetRecipients()) {
 				RecipientID id = recipient.RecipientID;
@@ -136,16 +136,16 @@ namespace App.Exceptions {
 				if (match != null && id.Match(match)) chosen = recipient;
 			}
 			if (!decrypt) return null;
-			if (own == null || !own.Ld()) throw new EngineException(222, "No digital id was specified.");
-			if (chosen == null) throw new EngineException(10285, "The message is not encrypted for the certificate " + own.Lu() + ".");
-			return chosen.GetContent(own.su());
+			if (ownCertificate == null || !ownCertificate.HasPrivateKey()) throw new EngineException(222, "No digital id was specified.");
+			if (chosen == null) throw new EngineException(10285, "The message is not encrypted for the certificate " + ownCertificate.GetSubject() + ".");
+			return chosen.GetContent(ownCertificate.GetPrivateKey());
 		}
 
 		private void Verify(CmsSignedData signed) {
 			IStore<X509Certificate> certificates = signed.GetCertificates();
 			List<X509Certificate> known = new List<X509Certificate>(certificates.EnumerateMatches(null));
-			foreach (CertificateHandle c in candidates) known.Add(new X509CertificateParser().ReadCertificate(c.LB()));
-			if (verifyCertificate != null) known.Add(new X509CertificateParser().ReadCertificate(verifyCertificate.LB()));
+			foreach (CertificateHandle c in candidates) known.Add(new X509CertificateParser().ReadCertificate(c.GetEncoded()));
+			if (verifyCertificate != null) known.Add(new X509CertificateParser().ReadCertificate(verifyCertificate.GetEncoded()));
 			foreach (SignerInformation signer in signed.GetSignerInfos().GetSigners()) {
 				if (component != null) component.FireSignerCertInfo(signer.SignerID.Issuer.ToString(), signer.SignerID.SerialNumber.ToString(16).ToUpper());
 				if (!verify) continue;

@@ -29,16 +29,16 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     this.source = source;
     this.contentType = contentType;
     MimeEnvelope obj = new MimeEnvelope();
-    obj.a.O.T = "1.2.840.113549.1.9.16.3.8";
-    obj.a.F.g(false);
-    obj.c.b.b = new AlgorithmNull();
-    obj.c.f.T = "1.2.840.113549.1.7.1";
+    obj.CompressionAlg.Algorithm.Oid = "1.2.840.113549.1.9.16.3.8";
+    obj.CompressionAlg.Parameters.SetPresent(false);
+    obj.Content.Content.Inner = new AlgorithmNull();
+    obj.Content.ContentType.Oid = "1.2.840.113549.1.7.1";
     ContentInfo cms = new ContentInfo();
-    cms.b.b = obj;
-    cms.f.T = "1.2.840.113549.1.9.16.1.9";
-    EncodedData bytes = cms.u();
-    prefix = ByteSegments.SubArray(bytes.Q, 0, bytes.f);
-    suffix = ByteSegments.SubArray(bytes.Q, bytes.f, bytes.Q.Length - bytes.f);
+    cms.Content.Inner = obj;
+    cms.ContentType.Oid = "1.2.840.113549.1.9.16.1.9";
+    EncodedData bytes = cms.ToBer();
+    prefix = ByteSegments.SubArray(bytes.Encoding, 0, bytes.ContentOffset);
+    suffix = ByteSegments.SubArray(bytes.Encoding, bytes.ContentOffset, bytes.Encoding.Length - bytes.ContentOffset);
     digester = new Digester();
   }
 
@@ -126,7 +126,7 @@ internal sealed class SignedContentStream : MessageStreamAdapter
     case 1:
       {
         state = 2;
-        byte[] chunk = digester.k(ByteSegments.Latin1Bytes(contentType));
+        byte[] chunk = digester.Compress(ByteSegments.Latin1Bytes(contentType));
         if (chunk.Length > 0)
         {
           buffer = new byte[chunk.Length + 6];
@@ -145,11 +145,11 @@ internal sealed class SignedContentStream : MessageStreamAdapter
         byte[] chunk;
         if (read > 0)
         {
-          chunk = digester.T(hold, 0, read);
+          chunk = digester.Compress(hold, 0, read);
         }
         else
         {
-          chunk = digester.k();
+          chunk = digester.Finish();
           state = 3;
         }
 

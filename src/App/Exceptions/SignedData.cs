@@ -2,17 +2,17 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   A CMS SignedData: version r, digest algorithms Y, content agc, certificates a, signer infos agd.
+	///   A CMS SignedData: Version, DigestAlgs, EncapContent, Certificates, SignerInfos.
 	/// </summary>
 	internal sealed class SignedData : AsnNode {
-		public AsnInteger r = new AsnInteger();
-		public AsnSet<DigestAlgorithm> Y = new AsnSet<DigestAlgorithm>();
-		public ContentInfo agc = new ContentInfo();
-		public CertificateSet a = new CertificateSet();
-		public AsnSet<SignerInfo> agd = new AsnSet<SignerInfo>();
+		public AsnInteger Version = new AsnInteger();
+		public AsnSet<DigestAlgorithm> DigestAlgs = new AsnSet<DigestAlgorithm>();
+		public ContentInfo EncapContent = new ContentInfo();
+		public CertificateSet Certificates = new CertificateSet();
+		public AsnSet<SignerInfo> SignerInfos = new AsnSet<SignerInfo>();
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			WriteConstructed(output, 0x30, streamed, r, Y, agc, a, agd);
+			WriteConstructed(output, 0x30, streamed, Version, DigestAlgs, EncapContent, Certificates, SignerInfos);
 		}
 	}
 }

@@ -2,23 +2,23 @@ using System.IO;
 
 namespace App.Exceptions {
 	/// <summary>
-	///   A CMS SignerInfo: version S, signer k, digest algorithm Y, signed attributes t ([0], absent unless
-	///   set), signature algorithm N and signature aga.
+	///   A CMS SignerInfo: Version, SignerId, DigestAlg, SignedAttrs ([0], absent unless set), SignatureAlg
+	///   and Signature.
 	/// </summary>
 	internal sealed class SignerInfo : AsnNode {
-		public AsnInteger S = new AsnInteger();
-		public IssuerSerial k = new IssuerSerial();
-		public DigestAlgorithm Y = new DigestAlgorithm();
-		public AsnSet<Attribute> t = new AsnSet<Attribute>(0xA0);
-		public DigestAlgorithm N = new DigestAlgorithm();
-		public MessageDigestValue aga = new MessageDigestValue();
+		public AsnInteger Version = new AsnInteger();
+		public IssuerSerial SignerId = new IssuerSerial();
+		public DigestAlgorithm DigestAlg = new DigestAlgorithm();
+		public AsnSet<Attribute> SignedAttrs = new AsnSet<Attribute>(0xA0);
+		public DigestAlgorithm SignatureAlg = new DigestAlgorithm();
+		public MessageDigestValue Signature = new MessageDigestValue();
 
 		internal SignerInfo() {
-			t.g(false);
+			SignedAttrs.SetPresent(false);
 		}
 
 		internal override void Encode(MemoryStream output, EncodedData streamed) {
-			WriteConstructed(output, 0x30, streamed, S, k, Y, t, N, aga);
+			WriteConstructed(output, 0x30, streamed, Version, SignerId, DigestAlg, SignedAttrs, SignatureAlg, Signature);
 		}
 	}
 }

@@ -9,7 +9,7 @@ namespace App.Exceptions {
 	internal sealed class SigningTimeValue : AsnNode {
 		private DateTime time = DateTime.UtcNow;
 
-		public void b() {
+		public void SetNow() {
 			time = DateTime.UtcNow;
 		}
 

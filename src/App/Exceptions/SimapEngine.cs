@@ -15,8 +15,8 @@ namespace App.Exceptions {
 		public ObjectList GetSignerCertChain() { return smime.SignerCertChain; }
 		public string GetSigningAlgorithm() { return smime.SigningAlgorithm; }
 		public void SetSigningAlgorithm(string value) { smime.SigningAlgorithm = value; }
-		public bool IsEncrypted() { return SmimeOptions.Is(GetHeaderText(), false); }
-		public bool IsSigned() { return SmimeOptions.Is(GetHeaderText(), true); }
+		public bool IsEncrypted() { return SmimeOptions.IsSmime(GetHeaderText(), false); }
+		public bool IsSigned() { return SmimeOptions.IsSmime(GetHeaderText(), true); }
 		public void Decrypt() { RunSmime(5); }
 		public void VerifySignature() { RunSmime(6); }
 		public void DecryptAndVerifySignature() { RunSmime(7); }

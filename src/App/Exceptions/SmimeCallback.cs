@@ -3,6 +3,6 @@ namespace App.Exceptions {
 	///   Told when a decoded attachment is about to be saved.
 	/// </summary>
 	internal interface SmimeCallback {
-		void a(string dispositionFileName, string contentType, bool nullDisposition, bool dispositionNameSanitized, bool duplicateFile);
+		void OnSaveAttachment(string dispositionFileName, string contentType, bool nullDisposition, bool dispositionNameSanitized, bool duplicateFile);
 	}
 }

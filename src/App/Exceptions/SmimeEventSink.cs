@@ -11,15 +11,15 @@ namespace App.Exceptions {
 			throw new EngineException(204, "UseCryptoAPI is only supported on Windows.");
 		}
 
-		public void v() { Refuse(); }
-		public void y() { }
-		public void W() { Refuse(); }
-		public void j() { Refuse(); }
-		public void p() { Refuse(); }
-		public void N() { Refuse(); }
-		public void R() { Refuse(); }
-		public void u() { Refuse(); }
-		public void F(string inputFile, string outputFile) { Refuse(); }
-		public void C(string inputFile, string outputFile) { Refuse(); }
+		public void PrepareStreams() { Refuse(); }
+		public void Cleanup() { }
+		public void Encrypt() { Refuse(); }
+		public void Sign() { Refuse(); }
+		public void SignAndEncrypt() { Refuse(); }
+		public void Decrypt() { Refuse(); }
+		public void Verify() { Refuse(); }
+		public void DecryptAndVerify() { Refuse(); }
+		public void DecryptStreams(string inputFile, string outputFile) { Refuse(); }
+		public void EncryptStreams(string inputFile, string outputFile) { Refuse(); }
 	}
 }

@@ -20,7 +20,7 @@ namespace App.Exceptions {
 		/// <summary>
 		///   Whether the headers say the message is signed (or else encrypted).
 		/// </summary>
-		internal static bool Is(string headers, bool signed) {
+		internal static bool IsSmime(string headers, bool signed) {
 			SecureMailer mailer = new SecureMailer(null, null);
 			mailer.ParseHeaders(headers);
 			return signed ? mailer.IsSignedMessage() : mailer.IsEnvelopedMessage();
@@ -41,19 +41,19 @@ namespace App.Exceptions {
 				else if (!header.HasName("MIME-Version")) other += header.GetName() + ": " + header.GetValue() + "\r\n";
 			}
 			mailer.ParseHeaders(HeaderBlock.Serialize(content));
-			mailer.SetDigest(Body);
+			mailer.SetMessage(Body);
 			mailer.SetSigningCertificate(Certificate);
-			mailer.SetEncryptionCertificate((operation == 5) ? null : SignerCert);
-			mailer.SetDetached(IncludeCertificate);
-			mailer.SetSignerIncluded(IncludeChain);
+			mailer.SetSignerCertificate((operation == 5) ? null : SignerCert);
+			mailer.SetIncludeCertificate(IncludeCertificate);
+			mailer.SetIncludeChain(IncludeChain);
 			mailer.SetDigestAlgorithm(SigningAlgorithm);
 			mailer.SetAlgorithm(EncryptingAlgorithm);
-			foreach (CertificateHandle recipient in RecipientCerts) mailer.AddCertificate(recipient.LB());
+			foreach (CertificateHandle recipient in RecipientCerts) mailer.AddCertificate(recipient.GetEncoded());
 			mailer.RunOperation(operation);
-			Body = mailer.GetDigest();
+			Body = mailer.GetMessage();
 			Headers = other + mailer.GetHeadersText();
 			if (operation >= 5) {
-				SignerCert = mailer.GetEncryptionCertificate();
+				SignerCert = mailer.GetSignerCertificate();
 				SignerCertChain = mailer.GetVerifiedCertificates();
 			}
 		}

@@ -1,9 +1,9 @@
 namespace App.Exceptions {
 	/// <summary>
-	///   The parts of a TBSCertificate the signer needs: issuer t and serial number afv.
+	///   The parts of a TBSCertificate the signer needs: Issuer and SerialNumber.
 	/// </summary>
 	internal sealed class TbsCertificate {
-		public RawNode t = new RawNode();
-		public AsnInteger afv = new AsnInteger();
+		public RawNode Issuer = new RawNode();
+		public AsnInteger SerialNumber = new AsnInteger();
 	}
 }

@@ -37,35 +37,35 @@ namespace nsoftware.ValroNix {
 		}
 
 		public string Subject {
-			get {return obj.Lu();}
+			get {return obj.GetSubject();}
 		}
 
 		public string Issuer {
-			get {return obj.Le();}
+			get {return obj.GetIssuer();}
 		}
 
 		public string SerialNumber {
-			get {return obj.sL();}
+			get {return obj.GetSerialNumber();}
 		}
 
 		public string ExpirationDate {
-			get {return obj.LH();}
+			get {return obj.GetExpirationDate();}
 		}
 
 		public string Encoded {
-			get {return CertificateTextDecoder.b(obj.LK(), "");}
+			get {return CertificateTextDecoder.ToText(obj.GetPem(), "");}
 		}
 
 		public byte[] EncodedB {
-			get {return obj.LB();}
+			get {return obj.GetEncoded();}
 		}
 
 		public bool PrivateKeyAvailable {
-			get {return obj.Ld();}
+			get {return obj.HasPrivateKey();}
 		}
 
 		public int StoreType {
-			get {return obj.X();}
+			get {return obj.GetStoreType();}
 		}
 
 		public override string ToString() {

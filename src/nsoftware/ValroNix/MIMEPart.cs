@@ -74,8 +74,8 @@ namespace nsoftware.ValroNix {
 
 		[System.ComponentModel.DefaultValueAttribute("")]
 		public string DecodedString {
-			get {try {return CertificateTextDecoder.b(obj.GetContentBytes(), obj.GetContentText());}catch(EngineException ex) {throw (new ValroNixException(ex));} }
-			set {Changed().SetContentBytes(CertificateTextDecoder.i(value, obj.GetContentText()));}
+			get {try {return CertificateTextDecoder.ToText(obj.GetContentBytes(), obj.GetContentText());}catch(EngineException ex) {throw (new ValroNixException(ex));} }
+			set {Changed().SetContentBytes(CertificateTextDecoder.ToBytes(value, obj.GetContentText()));}
 		}
 
 		public byte[] DecodedStringB {

@@ -434,14 +434,14 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 		 		
-				try { return CertificateTextDecoder.b(obj.GetMessage(), obj.GetCharset());
+				try { return CertificateTextDecoder.ToText(obj.GetMessage(), obj.GetCharset());
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}
 			}
 			set {
 			
-				try { obj.SetMessage(CertificateTextDecoder.i(value, obj.GetCharset()));
+				try { obj.SetMessage(CertificateTextDecoder.ToBytes(value, obj.GetCharset()));
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}

@@ -85,7 +85,7 @@ namespace nsoftware.ValroNix {
 		///
 		///</remarks>
 		/// 
-		public string Value { get { return CertificateTextDecoder.b(this._ValueB, this.Charset); } }
+		public string Value { get { return CertificateTextDecoder.ToText(this._ValueB, this.Charset); } }
 	}
 	#endregion MimeHeaderEventArgs.cs
 

@@ -122,7 +122,7 @@ namespace nsoftware.ValroNix {
 		///<summary>
 		///	<para>Contains the CertEncoded value. </para>
 		///</summary>
-		public string CertEncoded { get { return CertificateTextDecoder.b(this.CertEncodedB, this.Charset); } }
+		public string CertEncoded { get { return CertificateTextDecoder.ToText(this.CertEncodedB, this.Charset); } }
 
 		internal string _CertSubject = null;
 		///<summary>

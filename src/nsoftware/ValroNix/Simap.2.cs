@@ -75,10 +75,10 @@ namespace nsoftware.ValroNix {
         obj = new SecureMailer(this, syncObj);
         
         
-        obj.SetRaw(true);
+        obj.SetDetachedSignature(true);
         obj.SetAlgorithm("3DES");
-        obj.SetDetached(true);
-        obj.SetSignerIncluded(false);
+        obj.SetIncludeCertificate(true);
+        obj.SetIncludeChain(false);
         obj.ParseHeaders("");
         obj.SetDigestAlgorithm("SHA1");
         obj.SetCharset("iso-8859-1");
@@ -349,14 +349,14 @@ namespace nsoftware.ValroNix {
       get {
         try {
           CertificateHandle oCert;
-          oCert = obj.GetEncryptionCertificate();
+          oCert = obj.GetSignerCertificate();
           return oCert != null ? new nsoftware.ValroNix.Certificate(oCert) : null;
         }
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
         
-        try {obj.SetEncryptionCertificate(value != null ? value.Unwrap() : null);}
+        try {obj.SetSignerCertificate(value != null ? value.Unwrap() : null);}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -389,11 +389,11 @@ namespace nsoftware.ValroNix {
     [Browsable(true)]
     public bool DetachedSignature {
       get {
-        try {return obj.IsRaw();}
+        try {return obj.IsDetachedSignature();}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetRaw(value);}
+        try {obj.SetDetachedSignature(value);}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -425,11 +425,11 @@ namespace nsoftware.ValroNix {
     [Browsable(true)]
     public bool IncludeCertificate {
       get {
-        try {return obj.IsDetached();}
+        try {return obj.GetIncludeCertificate();}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetDetached(value);}
+        try {obj.SetIncludeCertificate(value);}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -443,11 +443,11 @@ namespace nsoftware.ValroNix {
     [Browsable(true)]
     public bool IncludeChain {
       get {
-        try {return obj.IsSignerIncluded();}
+        try {return obj.GetIncludeChain();}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetSignerIncluded(value);}
+        try {obj.SetIncludeChain(value);}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -480,11 +480,11 @@ namespace nsoftware.ValroNix {
     [Browsable(false)]
     public byte[] MessageB {
       get {
-        try {return obj.GetDigest();}
+        try {return obj.GetMessage();}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetDigest((value != null ? (byte[])value.Clone() : null));}
+        try {obj.SetMessage((value != null ? (byte[])value.Clone() : null));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
@@ -499,17 +499,17 @@ namespace nsoftware.ValroNix {
     [Browsable(false)]
     public string Message {
       get {
-        try {return CertificateTextDecoder.b(obj.GetDigest(), ((ClientContext)obj).GetCharset());}
+        try {return CertificateTextDecoder.ToText(obj.GetMessage(), ((ClientContext)obj).GetCharset());}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetDigest(CertificateTextDecoder.i(value, ((ClientContext)obj).GetCharset()));}
+        try {obj.SetMessage(CertificateTextDecoder.ToBytes(value, ((ClientContext)obj).GetCharset()));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }
 
     public void SetMessage(byte[] value, int offset, int length) {
-        try {obj.SetDigest(ByteSegments.SubArray(value, offset, length));}
+        try {obj.SetMessage(ByteSegments.SubArray(value, offset, length));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
 
@@ -619,7 +619,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.Verify();
+      obj.Decrypt();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -632,7 +632,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.Decrypt();
+      obj.DecryptAndVerify();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -645,7 +645,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.VerifyStreams(inputFile, outputFile);
+      obj.DecryptStreams(inputFile, outputFile);
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -658,7 +658,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.Sign();
+      obj.Encrypt();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -736,7 +736,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.Encrypt();
+      obj.Sign();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
     /// <summary>
@@ -762,7 +762,7 @@ namespace nsoftware.ValroNix {
       }
 
       try {
-      obj.VerifyOpaque();
+      obj.Verify();
       } catch(EngineException e) { throw new ValroNixSmimeException(e);}
     }
   }

@@ -1333,7 +1333,7 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 				try {
-					return App.Exceptions.CertificateTextDecoder.b(obj.GetMessageBytes(), ((App.Exceptions.ClientContext)obj).GetCharset());
+					return App.Exceptions.CertificateTextDecoder.ToText(obj.GetMessageBytes(), ((App.Exceptions.ClientContext)obj).GetCharset());
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1341,7 +1341,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.i(value, ((App.Exceptions.ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.ToBytes(value, ((App.Exceptions.ClientContext)obj).GetCharset()));
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);

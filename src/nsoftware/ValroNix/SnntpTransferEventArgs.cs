@@ -16,7 +16,7 @@ namespace nsoftware.ValroNix {
     public byte[] TextB { get { return _TextB; }}
     internal byte[] _TextB = null;
 
-    public string Text { get { return App.Exceptions.CertificateTextDecoder.b(this.TextB, this.Charset); }}
+    public string Text { get { return App.Exceptions.CertificateTextDecoder.ToText(this.TextB, this.Charset); }}
 
     public bool EOL { get { return _EOL; }}
     internal bool _EOL = false;

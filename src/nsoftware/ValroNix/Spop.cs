@@ -1008,7 +1008,7 @@ namespace nsoftware.ValroNix {
     public string Message {
       get {
         try {
-          return CertificateTextDecoder.b(obj.GetBodyBytes(), ((ClientContext)obj).GetCharset());
+          return CertificateTextDecoder.ToText(obj.GetBodyBytes(), ((ClientContext)obj).GetCharset());
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);

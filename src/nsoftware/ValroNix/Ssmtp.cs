@@ -1171,7 +1171,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 						public string Message {
 			get {
 				try {
-					return CertificateTextDecoder.b(obj.GetMessageBytes(), ((ClientContext)obj).GetCharset());
+					return CertificateTextDecoder.ToText(obj.GetMessageBytes(), ((ClientContext)obj).GetCharset());
                 }
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);
@@ -1180,7 +1180,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 			
 			set {
 				try {
-					obj.SetMessageBytes(CertificateTextDecoder.i(value, ((ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(CertificateTextDecoder.ToBytes(value, ((ClientContext)obj).GetCharset()));
 				}
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);

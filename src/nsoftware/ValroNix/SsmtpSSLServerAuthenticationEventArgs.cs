@@ -7,7 +7,7 @@ namespace nsoftware.ValroNix {
     internal string Charset = null;
     internal byte[] _CertEncodedB = null;
 
-    public string CertEncoded { get { return App.Exceptions.CertificateTextDecoder.b(this.CertEncodedB, this.Charset); }}
+    public string CertEncoded { get { return App.Exceptions.CertificateTextDecoder.ToText(this.CertEncodedB, this.Charset); }}
 
     public string CertSubject { get { return _CertSubject; }}
     internal string _CertSubject = null;
