@@ -7,25 +7,25 @@ namespace App.Exceptions {
 	///   and whole parenthesised groups.
 	/// </summary>
 	internal sealed class TokenReader {
-		private string s;
+		private string text;
 		private int pos = 0;
 
 		internal TokenReader(string line) {
-			s = (line == null) ? "" : line;
+			text = (line == null) ? "" : line;
 		}
 
 		internal TokenReader(string parenthesised, bool stripOuter) {
-			s = (parenthesised == null) ? "" : parenthesised.Trim();
-			if (stripOuter && s.StartsWith("(") && s.EndsWith(")")) s = s.Substring(1, s.Length - 2);
+			text = (parenthesised == null) ? "" : parenthesised.Trim();
+			if (stripOuter && text.StartsWith("(") && text.EndsWith(")")) text = text.Substring(1, text.Length - 2);
 		}
 
 		private void SkipSpaces() {
-			while (pos < s.Length && char.IsWhiteSpace(s[pos])) pos++;
+			while (pos < text.Length && char.IsWhiteSpace(text[pos])) pos++;
 		}
 
 		public bool HasMore() {
 			SkipSpaces();
-			return pos < s.Length;
+			return pos < text.Length;
 		}
 
 		/// <summary>
@@ -40,40 +40,40 @@ namespace App.Exceptions {
 		/// </summary>
 		public string Next(bool keepQuotes) {
 			SkipSpaces();
-			if (pos >= s.Length) return "";
+			if (pos >= text.Length) return "";
 			int start = pos;
-			char ch = s[pos];
+			char ch = text[pos];
 			if (ch == '"') {
-				pos = SkipQuoted(s, pos);
-				string raw = s.Substring(start, pos - start);
+				pos = SkipQuoted(text, pos);
+				string raw = text.Substring(start, pos - start);
 				return keepQuotes ? raw : Unquote(raw);
 			}
 			if (ch == '(') {
 				int depth = 0;
-				while (pos < s.Length) {
-					ch = s[pos];
+				while (pos < text.Length) {
+					ch = text[pos];
 					if (ch == '"') {
-						pos = SkipQuoted(s, pos);
+						pos = SkipQuoted(text, pos);
 						continue;
 					}
-					if (ch == '{' && LiteralEnd(s, pos) > 0) {
-						pos = LiteralEnd(s, pos);
+					if (ch == '{' && LiteralEnd(text, pos) > 0) {
+						pos = LiteralEnd(text, pos);
 						continue;
 					}
 					pos++;
 					if (ch == '(') depth++;
 					else if (ch == ')' && --depth == 0) break;
 				}
-				return s.Substring(start, pos - start);
+				return text.Substring(start, pos - start);
 			}
-			if (ch == '{' && LiteralEnd(s, pos) > 0) {
-				pos = LiteralEnd(s, pos);
-				start = s.IndexOf('\n', start) + 1;
-				return s.Substring(start, pos - start);
+			if (ch == '{' && LiteralEnd(text, pos) > 0) {
+				pos = LiteralEnd(text, pos);
+				start = text.IndexOf('\n', start) + 1;
+				return text.Substring(start, pos - start);
 			}
-			pos = SkipAtom(s, pos);
+			pos = SkipAtom(text, pos);
 			if (pos == start) pos++;
-			return s.Substring(start, pos - start);
+			return text.Substring(start, pos - start);
 		}
 
 		/// <summary>
@@ -92,11 +92,11 @@ namespace App.Exceptions {
 		public string LastToken() {
 			string last = "";
 			while (true) {
-				while (pos < s.Length && (char.IsWhiteSpace(s[pos]) || s[pos] == '(' || s[pos] == ')')) pos++;
-				if (pos >= s.Length) return last;
+				while (pos < text.Length && (char.IsWhiteSpace(text[pos]) || text[pos] == '(' || text[pos] == ')')) pos++;
+				if (pos >= text.Length) return last;
 				int start = pos;
-				pos = (s[pos] == '"') ? SkipQuoted(s, pos) : SkipAtom(s, pos);
-				last = Unquote(s.Substring(start, pos - start));
+				pos = (text[pos] == '"') ? SkipQuoted(text, pos) : SkipAtom(text, pos);
+				last = Unquote(text.Substring(start, pos - start));
 			}
 		}
 

@@ -133,134 +133,134 @@ namespace nsoftware.ValroNix {
 			set {
 			}
 		}
-		OnConnectionStatusHandler aqg;
+		OnConnectionStatusHandler onConnectionStatus;
 		public delegate void OnConnectionStatusHandler(object sender, SimapConnectionStatusEventArgs e);
 		[Description("Fired to indicate changes in connection state.")]
 		public event OnConnectionStatusHandler OnConnectionStatus {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqg += value; }
+			add { onConnectionStatus += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqg -= value; }
+			remove { onConnectionStatus -= value; }
 		}
 
-		OnEndTransferHandler aqh;
+		OnEndTransferHandler onEndTransfer;
 		public delegate void OnEndTransferHandler(object sender, SimapEndTransferEventArgs e);
 		[Description("Fired when the message or the part data finishes transferring.")]
 		public event OnEndTransferHandler OnEndTransfer {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqh += value; }
+			add { onEndTransfer += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqh -= value; }
+			remove { onEndTransfer -= value; }
 		}
 
-		OnErrorHandler aqi;
+		OnErrorHandler onError;
 		public delegate void OnErrorHandler(object sender, SimapErrorEventArgs e);
 		[Description("Information about errors during data delivery.")]
 		public event OnErrorHandler OnError {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqi += value; }
+			add { onError += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqi -= value; }
+			remove { onError -= value; }
 		}
 
-		OnHeaderHandler aqj;
+		OnHeaderHandler onHeader;
 		public delegate void OnHeaderHandler(object sender, SimapHeaderEventArgs e);
 		[Description("Fired every time a header line comes in.")]
 		public event OnHeaderHandler OnHeader {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqj += value; }
+			add { onHeader += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqj -= value; }
+			remove { onHeader -= value; }
 		}
 
-		OnMailboxACLHandler aqk;
+		OnMailboxACLHandler onMailboxACL;
 		public delegate void OnMailboxACLHandler(object sender, SimapMailboxACLEventArgs e);
 		[Description("Fires for each set of access control rights returned by the server.")]
 		public event OnMailboxACLHandler OnMailboxACL {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqk += value; }
+			add { onMailboxACL += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqk -= value; }
+			remove { onMailboxACL -= value; }
 		}
 
-		OnMailboxListHandler aql;
+		OnMailboxListHandler onMailboxList;
 		public delegate void OnMailboxListHandler(object sender, SimapMailboxListEventArgs e);
 		[Description("Fired for each mailbox received through the ListMailboxes and ListSubscribedMailboxes methods.")]
 		public event OnMailboxListHandler OnMailboxList {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aql += value; }
+			add { onMailboxList += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aql -= value; }
+			remove { onMailboxList -= value; }
 		}
 
-		OnMessageInfoHandler aqm;
+		OnMessageInfoHandler onMessageInfo;
 		public delegate void OnMessageInfoHandler(object sender, SimapMessageInfoEventArgs e);
 		[Description("Fired with information for the message(s) retrieved by the server.")]
 		public event OnMessageInfoHandler OnMessageInfo {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqm += value; }
+			add { onMessageInfo += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqm -= value; }
+			remove { onMessageInfo -= value; }
 		}
 
-		OnMessagePartHandler aqn;
+		OnMessagePartHandler onMessagePart;
 		public delegate void OnMessagePartHandler(object sender, SimapMessagePartEventArgs e);
 		[Description("Fired for each message part when FetchMessageInfo is called.")]
 		public event OnMessagePartHandler OnMessagePart {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqn += value; }
+			add { onMessagePart += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqn -= value; }
+			remove { onMessagePart -= value; }
 		}
 
-		OnPITrailHandler aqo;
+		OnPITrailHandler onPITrail;
 		public delegate void OnPITrailHandler(object sender, SimapPITrailEventArgs e);
 		[Description("Traces the commands sent to the mail server, and the respective replies.")]
 		public event OnPITrailHandler OnPITrail {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqo += value; }
+			add { onPITrail += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqo -= value; }
+			remove { onPITrail -= value; }
 		}
 
-		OnSSLServerAuthenticationHandler aqp;
+		OnSSLServerAuthenticationHandler onSSLServerAuthentication;
 		public delegate void OnSSLServerAuthenticationHandler(object sender, SimapSSLServerAuthenticationEventArgs e);
 		[Description("Fired after the server presents its certificate to the client.")]
 		public event OnSSLServerAuthenticationHandler OnSSLServerAuthentication {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqp += value; }
+			add { onSSLServerAuthentication += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqp -= value; }
+			remove { onSSLServerAuthentication -= value; }
 		}
 
-		OnSSLStatusHandler aqq;
+		OnSSLStatusHandler onSSLStatus;
 		public delegate void OnSSLStatusHandler(object sender, SimapSSLStatusEventArgs e);
 		[Description("Shows the progress of the secure connection.")]
 		public event OnSSLStatusHandler OnSSLStatus {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqq += value; }
+			add { onSSLStatus += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqq -= value; }
+			remove { onSSLStatus -= value; }
 		}
 
-		OnStartTransferHandler aqr;
+		OnStartTransferHandler onStartTransfer;
 		public delegate void OnStartTransferHandler(object sender, SimapStartTransferEventArgs e);
 		[Description("Fired when the message or the part data starts transferring.")]
 		public event OnStartTransferHandler OnStartTransfer {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqr += value; }
+			add { onStartTransfer += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqr -= value; }
+			remove { onStartTransfer -= value; }
 		}
 
-		OnTransferHandler aqs;
+		OnTransferHandler onTransfer;
 		public delegate void OnTransferHandler(object sender, SimapTransferEventArgs e);
 		[Description("Fired while the message gets transferred from the MailServer .")]
 		public event OnTransferHandler OnTransfer {
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add { aqs += value; }
+			add { onTransfer += value; }
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove { aqs -= value; }
+			remove { onTransfer -= value; }
 		}
 
 
@@ -289,7 +289,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireConnectionStatus(string connectionEvent, int statusCode, string description) {
 			SimapConnectionStatusEventArgs e = null;
-			if (aqg != null) {
+			if (onConnectionStatus != null) {
 				e = new SimapConnectionStatusEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._ConnectionEvent = connectionEvent;
@@ -299,7 +299,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqg, new object[]{this, e});
+							ar = invoker.BeginInvoke(onConnectionStatus, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -307,14 +307,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqg(this, e);
+						onConnectionStatus(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -324,7 +324,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireEndTransfer(int direction) {
 			SimapEndTransferEventArgs e = null;
-			if (aqh != null) {
+			if (onEndTransfer != null) {
 				e = new SimapEndTransferEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Direction = direction;
@@ -332,7 +332,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqh, new object[]{this, e});
+							ar = invoker.BeginInvoke(onEndTransfer, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -340,14 +340,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqh(this, e);
+						onEndTransfer(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -357,7 +357,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireError(int errorCode, string description) {
 			SimapErrorEventArgs e = null;
-			if (aqi != null) {
+			if (onError != null) {
 				e = new SimapErrorEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._ErrorCode = errorCode;
@@ -366,7 +366,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqi, new object[]{this, e});
+							ar = invoker.BeginInvoke(onError, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -374,7 +374,7 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqi(this, e);
+						onError(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
@@ -386,7 +386,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireHeader(string field, string value) {
 			SimapHeaderEventArgs e = null;
-			if (aqj != null) {
+			if (onHeader != null) {
 				e = new SimapHeaderEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Field = field;
@@ -395,7 +395,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqj, new object[]{this, e});
+							ar = invoker.BeginInvoke(onHeader, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -403,14 +403,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqj(this, e);
+						onHeader(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -420,7 +420,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireMailboxACL(string mailbox, string user, string rights) {
 			SimapMailboxACLEventArgs e = null;
-			if (aqk != null) {
+			if (onMailboxACL != null) {
 				e = new SimapMailboxACLEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Mailbox = mailbox;
@@ -430,7 +430,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqk, new object[]{this, e});
+							ar = invoker.BeginInvoke(onMailboxACL, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -438,14 +438,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqk(this, e);
+						onMailboxACL(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -455,7 +455,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireMailboxList(string mailbox, string separator, string flags) {
 			SimapMailboxListEventArgs e = null;
-			if (aql != null) {
+			if (onMailboxList != null) {
 				e = new SimapMailboxListEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Mailbox = mailbox;
@@ -465,7 +465,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aql, new object[]{this, e});
+							ar = invoker.BeginInvoke(onMailboxList, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -473,14 +473,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aql(this, e);
+						onMailboxList(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -490,7 +490,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireMessageInfo(string messageId, string subject, string messageDate, string from, string flags, long size) {
 			SimapMessageInfoEventArgs e = null;
-			if (aqm != null) {
+			if (onMessageInfo != null) {
 				e = new SimapMessageInfoEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._MessageId = messageId;
@@ -503,7 +503,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqm, new object[]{this, e});
+							ar = invoker.BeginInvoke(onMessageInfo, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -511,14 +511,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqm(this, e);
+						onMessageInfo(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -528,7 +528,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireMessagePart(string partId, long size, string contentType, string filename, string contentEncoding, string parameters, string multipartMode, string contentId, string contentDisposition) {
 			SimapMessagePartEventArgs e = null;
-			if (aqn != null) {
+			if (onMessagePart != null) {
 				e = new SimapMessagePartEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._PartId = partId;
@@ -544,7 +544,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqn, new object[]{this, e});
+							ar = invoker.BeginInvoke(onMessagePart, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -552,14 +552,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqn(this, e);
+						onMessagePart(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -569,7 +569,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FirePITrail(int direction, string message) {
 			SimapPITrailEventArgs e = null;
-			if (aqo != null) {
+			if (onPITrail != null) {
 				e = new SimapPITrailEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Direction = direction;
@@ -578,7 +578,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqo, new object[]{this, e});
+							ar = invoker.BeginInvoke(onPITrail, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -586,14 +586,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqo(this, e);
+						onPITrail(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -603,7 +603,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
 			SimapSSLServerAuthenticationEventArgs e = null;
-			if (aqp != null) {
+			if (onSSLServerAuthentication != null) {
 				e = new SimapSSLServerAuthenticationEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._CertEncodedB = certEncoded;
@@ -615,7 +615,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqp, new object[]{this, e});
+							ar = invoker.BeginInvoke(onSSLServerAuthentication, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -623,14 +623,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqp(this, e);
+						onSSLServerAuthentication(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -641,7 +641,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireSSLStatus(string message) {
 			SimapSSLStatusEventArgs e = null;
-			if (aqq != null) {
+			if (onSSLStatus != null) {
 				e = new SimapSSLStatusEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Message = message;
@@ -649,7 +649,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqq, new object[]{this, e});
+							ar = invoker.BeginInvoke(onSSLStatus, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -657,14 +657,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqq(this, e);
+						onSSLStatus(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -674,7 +674,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireStartTransfer(int direction) {
 			SimapStartTransferEventArgs e = null;
-			if (aqr != null) {
+			if (onStartTransfer != null) {
 				e = new SimapStartTransferEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Direction = direction;
@@ -682,7 +682,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqr, new object[]{this, e});
+							ar = invoker.BeginInvoke(onStartTransfer, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -690,14 +690,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqr(this, e);
+						onStartTransfer(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
@@ -707,7 +707,7 @@ namespace nsoftware.ValroNix {
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void FireTransfer(int direction, long bytesTransferred, int percentDone, string text) {
 			SimapTransferEventArgs e = null;
-			if (aqs != null) {
+			if (onTransfer != null) {
 				e = new SimapTransferEventArgs();
 				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
 				e._Direction = direction;
@@ -718,7 +718,7 @@ namespace nsoftware.ValroNix {
 					if (invoker != null && invoker.InvokeRequired) {
 						IAsyncResult ar;
 						lock(syncObj) {
-							ar = invoker.BeginInvoke(aqs, new object[]{this, e});
+							ar = invoker.BeginInvoke(onTransfer, new object[]{this, e});
 							while (!ar.IsCompleted) {
 								App.Exceptions.ThreadWaiter.Wait(syncObj, 10);
 							}
@@ -726,14 +726,14 @@ namespace nsoftware.ValroNix {
 						}
 					}
 					else
-						aqs(this, e);
+						onTransfer(this, e);
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					if (aqi != null) {
+					if (onError != null) {
 						SimapErrorEventArgs evt = new SimapErrorEventArgs();
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
-						aqi(this, evt);
+						onError(this, evt);
 					}
 					((App.Exceptions.ClientContext)obj).ReportException(ex2);
 				}
