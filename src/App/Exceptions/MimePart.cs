@@ -121,7 +121,7 @@ namespace App.Exceptions
 			engine = owner;
 			if (owner != null) {
 				SetDetectCharset(owner.DetectsCharsets());
-				Charset = ((ClientContext)owner).GetCharset();
+				Charset = owner.GetCharset();
 			}
 		}
 
@@ -501,7 +501,7 @@ namespace App.Exceptions
 				IsLoaded = true;
 				loaded = !ByteSegments.IsEmpty(Charset);
 				if (!loaded) {
-					Charset = ((ClientContext)engine).GetCharset();
+					Charset = engine.GetCharset();
 				}
 				engine = null;
 				StreamOffset = 0L;

@@ -416,7 +416,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 			
-				try { obj.SetMessage(value != null ? (byte[])(((byte[])value).Clone()) : null);
+				try { obj.SetMessage(value != null ? (byte[])(value.Clone()) : null);
 				} catch (EngineException _ex) {
 				throw new ValroNixMimeException(_ex);
 				}

@@ -134,7 +134,7 @@ namespace nsoftware.ValroNix {
     public void FireConnectionStatus(string connectionEvent, int statusCode, string description) {
         if (OnConnectionStatus != null) {
             SfilemailerConnectionStatusEventArgs e = new SfilemailerConnectionStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ConnectionEvent = connectionEvent;
             e._StatusCode = statusCode;
             e._Description = description;
@@ -154,7 +154,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -163,7 +163,7 @@ namespace nsoftware.ValroNix {
     public void FireEndTransfer(int direction) {
         if (OnEndTransfer != null) {
             SfilemailerEndTransferEventArgs e = new SfilemailerEndTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -181,7 +181,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -190,7 +190,7 @@ namespace nsoftware.ValroNix {
     public void FireError(int errorCode, string description) {
         if (OnError != null) {
             SfilemailerErrorEventArgs e = new SfilemailerErrorEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ErrorCode = errorCode;
             e._Description = description;
             try {
@@ -203,7 +203,7 @@ namespace nsoftware.ValroNix {
                 } else OnError(this, e);
             } catch (Exception ex) {
                 EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -212,7 +212,7 @@ namespace nsoftware.ValroNix {
     public void FirePITrail(int direction, string message) {
         if (OnPITrail != null) {
             SfilemailerPITrailEventArgs e = new SfilemailerPITrailEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._Message = message;
             try {
@@ -231,7 +231,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -240,7 +240,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
         if (OnSSLServerAuthentication != null) {
             SfilemailerSSLServerAuthenticationEventArgs e = new SfilemailerSSLServerAuthenticationEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._CertEncodedB = certEncoded;
             e._CertSubject = certSubject;
             e._CertIssuer = certIssuer;
@@ -263,7 +263,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -272,7 +272,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLStatus(string message) {
         if (OnSSLStatus != null) {
             SfilemailerSSLStatusEventArgs e = new SfilemailerSSLStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Message = message;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -290,7 +290,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -299,7 +299,7 @@ namespace nsoftware.ValroNix {
     public void FireStartTransfer(int direction) {
         if (OnStartTransfer != null) {
             SfilemailerStartTransferEventArgs e = new SfilemailerStartTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -317,7 +317,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -326,7 +326,7 @@ namespace nsoftware.ValroNix {
     public void FireTransfer(int direction, long bytesTransferred, int percentDone) {
         if (OnTransfer != null) {
             SfilemailerTransferEventArgs e = new SfilemailerTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._BytesTransferred = bytesTransferred;
             e._PercentDone = percentDone;
@@ -346,7 +346,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -544,7 +544,7 @@ namespace nsoftware.ValroNix {
     public string MailServer {
         get {
             try {
-                return ((MailSender)obj).GetMailServer();
+                return obj.GetMailServer();
             } catch (EngineException e) {
                 throw new ValroNixSfilemailerException(e);
             }
@@ -601,7 +601,7 @@ namespace nsoftware.ValroNix {
     public string Password {
         get {
             try {
-                return ((MailSender)obj).GetPassword();
+                return obj.GetPassword();
             } catch (EngineException e) {
                 throw new ValroNixSfilemailerException(e);
             }
@@ -755,7 +755,7 @@ namespace nsoftware.ValroNix {
     public string User {
         get {
             try {
-                return ((MailSender)obj).GetUserName();
+                return obj.GetUserName();
             } catch (EngineException e) {
                 throw new ValroNixSfilemailerException(e);
             }
@@ -794,7 +794,7 @@ namespace nsoftware.ValroNix {
         }
         if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
         try {
-            return ((ClientContext)obj).Config(configurationString);
+            return obj.Config(configurationString);
         } catch (EngineException e) {
             throw new ValroNixSfilemailerException(e);
         }
@@ -809,7 +809,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Connect();
+            obj.Connect();
         } catch (EngineException e) {
             throw new ValroNixSfilemailerException(e);
         }
@@ -824,7 +824,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Disconnect();
+            obj.Disconnect();
         } catch (EngineException e) {
             throw new ValroNixSfilemailerException(e);
         }
@@ -899,7 +899,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Reset();
+            obj.Reset();
         } catch (EngineException e) {
             throw new ValroNixSfilemailerException(e);
         }

@@ -135,7 +135,7 @@ namespace nsoftware.ValroNix {
     public void FireConnectionStatus(string connectionEvent, int statusCode, string description) {
         if (OnConnectionStatus != null) {
             ShtmlmailerConnectionStatusEventArgs e = new ShtmlmailerConnectionStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ConnectionEvent = connectionEvent;
             e._StatusCode = statusCode;
             e._Description = description;
@@ -155,7 +155,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -164,7 +164,7 @@ namespace nsoftware.ValroNix {
     public void FireEndTransfer(int direction) {
         if (OnEndTransfer != null) {
             ShtmlmailerEndTransferEventArgs e = new ShtmlmailerEndTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -182,7 +182,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -191,7 +191,7 @@ namespace nsoftware.ValroNix {
     public void FireError(int errorCode, string description) {
         if (OnError != null) {
             ShtmlmailerErrorEventArgs e = new ShtmlmailerErrorEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ErrorCode = errorCode;
             e._Description = description;
             try {
@@ -204,7 +204,7 @@ namespace nsoftware.ValroNix {
                 } else OnError(this, e);
             } catch (Exception ex) {
                 EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -213,7 +213,7 @@ namespace nsoftware.ValroNix {
     public void FirePITrail(int direction, string message) {
         if (OnPITrail != null) {
             ShtmlmailerPITrailEventArgs e = new ShtmlmailerPITrailEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._Message = message;
             try {
@@ -232,7 +232,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -241,7 +241,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
         if (OnSSLServerAuthentication != null) {
             ShtmlmailerSSLServerAuthenticationEventArgs e = new ShtmlmailerSSLServerAuthenticationEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._CertEncodedB = certEncoded;
             e._CertSubject = certSubject;
             e._CertIssuer = certIssuer;
@@ -264,7 +264,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -273,7 +273,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLStatus(string message) {
         if (OnSSLStatus != null) {
             ShtmlmailerSSLStatusEventArgs e = new ShtmlmailerSSLStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Message = message;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -291,7 +291,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -300,7 +300,7 @@ namespace nsoftware.ValroNix {
     public void FireStartTransfer(int direction) {
         if (OnStartTransfer != null) {
             ShtmlmailerStartTransferEventArgs e = new ShtmlmailerStartTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -318,7 +318,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -327,7 +327,7 @@ namespace nsoftware.ValroNix {
     public void FireTransfer(int direction, long bytesTransferred, int percentDone) {
         if (OnTransfer != null) {
             ShtmlmailerTransferEventArgs e = new ShtmlmailerTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._BytesTransferred = bytesTransferred;
             e._PercentDone = percentDone;
@@ -347,7 +347,7 @@ namespace nsoftware.ValroNix {
                     e2._Description = ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException(ex2);
+                obj.ReportException(ex2);
             }
         }
     }
@@ -502,7 +502,7 @@ namespace nsoftware.ValroNix {
     public bool Idle {
         get {
             try {
-                return ((MailSender)obj).IsIdle();
+                return obj.IsIdle();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -564,7 +564,7 @@ namespace nsoftware.ValroNix {
     public string MailServer {
         get {
             try {
-                return ((MailSender)obj).GetMailServer();
+                return obj.GetMailServer();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -659,7 +659,7 @@ namespace nsoftware.ValroNix {
     public string Password {
         get {
             try {
-                return ((MailSender)obj).GetPassword();
+                return obj.GetPassword();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -813,7 +813,7 @@ namespace nsoftware.ValroNix {
     public string User {
         get {
             try {
-                return ((MailSender)obj).GetUserName();
+                return obj.GetUserName();
             } catch (EngineException e) {
                 throw new ValroNixShtmlmailerException(e);
             }
@@ -852,7 +852,7 @@ namespace nsoftware.ValroNix {
         }
         if (configurationString == "NodeID") return ComponentInfo.GetNodeId();
         try {
-            return ((ClientContext)obj).Config(configurationString);
+            return obj.Config(configurationString);
         } catch (EngineException e) {
             throw new ValroNixShtmlmailerException(e);
         }
@@ -867,7 +867,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Connect();
+            obj.Connect();
         } catch (EngineException e) {
             throw new ValroNixShtmlmailerException(e);
         }
@@ -882,7 +882,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Disconnect();
+            obj.Disconnect();
         } catch (EngineException e) {
             throw new ValroNixShtmlmailerException(e);
         }
@@ -957,7 +957,7 @@ namespace nsoftware.ValroNix {
             rtk_pass = true;
         }
         try {
-            ((MailSender)obj).Reset();
+            obj.Reset();
         } catch (EngineException e) {
             throw new ValroNixShtmlmailerException(e);
         }

@@ -193,7 +193,7 @@ namespace nsoftware.ValroNix {
     public void FireError(int errorCode, string description) {
       if (OnError != null) {
         SmimeErrorEventArgs e = new SmimeErrorEventArgs();
-        e.Charset = ((ClientContext)obj).GetCharset();
+        e.Charset = obj.GetCharset();
         e._ErrorCode = errorCode;
         e._Description = description;
         try {
@@ -217,7 +217,7 @@ namespace nsoftware.ValroNix {
     public void FireRecipientInfo(string issuer, string serialNumber, string encryptionAlgorithm) {
       if (OnRecipientInfo != null) {
         SmimeRecipientInfoEventArgs e = new SmimeRecipientInfoEventArgs();
-        e.Charset = ((ClientContext)obj).GetCharset();
+        e.Charset = obj.GetCharset();
         e._Issuer = issuer;
         e._SerialNumber = serialNumber;
         e._EncryptionAlgorithm = encryptionAlgorithm;
@@ -248,7 +248,7 @@ namespace nsoftware.ValroNix {
     public void FireSignerCertInfo(string issuer, string serialNumber) {
       if (OnSignerCertInfo != null) {
         SmimeSignerCertInfoEventArgs e = new SmimeSignerCertInfoEventArgs();
-        e.Charset = ((ClientContext)obj).GetCharset();
+        e.Charset = obj.GetCharset();
         e._Issuer = issuer;
         e._SerialNumber = serialNumber;
         try {
@@ -499,11 +499,11 @@ namespace nsoftware.ValroNix {
     [Browsable(false)]
     public string Message {
       get {
-        try {return CertificateTextDecoder.ToText(obj.GetMessage(), ((ClientContext)obj).GetCharset());}
+        try {return CertificateTextDecoder.ToText(obj.GetMessage(), obj.GetCharset());}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
       set {
-        try {obj.SetMessage(CertificateTextDecoder.ToBytes(value, ((ClientContext)obj).GetCharset()));}
+        try {obj.SetMessage(CertificateTextDecoder.ToBytes(value, obj.GetCharset()));}
         catch(EngineException e) { throw new ValroNixSmimeException(e);}
       }
     }

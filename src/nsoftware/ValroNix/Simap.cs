@@ -278,10 +278,10 @@ namespace nsoftware.ValroNix {
 		[Browsable(false)]
 		public object SyncRoot {
 			get { 
-				return ((App.Exceptions.ClientContext)obj).GetSyncRoot(); 
+				return obj.GetSyncRoot(); 
 			}
 			set { 
-				((App.Exceptions.ISslSettings)obj).SetSyncRoot(value); 
+				obj.SetSyncRoot(value); 
 			}
 		}
 
@@ -291,7 +291,7 @@ namespace nsoftware.ValroNix {
 			SimapConnectionStatusEventArgs e = null;
 			if (onConnectionStatus != null) {
 				e = new SimapConnectionStatusEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._ConnectionEvent = connectionEvent;
 				e._StatusCode = statusCode;
 				e._Description = description;
@@ -316,7 +316,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -326,7 +326,7 @@ namespace nsoftware.ValroNix {
 			SimapEndTransferEventArgs e = null;
 			if (onEndTransfer != null) {
 				e = new SimapEndTransferEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Direction = direction;
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -349,7 +349,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -359,7 +359,7 @@ namespace nsoftware.ValroNix {
 			SimapErrorEventArgs e = null;
 			if (onError != null) {
 				e = new SimapErrorEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._ErrorCode = errorCode;
 				e._Description = description;
 				try {
@@ -378,7 +378,7 @@ namespace nsoftware.ValroNix {
 				}
 				catch (Exception ex) {
 					App.Exceptions.EngineException ex2 = new App.Exceptions.EngineException(ex, -1, "External application error: " + ex.Message);
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -388,7 +388,7 @@ namespace nsoftware.ValroNix {
 			SimapHeaderEventArgs e = null;
 			if (onHeader != null) {
 				e = new SimapHeaderEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Field = field;
 				e._Value = value;
 				try {
@@ -412,7 +412,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -422,7 +422,7 @@ namespace nsoftware.ValroNix {
 			SimapMailboxACLEventArgs e = null;
 			if (onMailboxACL != null) {
 				e = new SimapMailboxACLEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Mailbox = mailbox;
 				e._User = user;
 				e._Rights = rights;
@@ -447,7 +447,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -457,7 +457,7 @@ namespace nsoftware.ValroNix {
 			SimapMailboxListEventArgs e = null;
 			if (onMailboxList != null) {
 				e = new SimapMailboxListEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Mailbox = mailbox;
 				e._Separator = separator;
 				e._Flags = flags;
@@ -482,7 +482,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -492,7 +492,7 @@ namespace nsoftware.ValroNix {
 			SimapMessageInfoEventArgs e = null;
 			if (onMessageInfo != null) {
 				e = new SimapMessageInfoEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._MessageId = messageId;
 				e._Subject = subject;
 				e._MessageDate = messageDate;
@@ -520,7 +520,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -530,7 +530,7 @@ namespace nsoftware.ValroNix {
 			SimapMessagePartEventArgs e = null;
 			if (onMessagePart != null) {
 				e = new SimapMessagePartEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._PartId = partId;
 				e._Size = size;
 				e._ContentType = contentType;
@@ -561,7 +561,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -571,7 +571,7 @@ namespace nsoftware.ValroNix {
 			SimapPITrailEventArgs e = null;
 			if (onPITrail != null) {
 				e = new SimapPITrailEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Direction = direction;
 				e._Message = message;
 				try {
@@ -595,7 +595,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -605,7 +605,7 @@ namespace nsoftware.ValroNix {
 			SimapSSLServerAuthenticationEventArgs e = null;
 			if (onSSLServerAuthentication != null) {
 				e = new SimapSSLServerAuthenticationEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._CertEncodedB = certEncoded;
 				e._CertSubject = certSubject;
 				e._CertIssuer = certIssuer;
@@ -632,7 +632,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 				accept[0] = e._Accept;
 			}
@@ -643,7 +643,7 @@ namespace nsoftware.ValroNix {
 			SimapSSLStatusEventArgs e = null;
 			if (onSSLStatus != null) {
 				e = new SimapSSLStatusEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Message = message;
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -666,7 +666,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -676,7 +676,7 @@ namespace nsoftware.ValroNix {
 			SimapStartTransferEventArgs e = null;
 			if (onStartTransfer != null) {
 				e = new SimapStartTransferEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Direction = direction;
 				try {
 					if (invoker != null && invoker.InvokeRequired) {
@@ -699,7 +699,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -709,7 +709,7 @@ namespace nsoftware.ValroNix {
 			SimapTransferEventArgs e = null;
 			if (onTransfer != null) {
 				e = new SimapTransferEventArgs();
-				e.Charset = ((App.Exceptions.ClientContext)obj).GetCharset();
+				e.Charset = obj.GetCharset();
 				e._Direction = direction;
 				e._BytesTransferred = bytesTransferred;
 				e._PercentDone = percentDone;
@@ -735,7 +735,7 @@ namespace nsoftware.ValroNix {
 						evt._ErrorCode = ex2.GetCode(); evt._Description = ex2.GetDescription();
 						onError(this, evt);
 					}
-					((App.Exceptions.ClientContext)obj).ReportException(ex2);
+					obj.ReportException(ex2);
 				}
 			}
 		}
@@ -1010,7 +1010,7 @@ namespace nsoftware.ValroNix {
 		public SimapAuthMechanisms AuthMechanism {
 			get {
 				try {
-					return (SimapAuthMechanisms)((App.Exceptions.IAuthSettings)obj).GetAuthMechanism();
+					return (SimapAuthMechanisms)obj.GetAuthMechanism();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1169,7 +1169,7 @@ namespace nsoftware.ValroNix {
 		public string LocalFile {
 			get {
 				try {
-					return ((App.Exceptions.IAuthSettings)obj).GetLocalFile();
+					return obj.GetLocalFile();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1333,7 +1333,7 @@ namespace nsoftware.ValroNix {
 		public string Message {
 			get {
 				try {
-					return App.Exceptions.CertificateTextDecoder.ToText(obj.GetMessageBytes(), ((App.Exceptions.ClientContext)obj).GetCharset());
+					return App.Exceptions.CertificateTextDecoder.ToText(obj.GetMessageBytes(), obj.GetCharset());
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1341,7 +1341,7 @@ namespace nsoftware.ValroNix {
 			}
 			set {
 				try {
-					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.ToBytes(value, ((App.Exceptions.ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(App.Exceptions.CertificateTextDecoder.ToBytes(value, obj.GetCharset()));
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -1873,7 +1873,7 @@ namespace nsoftware.ValroNix {
 		public SimapSSLStartModes SSLStartMode {
 			get {
 				try {
-					return (SimapSSLStartModes)((App.Exceptions.ISslSettings)obj).GetSslStartMode();
+					return (SimapSSLStartModes)obj.GetSslStartMode();
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -2053,7 +2053,7 @@ namespace nsoftware.ValroNix {
 			}
 			else
 				try {
-					return ((App.Exceptions.ClientContext)obj).Config(configurationString);
+					return obj.Config(configurationString);
 				}
 				catch (App.Exceptions.EngineException x) {
 					throw new ValroNixSimapException(x);
@@ -2063,7 +2063,7 @@ namespace nsoftware.ValroNix {
 		public void Connect() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).Connect();
+				obj.Connect();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2073,7 +2073,7 @@ namespace nsoftware.ValroNix {
 		public void CopyToMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).CopyMessages();
+				obj.CopyMessages();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2083,7 +2083,7 @@ namespace nsoftware.ValroNix {
 		public void CreateMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).CreateMailbox();
+				obj.CreateMailbox();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);
@@ -2113,7 +2113,7 @@ namespace nsoftware.ValroNix {
 		public void DeleteFromMailbox() {
 			if (!rtk_pass) { App.Exceptions.LicenseKeyStore.Validate(31, typeof(Simap), rtk); rtk_pass = true; }
 			try {
-				((App.Exceptions.ImapSession)obj).MarkDeleted();
+				obj.MarkDeleted();
 			}
 			catch (App.Exceptions.EngineException x) {
 				throw new ValroNixSimapException(x);

@@ -61,9 +61,9 @@ namespace nsoftware.ValroNix {
 				obj.SetNewsServer("");
 				obj.SetPassword("");
 				obj.SetSigningAlgorithm("SHA1");
-				((ISslSettings)obj).SetSslStartMode((int)SnntpSSLStartModes.sslNone);
+				obj.SetSslStartMode((int)SnntpSSLStartModes.sslNone);
 				obj.SetConnectionTimeout(60);
-				((NntpSession)obj).SetUserName("");
+				obj.SetUserName("");
 			}
 			catch (EngineException) { 
 			}
@@ -377,9 +377,9 @@ namespace nsoftware.ValroNix {
 	DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 	public object SyncRoot {
 		set {
-			((ISslSettings)obj).SetSyncRoot(value);
+			obj.SetSyncRoot(value);
 		}
-		get { return ((ClientContext)obj).GetSyncRoot(); } 
+		get { return obj.GetSyncRoot(); } 
 	}
 
 	/// <summary>
@@ -393,7 +393,7 @@ namespace nsoftware.ValroNix {
 		if (OnConnectionStatus == null)
 			return;
 		SnntpConnectionStatusEventArgs e = new SnntpConnectionStatusEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._ConnectionEvent = connectionEvent;
 		e._StatusCode = statusCode;
@@ -418,7 +418,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -433,7 +433,7 @@ namespace nsoftware.ValroNix {
 		if (OnEndTransfer == null)
 			return;
 		SnntpEndTransferEventArgs e = new SnntpEndTransferEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Direction = direction;
 		try {
@@ -456,7 +456,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -472,7 +472,7 @@ namespace nsoftware.ValroNix {
 		if (OnError == null)
 			return;
 		SnntpErrorEventArgs e = new SnntpErrorEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._ErrorCode = errorCode;
 		e._Description = description;
@@ -490,7 +490,7 @@ namespace nsoftware.ValroNix {
 		}   
 		catch(System.Exception ex) {
 		    EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -508,7 +508,7 @@ namespace nsoftware.ValroNix {
 		if (OnGroupList == null)
 			return;
 		SnntpGroupListEventArgs e = new SnntpGroupListEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Group = group;
 		e._FirstArticle = firstArticle;
@@ -534,7 +534,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -557,7 +557,7 @@ namespace nsoftware.ValroNix {
 		if (OnGroupOverview == null)
 			return;
 		SnntpGroupOverviewEventArgs e = new SnntpGroupOverviewEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._ArticleNumber = articleNumber;
 		e._Subject = subject;
@@ -588,7 +588,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -604,7 +604,7 @@ namespace nsoftware.ValroNix {
 		if (OnGroupSearch == null)
 			return;
 		SnntpGroupSearchEventArgs e = new SnntpGroupSearchEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._ArticleNumber = articleNumber;
 		e._Header = header;
@@ -628,7 +628,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -644,7 +644,7 @@ namespace nsoftware.ValroNix {
 		if (OnHeader == null)
 			return;
 		SnntpHeaderEventArgs e = new SnntpHeaderEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Field = field;
 		e._Value = value;
@@ -668,7 +668,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -684,7 +684,7 @@ namespace nsoftware.ValroNix {
 		if (OnPITrail == null)
 			return;
 		SnntpPITrailEventArgs e = new SnntpPITrailEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Direction = direction;
 		e._Message = message;
@@ -708,7 +708,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -727,7 +727,7 @@ namespace nsoftware.ValroNix {
 		if (OnSSLServerAuthentication == null)
 			return;
 		SnntpSSLServerAuthenticationEventArgs e = new SnntpSSLServerAuthenticationEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._CertEncodedB = certEncoded;
 		e._CertSubject = certSubject;
@@ -754,7 +754,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		accept[0] = e._Accept;
 	}
@@ -769,7 +769,7 @@ namespace nsoftware.ValroNix {
 		if (OnSSLStatus == null)
 			return;
 		SnntpSSLStatusEventArgs e = new SnntpSSLStatusEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Message = message;
 		try {
@@ -792,7 +792,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -807,7 +807,7 @@ namespace nsoftware.ValroNix {
 		if (OnStartTransfer == null)
 			return;
 		SnntpStartTransferEventArgs e = new SnntpStartTransferEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Direction = direction;
 		try {
@@ -830,7 +830,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -849,7 +849,7 @@ namespace nsoftware.ValroNix {
 		if (OnTransfer == null)
 			return;
 		SnntpTransferEventArgs e = new SnntpTransferEventArgs();
-		e.Charset = ((ClientContext)obj).GetCharset();
+		e.Charset = obj.GetCharset();
 				
 		e._Direction = direction;
 		e._BytesTransferred = bytesTransferred;
@@ -876,7 +876,7 @@ namespace nsoftware.ValroNix {
 				err._Description = ex2.GetDescription();
 				OnError(this, err);
 			}
-			((ClientContext)obj).ReportException(ex2);
+			obj.ReportException(ex2);
 		}
 		
 	}
@@ -1063,7 +1063,7 @@ namespace nsoftware.ValroNix {
 	public Certificate SSLAcceptServerCert {
 		get {
 		  try {
-                CertificateHandle innerobj = ((ISslSettings)obj).GetSslAcceptServerCert();
+                CertificateHandle innerobj = obj.GetSslAcceptServerCert();
 				return innerobj != null ? new Certificate(innerobj) : null;
 			} catch (EngineException ex) {
 				throw new ValroNixSnntpException(ex); 
@@ -1124,7 +1124,7 @@ namespace nsoftware.ValroNix {
 	public Certificate SSLServerCert {
 		get {
 		  try {
-                CertificateHandle innerobj = ((ISslSettings)obj).GetSslServerCert();
+                CertificateHandle innerobj = obj.GetSslServerCert();
 				return innerobj != null ? new Certificate(innerobj) : null;
 			} catch (EngineException ex) {
 				throw new ValroNixSnntpException(ex); 
@@ -1691,7 +1691,7 @@ namespace nsoftware.ValroNix {
 	public string LastReply {
 		get {
 		  try {
-				return ((IAuthSettings)obj).GetLastReply();
+				return obj.GetLastReply();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2091,14 +2091,14 @@ namespace nsoftware.ValroNix {
 	public SnntpSSLStartModes SSLStartMode {
 		get {
 		  try {
-				return (SnntpSSLStartModes)((ISslSettings)obj).GetSslStartMode();
+				return (SnntpSSLStartModes)obj.GetSslStartMode();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
 		}
 		set { 
 		  try {
-				((ISslSettings)obj).SetSslStartMode((int)value);
+				obj.SetSslStartMode((int)value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2121,7 +2121,7 @@ namespace nsoftware.ValroNix {
 	public int Timeout {
 		get {
 		  try {
-				return ((ITimeoutSettings)obj).GetTimeout();
+				return obj.GetTimeout();
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2155,7 +2155,7 @@ namespace nsoftware.ValroNix {
 		}
 		set { 
 		  try {
-				((NntpSession)obj).SetUserName(value);
+				obj.SetUserName(value);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2208,7 +2208,7 @@ namespace nsoftware.ValroNix {
 		else
 		{
 			try {
-				return ((ClientContext)obj).Config(configurationString);
+				return obj.Config(configurationString);
 			} catch (EngineException ex) { 
 				throw new ValroNixSnntpException(ex); 
 			}
@@ -2229,7 +2229,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).Connect();
+			obj.Connect();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2288,7 +2288,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).Disconnect();
+			obj.Disconnect();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2378,7 +2378,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).GetBody();
+			obj.GetBody();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2400,7 +2400,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).GetHead();
+			obj.GetHead();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2495,7 +2495,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).ListGroups();
+			obj.ListGroups();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}
@@ -2518,7 +2518,7 @@ namespace nsoftware.ValroNix {
 			rtk_pass = true;
 		}
 		try {
-			((NntpSession)obj).ListNewGroups();
+			obj.ListNewGroups();
 		} catch (EngineException ex) { 
 			throw new ValroNixSnntpException(ex); 
 		}

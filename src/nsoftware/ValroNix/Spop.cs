@@ -55,7 +55,7 @@ namespace nsoftware.ValroNix {
         obj.SetMessageNumber(1);   //MessageNumber
         obj.SetPassword("");   //Password
         obj.SetSigningAlgorithm("SHA1");   //SigningAlgorithm
-        ((ISslSettings)obj).SetSslStartMode(3);   //SSLStartMode
+        obj.SetSslStartMode(3);   //SSLStartMode
         obj.SetConnectionTimeout(60);   //Timeout
         obj.SetUserName("");   //User
       }
@@ -200,7 +200,7 @@ namespace nsoftware.ValroNix {
     [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
     [Description("Gets or sets an object that can be used to synchronize access to this component.")]
     public object SyncRoot { 
-      get { return ((ClientContext)obj).GetSyncRoot(); } 
+      get { return obj.GetSyncRoot(); } 
       set { obj.SetSyncRoot(value); } 
     }
 
@@ -209,7 +209,7 @@ namespace nsoftware.ValroNix {
     public void FireConnectionStatus(string connectionEvent, int statusCode, string description) {
       if (OnConnectionStatus == null) return;
       SpopConnectionStatusEventArgs e = new SpopConnectionStatusEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._ConnectionEvent = connectionEvent;
       e._StatusCode = statusCode;
       e._Description = description;
@@ -234,7 +234,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -242,7 +242,7 @@ namespace nsoftware.ValroNix {
     public void FireEndTransfer(int direction) {
       if (OnEndTransfer == null) return;
       SpopEndTransferEventArgs e = new SpopEndTransferEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Direction = direction;
       try {
         if (invoker != null && invoker.InvokeRequired) {
@@ -265,7 +265,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -273,7 +273,7 @@ namespace nsoftware.ValroNix {
     public void FireError(int errorCode, string description) {
       if (OnError == null) return;
       SpopErrorEventArgs e = new SpopErrorEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._ErrorCode = errorCode;
       e._Description = description;
       try {
@@ -291,14 +291,14 @@ namespace nsoftware.ValroNix {
         }
       } catch (Exception ex2) {
         EngineException ee = new EngineException(ex2, -1, "External application error: " + ex2.Message);
-        ((ClientContext)obj).ReportException(ee);
+        obj.ReportException(ee);
       }
     }
     [EditorBrowsable(EditorBrowsableState.Never)]
     public void FireHeader(string field, string value) {
       if (OnHeader == null) return;
       SpopHeaderEventArgs e = new SpopHeaderEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Field = field;
       e._Value = value;
       try {
@@ -322,7 +322,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -330,7 +330,7 @@ namespace nsoftware.ValroNix {
     public void FireMessageList(int messageNumber, string messageUID, int messageSize) {
       if (OnMessageList == null) return;
       SpopMessageListEventArgs e = new SpopMessageListEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._MessageNumber = messageNumber;
       e._MessageUID = messageUID;
       e._MessageSize = messageSize;
@@ -355,7 +355,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -363,7 +363,7 @@ namespace nsoftware.ValroNix {
     public void FirePITrail(int direction, string message) {
       if (OnPITrail == null) return;
       SpopPITrailEventArgs e = new SpopPITrailEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Direction = direction;
       e._Message = message;
       try {
@@ -387,7 +387,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -395,7 +395,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept) {
       if (OnSSLServerAuthentication == null) return;
       SpopSSLServerAuthenticationEventArgs e = new SpopSSLServerAuthenticationEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._CertEncodedB = certEncoded;
       e._CertSubject = certSubject;
       e._CertIssuer = certIssuer;
@@ -422,7 +422,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
       accept[0] = e._Accept;
@@ -431,7 +431,7 @@ namespace nsoftware.ValroNix {
     public void FireSSLStatus(string message) {
       if (OnSSLStatus == null) return;
       SpopSSLStatusEventArgs e = new SpopSSLStatusEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Message = message;
       try {
         if (invoker != null && invoker.InvokeRequired) {
@@ -454,7 +454,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -462,7 +462,7 @@ namespace nsoftware.ValroNix {
     public void FireStartTransfer(int direction) {
       if (OnStartTransfer == null) return;
       SpopStartTransferEventArgs e = new SpopStartTransferEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Direction = direction;
       try {
         if (invoker != null && invoker.InvokeRequired) {
@@ -485,7 +485,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -493,7 +493,7 @@ namespace nsoftware.ValroNix {
     public void FireTransfer(int direction, long bytesTransferred, int percentDone, byte[] text, bool EOL) {
       if (OnTransfer == null) return;
       SpopTransferEventArgs e = new SpopTransferEventArgs();
-      e.Charset = ((ClientContext)obj).GetCharset();
+      e.Charset = obj.GetCharset();
       e._Direction = direction;
       e._BytesTransferred = bytesTransferred;
       e._PercentDone = percentDone;
@@ -520,7 +520,7 @@ namespace nsoftware.ValroNix {
             errorArgs._Description = ee.GetDescription();
             OnError(this, errorArgs);
           }
-          ((ClientContext)obj).ReportException(ee);
+          obj.ReportException(ee);
       }
 
     }
@@ -758,7 +758,7 @@ namespace nsoftware.ValroNix {
     public SpopAuthMechanisms AuthMechanism {
       get {
         try {
-          return (SpopAuthMechanisms)((IAuthSettings)obj).GetAuthMechanism();
+          return (SpopAuthMechanisms)obj.GetAuthMechanism();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -808,7 +808,7 @@ namespace nsoftware.ValroNix {
     public bool Connected {
       get {
         try {
-          return ((ISslSettings)obj).IsConnected();
+          return obj.IsConnected();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1008,7 +1008,7 @@ namespace nsoftware.ValroNix {
     public string Message {
       get {
         try {
-          return CertificateTextDecoder.ToText(obj.GetBodyBytes(), ((ClientContext)obj).GetCharset());
+          return CertificateTextDecoder.ToText(obj.GetBodyBytes(), obj.GetCharset());
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1330,7 +1330,7 @@ namespace nsoftware.ValroNix {
     public SpopSSLStartModes SSLStartMode {
       get {
         try {
-          return (SpopSSLStartModes)((ISslSettings)obj).GetSslStartMode();
+          return (SpopSSLStartModes)obj.GetSslStartMode();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1338,7 +1338,7 @@ namespace nsoftware.ValroNix {
       }
       set {
         try {
-          ((ISslSettings)obj).SetSslStartMode((int)value);
+          obj.SetSslStartMode((int)value);
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1354,7 +1354,7 @@ namespace nsoftware.ValroNix {
     public int Timeout {
       get {
         try {
-          return ((ITimeoutSettings)obj).GetTimeout();
+          return obj.GetTimeout();
         }
         catch (EngineException e) {
           throw new ValroNixSpopException(e);
@@ -1424,7 +1424,7 @@ namespace nsoftware.ValroNix {
         return System.Convert.ToString(ComponentInfo.GetNodeId());
 
       try {
-        return ((ClientContext)obj).Config(configurationString);
+        return obj.Config(configurationString);
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);
@@ -1441,7 +1441,7 @@ namespace nsoftware.ValroNix {
         rtk_pass = true;  
       }
       try {
-        ((Pop3Client)obj).BeginLogin();
+        obj.BeginLogin();
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);
@@ -1567,7 +1567,7 @@ namespace nsoftware.ValroNix {
         rtk_pass = true;  
       }
       try {
-        ((Pop3Client)obj).BeginList();
+        obj.BeginList();
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);
@@ -1585,7 +1585,7 @@ namespace nsoftware.ValroNix {
         rtk_pass = true;  
       }
       try {
-        ((Pop3Client)obj).BeginUidl();
+        obj.BeginUidl();
       }
       catch (EngineException e) {
         throw new ValroNixSpopException(e);

@@ -187,7 +187,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireConnectionStatus(string connectionEvent, int statusCode, string description)   {
         if (OnConnectionStatus != null) {
             SsmtpConnectionStatusEventArgs e = new SsmtpConnectionStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ConnectionEvent = connectionEvent;
             e._StatusCode = statusCode;
             e._Description = description;
@@ -207,7 +207,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -219,7 +219,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireEndTransfer(int direction)   {
         if (OnEndTransfer != null) {
             SsmtpEndTransferEventArgs e = new SsmtpEndTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -237,7 +237,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -249,7 +249,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireError(int errorCode, string description)   {
         if (OnError != null) {
             SsmtpErrorEventArgs e = new SsmtpErrorEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._ErrorCode = errorCode;
             e._Description = description;
             try {
@@ -262,7 +262,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 } else OnError(this, e);
             } catch (Exception ex) {
                 EngineException ex2 = new EngineException(ex, -1, "External application error: " + ex.Message);
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -274,7 +274,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireExpand(string address)   {
         if (OnExpand != null) {
             SsmtpExpandEventArgs e = new SsmtpExpandEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Address = address;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -292,7 +292,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -304,7 +304,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FirePITrail(int direction, string message)   {
         if (OnPITrail != null) {
             SsmtpPITrailEventArgs e = new SsmtpPITrailEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._Message = message;
             try {
@@ -323,7 +323,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -335,7 +335,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireSSLServerAuthentication(byte[] certEncoded, string certSubject, string certIssuer, string status, bool[] accept)   {
         if (OnSSLServerAuthentication != null) {
             SsmtpSSLServerAuthenticationEventArgs e = new SsmtpSSLServerAuthenticationEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._CertEncodedB = certEncoded;
             e._CertSubject = certSubject;
             e._CertIssuer = certIssuer;
@@ -357,7 +357,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
             accept[0] = e._Accept;
         }
@@ -370,7 +370,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireSSLStatus(string message)   {
         if (OnSSLStatus != null) {
             SsmtpSSLStatusEventArgs e = new SsmtpSSLStatusEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Message = message;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -388,7 +388,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -400,7 +400,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireStartTransfer(int direction)   {
         if (OnStartTransfer != null) {
             SsmtpStartTransferEventArgs e = new SsmtpStartTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             try {
                 if (invoker != null && invoker.InvokeRequired) {
@@ -418,7 +418,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -430,7 +430,7 @@ obj.SetConnectionTimeout(60);  // Timeout
     public void FireTransfer(int direction, long bytesTransferred, int percentDone)   {
         if (OnTransfer != null) {
             SsmtpTransferEventArgs e = new SsmtpTransferEventArgs();
-            e.Charset = ((ClientContext)obj).GetCharset();
+            e.Charset = obj.GetCharset();
             e._Direction = direction;
             e._BytesTransferred = bytesTransferred;
             e._PercentDone = percentDone;
@@ -450,7 +450,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                     e2._Description = (string) ex2.GetDescription();
                     OnError(this, e2);
                 }
-                ((ClientContext)obj).ReportException((Exception)ex2);
+                obj.ReportException((Exception)ex2);
             }
         }
     }
@@ -476,7 +476,7 @@ obj.SetConnectionTimeout(60);  // Timeout
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         [Description("Gets or sets an object that can be used to synchronize access to this component.")]
         public Object SyncRoot {
-            get { return ((ClientContext)obj).GetSyncRoot(); } set { ((ISslSettings)obj).SetSyncRoot(value); }
+            get { return obj.GetSyncRoot(); } set { obj.SetSyncRoot(value); }
         }
         		
 		/// <summary>
@@ -523,7 +523,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public Firewall Firewall {
 		get {
 			try {
-				FirewallSettings val = ((ISslSettings)obj).GetFirewall();
+				FirewallSettings val = obj.GetFirewall();
 				return (val != null) ? new Firewall(val) : null;
 			}
 			catch (EngineException e) {
@@ -556,7 +556,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public HeaderList MessageHeaders {
 		get {
 			try {
-								return new HeaderList(((MailSender)obj).GetHeaders(), true);
+								return new HeaderList(obj.GetHeaders(), true);
 				            }
 			catch (EngineException e) {
 				throw new ValroNixException(e);
@@ -595,7 +595,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public Certificate SSLAcceptServerCert {
 		get {
 			try {
-				CertificateHandle val = ((ISslSettings)obj).GetSslAcceptServerCert();
+				CertificateHandle val = obj.GetSslAcceptServerCert();
 				return (val != null) ? new Certificate(val) : null;
 			}
 			catch (EngineException e) {
@@ -663,7 +663,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public Certificate SSLServerCert {
 		get {
 			try {
-				CertificateHandle val = ((ISslSettings)obj).GetSslServerCert();
+				CertificateHandle val = obj.GetSslServerCert();
 				return (val != null) ? new Certificate(val) : null;
 			}
 			catch (EngineException e) {
@@ -719,7 +719,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public SsmtpAuthMechanisms AuthMechanism {
 		get {
 			try {
-				return (SsmtpAuthMechanisms) ((IAuthSettings)obj).GetAuthMechanism();
+				return (SsmtpAuthMechanisms) obj.GetAuthMechanism();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -829,7 +829,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public bool Connected {
 		get {
 			try {
-				return ((ISslSettings)obj).IsConnected();
+				return obj.IsConnected();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1041,7 +1041,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public string LastReply {
 		get {
 			try {
-				return ((IAuthSettings)obj).GetLastReply();
+				return obj.GetLastReply();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1061,7 +1061,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public string LocalHost {
 		get {
 			try {
-				return ((ISslSettings)obj).GetLocalHost();
+				return obj.GetLocalHost();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1171,7 +1171,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 						public string Message {
 			get {
 				try {
-					return CertificateTextDecoder.ToText(obj.GetMessageBytes(), ((ClientContext)obj).GetCharset());
+					return CertificateTextDecoder.ToText(obj.GetMessageBytes(), obj.GetCharset());
                 }
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);
@@ -1180,7 +1180,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 			
 			set {
 				try {
-					obj.SetMessageBytes(CertificateTextDecoder.ToBytes(value, ((ClientContext)obj).GetCharset()));
+					obj.SetMessageBytes(CertificateTextDecoder.ToBytes(value, obj.GetCharset()));
 				}
 				catch (EngineException e) {
 					throw new ValroNixSsmtpException(e);
@@ -1237,7 +1237,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public string MessageHeadersString {
 		get {
 			try {
-				return ((MailSender)obj).GetHeaderText();
+				return obj.GetHeaderText();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1561,7 +1561,7 @@ obj.SetConnectionTimeout(60);  // Timeout
 				public SsmtpSSLStartModes SSLStartMode {
 		get {
 			try {
-				return (SsmtpSSLStartModes) ((ISslSettings)obj).GetSslStartMode();
+				return (SsmtpSSLStartModes) obj.GetSslStartMode();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1687,7 +1687,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 return ComponentInfo.GetNodeId(); 
             }
 			try {
-		return ((ClientContext)obj).Config(configurationString);
+		return obj.Config(configurationString);
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1703,7 +1703,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).Connect();
+				obj.Connect();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1719,7 +1719,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).Disconnect();
+				obj.Disconnect();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1834,7 +1834,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).Reset();
+				obj.Reset();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1866,7 +1866,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).SendSamlMail();
+				obj.SendSamlMail();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1882,7 +1882,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).SendSendMail();
+				obj.SendSendMail();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
@@ -1898,7 +1898,7 @@ obj.SetConnectionTimeout(60);  // Timeout
                 rtk_pass = true;
             }
 			try {
-				((MailSender)obj).SendSomlMail();
+				obj.SendSomlMail();
 			}
 			catch (EngineException e) {
 				throw new ValroNixSsmtpException(e);
